@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GameProfilesConfig : ScriptableObject
+{
+    public GameSettingsProfile[] Profiles;
+}

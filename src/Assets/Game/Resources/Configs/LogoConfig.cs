@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LogoConfig : ScriptableObject
+{
+    public Texture2D DefaultLogo;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ConsoleBasicCommands
+{
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+    static void Init()
+    {
+        ConsoleStore.RegisterCommand("clear", "Clears the console history", (x) => Console.Clear());
+    }
+}

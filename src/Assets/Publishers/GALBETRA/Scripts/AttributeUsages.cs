@@ -1,0 +1,12 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Method)]
+public class CommandTypeAttribute : Attribute
+{
+    public Type CommandType;
+
+    public CommandTypeAttribute(Type commandType)
+    {
+        CommandType = commandType;
+    }
+}

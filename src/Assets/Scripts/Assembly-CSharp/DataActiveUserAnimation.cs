@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataActiveUserAnimation : DataComponent
+{
+    public QTransform RelativePose;
+}

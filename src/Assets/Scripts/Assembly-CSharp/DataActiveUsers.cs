@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataActiveUsers : DataComponent
+{
+    public ObjectReference[] Users;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataActiveWeaponAmmoCount : DataComponent
+{
+    public int LoadedAmmoAmount;
+}

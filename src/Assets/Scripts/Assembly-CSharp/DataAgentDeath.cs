@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataAgentDeath : DataComponent
+{
+    public float DeadTime;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataArmor : DataComponent
+{
+    public ArmorDefinition Definition;
+
+    public float Level;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataCoffeeCupAchievement : DataComponent
+{
+    public float CaffeinatedTimeRemaining;
+}

@@ -1,0 +1,4 @@
+public class DataCrew : DataComponent
+{
+    public ObjectReference[][] Groups = EmptyArray<ObjectReference[]>.Value;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataDefaultTools : DataComponent
+{
+    public ToolItemDefinition[] DefaultTools;
+}

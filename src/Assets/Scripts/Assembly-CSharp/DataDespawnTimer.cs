@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataDespawnTimer : DataComponent
+{
+    public float ElapsedTime;
+}

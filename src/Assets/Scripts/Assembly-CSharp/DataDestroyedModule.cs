@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataDestroyedModule : DataComponent
+{
+    public ItemDefinition OriginalItem;
+
+    public string OriginalVariantKey;
+}

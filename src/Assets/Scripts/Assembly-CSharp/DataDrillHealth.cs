@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataDrillHealth : DataHealth
+{
+    public bool IsFunctional;
+}

@@ -1,0 +1,5 @@
+public class DataDrillshipCrew : DataCrew
+{
+    public int InitialSpawnCount;
+    public CrewDefinition Definition;
+}

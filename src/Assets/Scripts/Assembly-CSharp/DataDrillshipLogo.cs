@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataDrillshipLogo : DataComponent
+{
+    public ResourceDefinition Sprite;
+
+    public bool UsesPlayerLogo;
+}

@@ -1,0 +1,8 @@
+public class DataFactoryModule : DataProducer
+{
+    public float Weight;
+
+    public Recipe LoadedInputsRecipe;
+
+    public DataInventorySlot[] LoadedInputs;
+}

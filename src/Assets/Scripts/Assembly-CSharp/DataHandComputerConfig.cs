@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataHandComputerConfig : DataComponent
+{
+    public ComputerAppItem[] Slots = EmptyArray<ComputerAppItem>.Value;
+}

@@ -1,0 +1,7 @@
+using Newtonsoft.Json;
+using UnityEngine;
+
+public class DataHealth : DataComponent
+{
+    public float HealthLevel = 1f;
+}

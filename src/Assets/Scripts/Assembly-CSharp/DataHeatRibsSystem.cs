@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataHeatRibsSystem : DataComponent
+{
+    public float CountdownPhase;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataIsland : DataComponent
+{
+    public float NormalizedTime;
+
+    public IslandState CurrentState;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataItemMemory : DataComponent
+{
+    public ItemDefinition[] KnownItems;
+}

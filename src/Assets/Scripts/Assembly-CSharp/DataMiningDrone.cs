@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataMiningDrone : DataComponent
+{
+    public ObjectReference Deposit;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataMissionInfo : DataComponent
+{
+    public float RemainingMissionTime;
+}

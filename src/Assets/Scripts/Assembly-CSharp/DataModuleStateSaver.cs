@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataModuleStateSaver : DataComponent
+{
+    public int Group;
+
+    public bool IsDefault;
+}

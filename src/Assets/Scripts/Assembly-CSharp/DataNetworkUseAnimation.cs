@@ -1,0 +1,4 @@
+public class DataNetworkUseAnimation : DataComponent
+{
+    public int AnimationState;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataOreDepositLocation : DataComponent
+{
+    public ItemDefinition Ore;
+
+    public float Yield;
+}

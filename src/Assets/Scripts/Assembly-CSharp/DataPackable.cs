@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataPackable : DataComponent
+{
+    public bool IsOpen;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataPackableModule : DataPackable
+{
+    public int GroupMask;
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class DataPaintPalette : DataComponent
+{
+    public List<DataPaintPattern> Patterns = new();
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DataPaintPattern
+{
+    public string Tag;
+
+    public PaintCoating Coating;
+
+    public PaintDecal[] Decals;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataPlayerSpectator : DataComponent
+{
+    public Vector3 Position;
+
+    public Quaternion Rotation;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataPowerPlant : DataComponent
+{
+    public float StoredFuelEnergy;
+}

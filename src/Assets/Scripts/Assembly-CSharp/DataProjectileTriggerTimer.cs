@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataProjectileTriggerTimer : DataComponent
+{
+    public float RemainingTime;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataRespawn : DataComponent
+{
+    public bool IsFullyDead;
+
+    public float DyingProgress;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataSettingLevel : DataComponent
+{
+    public int Level;
+}

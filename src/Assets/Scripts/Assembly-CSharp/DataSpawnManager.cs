@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataSpawnManager : DataComponent
+{
+    public bool IsSpawned;
+
+    public ObjectReference[] Agents;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataStun : DataComponent
+{
+    public float StunDuration;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataTankSelfDestruct : DataComponent
+{
+    public GameTime StartTime;
+}

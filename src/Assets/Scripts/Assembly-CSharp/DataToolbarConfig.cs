@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataToolbarConfig : DataComponent
+{
+    public ItemDefinition[] Slots = EmptyArray<ItemDefinition>.Value;
+}

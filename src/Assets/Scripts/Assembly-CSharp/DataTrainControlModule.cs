@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataTrainControlModule : DataComponent
+{
+    public ObjectReference SelectedTarget;
+
+    public bool SelectedTargetSurface;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DataTrainRuntime : DataComponent
+{
+    public float Energy;
+
+    public float BackupEnergy;
+
+    public bool AutoDeployModules = true;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataTrainTrail : DataComponent
+{
+    public ObjectReference Parent;
+
+    public float Age;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DataTurretDroneModule : DataComponent
+{
+    public int PreloadStackCountOverride = -1;
+}

@@ -1,0 +1,7 @@
+using System;
+using UnityEngine;
+
+public class DataUpgradable : DataComponent
+{
+    public float Progress;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DataWeaponReloaderOnlineCargo : DataComponent
+{
+    public ItemDefinition LoadedAmmo;
+
+    public int LoadedBulletCount;
+}

@@ -1,0 +1,83 @@
+using UnityEngine;
+
+public static class InventoryUiExtensions
+{
+	public static string GetTitle(this InventorySlotsBase inventory, ref InventoryUiData inventoryUiData, ref ItemObject itemObject)
+	{
+		if (inventory.TryCacheComponentSafe(ref inventoryUiData))
+		{
+			return inventoryUiData.Title;
+		}
+		if (inventory.TryCacheComponentSafe(ref itemObject))
+		{
+			return itemObject.Item.Name;
+		}
+		return null;
+	}
+
+	public static string GetTabName(this InventorySlotsBase inventory, ref InventoryUiData inventoryUiData)
+	{
+		if (inventory.TryCacheComponentSafe(ref inventoryUiData))
+		{
+			return inventoryUiData.ShortName;
+		}
+		return null;
+	}
+
+	public static string GetTooltip(this InventorySlotsBase inventory, ref InventoryUiData inventoryUiData, ref ItemObject itemObject)
+	{
+		if (inventory.TryCacheComponentSafe(ref inventoryUiData))
+		{
+			return inventoryUiData.Description;
+		}
+		if (inventory.TryCacheComponentSafe(ref itemObject))
+		{
+			return itemObject.Item.Description;
+		}
+		return null;
+	}
+
+	public static Sprite GetIcon(this InventorySlotsBase inventory, ref InventoryUiData inventoryUiData, ref ItemObject itemObject)
+	{
+		if (inventory.TryCacheComponentSafe(ref inventoryUiData))
+		{
+			return inventoryUiData.TitleIcon;
+		}
+		if (inventory.TryCacheComponentSafe(ref itemObject))
+		{
+			return itemObject.Item.Icon;
+		}
+		return null;
+	}
+
+	public static Sprite GetBackground(this InventorySlotsBase inventory, ref InventoryUiData inventoryUiData, ref ItemObject itemObject)
+	{
+		if (inventory.TryCacheComponentSafe(ref inventoryUiData))
+		{
+			return inventoryUiData.BackgroundOverlay;
+		}
+		if (inventory.TryCacheComponentSafe(ref itemObject))
+		{
+			return itemObject.Item.Icon;
+		}
+		return null;
+	}
+
+	public static string GetHold(this InventorySlotsBase inventory, ref InventoryUiData inventoryUiData)
+	{
+		if (inventory.TryCacheComponentSafe(ref inventoryUiData))
+		{
+			return inventoryUiData.Hold;
+		}
+		return null;
+	}
+
+	public static int GetColumnCount(this InventorySlotsBase inventory, ref InventoryUiData inventoryUiData)
+	{
+		if (inventory.TryCacheComponentSafe(ref inventoryUiData))
+		{
+			return inventoryUiData.ColumnCount;
+		}
+		return -1;
+	}
+}

@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class IslandDepositRegeneration : IslandBehaviour
+{
+	private static List<IslandDepositGroupSettings> m_tmpGroup = new List<IslandDepositGroupSettings>(8);
+
+	public IslandState State;
+
+	[Tooltip("Wipes all deposite before spawning")]
+	public bool Wipe;
+
+	public float SpawnMinAmount;
+
+	public float SpawnMaxAmount;
+
+	public override void OnStateChanged(Island island)
+	{
+		if (State == island.State)
+		{
+			Regenerate();
+		}
+	}
+
+	public void Regenerate()
+	{
+		if (NetworkServer.active)
+		{
+			if (Wipe)
+			{
+				WipeDeposits();
+			}
+			if (SpawnMaxAmount > 0f)
+			{
+				SpawnDeposits(State, SpawnMinAmount, SpawnMaxAmount);
+			}
+		}
+	}
+
+	[Button(tooltip: "Wipes all deposits on island")]
+	private void Editor_Wipe()
+	{
+		WipeDeposits();
+	}
+
+	[Button(tooltip: "Runs ore wipe (when Wipe is checked) and ore regeneration.")]
+	private void Editor_Regenerate()
+	{
+		Regenerate();
+	}
+
+	[Button(tooltip: "Runs ore regeneration for all island states until it reaches current state again")]
+	private void Editor_RegenerateCycle()
+	{
+		RegenerateCycle();
+	}
+
+	public static void WipeDeposits()
+	{
+		if (NetworkServer.active)
+		{
+			foreach (IslandDepositGroup instance in IslandDepositGroup.Instances)
+			{
+				RegenerationLocation[] deposits = instance.Deposits;
+				foreach (RegenerationLocation regenerationLocation in deposits)
+				{
+					if (regenerationLocation != null)
+					{
+						regenerationLocation.Clear();
+					}
+				}
+			}
+		}
+	}
+
+	public static void RegenerateCycle()
+	{
+		if (Island.Current != null)
+		{
+			if (NetworkServer.active)
+			{
+				IslandDepositRegeneration[] array = UnityEngine.Object.FindObjectsByType<IslandDepositRegeneration>(FindObjectsSortMode.None);
+				foreach (IslandState nextStateCycle in Island.Current.NextStateCycle)
+				{
+					IslandDepositRegeneration[] array2 = array;
+					foreach (IslandDepositRegeneration islandDepositRegeneration in array2)
+					{
+						if (islandDepositRegeneration.State == nextStateCycle)
+						{
+							islandDepositRegeneration.Regenerate();
+						}
+					}
+				}
+			}
+		}
+		else
+		{
+			Debug.LogError("Missing island object or it has null island state, make sure there's object with Island component in scene");
+		}
+	}
+
+	public static void SpawnDeposits(IslandState currentState, float minAmount, float maxAmount)
+	{
+		foreach (IslandDepositGroup instance in IslandDepositGroup.Instances)
+		{
+			int num;
+			if (TryGetGroupSettings(instance.gameObject, currentState, out var group))
+			{
+				num = Mathf.RoundToInt(group.DepositCount + RandomUtil.GaussianValue * group.Deviation);
+			}
+			else
+			{
+				float num2 = (maxAmount - minAmount) * 0.5f;
+				num = Mathf.RoundToInt(Mathf.Clamp01(minAmount + num2 + RandomUtil.GaussianValue * num2) * (float)instance.Deposits.Length);
+			}
+			var collection = instance.Deposits.Random(num);
+			foreach (RegenerationLocation item in collection)
+			{
+				item.Respawn(currentState);
+			}
+		}
+	}
+
+	private static bool TryGetGroupSettings(GameObject groupObj, IslandState state, out IslandDepositGroupSettings group)
+	{
+		if (groupObj != null)
+		{
+			groupObj.GetComponents(m_tmpGroup);
+			foreach (IslandDepositGroupSettings item in m_tmpGroup)
+			{
+				if (item.State == state)
+				{
+					group = item;
+					return true;
+				}
+			}
+			m_tmpGroup.Clear();
+		}
+		group = null;
+		return false;
+	}
+}

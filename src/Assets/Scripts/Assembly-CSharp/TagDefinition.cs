@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Game/Tag definition")]
+public class TagDefinition : Definition
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UiContextInventoryData : MonoBehaviour
+{
+	public InventoryTabKind LeftTab;
+
+	public InventoryTabKind RightTab;
+}

@@ -1,0 +1,13 @@
+public struct CogMissionData : IData
+{
+    public CogDrillshipBrain Drillship;
+    public Structure Structure;
+    public PatrolPath PatrolPath;
+
+    public CogMissionData(CogDrillshipBrain drillship, Structure structure, PatrolPath patrolPath)
+    {
+        Drillship = drillship;
+        Structure = structure;
+        PatrolPath = patrolPath;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class CogMissionDefinition : ScriptableObject
+{
+    public abstract CogMissionRuntime CreateRuntime(CogMissionArea area);
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Processors;
+
+public class KeyboardLookProcessor : InputProcessor<Vector2>
+{
+	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+	private static void Initialize()
+	{
+		InputSystem.RegisterProcessor<KeyboardLookProcessor>();
+	}
+
+	public override Vector2 Process(Vector2 value, InputControl control)
+	{
+		return value * Options.Instance.CameraSensitivity.Value;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CinematicCameraLocation : MonoBehaviour
+{
+	[Tooltip("Transform for the cinematic camera")]
+	public Transform Target;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class DepositVisuals : MonoBehaviour
+{
+	public abstract void OnDepositChanged(DepositLocation deposit);
+}

@@ -1,0 +1,7 @@
+using Unity.Mathematics;
+using UnityEngine;
+
+public class EditorTerrainHole : TerrainHole
+{
+
+}

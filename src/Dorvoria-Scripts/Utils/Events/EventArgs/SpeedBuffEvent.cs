@@ -1,0 +1,9 @@
+public struct SpeedBuffEvent
+{
+	public float EffectTime;
+
+	public SpeedBuffEvent(float effectTime)
+	{
+		this.EffectTime = effectTime;
+	}
+}

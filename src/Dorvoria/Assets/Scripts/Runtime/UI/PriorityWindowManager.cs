@@ -1,0 +1,3 @@
+public class PriorityWindowManager : DorvoriaScreenManager<PriorityWindowManager>
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class HitModifier : MonoBehaviour
+{
+    public abstract void OnHit(ref HitData hit);
+}

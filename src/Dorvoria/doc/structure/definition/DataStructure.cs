@@ -1,0 +1,5 @@
+public class DataStructure : DataComponent
+{
+	public ObjectReference Location;
+	public bool Leaving;
+}

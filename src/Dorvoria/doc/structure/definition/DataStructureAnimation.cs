@@ -1,0 +1,7 @@
+public class DataStructureAnimation : DataComponent
+{
+	public StructureState CurrentState;
+	public StructureState FinalState;
+	public int CurrentAnimationIndex;
+	public float CurrentTime;
+}

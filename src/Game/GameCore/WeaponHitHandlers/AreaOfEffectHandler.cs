@@ -1,0 +1,36 @@
+using UnityEngine;
+
+public class AreaOfEffectHandler : WeaponHitHandler
+{
+    [SerializeField]
+    float m_sphereCastRadius = 5f;
+
+    [SerializeField]
+    float m_areaDamage = 1f;
+
+    [SerializeField]
+    DamageType m_damageType;
+
+    static Collider[] m_tmp = new Collider[16];
+
+    public override bool Handle(ref HitData hitData)
+    {
+        using var results = new ArrayResult<Collider>(m_tmp,
+            Physics.OverlapSphereNonAlloc(hitData.Position, m_sphereCastRadius, m_tmp, Layers.MaskPhysicalObject,
+                QueryTriggerInteraction.Ignore));
+
+        foreach (var c in results)
+        {
+            if (c.IsConvex())
+            {
+                if (c.GetComponentInParent<IHitTarget>() is Component comp)
+                {
+                    comp.gameObject.Raise(new DamageEvent(m_areaDamage, m_damageType, hitData.Position,
+                        hitData.Normal, hitData.Source.GetGameObject(), hitData.Weapon));
+                }
+            }
+        }
+
+        return false;
+    }
+}

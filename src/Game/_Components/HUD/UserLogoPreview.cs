@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[ExecuteAlways]
+[RequireComponent(typeof(SpriteRenderer))]
+public class UserLogoPreview : MonoBehaviour
+{
+
+}

@@ -1,0 +1,4 @@
+public class DataLavaSource : DataComponent
+{
+	public bool IsActive;
+}

@@ -1,0 +1,4 @@
+public class DataMissionTime : DataComponent
+{
+	public float RemainingMissionTime;
+}

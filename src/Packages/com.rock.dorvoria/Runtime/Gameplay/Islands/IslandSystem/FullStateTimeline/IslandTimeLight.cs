@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+
+
+public class IslandTimeLight : IslandTimelineElement
+{
+    [Serializable]
+    public struct Element : ICurveElement
+    {
+        [NotNull]
+        public Light Light;
+        [NotNull]
+        public BakedAnimationCurve Curve;
+        
+        AnimationCurve ICurveElement.Curve => Curve.Curve;
+    }
+
+    [SerializeField] private Element[] m_elements = EmptyArray<Element>.Value;
+
+    public override void SetCurves()
+    {
+        SetCurves(m_elements);
+    }
+
+    public override void Apply(float stateNormalizedTime, Span<float> curveResults)
+    {
+        for (int i = 0; i < m_elements.Length; i++)
+        {
+            m_elements[i].Light.intensity = curveResults[i];
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ArmorDestroyedModel : MonoBehaviour
+{
+	public void OnSpawn(Animator playerAnimator)
+	{
+	}
+}

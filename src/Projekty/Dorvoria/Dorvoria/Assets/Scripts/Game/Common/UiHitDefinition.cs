@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UiHitDefinition : Definition
+{
+    public AudioClip[] HitConfirmation = EmptyArray<AudioClip>.Value;
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class DroneSupportHologramSpawner : DroneHologramSpawner
+{
+    protected override VerticalPlacement? GetDestination()
+    {
+        if (Drone.TryGetModule<HelperDroneModule>(out var module)
+            && module.Call is DeliveryDroneCall call
+            && call.DeliveryModule.DeliveryPlacement.HasValue)
+        {
+            return call.DeliveryModule.DeliveryPlacement.Value;
+        }
+
+        return base.GetDestination();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Items/Phonograph Song")]
+public class PhonographSong : ItemDefinition
+{
+    [NotNull]
+    public AudioClip AudioClip;
+}

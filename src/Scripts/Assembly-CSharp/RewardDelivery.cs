@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class RewardDelivery : MonoBehaviour
+{
+	public abstract void Deliver(InventoryReader items);
+}

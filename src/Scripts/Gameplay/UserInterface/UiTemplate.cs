@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UiTemplate : MonoBehaviour
+{
+    [NotNull]
+    public GameObject Container;
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MainMenuDebugInput : MonoBehaviour
+{
+	private void Update()
+	{
+		DevModeInput.HandleInput();
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Zone))]
+public class PlayerZoneUnleavable : MonoBehaviour
+{
+}

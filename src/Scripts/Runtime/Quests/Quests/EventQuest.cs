@@ -1,0 +1,7 @@
+public abstract class EventQuest : Quest
+{
+	public EventQuest()
+	{
+		m_isEvent = true;
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName =  "Items/Train Segment")]
+public class TrainSegmentDefinition : ItemDefinition
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MiningPoint : MonoBehaviour
+{
+    [System.NonSerialized]
+    public GameObject AttachedObject;
+}

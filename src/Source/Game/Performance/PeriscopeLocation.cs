@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PeriscopeLocation : MonoBehaviour
+{
+    public int IslandLevel;
+}

@@ -1,0 +1,7 @@
+using Nemesis.TextProcessing;
+using Steamworks;
+using UnityEngine;
+
+public class WorkshopItemStateTexts : LocalizedEnumTexts<EItemState>
+{
+}

@@ -1,0 +1,61 @@
+using UnityEngine;
+
+public class GridObstacle : MonoBehaviour
+{
+    [SerializeField]
+    private Vector3 m_min;
+
+    [SerializeField]
+    private Vector3 m_max;
+
+    private GridContainer m_container;
+
+    public Vector3 Min => m_min;
+
+    public Vector3 Max => m_max;
+
+    public Bounds Bounds => new Bounds((m_min + m_max) * 0.5f, (m_max - m_min).Abs());
+
+    private void OnEnable()
+    {
+        m_container = GetComponentInParent<GridContainer>();
+        if (m_container != null)
+        {
+            m_container.SetObstacle(this, CalculateGridBounds(m_container, base.transform));
+        }
+    }
+
+    private void OnDisable()
+    {
+        if (m_container != null)
+        {
+            m_container.ClearObstacle(this);
+        }
+        m_container = null;
+    }
+
+    private void OnDrawGizmosSelected()
+    {
+        Gizmos.color = Color.magenta;
+        Gizmos.matrix = base.transform.localToWorldMatrix;
+        Gizmos.DrawWireCube((m_min + m_max) * 0.5f, (m_max - m_min).Abs());
+        GridContainer gridContainer = (Application.isPlaying ? m_container : GetComponentInParent<GridContainer>());
+        if (gridContainer != null)
+        {
+            Gizmos.color = Color.yellow;
+            Gizmos.matrix = gridContainer.transform.localToWorldMatrix;
+            BoundsI boundsI = CalculateGridBounds(gridContainer, base.transform);
+            Gizmos.DrawWireCube((boundsI.Min + boundsI.Max) * 0.5f * 0.5f, boundsI.Size * 0.5f);
+        }
+    }
+
+    private BoundsI CalculateGridBounds(GridContainer container, Transform subpartTransform)
+    {
+        Bounds bounds = Bounds;
+        Bounds bounds2 = bounds.Transform(container.transform.worldToLocalMatrix * subpartTransform.localToWorldMatrix);
+        BoundsI result;
+        result.Min = (Vector3I)(bounds2.min / 0.5f).Floor();
+        result.Max = (Vector3I)(bounds2.max / 0.5f).Ceil();
+        return result;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DecalConfig : ScriptableObject {
+    public Texture2D LoadingPlaceholder;
+    public Texture2D ErrorDecal;
+}

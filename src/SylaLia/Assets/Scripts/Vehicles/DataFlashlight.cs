@@ -1,0 +1,4 @@
+public class DataFlashlight : DataComponent
+{
+    public bool IsOn = false;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Game/Spawn type")]
+public class SpawnType : ScriptableObject
+{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public abstract class DestroyedModuleBehaviour : NetworkBehaviour
+{
+	public abstract void OnSpawn(GameObject obj);
+}
