@@ -270,7 +270,7 @@ public class Phonograph : NetworkActionBehaviour, IPersistentBehaviour<DataPhono
                 m_audioSource.Stop();
                 length = m_switchLength;
                 m_switchAnimation.enabled = true;
-                OnUpdate(m_switchLength / 2f, (s) => s.UpdateVisuals());
+                this.OnUpdate(m_switchLength / 2f, (s) => s.UpdateVisuals());
             }
             else
             {
@@ -278,7 +278,7 @@ public class Phonograph : NetworkActionBehaviour, IPersistentBehaviour<DataPhono
                 m_isOnVisual.TransitionTo(IsOn);
                 UpdateVisuals();
             }
-            OnUpdate(length, (s) => s.StartPlayingAudioClip());
+            this.OnUpdate(length, (s) => s.StartPlayingAudioClip());
         } 
     }
 
@@ -293,7 +293,7 @@ public class Phonograph : NetworkActionBehaviour, IPersistentBehaviour<DataPhono
         m_isOnVisual.TransitionTo(IsOn);
         m_audioSource.Pause();
         m_playAnimation.enabled = false;
-        OnUpdate(m_startPlayLength, (s) => s.UpdateVisuals());
+        this.OnUpdate(m_startPlayLength, (s) => s.UpdateVisuals());
     }
 
     void TogglePlay()
@@ -323,13 +323,13 @@ public class Phonograph : NetworkActionBehaviour, IPersistentBehaviour<DataPhono
             if (wasOn && IsSwitching)
             {
                 m_switchAnimation.enabled = true;
-                OnUpdate(m_switchLength / 2f, (s) => s.UpdateVisuals());
+                this.OnUpdate(m_switchLength / 2f, (s) => s.UpdateVisuals());
             }
             else if (wasOn && !IsOn)
             {
                 m_switchAnimation.enabled = false;
                 m_isOnVisual.TransitionTo(IsOn);
-                OnUpdate(m_startPlayLength, (s) => s.UpdateVisuals());
+                this.OnUpdate(m_startPlayLength, (s) => s.UpdateVisuals());
             }
             else
             {

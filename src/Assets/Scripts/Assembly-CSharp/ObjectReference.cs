@@ -1,0 +1,22 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Saved reference to an object: a scene object by its scene object id, or an object created at runtime by the reference id
+/// it was saved under. The default value references nothing.
+/// </summary>
+[Serializable]
+public struct ObjectReference
+{
+    public int ReferenceId;
+    public GUID SceneObjectId;
+    public string Name;
+
+    public bool IsNull => ReferenceId == 0 && SceneObjectId == default;
+
+    /// <summary>Reference to an object saved under the reference id; the name is for diagnostics.</summary>
+    public static ObjectReference Reference(int referenceId, string name) => new ObjectReference { ReferenceId = referenceId, Name = name };
+
+    /// <summary>Reference to an object of the scene.</summary>
+    public static ObjectReference SceneReference(SceneObjectIdentifier id) => new ObjectReference { SceneObjectId = id.Id, Name = id.name };
+}

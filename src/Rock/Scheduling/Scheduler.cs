@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rock.Scheduling { }
+
+namespace Rock.Scheduler
+{
+    /// <summary>
+    /// Calls scheduled after a delay in game time (or real time), run at the end of the frame in which they are due,
+    /// in the order of their time and, for equal times, of scheduling.
+    /// </summary>
+    public static class SchedulerHelper
+    {
+        private struct Entry
+        {
+            public double Time;
+            public long Order;
+            public Action Action;
+        }
+
+        private static readonly List<Entry> m_scaled = new List<Entry>(64);
+        private static readonly List<Entry> m_unscaled = new List<Entry>(16);
+        private static long m_order;
+
+        static SchedulerHelper()
+        {
+            ApplicationCallbacks.EndUpdate += Update;
+        }
+
+        public static int Count => m_scaled.Count + m_unscaled.Count;
+
+        /// <summary>Runs the action after the delay in seconds, of real time when unscaledTime is set.</summary>
+        public static void OnUpdate(float delay, Action action, bool unscaledTime = false)
+        {
+            var list = unscaledTime ? m_unscaled : m_scaled;
+            var entry = new Entry
+            {
+                Time = (unscaledTime ? UnityEngine.Time.unscaledTimeAsDouble : UnityEngine.Time.timeAsDouble) + Math.Max(delay, 0f),
+                Order = m_order++,
+                Action = action,
+            };
+            int index = list.Count;
+            while (index > 0 && list[index - 1].Time > entry.Time)
+                index--;
+            list.Insert(index, entry);
+        }
+
+        public static void OnUpdate<T>(float delay, ref TaskHandlerObject<T> task, bool unscaledTime = false)
+        {
+            OnUpdate(delay, task.Invoke, unscaledTime);
+        }
+
+        /// <summary>Runs the calls which are due.</summary>
+        public static void Update()
+        {
+            Run(m_scaled, UnityEngine.Time.timeAsDouble);
+            Run(m_unscaled, UnityEngine.Time.unscaledTimeAsDouble);
+        }
+
+        private static void Run(List<Entry> list, double now)
+        {
+            while (list.Count > 0 && list[0].Time <= now)
+            {
+                var action = list[0].Action;
+                list.RemoveAt(0);
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+    }
+
+    /// <summary>Scheduled task: an action with its state.</summary>
+    public struct TaskHandlerObject<T>
+    {
+        public T State;
+        public Action<T> Action;
+
+        public static TaskHandlerObject<T> Create(T state, Action<T> action) => new TaskHandlerObject<T> { State = state, Action = action };
+
+        public void Invoke() => Action(State);
+    }
+}
+
+/// <summary>Delayed calls on objects, skipped when the object was destroyed or the version changed meanwhile.</summary>
+public static class SchedulingExtensions
+{
+    public delegate ref long VersionGetter<T>(T obj);
+
+    /// <summary>Calls the action with the object after the delay (real time when unscaledTime is set), if it still exists.</summary>
+    public static void OnUpdate<T>(this T obj, float delay, Action<T> action, bool unscaledTime = false) where T : class
+    {
+        Rock.Scheduler.SchedulerHelper.OnUpdate(delay, () =>
+        {
+            if (IsAlive(obj))
+                action(obj);
+        }, unscaledTime);
+    }
+
+    /// <summary>
+    /// Calls the action after the delay unless the version read by the getter changed: scheduling increments the version,
+    /// so scheduling again (or incrementing the version) cancels the calls scheduled before.
+    /// </summary>
+    public static void OnUpdate<T>(this T obj, float delay, Action<T> action, VersionGetter<T> version, bool unscaledTime = false) where T : class
+    {
+        long scheduled = ++version(obj);
+        Rock.Scheduler.SchedulerHelper.OnUpdate(delay, () =>
+        {
+            if (IsAlive(obj) && version(obj) == scheduled)
+                action(obj);
+        }, unscaledTime);
+    }
+
+    private static bool IsAlive(object obj) => obj is UnityEngine.Object unityObject ? unityObject != null : obj != null;
+}
