@@ -10,7 +10,8 @@ public struct DynamicValue
 
     public DynamicValue(object value)
     {
-        Type = value?.GetType().AssemblyQualifiedName;
+        var type = value?.GetType();
+        Type = type != null ? type.FullName + ", " + type.Assembly.GetName().Name : null;
         Value = value;
     }
 
