@@ -1,0 +1,12 @@
+// Stand-in for BeauUtil: src/ imports the namespace(s) below but takes nothing from them, so they only need to exist;
+// a namespace with no type is not written into an assembly, hence one internal marker type in each.
+
+namespace BeauUtil.Debugger
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace BeauUtil.Editor
+{
+    internal static class NamespaceMarker { }
+}
