@@ -5,7 +5,7 @@ namespace HighlightingSystem
 {
     public class Highlighter : MonoBehaviour
     {
-        public bool SeeThrough { get; set; } = true;
+        public bool SeeThrough { get; set; }
         public bool ConstantHighlighting { get; private set; }
         public Color ConstantColor { get; private set; }
 
