@@ -92,7 +92,7 @@ namespace Steamworks
     {
         public static uint GetNumSubscribedItems() => 0;
         public static uint GetSubscribedItems(PublishedFileId_t[] pvecPublishedFileID, uint cMaxEntries) => 0;
-        public static uint GetItemState(PublishedFileId_t nPublishedFileID) => (uint)EItemState.k_EItemStateNone;
+        public static uint GetItemState(PublishedFileId_t nPublishedFileID) => 0;
         public static bool GetItemInstallInfo(PublishedFileId_t nPublishedFileID, out ulong punSizeOnDisk, out string pchFolder, uint cchFolderSize, out uint punTimeStamp)
         {
             punSizeOnDisk = 0;

@@ -46,14 +46,13 @@ namespace Steamworks
 
     public enum ESteamNetworkingConnectionState
     {
-        k_ESteamNetworkingConnectionState_None = 0,
         k_ESteamNetworkingConnectionState_Connecting = 1,
         k_ESteamNetworkingConnectionState_Connected = 3,
         k_ESteamNetworkingConnectionState_ClosedByPeer = 4,
         k_ESteamNetworkingConnectionState_ProblemDetectedLocally = 5,
     }
 
-    public enum ESteamNetConnectionEnd { k_ESteamNetConnectionEnd_Invalid = 0 }
+    public enum ESteamNetConnectionEnd { }
 
     [Flags]
     public enum ESteamNetworkingSendFlags { k_nSteamNetworkingSend_Unreliable = 0, k_nSteamNetworkingSend_Reliable = 8 }

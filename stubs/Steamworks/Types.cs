@@ -10,7 +10,7 @@ namespace Steamworks
         public const int k_cbMaxSteamNetworkingSocketsMessageSizeSend = 512 * 1024;
     }
 
-    public struct CSteamID : IEquatable<CSteamID>
+    public struct CSteamID
     {
         public ulong m_SteamID;
 
@@ -22,11 +22,9 @@ namespace Steamworks
             m_SteamID = unAccountID.m_AccountID | (ulong)instance << 32 | (ulong)((uint)eAccountType & 0xF) << 52 | (ulong)((uint)eUniverse & 0xFF) << 56;
         }
 
-        private EAccountType GetEAccountType() => (EAccountType)((m_SteamID >> 52) & 0xF);
-
         public bool IsValid()
         {
-            var type = GetEAccountType();
+            var type = (EAccountType)((m_SteamID >> 52) & 0xF);
             uint universe = (uint)(m_SteamID >> 56), account = (uint)m_SteamID, instance = (uint)(m_SteamID >> 32) & 0xFFFFF;
             if (type <= EAccountType.k_EAccountTypeInvalid || type > EAccountType.k_EAccountTypeAnonUser || universe == 0 || universe > 4)
                 return false;
@@ -36,12 +34,7 @@ namespace Steamworks
             return true;
         }
 
-        public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;
-        public override bool Equals(object obj) => obj is CSteamID other && Equals(other);
-        public override int GetHashCode() => m_SteamID.GetHashCode();
         public override string ToString() => m_SteamID.ToString();
-        public static bool operator ==(CSteamID x, CSteamID y) => x.m_SteamID == y.m_SteamID;
-        public static bool operator !=(CSteamID x, CSteamID y) => x.m_SteamID != y.m_SteamID;
     }
 
     public struct AccountID_t
@@ -65,7 +58,7 @@ namespace Steamworks
         public AppId_t AppID() => new AppId_t((uint)(m_GameID & 0xFFFFFF));
     }
 
-    public struct PublishedFileId_t : IEquatable<PublishedFileId_t>, IComparable<PublishedFileId_t>
+    public struct PublishedFileId_t : IEquatable<PublishedFileId_t>
     {
         public static readonly PublishedFileId_t Invalid = new PublishedFileId_t(0xFFFFFFFFFFFFFFFF);
         public ulong m_PublishedFileId;
@@ -73,7 +66,6 @@ namespace Steamworks
         public PublishedFileId_t(ulong value) { m_PublishedFileId = value; }
 
         public bool Equals(PublishedFileId_t other) => m_PublishedFileId == other.m_PublishedFileId;
-        public int CompareTo(PublishedFileId_t other) => m_PublishedFileId.CompareTo(other.m_PublishedFileId);
         public override bool Equals(object obj) => obj is PublishedFileId_t other && Equals(other);
         public override int GetHashCode() => m_PublishedFileId.GetHashCode();
         public override string ToString() => m_PublishedFileId.ToString();
@@ -156,9 +148,7 @@ namespace Steamworks
     [Flags]
     public enum EItemState
     {
-        k_EItemStateNone = 0,
         k_EItemStateSubscribed = 1,
-        k_EItemStateLegacyItem = 2,
         k_EItemStateInstalled = 4,
         k_EItemStateNeedsUpdate = 8,
         k_EItemStateDownloading = 16,
@@ -181,7 +171,7 @@ namespace Steamworks
         k_EAccountTypeAnonUser = 10,
     }
 
-    public enum EUniverse { k_EUniverseInvalid = 0 }
+    public enum EUniverse { }
 
     public enum ELobbyType { k_ELobbyTypePrivate = 0, k_ELobbyTypeFriendsOnly = 1, k_ELobbyTypePublic = 2 }
 
@@ -193,7 +183,6 @@ namespace Steamworks
     public enum ERemoteStoragePublishedFileVisibility
     {
         k_ERemoteStoragePublishedFileVisibilityPublic = 0,
-        k_ERemoteStoragePublishedFileVisibilityFriendsOnly = 1,
         k_ERemoteStoragePublishedFileVisibilityPrivate = 2,
     }
 
