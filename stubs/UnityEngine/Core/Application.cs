@@ -1,0 +1,214 @@
+// Stand-in for the Unity engine (UnityEngine.Application, RuntimePlatform, NetworkReachability, PlayerPrefs, Resources,
+// JsonUtility, ISerializationCallbackReceiver): a player that runs (not the editor) with its folders under the working
+// directory, Quit ending the frame loop, PlayerPrefs in a file under persistentDataPath, Resources holding no assets,
+// JsonUtility through Newtonsoft.Json over the fields Unity serializes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action quitting;
+        public static event Func<bool> wantsToQuit;
+
+        public static bool isPlaying => true;
+        public static bool isEditor => false;
+        public static bool isBatchMode => false;
+        public static bool isFocused => true;
+        public static bool runInBackground { get; set; }
+        public static int targetFrameRate { get; set; } = -1;
+        public static string version => "1.0";
+        public static string productName => "Dorvoria";
+        public static string companyName => "Dorvoria";
+        public static string identifier => "com.Dorvoria.Dorvoria";
+        public static string unityVersion => "2022.3.0f1";
+        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+        public static RuntimePlatform platform =>
+            RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
+            RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+
+        private static string Folder(string name, bool create)
+        {
+            var path = Path.Combine(Directory.GetCurrentDirectory(), name).Replace('\\', '/');
+            if (create) Directory.CreateDirectory(path);
+            return path;
+        }
+        public static string dataPath => Folder("Dorvoria_Data", false);
+        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
+        public static string persistentDataPath => Folder("PersistentData", true);
+        public static string temporaryCachePath => Folder("TemporaryCache", true);
+
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+        public static void Quit() => PlayerLoopRunner.RequestQuit();
+        public static void Quit(int exitCode) => PlayerLoopRunner.RequestQuit();
+
+        internal static bool AllowQuit() => wantsToQuit == null || wantsToQuit.GetInvocationList().Cast<Func<bool>>().All(f => f());
+
+        internal static void RaiseQuitting()
+        {
+            try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
+            PlayerPrefs.Save();
+        }
+
+        [ThreadStatic] private static bool t_InLog;
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            if (t_InLog) return;
+            t_InLog = true;
+            try { logMessageReceived?.Invoke(condition, stackTrace, type); logMessageReceivedThreaded?.Invoke(condition, stackTrace, type); }
+            catch (Exception) { }
+            finally { t_InLog = false; }
+        }
+    }
+
+    public static class PlayerPrefs
+    {
+        private static Dictionary<string, JToken> s_Values;
+        private static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+
+        private static Dictionary<string, JToken> Values
+        {
+            get
+            {
+                if (s_Values != null) return s_Values;
+                try { s_Values = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, JToken>>(File.ReadAllText(FilePath)) : null; }
+                catch (Exception e) { Debug.LogWarning("PlayerPrefs file unreadable: " + e.Message); }
+                return s_Values ??= new Dictionary<string, JToken>();
+            }
+        }
+
+        private static T Get<T>(string key, T defaultValue) => Values.TryGetValue(key, out var v) && v.Type == JToken.FromObject(defaultValue).Type ? v.ToObject<T>() : defaultValue;
+
+        public static void SetInt(string key, int value) => Values[key] = value;
+        public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
+        public static void SetFloat(string key, float value) => Values[key] = new JValue((double)value);
+        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
+        public static void SetString(string key, string value) => Values[key] = value;
+        public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key) => Values.Remove(key);
+        public static void DeleteAll() => Values.Clear();
+        public static void Save()
+        {
+            if (s_Values == null) return;
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(s_Values, Formatting.Indented));
+        }
+    }
+
+    public static class Resources
+    {
+        public static Object Load(string path) => null;
+        public static Object Load(string path, Type systemTypeInstance) => null;
+        public static T Load<T>(string path) where T : Object => null;
+        public static Object[] LoadAll(string path) => new Object[0];
+        public static Object[] LoadAll(string path, Type systemTypeInstance) => new Object[0];
+        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+        public static ResourceRequest LoadAsync(string path) => new ResourceRequest(null);
+        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(null);
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest(null);
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(null, false);
+        public static void UnloadAsset(Object assetToUnload) { }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindAll(typeof(T), true).Cast<T>().ToArray();
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindAll(type, true).ToArray();
+    }
+
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
+    public static class JsonUtility
+    {
+        private static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings
+        {
+            ContractResolver = new UnityFieldsResolver(),
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            MaxDepth = 64,
+        };
+
+        public static string ToJson(object obj) => ToJson(obj, false);
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null) return "";
+            (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
+            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
+        }
+        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
+        public static object FromJson(string json, Type type)
+        {
+            if (string.IsNullOrEmpty(json)) return null;
+            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+            var o = JsonConvert.DeserializeObject(json, type, s_Settings);
+            (o as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+            return o;
+        }
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            if (string.IsNullOrEmpty(json)) return;
+            JsonConvert.PopulateObject(json, objectToOverwrite, s_Settings);
+            (objectToOverwrite as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+        }
+
+        private sealed class UnityFieldsResolver : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                var fields = new List<MemberInfo>();
+                for (var t = objectType; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(ValueType); t = t.BaseType)
+                    fields.InsertRange(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(ObjectCopier.IsSerialized));
+                return fields;
+            }
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var p = base.CreateProperty(member, memberSerialization);
+                p.Readable = p.Writable = true;
+                var type = ((FieldInfo)member).FieldType;
+                if (typeof(Object).IsAssignableFrom(type)) p.Converter = ObjectReference.Instance;
+                else if (typeof(Object).IsAssignableFrom(ObjectCopier.ElementType(type) ?? typeof(void))) p.ItemConverter = ObjectReference.Instance;
+                return p;
+            }
+
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                var c = base.CreateObjectContract(objectType);
+                if (objectType.IsValueType || objectType.GetConstructor(Type.EmptyTypes) != null) return c;
+                c.DefaultCreator = () => System.Runtime.Serialization.FormatterServices.GetUninitializedObject(objectType);
+                return c;
+            }
+        }
+
+        // Unity writes references to engine objects as their instance id.
+        private sealed class ObjectReference : JsonConverter
+        {
+            public static readonly ObjectReference Instance = new ObjectReference();
+            public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                writer.WriteStartObject(); writer.WritePropertyName("instanceID"); writer.WriteValue(value is Object o && o ? o.GetInstanceID() : 0); writer.WriteEndObject();
+            }
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType == JsonToken.Null) return null;
+                int id = JObject.Load(reader)["instanceID"]?.Value<int>() ?? 0;
+                lock (Object.s_Live) return Object.s_Live.TryGetValue(id, out var o) && objectType.IsInstanceOfType(o) ? o : null;
+            }
+        }
+    }
+}

@@ -1,0 +1,144 @@
+// Stand-in for the Unity engine (YieldInstruction, Coroutine, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame,
+// WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction, AsyncOperation, ResourceRequest, AssetBundle and its
+// requests): what a coroutine can wait on; the frame loop (PlayerLoopRunner) resumes them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour m_Owner;
+        internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
+        internal object m_Wait;
+        internal double m_ResumeAt;
+        internal int m_Frame;
+        internal bool m_Done;
+        internal Coroutine() { }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal float m_Seconds;
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        private double m_WaitUntil = -1;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (m_WaitUntil < 0) m_WaitUntil = Time.realtimeSinceStartupAsDouble + waitTime;
+                bool wait = Time.realtimeSinceStartupAsDouble < m_WaitUntil;
+                if (!wait) m_WaitUntil = -1;
+                return wait;
+            }
+        }
+        public override void Reset() => m_WaitUntil = -1;
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> m_Predicate;
+        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
+        public override bool keepWaiting => !m_Predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        private readonly Func<bool> m_Predicate;
+        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
+        public override bool keepWaiting => m_Predicate();
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        private Action<AsyncOperation> m_Completed;
+        internal Action m_OnComplete;
+        internal bool m_WaitsForActivation;
+        public bool isDone { get; private set; }
+        public float progress => isDone ? 1f : m_WaitsForActivation && !allowSceneActivation ? 0.9f : 0f;
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+
+        public event Action<AsyncOperation> completed
+        {
+            add { if (isDone) value(this); else m_Completed += value; }
+            remove => m_Completed -= value;
+        }
+
+        internal AsyncOperation() { }
+        internal AsyncOperation(Action onComplete, bool waitsForActivation)
+        {
+            m_OnComplete = onComplete; m_WaitsForActivation = waitsForActivation;
+            PlayerLoopRunner.QueueOperation(this);
+        }
+
+        internal bool TryComplete()
+        {
+            if (isDone) return true;
+            if (m_WaitsForActivation && !allowSceneActivation) return false;
+            m_OnComplete?.Invoke();
+            isDone = true;
+            var c = m_Completed; m_Completed = null;
+            try { c?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
+            return true;
+        }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        internal Object m_Asset;
+        internal ResourceRequest(Object asset) : base(null, false) { m_Asset = asset; }
+        public Object asset => m_Asset;
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        internal AssetBundleCreateRequest(AssetBundle bundle) : base(null, false) { assetBundle = bundle; }
+        public AssetBundle assetBundle { get; }
+    }
+
+    public class AssetBundleRequest : ResourceRequest
+    {
+        internal AssetBundleRequest(Object[] assets) : base(assets.Length > 0 ? assets[0] : null) { allAssets = assets; }
+        public Object[] allAssets { get; }
+    }
+
+    // Asset bundles are Unity's own archive format, which the stand-in cannot read: opening one fails as Unity does
+    // when the archive cannot be opened (an error logged, null returned).
+    public class AssetBundle : Object
+    {
+        private AssetBundle() { }
+        public bool isStreamedSceneAssetBundle => false;
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            Debug.LogError(File.Exists(path) ? $"Unable to read the asset bundle '{path}' (Unity archives are not readable by the stand-in)" : $"Unable to open archive file: {path}");
+            return null;
+        }
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest(LoadFromFile(path));
+        public Object[] LoadAllAssets() => new Object[0];
+        public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest(LoadAllAssets());
+        public void Unload(bool unloadAllLoadedObjects) => DestroyNow(this);
+    }
+}

@@ -1,0 +1,90 @@
+// Stand-in for the Unity engine's serialization as Instantiate uses it: the game's fields that Unity serializes (public or
+// [SerializeField], not [NonSerialized], of a serializable type) are copied deeply, the engine's own state is copied
+// whole, and references to objects inside the copied tree point to their copies.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+
+namespace UnityEngine
+{
+    internal static class ObjectCopier
+    {
+        private const BindingFlags kFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        private static readonly Assembly s_Engine = typeof(Object).Assembly;
+        private static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
+
+        internal static bool IsSerialized(FieldInfo f)
+        {
+            if (f.IsStatic || f.IsNotSerialized || f.IsInitOnly || f.IsLiteral) return false;
+            bool byRef = f.IsDefined(typeof(SerializeReference), true);
+            if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true) && !byRef) return false;
+            return byRef || IsSerializableType(f.FieldType, true);
+        }
+
+        private static bool IsSerializableType(Type t, bool allowCollection)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (allowCollection && ElementType(t) is Type e) return IsSerializableType(e, false);
+            if (t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t) || t.IsPointer) return false;
+            if (t.Assembly == s_Engine) return true;
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+            return t.IsSerializable || t.IsValueType && t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
+        internal static Type ElementType(Type t) =>
+            t.IsArray && t.GetArrayRank() == 1 ? t.GetElementType() :
+            t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+
+        private static FieldInfo[] Fields(Type type)
+        {
+            lock (s_Fields)
+            {
+                if (s_Fields.TryGetValue(type, out var fs)) return fs;
+                var list = new List<FieldInfo>();
+                for (var t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
+                    foreach (var f in t.GetFields(kFields))
+                        if (t.Assembly == s_Engine ? !f.IsNotSerialized && !f.IsLiteral : IsSerialized(f)) list.Add(f);
+                return s_Fields[type] = list.ToArray();
+            }
+        }
+
+        internal static void CopyFields(object src, object dst, Dictionary<int, Object> map, int depth = 0)
+        {
+            (src as ISerializationCallbackReceiver)?.OnBeforeSerialize();
+            foreach (var f in Fields(src.GetType())) f.SetValue(dst, Copy(f.GetValue(src), map, depth + 1));
+            (dst as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+        }
+
+        private static object Copy(object v, Dictionary<int, Object> map, int depth)
+        {
+            switch (v)
+            {
+                case null: return null;
+                case Object o: return map.TryGetValue(o.GetInstanceID(), out var c) ? c : o;
+                case string _: return v;
+                case Array a when a.Rank == 1:
+                    var arr = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+                    for (int i = 0; i < a.Length; i++) arr.SetValue(Copy(a.GetValue(i), map, depth), i);
+                    return arr;
+            }
+            var t = v.GetType();
+            if (t.IsPrimitive || t.IsEnum || depth > 10) return depth > 10 && !t.IsValueType ? null : v;
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(t);
+                foreach (var e in (IList)v) list.Add(Copy(e, map, depth));
+                return list;
+            }
+            if (t.IsValueType && t.Assembly == s_Engine) return v;
+            if (!IsSerializableType(t, false) && !t.IsValueType) return v;
+            var copy = t.IsValueType ? Activator.CreateInstance(t)
+                : t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(t, true) : FormatterServices.GetUninitializedObject(t);
+            CopyFields(v, copy, map, depth);
+            return copy;
+        }
+    }
+}
