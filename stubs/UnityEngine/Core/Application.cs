@@ -112,19 +112,29 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => null;
-        public static T Load<T>(string path) where T : Object => null;
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static Object Load(string path, Type systemTypeInstance) => ResourcesAPI.ActiveAPI.Load(path, systemTypeInstance);
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object[] LoadAll(string path) => new Object[0];
         public static Object[] LoadAll(string path, Type systemTypeInstance) => new Object[0];
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];
-        public static ResourceRequest LoadAsync(string path) => new ResourceRequest(null);
-        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(null);
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest(null);
+        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
+        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(Load(path, type));
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(null, false);
         public static void UnloadAsset(Object assetToUnload) { }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindAll(typeof(T), true).Cast<T>().ToArray();
         public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindAll(type, true).ToArray();
+    }
+
+    // The project holds no Resources folder content: loads find nothing unless the game installs its own overrideAPI.
+    public class ResourcesAPI
+    {
+        private static readonly ResourcesAPI s_Default = new ResourcesAPI();
+        public static ResourcesAPI overrideAPI { get; set; }
+        internal static ResourcesAPI ActiveAPI => overrideAPI ?? s_Default;
+        protected internal ResourcesAPI() { }
+        protected internal virtual Object Load(string path, Type systemTypeInstance) => null;
     }
 
     public interface ISerializationCallbackReceiver

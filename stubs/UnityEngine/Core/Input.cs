@@ -35,24 +35,32 @@ namespace UnityEngine
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
 
+    public struct RefreshRate
+    {
+        public uint numerator, denominator;
+        public double value => denominator == 0 ? 0 : (double)numerator / denominator;
+    }
+
     public struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
-        public override string ToString() => $"{width} x {height}";
+        public RefreshRate refreshRateRatio { get; set; }
+        public override string ToString() => $"{width} x {height} @ {refreshRateRatio.value}Hz";
     }
 
     public static class Screen
     {
-        private static Resolution s_Resolution = new Resolution { width = 1920, height = 1080 };
+        private static readonly RefreshRate s_Rate = new RefreshRate { numerator = 60, denominator = 1 };
+        private static Resolution s_Resolution = new Resolution { width = 1920, height = 1080, refreshRateRatio = s_Rate };
         public static int width => s_Resolution.width;
         public static int height => s_Resolution.height;
         public static float dpi => 96f;
         public static Resolution currentResolution => s_Resolution;
-        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
+        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRateRatio = s_Rate }, new Resolution { width = 1920, height = 1080, refreshRateRatio = s_Rate } };
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { s_Resolution = new Resolution { width = width, height = height }; fullScreenMode = fullscreenMode; }
+        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { s_Resolution = new Resolution { width = width, height = height, refreshRateRatio = s_Rate }; fullScreenMode = fullscreenMode; }
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
 

@@ -1,0 +1,63 @@
+// Stand-in for the Unity engine (LazyLoadReference, HashUtilities, AudioSettings, UISystemProfilerApi, UnityEngine.Device,
+// UnityEngine.Pool and the small enums of UnityEngine that no other part of the stand-in owns).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LazyLoadReference<T> where T : Object
+    {
+        [SerializeField] private T m_Asset;
+        public LazyLoadReference(T asset) { m_Asset = asset; }
+        public T asset { get => m_Asset; set => m_Asset = value; }
+        public bool isSet => !(m_Asset is null);
+        public bool isBroken => !(m_Asset is null) && !m_Asset;
+        public static implicit operator LazyLoadReference<T>(T asset) => new LazyLoadReference<T>(asset);
+    }
+
+    public static class HashUtilities
+    {
+        public static void ComputeHash128(byte[] value, ref Hash128 hash) => hash = Hash128.Compute(value);
+    }
+
+    public sealed class AudioSettings
+    {
+        public static double dspTime => Time.unscaledTimeAsDouble;
+    }
+
+    public static class UISystemProfilerApi
+    {
+        public static void AddMarker(string name, Object obj) { }
+    }
+
+    public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
+    public enum AvatarIKHint { LeftKnee = 0, RightKnee = 1, LeftElbow = 2, RightElbow = 3 }
+    [Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16 }
+    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+    public enum TextClipping { Overflow = 0, Clip = 1 }
+    public enum ImagePosition { ImageLeft = 0, ImageAbove = 1, ImageOnly = 2, TextOnly = 3 }
+}
+
+namespace UnityEngine.Device
+{
+    public static class Application
+    {
+        public static bool isEditor => UnityEngine.Application.isEditor;
+        public static RuntimePlatform platform => UnityEngine.Application.platform;
+    }
+}
+
+namespace UnityEngine.Pool
+{
+    public static class ListPool<T>
+    {
+        private static readonly Stack<List<T>> s_Pool = new Stack<List<T>>();
+        public static List<T> Get() => s_Pool.Count > 0 ? s_Pool.Pop() : new List<T>();
+        public static void Release(List<T> toRelease) { toRelease.Clear(); s_Pool.Push(toRelease); }
+    }
+}
