@@ -13,7 +13,9 @@ namespace GameAnalyticsSDK
     {
         private static Setup.Settings m_settings;
 
-        public static Setup.Settings SettingsGA => m_settings ??= new Setup.Settings();
+        // Loaded from Resources like the SDK does (the game's own resource loader answers it); empty settings if none is found.
+        public static Setup.Settings SettingsGA => m_settings ??= Resources.Load<Setup.Settings>("GameAnalytics/Settings")
+            ?? ScriptableObject.CreateInstance<Setup.Settings>();
 
         public static bool IsActive { get; private set; }
 
