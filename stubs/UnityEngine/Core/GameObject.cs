@@ -17,12 +17,12 @@ namespace UnityEngine
         [SerializeField] private int m_Layer;
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, false, false) { }
-        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)), false)
+        public GameObject(string name) : this(name, false) { }
+        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)))
         {
             foreach (var t in components) AddComponent(t);
         }
-        internal GameObject(string name, bool rect, bool clone)
+        internal GameObject(string name, bool rect)
         {
             this.name = name;
             m_SceneHandle = SceneManager.HandleForNewObject();

@@ -166,7 +166,7 @@ namespace UnityEngine
 
         private static GameObject CloneTree(GameObject src, Dictionary<int, Object> map)
         {
-            var go = new GameObject(src.name, src.transform is RectTransform, true);
+            var go = new GameObject(src.name, src.transform is RectTransform);
             map[src.m_InstanceID] = go;
             foreach (var c in src.m_Components)
             {

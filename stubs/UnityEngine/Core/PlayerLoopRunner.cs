@@ -100,7 +100,21 @@ namespace UnityEngine
             if (system.subSystemList != null) foreach (var sub in system.subSystemList) RunSystem(sub);
         }
 
-        internal static void Register(MonoBehaviour b) { if (b.m_Update != null || b.m_LateUpdate != null || b.m_FixedUpdate != null) s_Behaviours.Add(b); }
+        // Behaviours with an update message, kept in script execution order ([DefaultExecutionOrder]), then creation order.
+        internal static void Register(MonoBehaviour b)
+        {
+            if (b.m_Update == null && b.m_LateUpdate == null && b.m_FixedUpdate == null) return;
+            int order = Order(b.GetType()), i = s_Behaviours.Count;
+            while (i > 0 && Order(s_Behaviours[i - 1].GetType()) > order) i--;
+            s_Behaviours.Insert(i, b);
+        }
+
+        private static readonly Dictionary<Type, int> s_Order = new Dictionary<Type, int>();
+        private static int Order(Type t)
+        {
+            if (!s_Order.TryGetValue(t, out int o)) s_Order[t] = o = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return o;
+        }
         internal static void QueueStart(MonoBehaviour b) => s_StartQueue.Add(b);
         internal static void QueueOperation(AsyncOperation op) => s_Operations.Add(op);
 
