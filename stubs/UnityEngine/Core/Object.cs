@@ -19,7 +19,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal int m_InstanceID;
         [NonSerialized] internal bool m_Destroyed;
-        private string m_Name;
+        private string m_Name = "";
         private static int s_NextId;
         internal static readonly SortedDictionary<int, Object> s_Live = new SortedDictionary<int, Object>();
 
