@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Rect, RectInt, RectOffset, Bounds, BoundsInt, Ray, Ray2D, Plane, LayerMask,
+// Stand-in for the Unity engine (UnityEngine.Rect, RectInt, RectOffset, Bounds, Ray, Plane, LayerMask,
 // Hash128, PropertyName): geometry and small value types as Unity defines them.
 using System;
 using System.Collections.Generic;
@@ -130,28 +130,6 @@ namespace UnityEngine
         public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
     }
 
-    [Serializable]
-    public struct BoundsInt : IEquatable<BoundsInt>
-    {
-        private Vector3Int m_Position, m_Size;
-        public BoundsInt(Vector3Int position, Vector3Int size) { m_Position = position; m_Size = size; }
-        public BoundsInt(int xMin, int yMin, int zMin, int sizeX, int sizeY, int sizeZ) : this(new Vector3Int(xMin, yMin, zMin), new Vector3Int(sizeX, sizeY, sizeZ)) { }
-        public Vector3Int position { get => m_Position; set => m_Position = value; }
-        public Vector3Int size { get => m_Size; set => m_Size = value; }
-        public Vector3Int min { get => m_Position; set { var mx = max; m_Position = value; m_Size = mx - value; } }
-        public Vector3Int max { get => m_Position + m_Size; set => m_Size = value - m_Position; }
-        public Vector3 center => new Vector3(m_Position.x + m_Size.x / 2f, m_Position.y + m_Size.y / 2f, m_Position.z + m_Size.z / 2f);
-        public bool Contains(Vector3Int p) { var a = min; var b = max; return p.x >= a.x && p.y >= a.y && p.z >= a.z && p.x < b.x && p.y < b.y && p.z < b.z; }
-        public IEnumerable<Vector3Int> allPositionsWithin
-        {
-            get { for (int z = min.z; z < max.z; z++) for (int y = min.y; y < max.y; y++) for (int x = min.x; x < max.x; x++) yield return new Vector3Int(x, y, z); }
-        }
-        public bool Equals(BoundsInt o) => m_Position == o.m_Position && m_Size == o.m_Size;
-        public override bool Equals(object o) => o is BoundsInt b && Equals(b);
-        public override int GetHashCode() => m_Position.GetHashCode() ^ (m_Size.GetHashCode() << 2);
-        public override string ToString() => $"Position: {m_Position}, Size: {m_Size}";
-    }
-
     public struct Ray
     {
         private Vector3 m_Origin, m_Direction;
@@ -160,15 +138,6 @@ namespace UnityEngine
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
         public override string ToString() => $"Origin: {m_Origin}, Dir: {m_Direction}";
-    }
-
-    public struct Ray2D
-    {
-        private Vector2 m_Origin, m_Direction;
-        public Ray2D(Vector2 origin, Vector2 direction) { m_Origin = origin; m_Direction = direction.normalized; }
-        public Vector2 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
     }
 
     public struct Plane

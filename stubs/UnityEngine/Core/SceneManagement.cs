@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
     public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
 
     [Serializable]
     public struct LoadSceneParameters
@@ -169,8 +168,7 @@ namespace UnityEngine.SceneManagement
             return scene;
         }
 
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var d = scene.Data;
             if (d == null || d == s_DontDestroy || s_Scenes.Count(s => s.loaded) <= 1 && d.loaded) return null;
