@@ -113,7 +113,7 @@ namespace UnityEngine
     public static class Resources
     {
         public static Object Load(string path) => Load(path, typeof(Object));
-        public static Object Load(string path, Type systemTypeInstance) => ResourcesAPI.ActiveAPI.Load(path, systemTypeInstance);
+        public static Object Load(string path, Type systemTypeInstance) => ResourcesAPI.ActiveAPI.LoadAsset(path, systemTypeInstance);
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object[] LoadAll(string path) => new Object[0];
         public static Object[] LoadAll(string path, Type systemTypeInstance) => new Object[0];
@@ -134,7 +134,8 @@ namespace UnityEngine
         public static ResourcesAPI overrideAPI { get; set; }
         internal static ResourcesAPI ActiveAPI => overrideAPI ?? s_Default;
         protected internal ResourcesAPI() { }
-        protected internal virtual Object Load(string path, Type systemTypeInstance) => null;
+        protected virtual Object Load(string path, Type systemTypeInstance) => null;
+        internal Object LoadAsset(string path, Type systemTypeInstance) => Load(path, systemTypeInstance);
     }
 
     public interface ISerializationCallbackReceiver
