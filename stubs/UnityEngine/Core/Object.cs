@@ -267,7 +267,7 @@ namespace UnityEngine
             {
                 if (m_Enabled == value) return;
                 m_Enabled = value;
-                if (m_GameObject != null && m_GameObject.activeInHierarchy && !m_Destroyed) { if (value) Enable(); else Disable(); }
+                if (!(m_GameObject is null) && m_GameObject.activeInHierarchy && !m_Destroyed) { if (value) Activate(); else Disable(); }
             }
         }
 
