@@ -18,7 +18,7 @@ namespace Player
         {
             int frames = -1;
             for (int i = 0; i < args.Length - 1; i++)
-                if (args[i] == "--frames") int.TryParse(args[i + 1], out frames);
+                if (args[i] == "--frames" && int.TryParse(args[i + 1], out int n)) frames = n;
 
             s_Game = Assembly.Load("Assembly-CSharp");
             PlayerLoopRunner.Boot(s_Game, StaticField("GameConstants", "MenuScenePath") as string ?? "MainMenu", CreateMainMenu);
