@@ -113,7 +113,7 @@ namespace UnityEngine
     public static class Resources
     {
         public static Object Load(string path) => Load(path, typeof(Object));
-        public static Object Load(string path, Type systemTypeInstance) => ResourcesAPI.ActiveAPI.Load(path, systemTypeInstance);
+        public static Object Load(string path, Type systemTypeInstance) => ResourcesAPI.ActiveAPI.LoadAsset(path, systemTypeInstance);
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object[] LoadAll(string path) => new Object[0];
         public static Object[] LoadAll(string path, Type systemTypeInstance) => new Object[0];
@@ -134,7 +134,8 @@ namespace UnityEngine
         public static ResourcesAPI overrideAPI { get; set; }
         internal static ResourcesAPI ActiveAPI => overrideAPI ?? s_Default;
         protected internal ResourcesAPI() { }
-        protected internal virtual Object Load(string path, Type systemTypeInstance) => null;
+        protected virtual Object Load(string path, Type systemTypeInstance) => null;
+        internal Object LoadAsset(string path, Type systemTypeInstance) => Load(path, systemTypeInstance);
     }
 
     public interface ISerializationCallbackReceiver
@@ -180,7 +181,7 @@ namespace UnityEngine
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 var fields = new List<MemberInfo>();
-                for (var t = objectType; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(ValueType); t = t.BaseType)
+                for (var t = objectType; t != null && t != typeof(object) && t != typeof(ValueType) && !(typeof(Object).IsAssignableFrom(t) && t.Assembly == typeof(Object).Assembly); t = t.BaseType)
                     fields.InsertRange(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(ObjectCopier.IsSerialized));
                 return fields;
             }

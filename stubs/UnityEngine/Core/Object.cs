@@ -19,7 +19,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal int m_InstanceID;
         [NonSerialized] internal bool m_Destroyed;
-        private string m_Name;
+        private string m_Name = "";
         private static int s_NextId;
         internal static readonly SortedDictionary<int, Object> s_Live = new SortedDictionary<int, Object>();
 
@@ -267,7 +267,7 @@ namespace UnityEngine
             {
                 if (m_Enabled == value) return;
                 m_Enabled = value;
-                if (m_GameObject != null && m_GameObject.activeInHierarchy && !m_Destroyed) { if (value) Enable(); else Disable(); }
+                if (!(m_GameObject is null) && m_GameObject.activeInHierarchy && !m_Destroyed) { if (value) Activate(); else Disable(); }
             }
         }
 
