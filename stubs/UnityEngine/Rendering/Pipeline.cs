@@ -1,0 +1,132 @@
+// Stand-in for the Unity engine (UnityEngine.Rendering, UnityEngine.Experimental.Rendering): render pipeline events,
+// command buffers, volumes and profiles hold their data and do nothing; no frame is ever rendered, so no event is raised.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering
+{
+    public enum ShaderPropertyType { Color, Vector, Float, Range, Texture, Int }
+    public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3, TexCoord4, TexCoord5, TexCoord6, TexCoord7, BlendWeight, BlendIndices }
+    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
+    public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer }
+
+    public static class RenderPipelineManager
+    {
+        public static event Action<ScriptableRenderContext, Camera> beginCameraRendering, endCameraRendering;
+        public static event Action<ScriptableRenderContext, List<Camera>> beginContextRendering, endContextRendering;
+    }
+
+    public abstract class RenderPipelineAsset : ScriptableObject { }
+
+    public struct ScriptableRenderContext
+    {
+        public void ExecuteCommandBuffer(CommandBuffer commandBuffer) { }
+        public void Submit() { }
+    }
+
+    public class CommandBuffer : IDisposable
+    {
+        internal readonly List<object> m_commands = new List<object>();
+        public string name { get; set; }
+        public int sizeInBytes => m_commands.Count;
+        public void Clear() => m_commands.Clear();
+        public void Release() => m_commands.Clear();
+        public void Dispose() => m_commands.Clear();
+        public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) => m_commands.Add((renderer, material, submeshIndex, shaderPass));
+        public void EnableShaderKeyword(string keyword) => m_commands.Add(("+", keyword));
+        public void DisableShaderKeyword(string keyword) => m_commands.Add(("-", keyword));
+        public void SetGlobalFloat(int nameID, float value) => m_commands.Add((nameID, value));
+        public void SetGlobalFloat(string name, float value) => SetGlobalFloat(Shader.PropertyToID(name), value);
+    }
+
+    public static class CommandBufferPool
+    {
+        public static CommandBuffer Get() => new CommandBuffer();
+        public static CommandBuffer Get(string name) => new CommandBuffer { name = name };
+        public static void Release(CommandBuffer buffer) => buffer.Clear();
+    }
+
+    public class ProfilingSampler
+    {
+        public ProfilingSampler(string name) => this.name = name;
+        public string name { get; }
+    }
+
+    public struct ProfilingScope : IDisposable
+    {
+        public ProfilingScope(CommandBuffer cmd, ProfilingSampler sampler) { }
+        public void Dispose() { }
+    }
+
+    public class RTHandle
+    {
+        public string name { get; set; }
+        public RenderTexture rt { get; set; }
+    }
+
+    public static class Blitter
+    {
+        public static void BlitTexture(CommandBuffer cmd, RTHandle source, Vector4 scaleBias, Material material, int pass) { }
+        public static void BlitTexture(RenderGraphModule.RasterCommandBuffer cmd, RTHandle source, Vector4 scaleBias, Material material, int pass) { }
+        public static void BlitCameraTexture(CommandBuffer cmd, RTHandle source, RTHandle destination, Material material, int pass) { }
+    }
+
+    public class Volume : Behaviour
+    {
+        public float weight { get; set; } = 1f;
+        public bool isGlobal { get; set; } = true;
+        public float priority { get; set; }
+        public VolumeProfile sharedProfile { get; set; }
+        public VolumeProfile profile { get => sharedProfile; set => sharedProfile = value; }
+    }
+
+    public class VolumeProfile : ScriptableObject
+    {
+        public List<VolumeComponent> components = new List<VolumeComponent>();
+
+        public bool TryGet<T>(out T component) where T : VolumeComponent
+        {
+            foreach (var c in components)
+                if (c is T t) { component = t; return true; }
+            component = null;
+            return false;
+        }
+
+        public T Add<T>(bool overrides = false) where T : VolumeComponent
+        {
+            var c = CreateInstance<T>();
+            components.Add(c);
+            return c;
+        }
+    }
+
+    public class VolumeComponent : ScriptableObject
+    {
+        public bool active = true;
+    }
+
+    public class VolumeParameter<T>
+    {
+        public VolumeParameter(T value = default, bool overrideState = false) { this.value = value; this.overrideState = overrideState; }
+        public T value { get; set; }
+        public bool overrideState { get; set; }
+        public static implicit operator T(VolumeParameter<T> prop) => prop.value;
+    }
+
+    public class BoolParameter : VolumeParameter<bool> { public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { } }
+    public class MinFloatParameter : VolumeParameter<float>
+    {
+        public float min;
+        public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) => this.min = min;
+    }
+    public class ClampedFloatParameter : VolumeParameter<float>
+    {
+        public float min, max;
+        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
+    }
+}
+
+namespace UnityEngine.Experimental.Rendering
+{
+    public enum DefaultFormat { LDR, HDR, DepthStencil, Shadow, Video }
+}

@@ -1,0 +1,63 @@
+// Stand-in for the render graph (UnityEngine.Rendering.RenderGraphModule): passes record their attachments and render
+// function, and are never executed.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering.RenderGraphModule
+{
+    public enum AccessFlags { None = 0, Read = 1, Write = 2, ReadWrite = 3, Discard = 4, WriteAll = 6 }
+    public delegate void BaseRenderFunc<PassData, ContextType>(PassData data, ContextType renderGraphContext) where PassData : class, new();
+
+    public struct TextureHandle
+    {
+        internal RTHandle m_handle;
+        public bool IsValid() => m_handle != null;
+        public static implicit operator RTHandle(TextureHandle texture) => texture.m_handle;
+    }
+
+    public class RasterCommandBuffer { }
+
+    public class RasterGraphContext
+    {
+        public RasterCommandBuffer cmd { get; } = new RasterCommandBuffer();
+    }
+
+    public abstract class ContextItem
+    {
+        public virtual void Reset() { }
+    }
+
+    public class ContextContainer
+    {
+        private readonly Dictionary<Type, ContextItem> m_items = new Dictionary<Type, ContextItem>();
+        public T Get<T>() where T : ContextItem, new() => m_items.TryGetValue(typeof(T), out var item) ? (T)item : Create<T>();
+        public T Create<T>() where T : ContextItem, new() { var item = new T(); m_items[typeof(T)] = item; return item; }
+        public bool Contains<T>() where T : ContextItem, new() => m_items.ContainsKey(typeof(T));
+    }
+
+    public interface IRasterRenderGraphBuilder : IDisposable
+    {
+        void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write);
+        void UseTexture(in TextureHandle input, AccessFlags flags = AccessFlags.Read);
+        void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new();
+    }
+
+    public class RenderGraph
+    {
+        private sealed class RasterPass : IRasterRenderGraphBuilder
+        {
+            public readonly List<(TextureHandle, AccessFlags)> m_textures = new List<(TextureHandle, AccessFlags)>();
+            public Delegate m_renderFunc;
+            public void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write) => m_textures.Add((tex, flags));
+            public void UseTexture(in TextureHandle input, AccessFlags flags = AccessFlags.Read) => m_textures.Add((input, flags));
+            public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new() => m_renderFunc = renderFunc;
+            public void Dispose() { }
+        }
+
+        public IRasterRenderGraphBuilder AddRasterRenderPass<PassData>(string passName, out PassData passData, ProfilingSampler sampler) where PassData : class, new()
+        {
+            passData = new PassData();
+            return new RasterPass();
+        }
+    }
+}
