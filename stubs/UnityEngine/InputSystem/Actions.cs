@@ -1,0 +1,380 @@
+// Stand-in for the Input System's actions (InputAction, InputActionMap, InputActionAsset, InputActionReference, InputBinding):
+// bindings, paths and overrides are held as data; a caller feeds an action its value with SetValue (or its phase with SetPhase),
+// which steps the phase as the default interaction does, stamps the frame and raises started/performed/canceled.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.InputSystem.Utilities;
+
+namespace UnityEngine.InputSystem
+{
+    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+
+    public sealed class InputAction : IDisposable
+    {
+        public struct CallbackContext
+        {
+            internal InputAction m_Action;
+            internal InputActionPhase m_Phase;
+            public InputAction action => m_Action;
+            public InputActionPhase phase => m_Phase;
+            public bool started => m_Phase == InputActionPhase.Started;
+            public bool performed => m_Phase == InputActionPhase.Performed;
+            public bool canceled => m_Phase == InputActionPhase.Canceled;
+            public InputControl control => m_Action?.activeControl;
+            public TValue ReadValue<TValue>() where TValue : struct => m_Action != null ? m_Action.ReadValue<TValue>() : default;
+        }
+
+        internal InputActionMap m_ActionMap;
+        internal readonly List<InputBinding> m_Bindings = new List<InputBinding>();
+        object m_Value;
+        InputControl m_ActiveControl;
+        bool m_Enabled, m_Pressed;
+        InputActionPhase m_Phase = InputActionPhase.Disabled;
+        int m_PerformedFrame = -1, m_PressedFrame = -1, m_ReleasedFrame = -1;
+
+        public InputAction(string name = null, InputActionType type = default, string binding = null)
+        {
+            this.name = name;
+            this.type = type;
+            if (binding != null) m_Bindings.Add(new InputBinding(binding, name));
+        }
+
+        public string name { get; }
+        public InputActionType type { get; }
+        public Guid id { get; } = Guid.NewGuid();
+        public string expectedControlType { get; set; }
+        public InputActionMap actionMap => m_ActionMap;
+        public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
+        public InputControl activeControl => m_ActiveControl;
+        public bool enabled => m_Enabled;
+        public InputActionPhase phase => m_Phase;
+        public bool triggered => m_Enabled && m_PerformedFrame == Time.frameCount;
+
+        public event Action<CallbackContext> started;
+        public event Action<CallbackContext> performed;
+        public event Action<CallbackContext> canceled;
+
+        public void Enable()
+        {
+            if (m_Enabled) return;
+            m_Enabled = true;
+            m_Phase = InputActionPhase.Waiting;
+        }
+
+        public void Disable()
+        {
+            if (!m_Enabled) return;
+            if (IsInProgress()) SetPhase(InputActionPhase.Canceled);
+            m_Enabled = false;
+            m_Phase = InputActionPhase.Disabled;
+            m_Value = null;
+            m_ActiveControl = null;
+            m_Pressed = false;
+        }
+
+        public void Dispose() => Disable();
+
+        public TValue ReadValue<TValue>() where TValue : struct
+        {
+            switch (m_Enabled ? m_Value : null)
+            {
+                case null: return default;
+                case TValue v: return v;
+                case bool b when typeof(TValue) == typeof(float): return (TValue)(object)(b ? 1f : 0f);
+                case IConvertible c when typeof(TValue).IsPrimitive: return (TValue)Convert.ChangeType(c, typeof(TValue));
+                default: throw new InvalidOperationException($"Cannot read value of type '{typeof(TValue).Name}' from action '{name}' holding a '{m_Value.GetType().Name}'");
+            }
+        }
+
+        public bool IsPressed() => m_Enabled && m_Pressed;
+        public bool IsInProgress() => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
+        public bool WasPressedThisFrame() => m_Enabled && m_PressedFrame == Time.frameCount;
+        public bool WasReleasedThisFrame() => m_Enabled && m_ReleasedFrame == Time.frameCount;
+
+        bool IsDeviceUsable(InputDevice device)
+        {
+            var devices = m_ActionMap?.asset?.devices;
+            return device == null || devices == null || devices.Value.Contains(device);
+        }
+
+        // Stand-in: input arriving for this action (from control, if given). Ignored while the action is disabled or the control's
+        // device is excluded; otherwise the value is held, presses are stamped with the frame and the phase steps like Unity's default interaction.
+        public void SetValue(object value, InputControl control = null)
+        {
+            if (!m_Enabled || (control != null && !IsDeviceUsable(control.device))) return;
+            m_Value = value;
+            if (control != null) m_ActiveControl = control;
+            float magnitude = Magnitude(value);
+            bool wasPressed = m_Pressed;
+            m_Pressed = magnitude >= InputSystem.settings.defaultButtonPressPoint;
+            if (m_Pressed && !wasPressed) m_PressedFrame = Time.frameCount;
+            else if (!m_Pressed && wasPressed) m_ReleasedFrame = Time.frameCount;
+
+            if (type == InputActionType.PassThrough) { SetPhase(InputActionPhase.Performed); return; }
+            if (magnitude <= 0f)
+            {
+                if (IsInProgress()) SetPhase(InputActionPhase.Canceled);
+                return;
+            }
+            if (m_Phase == InputActionPhase.Waiting) SetPhase(InputActionPhase.Started);
+            if (type == InputActionType.Value || (m_Pressed && !wasPressed)) SetPhase(InputActionPhase.Performed);
+        }
+
+        // Stand-in: moves the action to phase and raises its callback (Canceled returns it to Waiting afterwards).
+        public void SetPhase(InputActionPhase phase)
+        {
+            if (!m_Enabled) return;
+            if (phase == InputActionPhase.Performed) m_PerformedFrame = Time.frameCount;
+            m_Phase = phase;
+            var context = new CallbackContext { m_Action = this, m_Phase = phase };
+            (phase == InputActionPhase.Started ? started : phase == InputActionPhase.Performed ? performed : phase == InputActionPhase.Canceled ? canceled : null)?.Invoke(context);
+            if (phase == InputActionPhase.Canceled) { m_Phase = InputActionPhase.Waiting; m_Value = null; }
+            else if (phase == InputActionPhase.Performed && type != InputActionType.Value && !m_Pressed) m_Phase = InputActionPhase.Waiting;
+        }
+
+        static float Magnitude(object value) => value switch
+        {
+            null => 0f,
+            bool b => b ? 1f : 0f,
+            float f => Mathf.Abs(f),
+            Vector2 v => v.magnitude,
+            Vector3 v => v.magnitude,
+            IConvertible c => Mathf.Abs(Convert.ToSingle(c)),
+            _ => 1f
+        };
+
+        public override string ToString() => m_ActionMap != null ? $"{m_ActionMap.name}/{name}" : name;
+    }
+
+    public sealed class InputActionMap
+    {
+        internal InputActionAsset m_Asset;
+        internal readonly List<InputAction> m_Actions = new List<InputAction>();
+
+        public InputActionMap(string name = null) { this.name = name; }
+        public string name { get; }
+        public InputActionAsset asset => m_Asset;
+        public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions.ToArray());
+        public void Enable() { foreach (var a in m_Actions) a.Enable(); }
+        public void Disable() { foreach (var a in m_Actions) a.Disable(); }
+    }
+
+    public class InputActionAsset : ScriptableObject
+    {
+        internal readonly List<InputActionMap> m_ActionMaps = new List<InputActionMap>();
+
+        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_ActionMaps.ToArray());
+        public ReadOnlyArray<InputDevice>? devices { get; set; }
+        public void Enable() { foreach (var m in m_ActionMaps) m.Enable(); }
+        public void Disable() { foreach (var m in m_ActionMaps) m.Disable(); }
+    }
+
+    public class InputActionReference : ScriptableObject
+    {
+        InputAction m_Action;
+        public InputAction action => m_Action;
+        public void Set(InputAction action) { m_Action = action; name = action?.ToString(); }
+        public static InputActionReference Create(InputAction action) { var reference = CreateInstance<InputActionReference>(); reference.Set(action); return reference; }
+        public static implicit operator InputAction(InputActionReference reference) => reference?.action;
+    }
+
+    [Serializable]
+    public struct InputBinding : IEquatable<InputBinding>
+    {
+        [Flags]
+        public enum DisplayStringOptions { DontUseShortDisplayNames = 1, DontOmitDevice = 2, DontIncludeInteractions = 4, IgnoreBindingOverrides = 8 }
+        [Flags] internal enum Flags { None = 0, Composite = 1, PartOfComposite = 2 }
+
+        public const char Separator = ';';
+        internal Flags m_Flags;
+
+        public InputBinding(string path, string action = null, string groups = null, string name = null)
+        {
+            this = default;
+            this.path = path; this.action = action; this.groups = groups; this.name = name;
+        }
+
+        public string name { get; set; }
+        public Guid id { get; set; }
+        public string path { get; set; }
+        public string overridePath { get; set; }
+        public string groups { get; set; }
+        public string action { get; set; }
+        public bool isComposite { get => (m_Flags & Flags.Composite) != 0; set => m_Flags = value ? m_Flags | Flags.Composite : m_Flags & ~Flags.Composite; }
+        public bool isPartOfComposite { get => (m_Flags & Flags.PartOfComposite) != 0; set => m_Flags = value ? m_Flags | Flags.PartOfComposite : m_Flags & ~Flags.PartOfComposite; }
+        public string effectivePath => overridePath ?? path;
+
+        public static InputBinding MaskByGroup(string group) => new InputBinding { groups = group };
+        public static InputBinding MaskByGroups(params string[] groups) => new InputBinding { groups = string.Join(Separator.ToString(), groups.Where(g => !string.IsNullOrEmpty(g))) };
+
+        // A mask matches a binding when every field the mask sets matches (groups: any of the mask's groups).
+        public bool Matches(InputBinding binding)
+        {
+            if (path != null && !string.Equals(path, binding.effectivePath, StringComparison.OrdinalIgnoreCase)) return false;
+            if (action != null && !string.Equals(action, binding.action, StringComparison.OrdinalIgnoreCase)) return false;
+            if (name != null && !string.Equals(name, binding.name, StringComparison.OrdinalIgnoreCase)) return false;
+            if (id != Guid.Empty && id != binding.id) return false;
+            if (groups != null)
+            {
+                var theirs = (binding.groups ?? string.Empty).Split(Separator);
+                if (!groups.Split(Separator).Any(g => theirs.Contains(g, StringComparer.OrdinalIgnoreCase))) return false;
+            }
+            return true;
+        }
+
+        public string ToDisplayString(DisplayStringOptions options = default, InputControl control = null)
+        {
+            var p = (options & DisplayStringOptions.IgnoreBindingOverrides) != 0 ? path : effectivePath;
+            if (isComposite || string.IsNullOrEmpty(p)) return string.Empty;
+            return InputControlPath.ToHumanReadableString(p, options, control);
+        }
+
+        public bool Equals(InputBinding other) => string.Equals(effectivePath, other.effectivePath, StringComparison.OrdinalIgnoreCase) && string.Equals(groups, other.groups, StringComparison.OrdinalIgnoreCase)
+            && string.Equals(action, other.action, StringComparison.OrdinalIgnoreCase) && string.Equals(name, other.name, StringComparison.OrdinalIgnoreCase) && m_Flags == other.m_Flags;
+        public override bool Equals(object obj) => obj is InputBinding other && Equals(other);
+        public override int GetHashCode() => (effectivePath ?? string.Empty).ToLowerInvariant().GetHashCode();
+        public static bool operator ==(InputBinding left, InputBinding right) => left.Equals(right);
+        public static bool operator !=(InputBinding left, InputBinding right) => !left.Equals(right);
+    }
+
+    public static class InputActionSetupExtensions
+    {
+        public static InputActionMap AddActionMap(this InputActionAsset asset, string name)
+        {
+            var map = new InputActionMap(name) { m_Asset = asset };
+            asset.m_ActionMaps.Add(map);
+            return map;
+        }
+
+        public static InputAction AddAction(this InputActionMap map, string name, InputActionType type = default, string binding = null)
+        {
+            var action = new InputAction(name, type, binding) { m_ActionMap = map };
+            map.m_Actions.Add(action);
+            return action;
+        }
+
+        public static void AddBinding(this InputAction action, string path, string groups = null)
+            => action.m_Bindings.Add(new InputBinding(path, action.name, groups) { id = Guid.NewGuid() });
+    }
+
+    public static class InputActionRebindingExtensions
+    {
+        public static void ApplyBindingOverride(this InputAction action, int bindingIndex, string path)
+        {
+            var binding = action.m_Bindings[bindingIndex];
+            binding.overridePath = path;
+            action.m_Bindings[bindingIndex] = binding;
+        }
+
+        internal static int GetBindingIndex(this InputAction action, InputBinding bindingMask)
+        {
+            for (int i = 0; i < action.m_Bindings.Count; i++) if (bindingMask.Matches(action.m_Bindings[i])) return i;
+            return -1;
+        }
+
+        public static string GetBindingDisplayString(this InputAction action, int bindingIndex, InputBinding.DisplayStringOptions options = default)
+        {
+            var binding = action.m_Bindings[bindingIndex];
+            if (!binding.isComposite) return binding.ToDisplayString(options);
+            var parts = new List<string>();
+            for (int i = bindingIndex + 1; i < action.m_Bindings.Count && action.m_Bindings[i].isPartOfComposite; i++) parts.Add(action.m_Bindings[i].ToDisplayString(options));
+            return string.Join("/", parts);
+        }
+
+        public static string GetBindingDisplayString(this InputAction action, InputBinding.DisplayStringOptions options = default, string group = null)
+        {
+            var mask = group != null ? InputBinding.MaskByGroup(group) : default;
+            var parts = new List<string>();
+            for (int i = 0; i < action.m_Bindings.Count; i++)
+            {
+                var b = action.m_Bindings[i];
+                if (b.isPartOfComposite || (group != null && !mask.Matches(b))) continue;
+                var s = action.GetBindingDisplayString(i, options);
+                if (s.Length > 0) parts.Add(s);
+            }
+            return string.Join(" | ", parts);
+        }
+
+        // Stand-in for the interactive rebind: while started it takes the next button a caller presses (InputSystem.NotifyButtonPress)
+        // as the candidate, runs the filters and callbacks, and on completion writes the candidate's path as the binding's override.
+        public sealed class RebindingOperation : IDisposable
+        {
+            internal static readonly List<RebindingOperation> s_Active = new List<RebindingOperation>();
+            readonly List<InputControl> m_Candidates = new List<InputControl>();
+            readonly List<string> m_Excluded = new List<string>();
+            string m_CancelPath, m_ExpectedControlType;
+            int m_TargetBinding = -1;
+            InputBinding? m_Mask;
+            Action<RebindingOperation> m_OnComplete, m_OnCancel, m_OnPotentialMatch;
+
+            public InputAction action { get; private set; }
+            public ReadOnlyArray<InputControl> candidates => new ReadOnlyArray<InputControl>(m_Candidates.ToArray());
+            bool started;
+
+            public RebindingOperation WithAction(InputAction action) { this.action = action; m_ExpectedControlType ??= action.expectedControlType; return this; }
+            public RebindingOperation WithTargetBinding(int bindingIndex) { m_TargetBinding = bindingIndex; return this; }
+            public RebindingOperation WithExpectedControlType(string layoutName) { m_ExpectedControlType = layoutName; return this; }
+            public RebindingOperation WithControlsExcluding(string path) { m_Excluded.Add(path); return this; }
+            public RebindingOperation WithCancelingThrough(string binding) { m_CancelPath = binding; return this; }
+            public RebindingOperation WithBindingMask(InputBinding? bindingMask) { m_Mask = bindingMask; return this; }
+            public RebindingOperation WithMatchingEventsBeingSuppressed(bool value = true) => this;
+            public RebindingOperation OnMatchWaitForAnother(float seconds) => this;
+            public RebindingOperation OnPotentialMatch(Action<RebindingOperation> callback) { m_OnPotentialMatch = callback; return this; }
+            public RebindingOperation OnComplete(Action<RebindingOperation> callback) { m_OnComplete = callback; return this; }
+            public RebindingOperation OnCancel(Action<RebindingOperation> callback) { m_OnCancel = callback; return this; }
+            public void RemoveCandidate(InputControl control) => m_Candidates.Remove(control);
+
+            public RebindingOperation Start()
+            {
+                if (action == null) throw new InvalidOperationException("Must set action to rebind");
+                started = true;
+                if (!s_Active.Contains(this)) s_Active.Add(this);
+                return this;
+            }
+
+            internal void OnControlPressed(InputControl control)
+            {
+                if (m_CancelPath != null && InputControlPath.Matches(m_CancelPath, control)) { Cancel(); return; }
+                if (m_Excluded.Any(p => InputControlPath.Matches(p, control))) return;
+                if (!string.IsNullOrEmpty(m_ExpectedControlType) && !InputSystem.IsLayoutOrBase(control.layout, m_ExpectedControlType)) return;
+                if (!m_Candidates.Contains(control)) m_Candidates.Add(control);
+                m_OnPotentialMatch?.Invoke(this);
+                if (started && m_Candidates.Count > 0) Complete();
+            }
+
+            public void Complete()
+            {
+                if (!started) return;
+                var selected = m_Candidates.FirstOrDefault();
+                if (selected != null)
+                {
+                    int index = m_TargetBinding >= 0 ? m_TargetBinding : m_Mask.HasValue ? action.GetBindingIndex(m_Mask.Value) : 0;
+                    if (index >= 0 && index < action.m_Bindings.Count) action.ApplyBindingOverride(index, InputControlPath.ToBindingPath(selected));
+                }
+                Finish();
+                m_OnComplete?.Invoke(this);
+            }
+
+            public void Cancel()
+            {
+                if (!started) return;
+                Finish();
+                m_OnCancel?.Invoke(this);
+            }
+
+            void Finish() { started = false; s_Active.Remove(this); }
+
+            public RebindingOperation Reset()
+            {
+                Finish();
+                action = null; m_TargetBinding = -1; m_Mask = null; m_CancelPath = m_ExpectedControlType = null;
+                m_Candidates.Clear(); m_Excluded.Clear();
+                return this;
+            }
+
+            public void Dispose() => Reset();
+        }
+    }
+}
