@@ -1,4 +1,5 @@
-// Stand-in for TextMeshPro text (TMP_Text, TextMeshProUGUI, TextMeshPro, TMP_TextInfo, TMP_TextUtilities, assets): holds the text, parses its tags and links, draws nothing.
+// Stand-in for TextMeshPro text (TMP_Text, TextMeshProUGUI, TextMeshPro, TMP_TextInfo, TMP_TextUtilities, TMP_Settings): holds the text,
+// parses its tags and links and formats SetText arguments; nothing is drawn, so no point is ever over a link.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,8 +14,6 @@ namespace TMPro
 
     public struct TMP_LinkInfo
     {
-        public TMP_Text textComponent;
-        public int hashCode;
         public int linkTextfirstCharacterIndex;
         public int linkTextLength;
         internal string m_LinkId;
@@ -23,8 +22,6 @@ namespace TMPro
 
     public struct TMP_CharacterInfo
     {
-        public char character;
-        public int index;
         public int materialReferenceIndex;
         public int vertexIndex;
         public bool isVisible;
@@ -37,16 +34,17 @@ namespace TMPro
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
+        readonly TMP_Text m_TextComponent;
         public int characterCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
         public TMP_MeshInfo[] meshInfo = { new TMP_MeshInfo { colors32 = new Color32[0] } };
 
-        public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
+        internal TMP_TextInfo(TMP_Text textComponent) { m_TextComponent = textComponent; }
 
         static readonly Regex s_Tag = new Regex(@"<(/?)([a-zA-Z#][^<>=]*)(?:=""?([^<>""]*)""?)?>");
 
+        // Rich-text tags take no characters; <link="id">...</link> spans become linkInfo; each visible character owns 4 vertex colours.
         internal void Parse(string text)
         {
             var chars = new List<TMP_CharacterInfo>();
@@ -57,32 +55,29 @@ namespace TMPro
             {
                 for (; pos < end; pos++)
                 {
-                    char c = text[pos];
-                    bool isVisible = !char.IsWhiteSpace(c);
-                    chars.Add(new TMP_CharacterInfo { character = c, index = pos, isVisible = isVisible, vertexIndex = isVisible ? 4 * visible++ : 0 });
+                    bool isVisible = !char.IsWhiteSpace(text[pos]);
+                    chars.Add(new TMP_CharacterInfo { isVisible = isVisible, vertexIndex = isVisible ? 4 * visible++ : 0 });
                 }
             }
             foreach (Match m in s_Tag.Matches(text))
+            {
+                AddChars(m.Index);
+                pos = m.Index + m.Length;
+                if (!string.Equals(m.Groups[2].Value.Trim(), "link", StringComparison.OrdinalIgnoreCase)) continue;
+                if (m.Groups[1].Value.Length == 0) open.Push(new TMP_LinkInfo { m_LinkId = m.Groups[3].Value, linkTextfirstCharacterIndex = chars.Count });
+                else if (open.Count > 0)
                 {
-                    AddChars(m.Index);
-                    pos = m.Index + m.Length;
-                    if (!string.Equals(m.Groups[2].Value.Trim(), "link", StringComparison.OrdinalIgnoreCase)) continue;
-                    if (m.Groups[1].Value.Length == 0)
-                        open.Push(new TMP_LinkInfo { textComponent = textComponent, m_LinkId = m.Groups[3].Value, hashCode = m.Groups[3].Value.GetHashCode(), linkTextfirstCharacterIndex = chars.Count });
-                    else if (open.Count > 0)
-                    {
-                        var link = open.Pop();
-                        link.linkTextLength = chars.Count - link.linkTextfirstCharacterIndex;
-                        links.Add(link);
-                    }
+                    var link = open.Pop();
+                    link.linkTextLength = chars.Count - link.linkTextfirstCharacterIndex;
+                    links.Add(link);
                 }
+            }
             AddChars(text.Length);
             characterInfo = chars.ToArray();
             characterCount = characterInfo.Length;
             linkInfo = links.ToArray();
             var colors = new Color32[4 * visible];
-            Color32 c32 = textComponent != null ? (Color32)textComponent.color : new Color32(255, 255, 255, 255);
-            for (int i = 0; i < colors.Length; i++) colors[i] = c32;
+            for (int i = 0; i < colors.Length; i++) colors[i] = m_TextComponent.color;
             meshInfo = new[] { new TMP_MeshInfo { colors32 = colors } };
         }
     }
@@ -108,7 +103,7 @@ namespace TMPro
             {
                 if (m_TextInfo == null) m_TextInfo = new TMP_TextInfo(this);
                 var parsed = textPreprocessor != null ? textPreprocessor.PreprocessText(m_text) : m_text;
-                if (!ReferenceEquals(parsed, m_ParsedFor) && parsed != m_ParsedFor) { m_TextInfo.Parse(parsed); m_ParsedFor = parsed; }
+                if (parsed != m_ParsedFor) { m_TextInfo.Parse(parsed); m_ParsedFor = parsed; }
                 return m_TextInfo;
             }
         }
@@ -116,7 +111,6 @@ namespace TMPro
         public void UpdateVertexData() { }
 
         public void SetText(string sourceText) => text = sourceText;
-        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
         public void SetText(StringBuilder sourceText) => text = sourceText.ToString();
         public void SetText(char[] sourceText) => text = new string(sourceText);
         public void SetText(char[] sourceText, int start, int length) => text = new string(sourceText, start, length);
