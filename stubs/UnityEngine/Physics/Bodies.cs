@@ -25,9 +25,6 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void MovePosition(Vector3 position) => this.position = position;
-        public void MoveRotation(Quaternion rot) => rotation = rot;
-
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
@@ -35,12 +32,10 @@ namespace UnityEngine
         }
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(rotation * force, mode);
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
-            if (isKinematic) return;
-            angularVelocity += Change(torque, mode);
+            if (!isKinematic) angularVelocity += Change(rotation * torque, mode);
         }
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(rotation * torque, mode);
 
         private Vector3 Change(Vector3 v, ForceMode mode)
         {
@@ -107,7 +102,6 @@ namespace UnityEngine
         public bool enableOverlapRecovery { get; set; } = true;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
 
         internal override Bounds LocalBounds => new Bounds(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
 
@@ -128,7 +122,6 @@ namespace UnityEngine
             else to.y += motion.y;
             transform.position = to;
             velocity = Time.deltaTime > 0f ? (to - from) / Time.deltaTime : Vector3.zero;
-            collisionFlags = flags;
             isGrounded = (flags & CollisionFlags.Below) != 0;
             return flags;
         }
@@ -136,12 +129,9 @@ namespace UnityEngine
 
     public class ControllerColliderHit
     {
-        public CharacterController controller { get; internal set; }
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Vector3 moveDirection { get; internal set; }
-        public float moveLength { get; internal set; }
         public GameObject gameObject => collider != null ? collider.gameObject : null;
         public Transform transform => collider != null ? collider.transform : null;
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
@@ -151,16 +141,12 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public float separation { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
     }
 
     public class Collision
     {
         internal readonly List<ContactPoint> m_contacts = new List<ContactPoint>();
         public Collider collider { get; internal set; }
-        public Vector3 relativeVelocity { get; internal set; }
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public Transform transform => collider != null ? collider.transform : null;
         public GameObject gameObject => collider != null ? collider.gameObject : null;

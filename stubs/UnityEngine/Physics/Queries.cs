@@ -29,7 +29,6 @@ namespace UnityEngine
     {
         internal Collider m_Collider;
         public Collider collider => m_Collider;
-        public int instanceID => m_Collider != null ? m_Collider.GetInstanceID() : 0;
     }
 
     public struct QueryParameters
@@ -55,8 +54,6 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
-        public static PhysicsScene defaultPhysicsScene => default;
 
         public static void SyncTransforms() { }
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)

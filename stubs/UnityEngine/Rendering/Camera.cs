@@ -27,7 +27,6 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public int targetDisplay { get; set; }
@@ -44,7 +43,6 @@ namespace UnityEngine
         }
 
         public void ResetWorldToCameraMatrix() => m_worldToCamera = null;
-        public void ResetAspect() => m_aspect = null;
         public void Render() { }
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) => m_commandBuffers.Add((evt, buffer));
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) => m_commandBuffers.Remove((evt, buffer));
@@ -71,7 +69,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
     }
 
     public class ReflectionProbe : Behaviour

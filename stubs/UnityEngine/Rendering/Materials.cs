@@ -71,7 +71,7 @@ namespace UnityEngine
         private HashSet<string> m_keywords = new HashSet<string>();
         void ISerializationCallbackReceiver.OnBeforeSerialize() { }
         void ISerializationCallbackReceiver.OnAfterDeserialize() => m_keywords = new HashSet<string>(m_keywords);
-        private static readonly int s_color = Shader.PropertyToID("_Color"), s_mainTex = Shader.PropertyToID("_MainTex"), s_mainTexST = Shader.PropertyToID("_MainTex_ST");
+        private static readonly int s_color = Shader.PropertyToID("_Color"), s_mainTex = Shader.PropertyToID("_MainTex");
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source)
@@ -86,21 +86,18 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = (int)RenderQueue.Geometry;
         public Color color { get => GetColor(s_color); set => SetColor(s_color, value); }
-        public Texture mainTexture { get => GetTexture(s_mainTex); set => SetTexture(s_mainTex, value); }
-        public Vector2 mainTextureScale
-        {
-            get => m_properties.HasProperty(s_mainTexST) ? new Vector2(GetVector(s_mainTexST).x, GetVector(s_mainTexST).y) : new Vector2(1f, 1f);
-            set => SetVector(s_mainTexST, new Vector4(value.x, value.y, mainTextureOffset.x, mainTextureOffset.y));
-        }
-        public Vector2 mainTextureOffset
-        {
-            get => new Vector2(GetVector(s_mainTexST).z, GetVector(s_mainTexST).w);
-            set => SetVector(s_mainTexST, new Vector4(mainTextureScale.x, mainTextureScale.y, value.x, value.y));
-        }
+        public Vector2 mainTextureScale { get => new Vector2(ST(s_mainTex).x, ST(s_mainTex).y); set => SetTextureScale(s_mainTex, value); }
+        public Vector2 mainTextureOffset { get => new Vector2(ST(s_mainTex).z, ST(s_mainTex).w); set => SetTextureOffset(s_mainTex, value); }
+
+        // A texture's scale and offset are kept under the negated id of the texture property.
+        private Vector4 ST(int nameID) => m_properties.m_values.TryGetValue(-nameID, out var v) ? (Vector4)v : new Vector4(1f, 1f, 0f, 0f);
+        private void SetTextureScale(int nameID, Vector2 value) => m_properties.Set(-nameID, new Vector4(value.x, value.y, ST(nameID).z, ST(nameID).w));
+        public void SetTextureOffset(int nameID, Vector2 value) => m_properties.Set(-nameID, new Vector4(ST(nameID).x, ST(nameID).y, value.x, value.y));
+        public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
+        public int FindPass(string passName) => -1;
 
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
         public bool SetPass(int pass) => true;
 
         public bool HasProperty(int nameID) => m_properties.HasProperty(nameID);
@@ -165,7 +162,6 @@ namespace UnityEngine
         public static void SetGlobalVector(string name, Vector4 value) => s_globals.SetVector(name, value);
         public static void SetGlobalColor(int nameID, Color value) => s_globals.SetColor(nameID, value);
         public static void SetGlobalColor(string name, Color value) => s_globals.SetColor(name, value);
-        public static Vector4 GetGlobalVector(int nameID) => s_globals.GetVector(nameID);
 
         public int GetPropertyCount() => m_properties.Count;
         public string GetPropertyName(int propertyIndex) => m_properties[propertyIndex].name;

@@ -21,20 +21,17 @@ namespace UnityEngine.Rendering
     public struct ScriptableRenderContext
     {
         public void ExecuteCommandBuffer(CommandBuffer commandBuffer) { }
-        public void Submit() { }
     }
 
     public class CommandBuffer : IDisposable
     {
         internal readonly List<object> m_commands = new List<object>();
         public string name { get; set; }
-        public int sizeInBytes => m_commands.Count;
         public void Clear() => m_commands.Clear();
         public void Release() => m_commands.Clear();
         public void Dispose() => m_commands.Clear();
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) => m_commands.Add((renderer, material, submeshIndex, shaderPass));
         public void EnableShaderKeyword(string keyword) => m_commands.Add(("+", keyword));
-        public void DisableShaderKeyword(string keyword) => m_commands.Add(("-", keyword));
         public void SetGlobalFloat(int nameID, float value) => m_commands.Add((nameID, value));
         public void SetGlobalFloat(string name, float value) => SetGlobalFloat(Shader.PropertyToID(name), value);
     }
@@ -74,10 +71,7 @@ namespace UnityEngine.Rendering
     public class Volume : Behaviour
     {
         public float weight { get; set; } = 1f;
-        public bool isGlobal { get; set; } = true;
-        public float priority { get; set; }
-        public VolumeProfile sharedProfile { get; set; }
-        public VolumeProfile profile { get => sharedProfile; set => sharedProfile = value; }
+        public VolumeProfile profile { get; set; }
     }
 
     public class VolumeProfile : ScriptableObject
@@ -118,11 +112,6 @@ namespace UnityEngine.Rendering
     {
         public float min;
         public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) => this.min = min;
-    }
-    public class ClampedFloatParameter : VolumeParameter<float>
-    {
-        public float min, max;
-        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
     }
 }
 

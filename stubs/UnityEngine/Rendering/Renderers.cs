@@ -61,7 +61,6 @@ namespace UnityEngine
     {
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
-        public Mesh sharedMesh { get; set; }
         public Bounds localBounds { get; set; }
     }
 
@@ -89,7 +88,6 @@ namespace UnityEngine
         private Vector3[] m_positions = new Vector3[0];
         public int positionCount { get => m_positions.Length; set => Array.Resize(ref m_positions, value); }
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, m_positions, Math.Min(positions.Length, m_positions.Length));
-        public Vector3 GetPosition(int index) => m_positions[index];
     }
 
     public sealed class TrailRenderer : Renderer

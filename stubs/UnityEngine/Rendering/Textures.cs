@@ -26,7 +26,6 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapModeU { get; set; }
         public TextureWrapMode wrapModeV { get; set; }
-        public TextureWrapMode wrapMode { get => wrapModeU; set => wrapModeU = wrapModeV = value; }
         public virtual bool isReadable => false;
         public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
     }
@@ -58,7 +57,6 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => Pixels.Length == 0 ? default : Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = color; }
         public Color GetPixelBilinear(float u, float v)
         {
             float x = u * width - 0.5f, y = v * height - 0.5f;
@@ -68,7 +66,6 @@ namespace UnityEngine
         }
         public Color[] GetPixels() => (Color[])Pixels.Clone();
         public void SetPixels(Color[] colors) => Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length));
-        public Color32[] GetPixels32() => Array.ConvertAll(Pixels, c => (Color32)c);
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < colors.Length && i < Pixels.Length; i++) Pixels[i] = colors[i]; }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) m_readable = false; }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }

@@ -50,15 +50,12 @@ namespace UnityEngine
         private TreeInstance[] m_trees = new TreeInstance[0];
 
         public Vector3 size { get; set; } = new Vector3(1000f, 600f, 1000f);
-        public int heightmapResolution { get; set; } = 513;
-        public int holesResolution => heightmapResolution - 1;
-        public int detailResolution { get; set; } = 1024;
-        public int detailWidth => detailResolution;
-        public int detailHeight => detailResolution;
+        public int holesResolution => 512;
+        public int detailWidth => 1024;
+        public int detailHeight => 1024;
         public TreePrototype[] treePrototypes { get; set; } = new TreePrototype[0];
         public DetailPrototype[] detailPrototypes { get; set; } = new DetailPrototype[0];
         public TreeInstance[] treeInstances { get => (TreeInstance[])m_trees.Clone(); set => m_trees = (TreeInstance[])value.Clone(); }
-        public int treeInstanceCount => m_trees.Length;
 
         internal void AddTree(TreeInstance instance)
         {
@@ -104,6 +101,7 @@ namespace UnityEngine
     public sealed class Terrain : Behaviour
     {
         public TerrainData terrainData { get; set; }
+        public bool collectDetailPatches { get; set; } = true;
         public void AddTreeInstance(TreeInstance instance) => terrainData.AddTree(instance);
         public float SampleHeight(Vector3 worldPosition)
         {
