@@ -108,6 +108,7 @@ namespace UnityEngine
         public static void Label(GUIContent content, params GUILayoutOption[] options) { }
         public static bool Button(string text, params GUILayoutOption[] options) => false;
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => false;
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
         public static string TextField(string text, params GUILayoutOption[] options) => text;
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => text;
         public static void Space(float pixels) { }
