@@ -60,13 +60,13 @@ namespace Unity.Collections
         public int Length => m_Length;
         public bool IsCreated => m_Buffer != null;
 
-        public T this[int index]
+        public readonly T this[int index]
         {
             get => m_Buffer.Items[m_Start + CheckIndex(index)];
             set => m_Buffer.Items[m_Start + CheckIndex(index)] = value;
         }
 
-        int CheckIndex(int index)
+        readonly int CheckIndex(int index)
         {
             if ((uint)index >= (uint)m_Length) throw new IndexOutOfRangeException($"Index {index} is out of range of '{m_Length}' Length.");
             return index;
@@ -104,6 +104,10 @@ namespace Unity.Collections
 
         public static void Copy(NativeArray<T> src, int srcIndex, NativeArray<T> dst, int dstIndex, int length) =>
             src.AsSpan().Slice(srcIndex, length).CopyTo(dst.AsSpan().Slice(dstIndex, length));
+        public static void Copy(T[] src, int srcIndex, NativeArray<T> dst, int dstIndex, int length) =>
+            src.AsSpan(srcIndex, length).CopyTo(dst.AsSpan().Slice(dstIndex, length));
+        public static void Copy(NativeArray<T> src, int srcIndex, T[] dst, int dstIndex, int length) =>
+            src.AsSpan().Slice(srcIndex, length).CopyTo(dst.AsSpan(dstIndex, length));
 
         public IEnumerator<T> GetEnumerator()
         {
@@ -156,6 +160,9 @@ namespace Unity.Collections
         }
 
         public NativeArray<T> AsArray() => new NativeArray<T>(m_Buffer, 0, m_Buffer.Count);
+
+        // Jobs run when scheduled, so the list already has the length a deferred job would see.
+        public NativeArray<T> AsDeferredJobArray() => AsArray();
 
         internal unsafe void* Pointer() => m_Buffer.Pointer(0);
 

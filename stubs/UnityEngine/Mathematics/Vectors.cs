@@ -51,6 +51,8 @@ namespace Unity.Mathematics
     {
         public float4 c0, c1, c2, c3;
         public float4x4(float4 c0, float4 c1, float4 c2, float4 c3) { this.c0 = c0; this.c1 = c1; this.c2 = c2; this.c3 = c3; }
+        public static implicit operator float4x4(Matrix4x4 m) =>
+            new float4x4(new float4(m.m00, m.m10, m.m20, m.m30), new float4(m.m01, m.m11, m.m21, m.m31), new float4(m.m02, m.m12, m.m22, m.m32), new float4(m.m03, m.m13, m.m23, m.m33));
         internal float this[int row, int col]
         {
             get => col == 0 ? c0[row] : col == 1 ? c1[row] : col == 2 ? c2[row] : c3[row];

@@ -153,8 +153,11 @@ namespace Unity.Mathematics
             return t;
         }
 
-        float NextFloat() => BitConverter.Int32BitsToSingle((int)(0x3f800000u | (NextState() >> 9))) - 1.0f;
-
+        public int NextInt() => (int)NextState() ^ -2147483648;
+        public int NextInt(int min, int max) => (int)(((ulong)NextState() * (uint)(max - min)) >> 32) + min;
+        public uint NextUInt() => NextState() - 1u;
+        public float NextFloat() => BitConverter.Int32BitsToSingle((int)(0x3f800000u | (NextState() >> 9))) - 1.0f;
+        public float NextFloat(float min, float max) => NextFloat() * (max - min) + min;
         public float2 NextFloat2() => new float2(NextFloat(), NextFloat());
     }
 }

@@ -1,0 +1,222 @@
+// Stand-in for UnityEngine's Animator and its controller types: parameters, layer weights and the current state of each
+// layer are stored and read back; no state machine runs and no pose is computed.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine.Animations;
+
+namespace UnityEngine
+{
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public enum AnimatorUpdateMode { Normal = 0, Fixed = 1, UnscaledTime = 2 }
+
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+
+    public enum HumanBodyBones
+    {
+        Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head,
+        LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand,
+        LeftToes, RightToes, LeftEye, RightEye, Jaw, LeftThumbProximal, LeftThumbIntermediate, LeftThumbDistal,
+        LeftIndexProximal, LeftIndexIntermediate, LeftIndexDistal, LeftMiddleProximal, LeftMiddleIntermediate, LeftMiddleDistal,
+        LeftRingProximal, LeftRingIntermediate, LeftRingDistal, LeftLittleProximal, LeftLittleIntermediate, LeftLittleDistal,
+        RightThumbProximal, RightThumbIntermediate, RightThumbDistal, RightIndexProximal, RightIndexIntermediate, RightIndexDistal,
+        RightMiddleProximal, RightMiddleIntermediate, RightMiddleDistal, RightRingProximal, RightRingIntermediate, RightRingDistal,
+        RightLittleProximal, RightLittleIntermediate, RightLittleDistal, UpperChest, LastBone
+    }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+        public int nameHash => Animator.StringToHash(name);
+        public AnimatorControllerParameterType type { get; set; }
+        public float defaultFloat { get; set; }
+        public int defaultInt { get; set; }
+        public bool defaultBool { get; set; }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal int m_Hash;
+        internal float m_NormalizedTime;
+
+        public int fullPathHash => m_Hash;
+        public int shortNameHash => m_Hash;
+        public float normalizedTime => m_NormalizedTime;
+        public float length => 0f; // no clip is bound to a state here
+        public float speed => 1f;
+        public float speedMultiplier => 1f;
+        public bool IsName(string name) => Animator.StringToHash(name) == m_Hash;
+    }
+
+    public class Avatar : Object
+    {
+        public bool isHuman { get; internal set; }
+        public bool isValid { get; internal set; }
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        internal readonly List<string> m_Layers = new List<string>();
+        internal readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
+        internal AnimationClip[] m_Clips = new AnimationClip[0];
+
+        public AnimationClip[] animationClips => (AnimationClip[])m_Clips.Clone();
+    }
+
+    public class AnimatorOverrideController : RuntimeAnimatorController
+    {
+        readonly Dictionary<AnimationClip, AnimationClip> m_Overrides = new Dictionary<AnimationClip, AnimationClip>();
+        RuntimeAnimatorController m_Controller;
+
+        public AnimatorOverrideController() { }
+        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => m_Controller;
+            set
+            {
+                m_Controller = value;
+                m_Overrides.Clear();
+                m_Layers.Clear();
+                m_Parameters.Clear();
+                m_Clips = value != null ? value.m_Clips : new AnimationClip[0];
+                if (value == null) return;
+                m_Layers.AddRange(value.m_Layers);
+                m_Parameters.AddRange(value.m_Parameters);
+            }
+        }
+
+        public AnimationClip this[AnimationClip clip]
+        {
+            get => m_Overrides.TryGetValue(clip, out var result) ? result : null;
+            set => m_Overrides[clip] = value;
+        }
+
+        public int overridesCount => m_Clips.Length;
+
+        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
+        {
+            overrides.Clear();
+            foreach (var clip in m_Clips) overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(clip, this[clip]));
+        }
+
+        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
+        {
+            foreach (var pair in overrides) m_Overrides[pair.Key] = pair.Value;
+        }
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+        readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
+        readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+        readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+        readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
+        internal readonly Dictionary<string, float> m_StreamProperties = new Dictionary<string, float>();
+        Vector3 m_LookAtPosition;
+        float m_LookAtWeight;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public Avatar avatar { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public bool applyRootMotion { get; set; }
+        public float speed { get; set; } = 1f;
+
+        public bool isHuman => avatar != null && avatar.isHuman;
+        public int layerCount => runtimeAnimatorController != null ? runtimeAnimatorController.m_Layers.Count : 0;
+        public AnimatorControllerParameter[] parameters => runtimeAnimatorController != null ? runtimeAnimatorController.m_Parameters.ToArray() : new AnimatorControllerParameter[0];
+
+        // CRC-32 of the UTF-8 name, as Unity hashes parameter, state and layer names.
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in Encoding.UTF8.GetBytes(name ?? string.Empty))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            return (int)~crc;
+        }
+
+        public float GetFloat(string name) => GetFloat(StringToHash(name));
+        public float GetFloat(int id) => m_Floats.TryGetValue(id, out var v) ? v : 0f;
+        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
+        public void SetFloat(int id, float value) => m_Floats[id] = value;
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) => SetFloat(id, value);
+
+        public int GetInteger(string name) => GetInteger(StringToHash(name));
+        public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : 0;
+        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
+        public void SetInteger(int id, int value) => m_Ints[id] = value;
+
+        public bool GetBool(string name) => GetBool(StringToHash(name));
+        public bool GetBool(int id) => m_Bools.TryGetValue(id, out var v) && v;
+        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
+        public void SetBool(int id, bool value) => m_Bools[id] = value;
+
+        // A trigger is a bool that stays set until it is reset (no state machine consumes it here).
+        public void SetTrigger(string name) => SetBool(name, true);
+        public void SetTrigger(int id) => SetBool(id, true);
+        public void ResetTrigger(string name) => SetBool(name, false);
+        public void ResetTrigger(int id) => SetBool(id, false);
+
+        public int GetLayerIndex(string layerName) => runtimeAnimatorController != null ? runtimeAnimatorController.m_Layers.IndexOf(layerName) : -1;
+        public float GetLayerWeight(int layerIndex) => m_LayerWeights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f;
+        public void SetLayerWeight(int layerIndex, float weight) => m_LayerWeights[layerIndex] = weight;
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_States.TryGetValue(layerIndex, out var s) ? s : default;
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
+
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            int index = Math.Max(layer, 0);
+            m_States[index] = new AnimatorStateInfo { m_Hash = stateNameHash, m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime };
+        }
+
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
+
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
+
+        public void SetLookAtPosition(Vector3 lookAtPosition) => m_LookAtPosition = lookAtPosition;
+        public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) => m_LookAtWeight = weight;
+
+        public void Update(float deltaTime) { }
+        public void Rebind() => m_States.Clear();
+        public void WriteDefaultValues() { }
+        public void ApplyBuiltinRootMotion() { }
+    }
+
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
+        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
+        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
+        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash, AnimatorControllerPlayable controller) { }
+        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
+        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash, AnimatorControllerPlayable controller) { }
+    }
+}
+
+namespace UnityEngine
+{
+    public class AnimationClip : Object
+    {
+        public float length { get; internal set; }
+        public float frameRate { get; set; } = 60f;
+
+        // No pose is computed here.
+        public void SampleAnimation(GameObject go, float time) { }
+    }
+}
