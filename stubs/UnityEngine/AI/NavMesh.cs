@@ -1,12 +1,11 @@
-// Stand-in for UnityEngine.AI (NavMesh, NavMeshAgent, NavMeshPath, NavMeshObstacle...): no NavMesh is baked, every point is on it
-// and every path is the straight line between its ends. Agents hold their state and do not move by themselves.
+// Stand-in for UnityEngine.AI (NavMesh, NavMeshAgent, NavMeshPath, NavMeshObstacle...) and Unity.AI.Navigation (NavMeshLink):
+// no NavMesh is baked, every point is on it and every path is the straight line between its ends. Agents hold their state and
+// do not move by themselves.
 using System;
 
 namespace UnityEngine.AI
 {
     public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
-
-    public enum OffMeshLinkType { LinkTypeManual = 0, LinkTypeDropDown = 1, LinkTypeJumpAcross = 2 }
 
     public struct NavMeshHit
     {
@@ -32,7 +31,6 @@ namespace UnityEngine.AI
     {
         public bool valid { get; internal set; }
         public bool activated { get; internal set; }
-        public OffMeshLinkType linkType { get; internal set; }
         public Vector3 startPos { get; internal set; }
         public Vector3 endPos { get; internal set; }
     }
@@ -44,14 +42,7 @@ namespace UnityEngine.AI
         public Vector3[] corners => (Vector3[])m_Corners.Clone();
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
 
-        public int GetCornersNonAlloc(Vector3[] results)
-        {
-            int count = Math.Min(results.Length, m_Corners.Length);
-            Array.Copy(m_Corners, results, count);
-            return count;
-        }
-
-        public void ClearCorners()
+        internal void Clear()
         {
             m_Corners = new Vector3[0];
             status = NavMeshPathStatus.PathInvalid;
@@ -167,7 +158,7 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public void ResetPath() => m_Path.ClearCorners();
+        public void ResetPath() => m_Path.Clear();
 
         public bool Warp(Vector3 newPosition)
         {

@@ -26,7 +26,6 @@ namespace UnityEngine.Animations
     public struct AnimationStream
     {
         public float deltaTime => 0f; // nothing is evaluated
-        public int inputStreamCount => 0;
         public AnimationStream GetInputStream(int index) => this;
         public AnimationHumanStream AsHuman() => default;
     }
@@ -91,14 +90,12 @@ namespace UnityEngine.Animations
 
         public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
         {
-            var node = new PlayableNode(graph.m_Data, typeof(AnimationClipPlayable), 0) { Behaviour = clip, Duration = clip != null ? clip.length : 0 };
+            var node = new PlayableNode(graph.m_Data, 0) { Behaviour = clip, Duration = clip != null ? clip.length : 0 };
             return new AnimationClipPlayable(new PlayableHandle(node));
         }
 
         public PlayableHandle GetHandle() => m_Handle;
-        public AnimationClip GetAnimationClip() => m_Handle.m_Node.Behaviour as AnimationClip;
         public static implicit operator Playable(AnimationClipPlayable playable) => new Playable(playable.m_Handle);
-        public static explicit operator AnimationClipPlayable(Playable playable) => new AnimationClipPlayable(playable.GetHandle());
     }
 
     public struct AnimationMixerPlayable : IPlayable
@@ -107,11 +104,10 @@ namespace UnityEngine.Animations
         AnimationMixerPlayable(PlayableHandle handle) { m_Handle = handle; }
 
         public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount = 0) =>
-            new AnimationMixerPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, typeof(AnimationMixerPlayable), inputCount)));
+            new AnimationMixerPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, inputCount)));
 
         public PlayableHandle GetHandle() => m_Handle;
         public static implicit operator Playable(AnimationMixerPlayable playable) => new Playable(playable.m_Handle);
-        public static explicit operator AnimationMixerPlayable(Playable playable) => new AnimationMixerPlayable(playable.GetHandle());
     }
 
     public struct AnimationScriptPlayable : IPlayable
@@ -120,7 +116,7 @@ namespace UnityEngine.Animations
         AnimationScriptPlayable(PlayableHandle handle) { m_Handle = handle; }
 
         public static AnimationScriptPlayable Create<T>(PlayableGraph graph, T jobData, int inputCount = 0) where T : struct, IAnimationJob =>
-            new AnimationScriptPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, typeof(AnimationScriptPlayable), inputCount) { Behaviour = jobData }));
+            new AnimationScriptPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, inputCount) { Behaviour = jobData }));
 
         public PlayableHandle GetHandle() => m_Handle;
         public T GetJobData<T>() where T : struct, IAnimationJob => (T)m_Handle.m_Node.Behaviour;

@@ -30,9 +30,6 @@ namespace UnityEngine
         public string name { get; set; }
         public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -40,13 +37,10 @@ namespace UnityEngine
         internal int m_Hash;
         internal float m_NormalizedTime;
 
-        public int fullPathHash => m_Hash;
-        public int shortNameHash => m_Hash;
         public float normalizedTime => m_NormalizedTime;
         public float length => 0f; // no clip is bound to a state here
         public float speed => 1f;
         public float speedMultiplier => 1f;
-        public bool IsName(string name) => Animator.StringToHash(name) == m_Hash;
     }
 
     public class Avatar : Object
@@ -59,47 +53,17 @@ namespace UnityEngine
     {
         internal readonly List<string> m_Layers = new List<string>();
         internal readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
-        internal AnimationClip[] m_Clips = new AnimationClip[0];
-
-        public AnimationClip[] animationClips => (AnimationClip[])m_Clips.Clone();
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
         readonly Dictionary<AnimationClip, AnimationClip> m_Overrides = new Dictionary<AnimationClip, AnimationClip>();
-        RuntimeAnimatorController m_Controller;
 
-        public AnimatorOverrideController() { }
-        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
-
-        public RuntimeAnimatorController runtimeAnimatorController
+        public AnimatorOverrideController(RuntimeAnimatorController controller)
         {
-            get => m_Controller;
-            set
-            {
-                m_Controller = value;
-                m_Overrides.Clear();
-                m_Layers.Clear();
-                m_Parameters.Clear();
-                m_Clips = value != null ? value.m_Clips : new AnimationClip[0];
-                if (value == null) return;
-                m_Layers.AddRange(value.m_Layers);
-                m_Parameters.AddRange(value.m_Parameters);
-            }
-        }
-
-        public AnimationClip this[AnimationClip clip]
-        {
-            get => m_Overrides.TryGetValue(clip, out var result) ? result : null;
-            set => m_Overrides[clip] = value;
-        }
-
-        public int overridesCount => m_Clips.Length;
-
-        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            overrides.Clear();
-            foreach (var clip in m_Clips) overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(clip, this[clip]));
+            if (controller == null) return;
+            m_Layers.AddRange(controller.m_Layers);
+            m_Parameters.AddRange(controller.m_Parameters);
         }
 
         public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
@@ -123,10 +87,7 @@ namespace UnityEngine
         public Avatar avatar { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
-        public bool applyRootMotion { get; set; }
-        public float speed { get; set; } = 1f;
 
-        public bool isHuman => avatar != null && avatar.isHuman;
         public int layerCount => runtimeAnimatorController != null ? runtimeAnimatorController.m_Layers.Count : 0;
         public AnimatorControllerParameter[] parameters => runtimeAnimatorController != null ? runtimeAnimatorController.m_Parameters.ToArray() : new AnimatorControllerParameter[0];
 
@@ -146,8 +107,6 @@ namespace UnityEngine
         public float GetFloat(int id) => m_Floats.TryGetValue(id, out var v) ? v : 0f;
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => m_Floats[id] = value;
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) => SetFloat(id, value);
 
         public int GetInteger(string name) => GetInteger(StringToHash(name));
         public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : 0;
@@ -179,8 +138,6 @@ namespace UnityEngine
             m_States[index] = new AnimatorStateInfo { m_Hash = stateNameHash, m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime };
         }
 
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
-
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
 
         public void SetLookAtPosition(Vector3 lookAtPosition) => m_LookAtPosition = lookAtPosition;
@@ -197,14 +154,9 @@ namespace UnityEngine
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
         public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
         public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash, AnimatorControllerPlayable controller) { }
-        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash, AnimatorControllerPlayable controller) { }
     }
 }

@@ -4,8 +4,6 @@ using UnityEngine.Playables;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-
     public sealed class AudioClip : Object
     {
         public int samples { get; internal set; }
@@ -70,7 +68,7 @@ namespace UnityEngine.Audio
         AudioMixerPlayable(PlayableHandle handle) { m_Handle = handle; }
 
         public static AudioMixerPlayable Create(PlayableGraph graph, int inputCount = 0, bool normalizeInputVolumes = false) =>
-            new AudioMixerPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, typeof(AudioMixerPlayable), inputCount)));
+            new AudioMixerPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, inputCount)));
 
         public PlayableHandle GetHandle() => m_Handle;
         public static implicit operator Playable(AudioMixerPlayable playable) => new Playable(playable.m_Handle);
@@ -83,7 +81,7 @@ namespace UnityEngine.Audio
 
         public static AudioClipPlayable Create(PlayableGraph graph, AudioClip clip, bool looping)
         {
-            var node = new PlayableNode(graph.m_Data, typeof(AudioClipPlayable), 0) { Behaviour = clip, Duration = looping || clip == null ? double.MaxValue : clip.length };
+            var node = new PlayableNode(graph.m_Data, 0) { Behaviour = clip, Duration = looping || clip == null ? double.MaxValue : clip.length };
             return new AudioClipPlayable(new PlayableHandle(node));
         }
 

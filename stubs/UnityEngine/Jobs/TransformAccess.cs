@@ -25,9 +25,7 @@ namespace UnityEngine.Jobs
 
         public TransformAccessArray(int capacity, int desiredJobCount = -1) { m_Transforms = new List<Transform>(capacity); }
 
-        public bool isCreated => m_Transforms != null;
         public int length => m_Transforms.Count;
-        public int capacity { get => m_Transforms.Capacity; set => m_Transforms.Capacity = value; }
         public Transform this[int index] { get => m_Transforms[index]; set => m_Transforms[index] = value; }
         public void Add(Transform transform) => m_Transforms.Add(transform);
 

@@ -21,30 +21,20 @@ namespace UnityEngine.Playables
 
     public interface IPlayableBehaviour { }
 
+    // Its frame callbacks are never called here: nothing is evaluated.
     public abstract class PlayableBehaviour : IPlayableBehaviour
     {
-        public virtual void OnGraphStart(Playable playable) { }
-        public virtual void OnGraphStop(Playable playable) { }
-        public virtual void OnPlayableCreate(Playable playable) { }
-        public virtual void OnPlayableDestroy(Playable playable) { }
-        public virtual void OnBehaviourPlay(Playable playable, FrameData info) { }
-        public virtual void OnBehaviourPause(Playable playable, FrameData info) { }
         public virtual void PrepareFrame(Playable playable, FrameData info) { }
-        public virtual void ProcessFrame(Playable playable, FrameData info, object playerData) { }
     }
 
     public struct FrameData
     {
         public float deltaTime { get; internal set; }
-        public float weight { get; internal set; }
-        public float effectiveWeight { get; internal set; }
-        public float effectiveSpeed { get; internal set; }
     }
 
     internal sealed class GraphData
     {
-        public string Name;
-        public bool Playing;
+        public bool Playing, Destroyed;
         public DirectorUpdateMode UpdateMode = DirectorUpdateMode.GameTime;
         public readonly List<PlayableNode> Playables = new List<PlayableNode>();
         public readonly List<OutputNode> Outputs = new List<OutputNode>();
@@ -53,19 +43,17 @@ namespace UnityEngine.Playables
     internal sealed class PlayableNode
     {
         public GraphData Graph;
-        public Type Type;
         public object Behaviour;
         public readonly List<PlayableNode> Inputs = new List<PlayableNode>();
         public readonly List<float> Weights = new List<float>();
         public double Time, Duration = double.MaxValue;
         public double Speed = 1;
         public PlayState State = PlayState.Playing;
-        public bool Done, PropagateSetTime;
+        public bool PropagateSetTime;
 
-        public PlayableNode(GraphData graph, Type type, int inputCount)
+        public PlayableNode(GraphData graph, int inputCount)
         {
             Graph = graph;
-            Type = type;
             SetInputCount(inputCount);
             graph.Playables.Add(this);
         }
@@ -89,7 +77,6 @@ namespace UnityEngine.Playables
         public string Name;
         public object Target;
         public PlayableNode Source;
-        public float Weight = 1f;
         public readonly List<INotificationReceiver> Receivers = new List<INotificationReceiver>();
     }
 
@@ -98,7 +85,6 @@ namespace UnityEngine.Playables
         internal PlayableNode m_Node;
         internal PlayableHandle(PlayableNode node) { m_Node = node; }
 
-        public static PlayableHandle Null => default;
         internal bool IsValid() => m_Node != null && m_Node.Graph.Playables.Contains(m_Node);
         public bool Equals(PlayableHandle other) => m_Node == other.m_Node;
         public override bool Equals(object obj) => obj is PlayableHandle other && Equals(other);
@@ -109,22 +95,18 @@ namespace UnityEngine.Playables
 
     public interface IPlayable { PlayableHandle GetHandle(); }
 
-    public struct Playable : IPlayable, IEquatable<Playable>
+    public struct Playable : IPlayable
     {
         readonly PlayableHandle m_Handle;
         internal Playable(PlayableHandle handle) { m_Handle = handle; }
         internal Playable(PlayableNode node) { m_Handle = new PlayableHandle(node); }
 
-        public static Playable Null => default;
-        public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable(new PlayableNode(graph.m_Data, typeof(Playable), inputCount));
+        public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable(new PlayableNode(graph.m_Data, inputCount));
 
         public PlayableHandle GetHandle() => m_Handle;
-        public Type GetPlayableType() => m_Handle.m_Node?.Type;
-        public bool IsPlayableOfType<T>() where T : struct, IPlayable => GetPlayableType() == typeof(T);
-        public bool Equals(Playable other) => m_Handle == other.m_Handle;
     }
 
-    public struct ScriptPlayable<T> : IPlayable, IEquatable<ScriptPlayable<T>> where T : class, IPlayableBehaviour, new()
+    public struct ScriptPlayable<T> : IPlayable where T : class, IPlayableBehaviour, new()
     {
         readonly PlayableHandle m_Handle;
         internal ScriptPlayable(PlayableHandle handle) { m_Handle = handle; }
@@ -133,18 +115,13 @@ namespace UnityEngine.Playables
 
         public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
         {
-            var node = new PlayableNode(graph.m_Data, typeof(ScriptPlayable<T>), inputCount) { Behaviour = template ?? new T() };
-            var playable = new ScriptPlayable<T>(new PlayableHandle(node));
-            (node.Behaviour as PlayableBehaviour)?.OnPlayableCreate(playable);
-            return playable;
+            var node = new PlayableNode(graph.m_Data, inputCount) { Behaviour = template ?? new T() };
+            return new ScriptPlayable<T>(new PlayableHandle(node));
         }
 
         public PlayableHandle GetHandle() => m_Handle;
         public T GetBehaviour() => m_Handle.m_Node?.Behaviour as T;
-        public bool Equals(ScriptPlayable<T> other) => m_Handle == other.m_Handle;
-
         public static implicit operator Playable(ScriptPlayable<T> playable) => new Playable(playable.m_Handle);
-        public static explicit operator ScriptPlayable<T>(Playable playable) => new ScriptPlayable<T>(playable.GetHandle());
     }
 
     public static class PlayableExtensions
@@ -154,12 +131,7 @@ namespace UnityEngine.Playables
         public static bool IsValid<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().IsValid();
         public static PlayableGraph GetGraph<U>(this U playable) where U : struct, IPlayable => new PlayableGraph(Node(playable).Graph);
 
-        public static void Destroy<U>(this U playable) where U : struct, IPlayable
-        {
-            var node = Node(playable);
-            (node.Behaviour as PlayableBehaviour)?.OnPlayableDestroy(new Playable(node));
-            node.Graph.Playables.Remove(node);
-        }
+        public static void Destroy<U>(this U playable) where U : struct, IPlayable => Node(playable).Graph.Playables.Remove(Node(playable));
 
         public static double GetTime<U>(this U playable) where U : struct, IPlayable => Node(playable).Time;
         public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).SetTime(value);
@@ -167,15 +139,11 @@ namespace UnityEngine.Playables
         public static void SetDuration<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).Duration = value;
         public static double GetSpeed<U>(this U playable) where U : struct, IPlayable => Node(playable).Speed;
         public static void SetSpeed<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).Speed = value;
-        public static bool IsDone<U>(this U playable) where U : struct, IPlayable => Node(playable).Done;
-        public static void SetDone<U>(this U playable, bool value) where U : struct, IPlayable => Node(playable).Done = value;
         public static void SetPropagateSetTime<U>(this U playable, bool value) where U : struct, IPlayable => Node(playable).PropagateSetTime = value;
-        public static PlayState GetPlayState<U>(this U playable) where U : struct, IPlayable => Node(playable).State;
         public static void Play<U>(this U playable) where U : struct, IPlayable => Node(playable).State = PlayState.Playing;
         public static void Pause<U>(this U playable) where U : struct, IPlayable => Node(playable).State = PlayState.Paused;
 
         public static int GetInputCount<U>(this U playable) where U : struct, IPlayable => Node(playable).Inputs.Count;
-        public static void SetInputCount<U>(this U playable, int value) where U : struct, IPlayable => Node(playable).SetInputCount(value);
         public static Playable GetInput<U>(this U playable, int inputPort) where U : struct, IPlayable => new Playable(Node(playable).Inputs[inputPort]);
         public static float GetInputWeight<U>(this U playable, int inputIndex) where U : struct, IPlayable => Node(playable).Weights[inputIndex];
         public static void SetInputWeight<U>(this U playable, int inputIndex, float weight) where U : struct, IPlayable => Node(playable).Weights[inputIndex] = weight;
@@ -203,31 +171,13 @@ namespace UnityEngine.Playables
         internal GraphData m_Data;
         internal PlayableGraph(GraphData data) { m_Data = data; }
 
-        public static PlayableGraph Create() => Create(null);
-        public static PlayableGraph Create(string name) => new PlayableGraph(new GraphData { Name = name });
+        public static PlayableGraph Create(string name) => new PlayableGraph(new GraphData());
 
-        public bool IsValid() => m_Data != null && m_Data.Playables != null;
+        public bool IsValid() => m_Data != null && !m_Data.Destroyed;
         public bool IsPlaying() => m_Data.Playing;
-        public string GetEditorName() => m_Data.Name;
-        public DirectorUpdateMode GetTimeUpdateMode() => m_Data.UpdateMode;
         public void SetTimeUpdateMode(DirectorUpdateMode value) => m_Data.UpdateMode = value;
-        public int GetOutputCount() => m_Data.Outputs.Count;
-        public PlayableOutput GetOutput(int index) => new PlayableOutput(m_Data.Outputs[index]);
-
-        public void Play() => SetPlaying(true);
-        public void Stop() => SetPlaying(false);
-
-        void SetPlaying(bool playing)
-        {
-            if (m_Data.Playing == playing) return;
-            m_Data.Playing = playing;
-            foreach (var node in m_Data.Playables.ToArray())
-            {
-                if (!(node.Behaviour is PlayableBehaviour behaviour)) continue;
-                if (playing) behaviour.OnGraphStart(new Playable(node));
-                else behaviour.OnGraphStop(new Playable(node));
-            }
-        }
+        public void Play() => m_Data.Playing = true;
+        public void Stop() => m_Data.Playing = false;
 
         // Nothing is evaluated here.
         public void Evaluate(float deltaTime = 0f) { }
@@ -235,8 +185,9 @@ namespace UnityEngine.Playables
         public void Destroy()
         {
             Stop();
-            foreach (var node in m_Data.Playables.ToArray()) new Playable(node).Destroy();
+            m_Data.Playables.Clear();
             m_Data.Outputs.Clear();
+            m_Data.Destroyed = true;
         }
     }
 
@@ -245,7 +196,6 @@ namespace UnityEngine.Playables
         internal OutputNode m_Node;
         internal PlayableOutputHandle(OutputNode node) { m_Node = node; }
 
-        public static PlayableOutputHandle Null => default;
         public bool Equals(PlayableOutputHandle other) => m_Node == other.m_Node;
         public override bool Equals(object obj) => obj is PlayableOutputHandle other && Equals(other);
         public override int GetHashCode() => m_Node?.GetHashCode() ?? 0;
@@ -255,11 +205,10 @@ namespace UnityEngine.Playables
 
     public interface IPlayableOutput { PlayableOutputHandle GetHandle(); }
 
-    public struct PlayableOutput : IPlayableOutput, IEquatable<PlayableOutput>
+    public struct PlayableOutput : IPlayableOutput
     {
         readonly PlayableOutputHandle m_Handle;
         internal PlayableOutput(PlayableOutputHandle handle) { m_Handle = handle; }
-        internal PlayableOutput(OutputNode node) { m_Handle = new PlayableOutputHandle(node); }
 
         internal static OutputNode Create(PlayableGraph graph, string name, object target)
         {
@@ -268,9 +217,7 @@ namespace UnityEngine.Playables
             return node;
         }
 
-        public static PlayableOutput Null => default;
         public PlayableOutputHandle GetHandle() => m_Handle;
-        public bool Equals(PlayableOutput other) => m_Handle == other.m_Handle;
     }
 
     public static class PlayableOutputExtensions
@@ -283,15 +230,11 @@ namespace UnityEngine.Playables
             return node != null && node.Graph.Outputs.Contains(node);
         }
 
-        public static Playable GetSourcePlayable<U>(this U output) where U : struct, IPlayableOutput => new Playable(Node(output).Source);
         public static void SetSourcePlayable<U, V>(this U output, V value, int port = 0) where U : struct, IPlayableOutput where V : struct, IPlayable =>
             Node(output).Source = value.GetHandle().m_Node;
-        public static float GetWeight<U>(this U output) where U : struct, IPlayableOutput => Node(output).Weight;
-        public static void SetWeight<U>(this U output, float value) where U : struct, IPlayableOutput => Node(output).Weight = value;
 
         public static void AddNotificationReceiver<U>(this U output, INotificationReceiver receiver) where U : struct, IPlayableOutput => Node(output).Receivers.Add(receiver);
         public static void RemoveNotificationReceiver<U>(this U output, INotificationReceiver receiver) where U : struct, IPlayableOutput => Node(output).Receivers.Remove(receiver);
-        public static INotificationReceiver[] GetNotificationReceivers<U>(this U output) where U : struct, IPlayableOutput => Node(output).Receivers.ToArray();
 
         public static void PushNotification<U>(this U output, Playable origin, INotification notification, object context = null) where U : struct, IPlayableOutput
         {

@@ -1,9 +1,8 @@
-// Stand-in for UnityEngine.Video: a VideoPlayer holds its clip or url and its state (prepared, playing, paused, time); no frame is decoded.
+// Stand-in for UnityEngine.Video: a VideoPlayer holds its clip or url and its state (prepared, playing, time); no frame is decoded.
 namespace UnityEngine.Video
 {
     public sealed class VideoClip : Object
     {
-        public double length { get; internal set; }
     }
 
     public sealed class VideoPlayer : Behaviour
@@ -14,26 +13,13 @@ namespace UnityEngine.Video
         public double time { get; set; }
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
 
         public void Prepare() => isPrepared = true;
-
-        public void Play()
-        {
-            isPrepared = true;
-            isPlaying = true;
-            isPaused = false;
-        }
-
-        public void Pause()
-        {
-            isPlaying = false;
-            isPaused = true;
-        }
+        public void Play() => isPrepared = isPlaying = true;
 
         public void Stop()
         {
-            isPlaying = isPaused = isPrepared = false;
+            isPlaying = isPrepared = false;
             time = 0;
         }
     }
