@@ -13,7 +13,6 @@ namespace UnityEngine.AI
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public int mask { get; set; }
-        public bool hit { get; set; }
     }
 
     public struct NavMeshQueryFilter
@@ -29,8 +28,6 @@ namespace UnityEngine.AI
 
     public struct OffMeshLinkData
     {
-        public bool valid { get; internal set; }
-        public bool activated { get; internal set; }
         public Vector3 startPos { get; internal set; }
         public Vector3 endPos { get; internal set; }
     }
@@ -64,7 +61,7 @@ namespace UnityEngine.AI
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0, mask = 1, hit = true };
+            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0, mask = 1 };
             return true;
         }
 
@@ -74,7 +71,7 @@ namespace UnityEngine.AI
         // Nothing blocks the line, so the ray never hits an edge.
         public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
         {
-            hit = new NavMeshHit { position = targetPosition, distance = Vector3.Distance(sourcePosition, targetPosition), mask = 1, hit = false };
+            hit = new NavMeshHit { position = targetPosition, distance = Vector3.Distance(sourcePosition, targetPosition), mask = 1 };
             return false;
         }
 
@@ -86,9 +83,6 @@ namespace UnityEngine.AI
             path.SetStraight(sourcePosition, targetPosition);
             return true;
         }
-
-        public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, NavMeshQueryFilter filter, NavMeshPath path) =>
-            CalculatePath(sourcePosition, targetPosition, filter.areaMask, path);
 
         public static string[] GetAreaNames() => (string[])s_AreaNames.Clone();
         public static int GetAreaFromName(string areaName) => Array.IndexOf(s_AreaNames, areaName);
@@ -131,15 +125,7 @@ namespace UnityEngine.AI
 
         public Vector3 destination { get => hasPath ? m_Destination : transform.position; set => SetDestination(value); }
 
-        public NavMeshPath path
-        {
-            get
-            {
-                var copy = new NavMeshPath { m_Corners = m_Path.m_Corners, status = m_Path.status };
-                return copy;
-            }
-            set => SetPath(value);
-        }
+        public NavMeshPath path { get => new NavMeshPath { m_Corners = m_Path.m_Corners, status = m_Path.status }; set => SetPath(value); }
 
         public bool SetDestination(Vector3 target)
         {
@@ -173,7 +159,7 @@ namespace UnityEngine.AI
             Vector3 from = transform.position, to = hasPath ? m_Destination : from;
             float length = Vector3.Distance(from, to);
             bool ended = maxDistance >= length && length > 0;
-            hit = new NavMeshHit { position = ended || length == 0 ? to : Vector3.Lerp(from, to, maxDistance / length), distance = Math.Min(maxDistance, length), mask = 1, hit = ended };
+            hit = new NavMeshHit { position = ended || length == 0 ? to : Vector3.Lerp(from, to, maxDistance / length), distance = Math.Min(maxDistance, length), mask = 1 };
             return ended;
         }
 

@@ -39,7 +39,6 @@ namespace UnityEngine
 
         public float normalizedTime => m_NormalizedTime;
         public float length => 0f; // no clip is bound to a state here
-        public float speed => 1f;
         public float speedMultiplier => 1f;
     }
 

@@ -13,7 +13,6 @@ namespace Unity.Mathematics
         public static float2 operator *(float a, float2 b) => b * a;
         public static implicit operator float2(Vector2 v) => new float2(v.x, v.y);
         public static implicit operator Vector2(float2 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"float2({x}f, {y}f)";
     }
 
     public struct float3
@@ -32,7 +31,6 @@ namespace Unity.Mathematics
         public static implicit operator float3(float v) => new float3(v);
         public static implicit operator float3(Vector3 v) => new float3(v.x, v.y, v.z);
         public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);
-        public override string ToString() => $"float3({x}f, {y}f, {z}f)";
     }
 
     public struct float4
@@ -44,7 +42,6 @@ namespace Unity.Mathematics
         public static float4 operator +(float4 a, float4 b) => new float4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
         public static float4 operator *(float4 a, float b) => new float4(a.x * b, a.y * b, a.z * b, a.w * b);
         internal float this[int i] { get => i == 0 ? x : i == 1 ? y : i == 2 ? z : w; set { if (i == 0) x = value; else if (i == 1) y = value; else if (i == 2) z = value; else w = value; } }
-        public override string ToString() => $"float4({x}f, {y}f, {z}f, {w}f)";
     }
 
     public struct float4x4
@@ -99,7 +96,6 @@ namespace Unity.Mathematics
 
         public static implicit operator quaternion(Quaternion q) => new quaternion(q.x, q.y, q.z, q.w);
         public static implicit operator Quaternion(quaternion q) => new Quaternion(q.value.x, q.value.y, q.value.z, q.value.w);
-        public override string ToString() => $"quaternion({value.x}f, {value.y}f, {value.z}f, {value.w}f)";
     }
 
     public struct RigidTransform
