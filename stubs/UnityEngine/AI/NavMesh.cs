@@ -91,8 +91,9 @@ namespace UnityEngine.AI
 
     public sealed class NavMeshAgent : Behaviour
     {
-        readonly NavMeshPath m_Path = new NavMeshPath();
-        Vector3 m_Destination;
+        // Runtime state, not copied by Instantiate.
+        [NonSerialized] readonly NavMeshPath m_Path = new NavMeshPath();
+        [NonSerialized] Vector3 m_Destination;
 
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
@@ -108,7 +109,7 @@ namespace UnityEngine.AI
         public bool updateRotation { get; set; } = true;
         public bool updateUpAxis { get; set; } = true;
         public bool isStopped { get; set; }
-        public Vector3 velocity { get; set; }
+        [field: NonSerialized] public Vector3 velocity { get; set; }
 
         public bool isOnNavMesh => isActiveAndEnabled;
         public bool isOnOffMeshLink => false;

@@ -73,14 +73,15 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-        readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
-        readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
-        readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
-        readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
-        internal readonly Dictionary<string, float> m_StreamProperties = new Dictionary<string, float>();
-        Vector3 m_LookAtPosition;
-        float m_LookAtWeight;
+        // Runtime state, not copied by Instantiate.
+        [NonSerialized] readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+        [NonSerialized] readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
+        [NonSerialized] readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+        [NonSerialized] readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+        [NonSerialized] readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
+        [NonSerialized] internal readonly Dictionary<string, float> m_StreamProperties = new Dictionary<string, float>();
+        [NonSerialized] Vector3 m_LookAtPosition;
+        [NonSerialized] float m_LookAtWeight;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }

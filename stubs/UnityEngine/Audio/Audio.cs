@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public sealed class AudioSource : Behaviour
     {
-        bool m_Playing;
+        [System.NonSerialized] bool m_Playing;
 
         public AudioClip clip { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
@@ -25,8 +25,8 @@ namespace UnityEngine
         public bool ignoreListenerPause { get; set; }
         public bool bypassReverbZones { get; set; }
         public float maxDistance { get; set; } = 500f;
-        public float time { get; set; }
-        public int timeSamples { get; set; }
+        [field: System.NonSerialized] public float time { get; set; }
+        [field: System.NonSerialized] public int timeSamples { get; set; }
         public bool isPlaying => m_Playing;
 
         public void Play() => m_Playing = true;

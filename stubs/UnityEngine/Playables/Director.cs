@@ -17,7 +17,7 @@ namespace UnityEngine.Playables
         public DirectorUpdateMode timeUpdateMode { get; set; } = DirectorUpdateMode.GameTime;
         public double time { get; set; }
         public double duration => playableAsset != null ? playableAsset.duration : 0;
-        public PlayState state { get; private set; }
+        [field: System.NonSerialized] public PlayState state { get; private set; }
 
         public void Play() => state = PlayState.Playing;
         public void Pause() => state = PlayState.Paused;

@@ -10,9 +10,9 @@ namespace UnityEngine.Video
         public VideoClip clip { get; set; }
         public string url { get; set; }
         public bool isLooping { get; set; }
-        public double time { get; set; }
-        public bool isPrepared { get; private set; }
-        public bool isPlaying { get; private set; }
+        [field: System.NonSerialized] public double time { get; set; }
+        [field: System.NonSerialized] public bool isPrepared { get; private set; }
+        [field: System.NonSerialized] public bool isPlaying { get; private set; }
 
         public void Prepare() => isPrepared = true;
         public void Play() => isPrepared = isPlaying = true;
