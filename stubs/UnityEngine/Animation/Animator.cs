@@ -29,7 +29,6 @@ namespace UnityEngine
     {
         public string name { get; set; }
         public int nameHash => Animator.StringToHash(name);
-        public AnimatorControllerParameterType type { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -45,7 +44,6 @@ namespace UnityEngine
     public class Avatar : Object
     {
         public bool isHuman { get; internal set; }
-        public bool isValid { get; internal set; }
     }
 
     public class RuntimeAnimatorController : Object
