@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+
+// Helpers and extension methods for plain arrays (growing, inserting, removing, safe access).
+public static partial class ArrayHelper
+{
+    public static int CalculateCapacity(int currentCapacity, int requiredCapacity)
+    {
+        int capacity = Math.Max(currentCapacity, 4);
+        while (capacity < requiredCapacity) capacity *= 2;
+        return capacity;
+    }
+
+    // Grows the array (keeping its elements) so that it holds at least 'capacity' elements.
+    public static void EnsureCapacity<T>(ref T[] array, int capacity)
+    {
+        int length = array != null ? array.Length : 0;
+        if (length >= capacity) return;
+        var result = new T[CalculateCapacity(length, capacity)];
+        if (length > 0) Array.Copy(array, result, length);
+        array = result;
+    }
+
+    public static T[] OrEmpty<T>(this T[] array) => array ?? EmptyArray<T>.Value;
+
+    public static T At<T>(this T[] array, int index, T defaultValue = default) => array != null && (uint)index < (uint)array.Length ? array[index] : defaultValue;
+
+    public static bool Contains<T>(this T[] array, T item) => array != null && Array.IndexOf(array, item) >= 0;
+
+    public static bool TryGetIndexOf<T>(this T[] array, T item, out int index)
+    {
+        index = array != null ? Array.IndexOf(array, item) : -1;
+        return index >= 0;
+    }
+
+    public static T[] CloneArray<T>(this T[] array) => array != null ? (T[])array.Clone() : null;
+
+    public static void Clear<T>(T[] array)
+    {
+        if (array != null) Array.Clear(array, 0, array.Length);
+    }
+
+    public static void Fill<T>(T[] array, T value)
+    {
+        for (int i = 0; i < array.Length; i++) array[i] = value;
+    }
+
+    // Copies 'source' to the start of 'array' and clears the rest of it.
+    public static void Fill<T>(T[] array, IReadOnlyList<T> source)
+    {
+        int count = Math.Min(array.Length, source.Count);
+        for (int i = 0; i < count; i++) array[i] = source[i];
+        Array.Clear(array, count, array.Length - count);
+    }
+
+    public static TResult[] Select<T, TResult>(this T[] array, Func<T, TResult> selector)
+    {
+        if (array == null || array.Length == 0) return EmptyArray<TResult>.Value;
+        var result = new TResult[array.Length];
+        for (int i = 0; i < array.Length; i++) result[i] = selector(array[i]);
+        return result;
+    }
+
+    public static T[] Append<T>(this T[] array, T item)
+    {
+        int length = array != null ? array.Length : 0;
+        var result = new T[length + 1];
+        if (length > 0) Array.Copy(array, result, length);
+        result[length] = item;
+        return result;
+    }
+
+    public static T[] Prepend<T>(this T[] array, T item)
+    {
+        int length = array != null ? array.Length : 0;
+        var result = new T[length + 1];
+        if (length > 0) Array.Copy(array, 0, result, 1, length);
+        result[0] = item;
+        return result;
+    }
+
+    // Returns 'target' with 'items' appended.
+    public static T[] AppendTo<T>(T[] items, T[] target)
+    {
+        if (items == null || items.Length == 0) return target.OrEmpty();
+        if (target == null || target.Length == 0) return items;
+        var result = new T[target.Length + items.Length];
+        Array.Copy(target, result, target.Length);
+        Array.Copy(items, 0, result, target.Length, items.Length);
+        return result;
+    }
+
+    // Appends to an array used with a separate count of used elements.
+    public static void Add<T>(ref T[] array, ref int count, T item)
+    {
+        EnsureCapacity(ref array, count + 1);
+        array[count++] = item;
+    }
+
+    public static void Insert<T>(ref T[] array, int index, T item)
+    {
+        int length = array != null ? array.Length : 0;
+        if ((uint)index > (uint)length) throw new ArgumentOutOfRangeException(nameof(index));
+        var result = new T[length + 1];
+        if (index > 0) Array.Copy(array, result, index);
+        result[index] = item;
+        if (index < length) Array.Copy(array, index, result, index + 1, length - index);
+        array = result;
+    }
+
+    public static void RemoveAt<T>(ref T[] array, int index) => array = array.Except(index);
+
+    // Removes from an array used with a separate count of used elements (order is kept).
+    public static void RemoveAt<T>(T[] array, ref int count, int index)
+    {
+        if ((uint)index >= (uint)count) throw new ArgumentOutOfRangeException(nameof(index));
+        count--;
+        Array.Copy(array, index + 1, array, index, count - index);
+        array[count] = default;
+    }
+
+    // New array without the element at 'index'.
+    public static T[] Except<T>(this T[] array, int index)
+    {
+        if ((uint)index >= (uint)array.Length) throw new ArgumentOutOfRangeException(nameof(index));
+        if (array.Length == 1) return EmptyArray<T>.Value;
+        var result = new T[array.Length - 1];
+        Array.Copy(array, result, index);
+        Array.Copy(array, index + 1, result, index, result.Length - index);
+        return result;
+    }
+
+    // Moves the element at 'from' to 'to', shifting the elements between.
+    public static void Move<T>(this T[] array, int from, int to)
+    {
+        if (from == to) return;
+        T item = array[from];
+        if (from < to) Array.Copy(array, from + 1, array, from, to - from);
+        else Array.Copy(array, to, array, to + 1, from - to);
+        array[to] = item;
+    }
+
+    public static bool HasUniqueElements<T>(this T[] array)
+    {
+        if (array == null) return true;
+        var set = new HashSet<T>();
+        foreach (var item in array)
+            if (!set.Add(item)) return false;
+        return true;
+    }
+
+    public static bool EqualsElements<T>(this T[] array, IEnumerable<T> other)
+    {
+        if (array == null || other == null) return (array == null || array.Length == 0) == (other == null || !other.GetEnumerator().MoveNext());
+        int i = 0;
+        var comparer = EqualityComparer<T>.Default;
+        foreach (var item in other)
+            if (i >= array.Length || !comparer.Equals(array[i++], item)) return false;
+        return i == array.Length;
+    }
+
+    public static bool IsSorted<T>(this T[] array, IComparer<T> comparer, bool descending = false, bool unique = false)
+    {
+        for (int i = 1; i < array.Length; i++)
+        {
+            int order = comparer.Compare(array[i - 1], array[i]);
+            if (descending) order = -order;
+            if (order > 0 || unique && order == 0) return false;
+        }
+        return true;
+    }
+
+    public static IEnumerable<T> Filtered<T>(this T[] array, Func<T, bool> predicate)
+    {
+        foreach (var item in array.OrEmpty())
+            if (predicate(item)) yield return item;
+    }
+
+    // Replaces the contents of 'target' with the elements of the array.
+    public static void CopyToAndClear<T>(this T[] array, ICollection<T> target)
+    {
+        target.Clear();
+        foreach (var item in array.OrEmpty()) target.Add(item);
+    }
+
+    public static string JoinString(this IEnumerable<string> items, string separator) => string.Join(separator, items);
+
+    public static ArrayReverseEnumerator<T> Reverse<T>(this T[] array) => new ArrayReverseEnumerator<T>(array.OrEmpty());
+
+    public static ArraySlice<T>.Enumerator GetArrayEnumerator<T>(this T[] array) => new ArraySlice<T>.Enumerator(array, 0, array != null ? array.Length : 0);
+}

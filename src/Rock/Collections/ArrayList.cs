@@ -1,0 +1,143 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+// List kept in a value: the array and the count of used elements (pass it by ref to change it).
+public struct ArrayList<T> : IReadOnlyList<T>
+{
+    public T[] Data;
+    public int Count;
+
+    public ArrayList(int capacity)
+    {
+        Data = capacity > 0 ? new T[capacity] : EmptyArray<T>.Value;
+        Count = 0;
+    }
+
+    public static ArrayList<T> Empty => new ArrayList<T>(0);
+
+    public int Length => Count;
+    public int Capacity => Data != null ? Data.Length : 0;
+    public bool IsEmpty => Count == 0;
+    public ref T this[int index]
+    {
+        get
+        {
+            if ((uint)index >= (uint)Count) throw new ArgumentOutOfRangeException(nameof(index));
+            return ref Data[index];
+        }
+    }
+    T IReadOnlyList<T>.this[int index] => this[index];
+    int IReadOnlyCollection<T>.Count => Count;
+
+    public readonly Span<T> AsSpan() => new Span<T>(Data, 0, Count);
+    public readonly ReadOnlySpan<T> AsReadOnlySpan() => new ReadOnlySpan<T>(Data, 0, Count);
+
+    public void Add(T item)
+    {
+        ArrayHelper.EnsureCapacity(ref Data, Count + 1);
+        Data[Count++] = item;
+    }
+
+    public void AddRange(ReadOnlySpan<T> items)
+    {
+        ArrayHelper.EnsureCapacity(ref Data, Count + items.Length);
+        items.CopyTo(new Span<T>(Data, Count, items.Length));
+        Count += items.Length;
+    }
+
+    public void Insert(int index, T item)
+    {
+        if ((uint)index > (uint)Count) throw new ArgumentOutOfRangeException(nameof(index));
+        ArrayHelper.EnsureCapacity(ref Data, Count + 1);
+        Array.Copy(Data, index, Data, index + 1, Count - index);
+        Data[index] = item;
+        Count++;
+    }
+
+    public bool Remove(T item)
+    {
+        int index = IndexOf(item);
+        if (index < 0) return false;
+        RemoveAt(index);
+        return true;
+    }
+
+    public void RemoveAt(int index) => RemoveAt(index, 1);
+
+    public void RemoveAt(int index, int count)
+    {
+        if (index < 0 || count < 0 || index + count > Count) throw new ArgumentOutOfRangeException(nameof(index));
+        Array.Copy(Data, index + count, Data, index, Count - index - count);
+        Count -= count;
+        Array.Clear(Data, Count, count);
+    }
+
+    // Removes the element by moving the last one in its place (order is not kept).
+    public void RemoveAtFast(int index)
+    {
+        if ((uint)index >= (uint)Count) throw new ArgumentOutOfRangeException(nameof(index));
+        Data[index] = Data[--Count];
+        Data[Count] = default;
+    }
+
+    public void Clear()
+    {
+        if (Count > 0) Array.Clear(Data, 0, Count);
+        Count = 0;
+    }
+
+    public readonly int IndexOf(T item) => Count == 0 ? -1 : Array.IndexOf(Data, item, 0, Count);
+    public readonly bool Contains(T item) => IndexOf(item) >= 0;
+    public void Sort(IComparer<T> comparer = null) => Array.Sort(Data, 0, Count, comparer);
+    public readonly T[] ToArray() => AsReadOnlySpan().ToArray();
+
+    public readonly ArrayReverseEnumerator<T> ReverseReader() => new ArrayReverseEnumerator<T>(Data, Count);
+    public readonly ArraySlice<T>.Enumerator GetEnumerator() => new ArraySlice<T>.Enumerator(Data, 0, Count);
+    readonly IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
+    readonly IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    public static implicit operator ArraySlice<T>(ArrayList<T> list) => new ArraySlice<T>(list.Data, 0, list.Count);
+    public static implicit operator ReadOnlySpan<T>(ArrayList<T> list) => list.AsReadOnlySpan();
+
+    public override readonly string ToString() => $"{typeof(T).Name}[{Count}]";
+
+    // Clears the list it was taken from when disposed (see CollectionExtensions.Temporary).
+    public readonly ref struct ClearToken
+    {
+        private readonly Span<ArrayList<T>> m_list;
+
+        public ClearToken(Span<ArrayList<T>> list) { m_list = list; }
+
+        public void Dispose()
+        {
+            if (m_list.Length != 0) m_list[0].Clear();
+        }
+    }
+}
+
+// Enumerates a list backwards (last element first).
+public struct ArrayReverseEnumerator<T> : IEnumerator<T>, IEnumerable<T>
+{
+    private readonly IList<T> m_list;
+    private int m_index;
+
+    public ArrayReverseEnumerator(IList<T> list) : this(list, list != null ? list.Count : 0) { }
+
+    public ArrayReverseEnumerator(IList<T> list, int count)
+    {
+        m_list = list;
+        m_index = count;
+    }
+
+    public T Current => m_list[m_index];
+    object IEnumerator.Current => Current;
+    public bool MoveNext() => --m_index >= 0;
+    public void Reset() => throw new NotSupportedException();
+    public void Dispose() { }
+
+    public ArrayReverseEnumerator<T> GetEnumerator() => this;
+    IEnumerator<T> IEnumerable<T>.GetEnumerator() => this;
+    IEnumerator IEnumerable.GetEnumerator() => this;
+}

@@ -1,0 +1,39 @@
+using System.Collections;
+
+namespace System.Collections.Generic
+{
+    // Read-only view of a live array: writes to the array show through it.
+    public readonly struct ArrayReader<T> : IReadOnlyList<T>
+    {
+        public static readonly ArrayReader<T> Empty = new ArrayReader<T>(EmptyArray<T>.Value);
+
+        private readonly T[] m_array;
+
+        public ArrayReader(T[] array) { m_array = array; }
+
+        public int Length => m_array != null ? m_array.Length : 0;
+        public int Count => Length;
+        public bool IsNull => m_array == null;
+        public bool IsNullOrEmpty => Length == 0;
+        public T this[int index] => m_array[index];
+        public ReadOnlySpan<T> Span => m_array;
+
+        public static ArrayReader<T> CreateFrom(T[] array) => new ArrayReader<T>(array);
+        public static ArrayReader<T> CreateFrom(List<T> list) => new ArrayReader<T>(list.ToArray());
+
+        public int IndexOf(T item) => m_array != null ? Array.IndexOf(m_array, item) : -1;
+        public bool Contains(T item) => IndexOf(item) >= 0;
+        public T[] ToArray() => Length == 0 ? EmptyArray<T>.Value : (T[])m_array.Clone();
+        public void CopyTo(T[] array, int index) { if (m_array != null) Array.Copy(m_array, 0, array, index, m_array.Length); }
+
+        public ArraySlice<T>.Enumerator GetEnumerator() => new ArraySlice<T>.Enumerator(m_array, 0, Length);
+        IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public static implicit operator ArrayReader<T>(T[] array) => new ArrayReader<T>(array);
+        public static implicit operator ReadOnlySpan<T>(ArrayReader<T> reader) => reader.m_array;
+        public static explicit operator T[](ArrayReader<T> reader) => reader.m_array;
+
+        public override string ToString() => $"{typeof(T).Name}[{Length}]";
+    }
+}

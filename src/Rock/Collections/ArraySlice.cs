@@ -1,0 +1,69 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+// A range of a live array (offset and count).
+public readonly struct ArraySlice<T> : IReadOnlyList<T>
+{
+    public readonly T[] Array;
+    public readonly int Offset;
+    public readonly int Count;
+
+    public ArraySlice(T[] array) : this(array, 0, array != null ? array.Length : 0) { }
+
+    public ArraySlice(T[] array, int offset, int count)
+    {
+        if (array == null && count != 0 || offset < 0 || count < 0 || array != null && offset + count > array.Length) throw new ArgumentOutOfRangeException(nameof(count));
+        Array = array;
+        Offset = offset;
+        Count = count;
+    }
+
+    public static ArraySlice<T> Empty => new ArraySlice<T>(EmptyArray<T>.Value, 0, 0);
+    public int Length => Count;
+    public ref T this[int index]
+    {
+        get
+        {
+            if ((uint)index >= (uint)Count) throw new IndexOutOfRangeException();
+            return ref Array[Offset + index];
+        }
+    }
+    T IReadOnlyList<T>.this[int index] => this[index];
+    int IReadOnlyCollection<T>.Count => Count;
+
+    public Span<T> Span => new Span<T>(Array, Offset, Count);
+    public ArraySlice<T> Slice(int start, int count) => new ArraySlice<T>(Array, Offset + start, count);
+    public int IndexOf(T item) => Count == 0 ? -1 : System.Array.IndexOf(Array, item, Offset, Count) is var i && i >= 0 ? i - Offset : -1;
+    public bool Contains(T item) => IndexOf(item) >= 0;
+    public T[] ToArray() => Span.ToArray();
+
+    public Enumerator GetEnumerator() => new Enumerator(Array, Offset, Count);
+    IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    public static implicit operator ArraySlice<T>(T[] array) => new ArraySlice<T>(array);
+    public static implicit operator Span<T>(ArraySlice<T> slice) => slice.Span;
+    public static implicit operator ReadOnlySpan<T>(ArraySlice<T> slice) => slice.Span;
+
+    public struct Enumerator : IEnumerator<T>
+    {
+        private readonly T[] m_array;
+        private readonly int m_end;
+        private int m_index;
+
+        public Enumerator(T[] array, int offset, int count)
+        {
+            m_array = array;
+            m_index = offset - 1;
+            m_end = offset + count;
+        }
+
+        public T Current => m_array[m_index];
+        object IEnumerator.Current => Current;
+        public bool MoveNext() => ++m_index < m_end;
+        public void Reset() => throw new NotSupportedException();
+        public void Dispose() { }
+        public Enumerator GetEnumerator() => this;
+    }
+}

@@ -1,0 +1,131 @@
+using System.Collections;
+using System.Collections.Generic;
+
+// Dictionary holding a list of values per key.
+public class MultiDictionary<TKey, TValue>
+{
+    private readonly Dictionary<TKey, List<TValue>> m_lookup;
+
+    public MultiDictionary() : this(0) { }
+    public MultiDictionary(int capacity) { m_lookup = new Dictionary<TKey, List<TValue>>(capacity); }
+
+    public int Count => m_lookup.Count;
+    public Dictionary<TKey, List<TValue>>.KeyCollection Keys => m_lookup.Keys;
+
+    // Adds the key with no values (when it is not there yet).
+    public ValueList Add(TKey key)
+    {
+        if (!m_lookup.TryGetValue(key, out var list)) m_lookup.Add(key, list = new List<TValue>());
+        return new ValueList(list);
+    }
+
+    public void Add(TKey key, TValue value) => Add(key).List.Add(value);
+
+    public bool Remove(TKey key) => m_lookup.Remove(key);
+
+    public bool Remove(TKey key, TValue value)
+    {
+        if (!m_lookup.TryGetValue(key, out var list) || !list.Remove(value)) return false;
+        if (list.Count == 0) m_lookup.Remove(key);
+        return true;
+    }
+
+    public bool ContainsKey(TKey key) => m_lookup.ContainsKey(key);
+
+    public bool TryGetValues(TKey key, ref ValueList values)
+    {
+        if (!m_lookup.TryGetValue(key, out var list)) return false;
+        values = new ValueList(list);
+        return true;
+    }
+
+    public ValueList this[TKey key] => m_lookup.TryGetValue(key, out var list) ? new ValueList(list) : default;
+
+    public void Clear() => m_lookup.Clear();
+
+    public readonly struct ValueList : IReadOnlyList<TValue>
+    {
+        internal readonly List<TValue> List;
+
+        public ValueList(List<TValue> list) { List = list; }
+
+        public int Count => List != null ? List.Count : 0;
+        public TValue this[int index] => List[index];
+        public bool Contains(TValue value) => List != null && List.Contains(value);
+
+        public List<TValue>.Enumerator GetEnumerator() => (List ?? Empty).GetEnumerator();
+        IEnumerator<TValue> IEnumerable<TValue>.GetEnumerator() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        private static readonly List<TValue> Empty = new List<TValue>(0);
+    }
+
+    // Read-only view of a live multi-dictionary.
+    public readonly struct Reader
+    {
+        private readonly MultiDictionary<TKey, TValue> m_dictionary;
+
+        public Reader(MultiDictionary<TKey, TValue> dictionary) { m_dictionary = dictionary; }
+
+        public int Count => m_dictionary != null ? m_dictionary.Count : 0;
+        public bool ContainsKey(TKey key) => m_dictionary != null && m_dictionary.ContainsKey(key);
+        public bool TryGetValues(TKey key, ref ValueList values) => m_dictionary != null && m_dictionary.TryGetValues(key, ref values);
+        public ValueList this[TKey key] => m_dictionary != null ? m_dictionary[key] : default;
+
+        public static implicit operator Reader(MultiDictionary<TKey, TValue> dictionary) => new Reader(dictionary);
+    }
+}
+
+// Values grouped by key, the groups kept in the order their keys first came.
+public class Grouping<TKey, TValue>
+{
+    private readonly List<Group<TKey, TValue>> m_groups;
+    private readonly Dictionary<TKey, int> m_indices;
+    private readonly int m_groupCapacity;
+
+    public Grouping(int capacity, int groupCapacity, IEqualityComparer<TKey> comparer = null)
+    {
+        m_groups = new List<Group<TKey, TValue>>(capacity);
+        m_indices = new Dictionary<TKey, int>(capacity, comparer);
+        m_groupCapacity = groupCapacity;
+    }
+
+    public int Count => m_groups.Count;
+    public ListReader<Group<TKey, TValue>> Groups => m_groups;
+
+    public void Add(TKey key, TValue value)
+    {
+        if (!m_indices.TryGetValue(key, out int index))
+        {
+            m_indices.Add(key, index = m_groups.Count);
+            m_groups.Add(new Group<TKey, TValue>(key, new List<TValue>(m_groupCapacity)));
+        }
+        m_groups[index].Values.Add(value);
+    }
+
+    public void Clear()
+    {
+        m_groups.Clear();
+        m_indices.Clear();
+    }
+}
+
+// A key with its values (see Grouping).
+public readonly struct Group<TKey, TValue> : IReadOnlyList<TValue>
+{
+    public readonly TKey Key;
+    internal readonly List<TValue> Values;
+
+    public Group(TKey key, List<TValue> values)
+    {
+        Key = key;
+        Values = values;
+    }
+
+    public int Count => Values != null ? Values.Count : 0;
+    public TValue this[int index] => Values[index];
+
+    public List<TValue>.Enumerator GetEnumerator() => Values.GetEnumerator();
+    IEnumerator<TValue> IEnumerable<TValue>.GetEnumerator() => GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+// Set that keeps its items in the order they were added (removing keeps the order of the others).
+public class OrderedHashSet<T> : IReadOnlyList<T>
+{
+    private readonly List<T> m_items;
+    private readonly Dictionary<T, int> m_indices;
+
+    public OrderedHashSet() : this(0) { }
+    public OrderedHashSet(int capacity) : this(capacity, null) { }
+
+    public OrderedHashSet(int capacity, IEqualityComparer<T> comparer)
+    {
+        m_items = new List<T>(capacity);
+        m_indices = new Dictionary<T, int>(capacity, comparer);
+    }
+
+    public int Count => m_items.Count;
+    public T this[int index] => m_items[index];
+    public Reader Items => new Reader(this);
+
+    public bool Contains(T item) => m_indices.ContainsKey(item);
+    public int IndexOf(T item) => m_indices.TryGetValue(item, out int index) ? index : -1;
+
+    public bool Add(T item)
+    {
+        if (m_indices.ContainsKey(item)) return false;
+        m_indices.Add(item, m_items.Count);
+        m_items.Add(item);
+        return true;
+    }
+
+    public bool Remove(T item)
+    {
+        if (!m_indices.TryGetValue(item, out int index)) return false;
+        RemoveAt(index);
+        return true;
+    }
+
+    public void RemoveAt(int index)
+    {
+        m_indices.Remove(m_items[index]);
+        m_items.RemoveAt(index);
+        for (int i = index; i < m_items.Count; i++) m_indices[m_items[i]] = i;
+    }
+
+    public void Clear()
+    {
+        m_items.Clear();
+        m_indices.Clear();
+    }
+
+    public T[] ToArray() => m_items.ToArray();
+
+    public List<T>.Enumerator GetEnumerator() => m_items.GetEnumerator();
+    IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    // Read-only view of a live set.
+    public readonly struct Reader : IReadOnlyList<T>
+    {
+        private readonly OrderedHashSet<T> m_set;
+
+        public Reader(OrderedHashSet<T> set) { m_set = set; }
+
+        public int Count => m_set != null ? m_set.Count : 0;
+        public T this[int index] => m_set.m_items[index];
+        public bool IsNull => m_set == null;
+        public bool Contains(T item) => m_set != null && m_set.Contains(item);
+        public int IndexOf(T item) => m_set != null ? m_set.IndexOf(item) : -1;
+        public T[] ToArray() => m_set != null ? m_set.ToArray() : EmptyArray<T>.Value;
+
+        public List<T>.Enumerator GetEnumerator() => (m_set ?? Empty).GetEnumerator();
+        IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        private static readonly OrderedHashSet<T> Empty = new OrderedHashSet<T>();
+
+        public static implicit operator Reader(OrderedHashSet<T> set) => new Reader(set);
+    }
+}
+
+// Dictionary that keeps its entries in the order they were added (removing keeps the order of the others).
+public class OrderedDictionary<TKey, TValue> : IReadOnlyList<KeyValuePair<TKey, TValue>>
+{
+    private readonly List<KeyValuePair<TKey, TValue>> m_items;
+    private readonly Dictionary<TKey, int> m_indices;
+
+    public OrderedDictionary() : this(0) { }
+    public OrderedDictionary(int capacity) : this(capacity, null) { }
+
+    public OrderedDictionary(int capacity, IEqualityComparer<TKey> comparer)
+    {
+        m_items = new List<KeyValuePair<TKey, TValue>>(capacity);
+        m_indices = new Dictionary<TKey, int>(capacity, comparer);
+    }
+
+    public int Count => m_items.Count;
+    public KeyValuePair<TKey, TValue> this[int index] => m_items[index];
+    public Reader Items => new Reader(this);
+
+    public TValue this[TKey key]
+    {
+        get => m_items[m_indices[key]].Value;
+        set
+        {
+            if (m_indices.TryGetValue(key, out int index)) m_items[index] = new KeyValuePair<TKey, TValue>(key, value);
+            else Add(key, value);
+        }
+    }
+
+    public bool ContainsKey(TKey key) => m_indices.ContainsKey(key);
+    public int IndexOf(TKey key) => m_indices.TryGetValue(key, out int index) ? index : -1;
+
+    public bool TryGetValue(TKey key, out TValue value)
+    {
+        if (m_indices.TryGetValue(key, out int index))
+        {
+            value = m_items[index].Value;
+            return true;
+        }
+        value = default;
+        return false;
+    }
+
+    public void Add(TKey key, TValue value)
+    {
+        m_indices.Add(key, m_items.Count);
+        m_items.Add(new KeyValuePair<TKey, TValue>(key, value));
+    }
+
+    public bool Remove(TKey key)
+    {
+        if (!m_indices.TryGetValue(key, out int index)) return false;
+        m_indices.Remove(key);
+        m_items.RemoveAt(index);
+        for (int i = index; i < m_items.Count; i++) m_indices[m_items[i].Key] = i;
+        return true;
+    }
+
+    public void Clear()
+    {
+        m_items.Clear();
+        m_indices.Clear();
+    }
+
+    public List<KeyValuePair<TKey, TValue>>.Enumerator GetEnumerator() => m_items.GetEnumerator();
+    IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator() => GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    // Read-only view of a live dictionary.
+    public readonly struct Reader : IReadOnlyList<KeyValuePair<TKey, TValue>>
+    {
+        private readonly OrderedDictionary<TKey, TValue> m_dictionary;
+
+        public Reader(OrderedDictionary<TKey, TValue> dictionary) { m_dictionary = dictionary; }
+
+        public int Count => m_dictionary != null ? m_dictionary.Count : 0;
+        public KeyValuePair<TKey, TValue> this[int index] => m_dictionary[index];
+        public TValue this[TKey key] => m_dictionary[key];
+        public bool ContainsKey(TKey key) => m_dictionary != null && m_dictionary.ContainsKey(key);
+        public bool TryGetValue(TKey key, out TValue value)
+        {
+            value = default;
+            return m_dictionary != null && m_dictionary.TryGetValue(key, out value);
+        }
+
+        public List<KeyValuePair<TKey, TValue>>.Enumerator GetEnumerator() => (m_dictionary ?? Empty).GetEnumerator();
+        IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        private static readonly OrderedDictionary<TKey, TValue> Empty = new OrderedDictionary<TKey, TValue>();
+
+        public static implicit operator Reader(OrderedDictionary<TKey, TValue> dictionary) => new Reader(dictionary);
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+
+// A range of a char array (the console parses command lines into these without allocating strings).
+// Compares by its characters, so it can key a dictionary.
+public readonly struct CharSpan : IEquatable<CharSpan>
+{
+    public readonly char[] Array;
+    public readonly int Index;
+    public readonly int Length;
+
+    public CharSpan(char[] array) : this(array, 0, array != null ? array.Length : 0) { }
+
+    public CharSpan(char[] array, int index, int length)
+    {
+        if (length < 0 || index < 0 || length > 0 && (array == null || index + length > array.Length)) throw new ArgumentOutOfRangeException(nameof(length));
+        Array = array;
+        Index = index;
+        Length = length;
+    }
+
+    public bool IsEmpty => Length == 0;
+    public char this[int index] => (uint)index < (uint)Length ? Array[Index + index] : throw new IndexOutOfRangeException();
+    public ReadOnlySpan<char> Span => new ReadOnlySpan<char>(Array, Index, Length);
+
+    public CharSpan Substring(int start, int length)
+    {
+        if (start < 0 || length < 0 || start + length > Length) throw new ArgumentOutOfRangeException(nameof(length));
+        return new CharSpan(Array, Index + start, length);
+    }
+
+    public CharSpan Substring(int start) => Substring(start, Length - start);
+    public int IndexOf(char value) => Span.IndexOf(value);
+
+    public bool Equals(CharSpan other) => Span.SequenceEqual(other.Span);
+    public bool Equals(string other) => other != null && Span.SequenceEqual(other.AsSpan());
+    public override bool Equals(object obj) => obj is CharSpan other && Equals(other) || obj is string text && Equals(text);
+
+    public override int GetHashCode()
+    {
+        int hash = 17;
+        for (int i = 0; i < Length; i++) hash = hash * 31 + Array[Index + i];
+        return hash;
+    }
+
+    public override string ToString() => Length == 0 ? string.Empty : new string(Array, Index, Length);
+
+    public static implicit operator ReadOnlySpan<char>(CharSpan span) => span.Span;
+    public static bool operator ==(CharSpan a, CharSpan b) => a.Equals(b);
+    public static bool operator !=(CharSpan a, CharSpan b) => !a.Equals(b);
+}
