@@ -9,6 +9,8 @@ namespace System.Text
         public readonly char PadChar;
         public readonly string Separator;
 
+        public SimpleNumberFormat(int decimalPlaces, int padding = 0, char padChar = '0', string separator = "") : this((uint)decimalPlaces, (uint)padding, padChar, separator) { }
+
         public SimpleNumberFormat(uint decimalPlaces, uint padding = 0, char padChar = '0', string separator = "")
         {
             DecimalPlaces = decimalPlaces;

@@ -177,6 +177,9 @@ public static class StringBuilderExtensions
     public static StringBuilder ConcatFormat<T0,T1,T2,T3,T4,T5>(this StringBuilder text, ReadOnlySpan<char> format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5) => Format(text, format, new Args<T0,T1,T2,T3,T4,T5>(6, arg0, arg1, arg2, arg3, arg4, arg5), FormatArgs.Default);
     public static StringBuilder ConcatFormat<T0,T1,T2,T3,T4,T5>(this StringBuilder text, ReadOnlySpan<char> format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5, SimpleNumberFormat? numberFormat) => Format(text, format, new Args<T0,T1,T2,T3,T4,T5>(6, arg0, arg1, arg2, arg3, arg4, arg5), numberFormat.HasValue ? FormatArgs.From(numberFormat.Value) : FormatArgs.Default);
 
+    // The string as a format argument.
+    public static SubformatStringSpan CreateSubformat(this string text) => new SubformatStringSpan(text);
+
     // Copies the text into the buffer (grown when too small).
     public static void CopyTo(this StringBuilder text, ref char[] buffer)
     {

@@ -1,0 +1,43 @@
+using UnityEngine;
+
+public static class AxisFlagsExtensions
+{
+    private static readonly (AxisFlags Flag, Vector3 Direction)[] m_directions =
+    {
+        (AxisFlags.X, Vector3.left), (AxisFlags.Y, Vector3.up), (AxisFlags.Z, Vector3.back),
+        (AxisFlags.AltX, Vector3.right), (AxisFlags.AltY, Vector3.down), (AxisFlags.AltZ, Vector3.forward),
+    };
+
+    public static Vector3 ToDirection(this AxisFlags flag)
+    {
+        foreach (var (f, direction) in m_directions)
+            if (f == flag) return direction;
+        return Vector3.zero;
+    }
+
+    // Each face turned by the rotation to the face it ends up on (rotations by multiples of 90 degrees).
+    public static AxisFlags Rotate(this AxisFlags flags, Quaternion rotation)
+    {
+        AxisFlags result = AxisFlags.Undefined;
+        foreach (var (flag, direction) in m_directions)
+            if ((flags & flag) != 0) result |= FromDirection(rotation * direction);
+        return result;
+    }
+
+    // The face whose direction is the closest to the given one.
+    public static AxisFlags FromDirection(Vector3 direction)
+    {
+        AxisFlags best = AxisFlags.Undefined;
+        float bestDot = float.MinValue;
+        foreach (var (flag, axis) in m_directions)
+        {
+            float dot = Vector3.Dot(axis, direction);
+            if (dot > bestDot)
+            {
+                bestDot = dot;
+                best = flag;
+            }
+        }
+        return best;
+    }
+}

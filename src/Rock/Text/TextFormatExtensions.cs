@@ -1,0 +1,29 @@
+using System.Text;
+using TMPro;
+
+// Formatted texts of TextMeshPro labels ("{0} / {1}", "{0:0.0} s"...), see StringBuilderExtensions.ConcatFormat.
+public static class TextFormatExtensions
+{
+    private static readonly StringBuilder m_builder = new StringBuilder(256);
+
+    private static StringBuilder Builder => m_builder.Clear();
+
+    private static void Set(TMP_Text text, StringBuilder value)
+    {
+        if (text != null) text.SetText(value);
+    }
+
+    public static void SetTextValue<T>(this TMP_Text text, T value) => Set(text, Builder.ConcatValue(value));
+
+    public static void SetTextFormat<T0>(this TMP_Text text, string format, T0 arg0) => Set(text, Builder.ConcatFormat(format, arg0));
+    public static void SetTextFormat<T0>(this TMP_Text text, string format, T0 arg0, SimpleNumberFormat numberFormat) => Set(text, Builder.ConcatFormat(format, arg0, numberFormat));
+    public static void SetTextFormat<T0,T1>(this TMP_Text text, string format, T0 arg0, T1 arg1) => Set(text, Builder.ConcatFormat(format, arg0, arg1));
+    public static void SetTextFormat<T0,T1>(this TMP_Text text, string format, T0 arg0, T1 arg1, SimpleNumberFormat numberFormat) => Set(text, Builder.ConcatFormat(format, arg0, arg1, numberFormat));
+    public static void SetTextFormat<T0,T1,T2>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2));
+    public static void SetTextFormat<T0,T1,T2>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, SimpleNumberFormat numberFormat) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, numberFormat));
+    public static void SetTextFormat<T0,T1,T2,T3>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3));
+    public static void SetTextFormat<T0,T1,T2,T3>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, SimpleNumberFormat numberFormat) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3, numberFormat));
+    public static void SetTextFormat<T0,T1,T2,T3,T4>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3, arg4));
+    public static void SetTextFormat<T0,T1,T2,T3,T4>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, SimpleNumberFormat numberFormat) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3, arg4, numberFormat));
+    public static void SetTextFormat<T0,T1,T2,T3,T4,T5>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3, arg4, arg5));
+}
