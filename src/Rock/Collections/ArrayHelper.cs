@@ -22,8 +22,14 @@ public static partial class ArrayHelper
     }
 
     public static T[] OrEmpty<T>(this T[] array) => array ?? EmptyArray<T>.Value;
+    public static ArrayReader<T> OrEmpty<T>(this ArrayReader<T> array) => array.IsNull ? ArrayReader<T>.Empty : array;
+    public static ListReader<T> OrEmpty<T>(this List<T> list) => list ?? ListReader<T>.Empty;
 
     public static T At<T>(this T[] array, int index, T defaultValue = default) => array != null && (uint)index < (uint)array.Length ? array[index] : defaultValue;
+    public static T At<T>(this ArrayReader<T> array, int index, T defaultValue = default) => (uint)index < (uint)array.Length ? array[index] : defaultValue;
+    public static T At<T>(this ListReader<T> list, int index, T defaultValue = default) => (uint)index < (uint)list.Count ? list[index] : defaultValue;
+    public static T At<T>(this List<T> list, int index, T defaultValue = default) => list != null && (uint)index < (uint)list.Count ? list[index] : defaultValue;
+    public static T Last<T>(this T[] array) => array[array.Length - 1];
 
     public static bool Contains<T>(this T[] array, T item) => array != null && Array.IndexOf(array, item) >= 0;
 

@@ -5,21 +5,21 @@ using System.Collections.Generic;
 // The first 'Count' elements of a shared buffer (a non-alloc query result); disposing clears them.
 public readonly struct ArrayResult<T> : IReadOnlyList<T>, IDisposable
 {
-    public readonly T[] Array;
+    public readonly T[] Data;
     public readonly int Count;
 
     public ArrayResult(T[] array, int count)
     {
-        Array = array;
+        Data = array;
         Count = Math.Min(count, array != null ? array.Length : 0);
     }
 
     public int Length => Count;
     int IReadOnlyCollection<T>.Count => Count;
-    public T this[int index] => (uint)index < (uint)Count ? Array[index] : throw new ArgumentOutOfRangeException(nameof(index));
-    public ReadOnlySpan<T> Span => new ReadOnlySpan<T>(Array, 0, Count);
+    public T this[int index] => (uint)index < (uint)Count ? Data[index] : throw new ArgumentOutOfRangeException(nameof(index));
+    public ReadOnlySpan<T> Span => new ReadOnlySpan<T>(Data, 0, Count);
 
-    public ArraySlice<T>.Enumerator GetEnumerator() => new ArraySlice<T>.Enumerator(Array, 0, Count);
+    public ArraySlice<T>.Enumerator GetEnumerator() => new ArraySlice<T>.Enumerator(Data, 0, Count);
     IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
@@ -27,6 +27,6 @@ public readonly struct ArrayResult<T> : IReadOnlyList<T>, IDisposable
 
     public void Dispose()
     {
-        if (Count > 0) System.Array.Clear(Array, 0, Count);
+        if (Count > 0) Array.Clear(Data, 0, Count);
     }
 }

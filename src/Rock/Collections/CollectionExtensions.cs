@@ -24,6 +24,7 @@ public static partial class CollectionExtensions
         }
     }
 
+    public static ClearToken<T> Temporary<T>(ICollection<T> collection) => new ClearToken<T>(collection);
     public static ClearToken<T> Temporary<T>(this List<T> list) => new ClearToken<T>(list);
     public static ClearToken<T> Temporary<T>(this HashSet<T> set) => new ClearToken<T>(set);
     public static ClearToken<T> Temporary<T>(this T[] array) => new ClearToken<T>(array);
@@ -58,6 +59,7 @@ public static partial class CollectionExtensions
     }
 
     public static T FirstOrDefault<T>(this List<T> list) => list.Count > 0 ? list[0] : default;
+    public static T FirstOrDefault<T>(this ListReader<T> list) => list.Count > 0 ? list[0] : default;
     public static T Last<T>(this List<T> list) => list[list.Count - 1];
 
     public static void AddRangeFast<T>(this List<T> list, T[] items)
@@ -141,6 +143,22 @@ public static partial class CollectionExtensions
         int i = 0;
         foreach (var pair in dictionary) result[i++] = selector(pair);
         return result;
+    }
+
+    public static bool HasUniqueElements<T>(this IEnumerable<T> items)
+    {
+        var set = new HashSet<T>();
+        foreach (var item in items)
+            if (!set.Add(item)) return false;
+        return true;
+    }
+
+    // True when the lists share an item.
+    public static bool Intersects<T>(this ListReader<T> list, IEnumerable<T> other)
+    {
+        foreach (var item in other)
+            if (list.Contains(item)) return true;
+        return false;
     }
 
     public static T[] Filter<T>(this IEnumerable<T> items, Func<T, bool> predicate)

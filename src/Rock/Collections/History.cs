@@ -17,6 +17,7 @@ public struct History<T>
 
     public int Count => m_items != null ? m_items.Count : 0;
     public T Current => m_items[m_index];
+    public T CurrentOrDefault => m_index >= 0 ? m_items[m_index] : default;
     public bool CanGoBack => m_index > 0;
     public bool CanGoForward => m_items != null && m_index < m_items.Count - 1;
 
@@ -26,6 +27,13 @@ public struct History<T>
         m_items.Add(item);
         if (m_items.Count > m_capacity) m_items.RemoveAt(0);
         m_index = m_items.Count - 1;
+    }
+
+    // Replaces the current entry (adds it when there is none).
+    public void Overwrite(T item)
+    {
+        if (m_index < 0) Add(item);
+        else m_items[m_index] = item;
     }
 
     public void GoBack()

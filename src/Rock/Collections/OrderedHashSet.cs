@@ -46,6 +46,27 @@ public class OrderedHashSet<T> : IReadOnlyList<T>
         for (int i = index; i < m_items.Count; i++) m_indices[m_items[i]] = i;
     }
 
+    // Moves the item (added when missing) to the start or the end of the order.
+    public void MoveFirst(T item) => Move(item, 0);
+    public void MoveLast(T item) => Move(item, -1);
+
+    private void Move(T item, int index)
+    {
+        Remove(item);
+        if (index < 0) Add(item);
+        else
+        {
+            m_items.Insert(index, item);
+            for (int i = index; i < m_items.Count; i++) m_indices[m_items[i]] = i;
+        }
+    }
+
+    public bool TryGetFirst(out T item)
+    {
+        item = m_items.Count > 0 ? m_items[0] : default;
+        return m_items.Count > 0;
+    }
+
     public void Clear()
     {
         m_items.Clear();
@@ -68,6 +89,7 @@ public class OrderedHashSet<T> : IReadOnlyList<T>
         public int Count => m_set != null ? m_set.Count : 0;
         public T this[int index] => m_set.m_items[index];
         public bool IsNull => m_set == null;
+        public T First => m_set.m_items[0];
         public bool Contains(T item) => m_set != null && m_set.Contains(item);
         public int IndexOf(T item) => m_set != null ? m_set.IndexOf(item) : -1;
         public T[] ToArray() => m_set != null ? m_set.ToArray() : EmptyArray<T>.Value;

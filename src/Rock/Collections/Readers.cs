@@ -77,6 +77,13 @@ namespace System.Collections.Generic
         IEnumerable<TValue> IReadOnlyDictionary<TKey, TValue>.Values => Dictionary.Values;
 
         public bool ContainsKey(TKey key) => m_dictionary != null && m_dictionary.ContainsKey(key);
+        public bool ContainsAnyKey<TEnumerator>(TEnumerator keys) where TEnumerator : IEnumerator<TKey>
+        {
+            while (keys.MoveNext())
+                if (ContainsKey(keys.Current)) return true;
+            return false;
+        }
+
         public bool ContainsValue(TValue value) => m_dictionary != null && m_dictionary.ContainsValue(value);
         public bool TryGetValue(TKey key, out TValue value) => Dictionary.TryGetValue(key, out value);
         public TValue GetValueOrDefault(TKey key, TValue defaultValue = default) => Dictionary.TryGetValue(key, out var value) ? value : defaultValue;

@@ -15,6 +15,12 @@ public static class AxisFlagsExtensions
         return Vector3.zero;
     }
 
+    // 1 on the axes whose face of the highest coordinate (AltX, AltY, AltZ) is among the flags, 0 on the others.
+    public static Vector3 GetPositive(this AxisFlags flags) => new Vector3((flags & AxisFlags.AltX) != 0 ? 1 : 0, (flags & AxisFlags.AltY) != 0 ? 1 : 0, (flags & AxisFlags.AltZ) != 0 ? 1 : 0);
+
+    // 1 on the axes whose face of the lowest coordinate (X, Y, Z) is among the flags, 0 on the others.
+    public static Vector3 GetNegative(this AxisFlags flags) => new Vector3((flags & AxisFlags.X) != 0 ? 1 : 0, (flags & AxisFlags.Y) != 0 ? 1 : 0, (flags & AxisFlags.Z) != 0 ? 1 : 0);
+
     // Each face turned by the rotation to the face it ends up on (rotations by multiples of 90 degrees).
     public static AxisFlags Rotate(this AxisFlags flags, Quaternion rotation)
     {

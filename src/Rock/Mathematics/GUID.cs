@@ -41,6 +41,8 @@ public partial struct GUID : IEquatable<GUID>, IComparable<GUID>
             && uint.TryParse(span.Slice(24, 8).ToString(), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out guid.Value3);
     }
 
+    public static explicit operator Guid(GUID guid) => Guid.ParseExact(guid.ToString(), "N");
+
     public static bool operator ==(GUID a, GUID b) => a.Equals(b);
     public static bool operator !=(GUID a, GUID b) => !a.Equals(b);
 

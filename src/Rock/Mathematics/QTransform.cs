@@ -44,7 +44,7 @@ public struct QTransform : IEquatable<QTransform>
 
     // Sets the world position and rotation of the transform.
     public void AssignTo(Transform transform) => transform.SetPositionAndRotation(Position, Orientation);
-    public void AssignLocalTo(Transform transform)
+    public void AssignToLocal(Transform transform)
     {
         transform.localPosition = Position;
         transform.localRotation = Orientation;
@@ -89,7 +89,7 @@ public struct QTransform : IEquatable<QTransform>
     public static bool operator ==(QTransform a, QTransform b) => a.Position == b.Position && a.Orientation == b.Orientation;
     public static bool operator !=(QTransform a, QTransform b) => !(a == b);
 
-    public static explicit operator QTransform(Transform transform) => new QTransform(transform);
+    public static implicit operator QTransform(Transform transform) => new QTransform(transform);
 
     public bool Equals(QTransform other) => Position.Equals(other.Position) && Orientation.Equals(other.Orientation);
     public override bool Equals(object obj) => obj is QTransform other && Equals(other);

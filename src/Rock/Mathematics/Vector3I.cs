@@ -42,6 +42,7 @@ public struct Vector3I : IEquatable<Vector3I>
     public static Vector3I operator *(Vector3I a, Vector3I b) => new Vector3I(a.x * b.x, a.y * b.y, a.z * b.z);
     public static Vector3I operator *(Vector3I a, int b) => new Vector3I(a.x * b, a.y * b, a.z * b);
     public static Vector3I operator *(int a, Vector3I b) => b * a;
+    public static Vector3I operator /(Vector3I a, Vector3I b) => new Vector3I(a.x / b.x, a.y / b.y, a.z / b.z);
     public static Vector3I operator /(Vector3I a, int b) => new Vector3I(a.x / b, a.y / b, a.z / b);
     public static Vector3 operator *(Vector3I a, float b) => new Vector3(a.x * b, a.y * b, a.z * b);
     public static bool operator ==(Vector3I a, Vector3I b) => a.x == b.x && a.y == b.y && a.z == b.z;

@@ -31,6 +31,9 @@ public readonly struct CharSpan : IEquatable<CharSpan>
     public CharSpan Substring(int start) => Substring(start, Length - start);
     public int IndexOf(char value) => Span.IndexOf(value);
 
+    public bool TryParseInt32(out int value) => int.TryParse(ToString(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out value);
+    public bool TryParseFloat(out float value) => float.TryParse(ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+
     public bool Equals(CharSpan other) => Span.SequenceEqual(other.Span);
     public bool Equals(string other) => other != null && Span.SequenceEqual(other.AsSpan());
     public override bool Equals(object obj) => obj is CharSpan other && Equals(other) || obj is string text && Equals(text);
@@ -47,4 +50,6 @@ public readonly struct CharSpan : IEquatable<CharSpan>
     public static implicit operator ReadOnlySpan<char>(CharSpan span) => span.Span;
     public static bool operator ==(CharSpan a, CharSpan b) => a.Equals(b);
     public static bool operator !=(CharSpan a, CharSpan b) => !a.Equals(b);
+    public static bool operator ==(CharSpan a, string b) => a.Equals(b);
+    public static bool operator !=(CharSpan a, string b) => !a.Equals(b);
 }

@@ -36,6 +36,11 @@ namespace System.Text
         // False when neither the item nor a SimpleNumberFormat gave decimal places: numbers are written in full.
         public bool HasDecimalPlaces;
 
+        public static bool operator ==(FormatArgs format, string raw) => format.Raw == raw;
+        public static bool operator !=(FormatArgs format, string raw) => format.Raw != raw;
+        public override bool Equals(object obj) => obj is FormatArgs other && other.Raw == Raw;
+        public override int GetHashCode() => Raw?.GetHashCode() ?? 0;
+
         public static FormatArgs Default => new FormatArgs { Raw = string.Empty, PadChar = '0', Separator = " " };
 
         public static FormatArgs From(in SimpleNumberFormat format) => new FormatArgs
