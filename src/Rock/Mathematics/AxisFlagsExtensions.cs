@@ -8,7 +8,7 @@ public static class AxisFlagsExtensions
         (AxisFlags.AltX, Vector3.right), (AxisFlags.AltY, Vector3.down), (AxisFlags.AltZ, Vector3.forward),
     };
 
-    public static Vector3 ToDirection(this AxisFlags flag)
+    public static Vector3 ToVector(this AxisFlags flag)
     {
         foreach (var (f, direction) in m_directions)
             if (f == flag) return direction;
