@@ -39,6 +39,7 @@ public static partial class ArrayHelper
         return index >= 0;
     }
 
+    public static T[] ToArray<T>(this T[] array) => (T[])array.Clone();
     public static T[] CloneArray<T>(this T[] array) => array != null ? (T[])array.Clone() : null;
 
     public static void Clear<T>(T[] array)

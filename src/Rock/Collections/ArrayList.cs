@@ -104,7 +104,7 @@ public struct ArrayList<T> : IReadOnlyList<T>
     public override readonly string ToString() => $"{typeof(T).Name}[{Count}]";
 
     // Clears the list it was taken from when disposed (see CollectionExtensions.Temporary).
-    public readonly ref struct ClearToken
+    public readonly ref struct ClearToken : IDisposable
     {
         private readonly Span<ArrayList<T>> m_list;
 

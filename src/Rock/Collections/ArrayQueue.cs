@@ -68,6 +68,24 @@ public class ArrayQueue<T>
         m_count = 0;
     }
 
+    // Enumerates from the front (oldest) to the back.
+    public Enumerator GetEnumerator() => new Enumerator(this);
+
+    public struct Enumerator
+    {
+        private readonly ArrayQueue<T> m_queue;
+        private int m_index;
+
+        public Enumerator(ArrayQueue<T> queue)
+        {
+            m_queue = queue;
+            m_index = -1;
+        }
+
+        public ref T Current => ref m_queue[m_index];
+        public bool MoveNext() => ++m_index < m_queue.m_count;
+    }
+
     private void Grow()
     {
         var elements = new T[m_elements.Length * 2];

@@ -11,6 +11,8 @@ namespace System.Collections.Generic
 
         public ArrayReader(T[] array) { m_array = array; }
 
+        internal T[] Source => m_array;
+
         public int Length => m_array != null ? m_array.Length : 0;
         public int Count => Length;
         public bool IsNull => m_array == null;
@@ -19,6 +21,8 @@ namespace System.Collections.Generic
         public ReadOnlySpan<T> Span => m_array;
 
         public static ArrayReader<T> CreateFrom(T[] array) => new ArrayReader<T>(array);
+        // A reader of an array of a derived type (arrays of reference types are covariant).
+        public static ArrayReader<T> CreateFrom<TSource>(ArrayReader<TSource> source) where TSource : T => new ArrayReader<T>((T[])(object)source.Source);
         public static ArrayReader<T> CreateFrom(List<T> list) => new ArrayReader<T>(list.ToArray());
 
         public int IndexOf(T item) => m_array != null ? Array.IndexOf(m_array, item) : -1;

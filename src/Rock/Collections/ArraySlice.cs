@@ -46,11 +46,13 @@ public readonly struct ArraySlice<T> : IReadOnlyList<T>
     public static implicit operator Span<T>(ArraySlice<T> slice) => slice.Span;
     public static implicit operator ReadOnlySpan<T>(ArraySlice<T> slice) => slice.Span;
 
-    public struct Enumerator : IEnumerator<T>
+    public struct Enumerator : IEnumerator<T>, IEnumerable<T>
     {
         private readonly T[] m_array;
         private readonly int m_end;
         private int m_index;
+
+        public Enumerator(ArrayReader<T> array, int offset, int count) : this(array.Source, offset, count) { }
 
         public Enumerator(T[] array, int offset, int count)
         {
@@ -65,5 +67,7 @@ public readonly struct ArraySlice<T> : IReadOnlyList<T>
         public void Reset() => throw new NotSupportedException();
         public void Dispose() { }
         public Enumerator GetEnumerator() => this;
+        IEnumerator<T> IEnumerable<T>.GetEnumerator() => this;
+        IEnumerator IEnumerable.GetEnumerator() => this;
     }
 }

@@ -10,7 +10,7 @@ public interface IClearable
 public static class ClearableExtensions
 {
     // Clears the value it was taken from when disposed: 'using (ClearableExtensions.Temporary(ref m_tmp)) { ... }'.
-    public readonly ref struct ClearableToken<T> where T : struct, IClearable
+    public readonly ref struct ClearableToken<T> : IDisposable where T : struct, IClearable
     {
         private readonly Span<T> m_value;
 

@@ -27,6 +27,7 @@ public static partial class CollectionExtensions
     public static ClearToken<T> Temporary<T>(ICollection<T> collection) => new ClearToken<T>(collection);
     public static ClearToken<T> Temporary<T>(this List<T> list) => new ClearToken<T>(list);
     public static ClearToken<T> Temporary<T>(this HashSet<T> set) => new ClearToken<T>(set);
+    public static ClearToken<KeyValuePair<TKey, TValue>> Temporary<TKey, TValue>(this Dictionary<TKey, TValue> dictionary) => new ClearToken<KeyValuePair<TKey, TValue>>(dictionary);
     public static ClearToken<T> Temporary<T>(this T[] array) => new ClearToken<T>(array);
     public static ClearToken<T> Temporary<T>(this ArrayStore<T> store) => new ClearToken<T>(store);
     public static ArrayList<T>.ClearToken Temporary<T>(this scoped ref ArrayList<T> list) => new ArrayList<T>.ClearToken(MemoryMarshal.CreateSpan(ref list, 1));
@@ -169,7 +170,7 @@ public static partial class CollectionExtensions
         return result.ToArray();
     }
 
-    public static string JoinStringOrDefault(this IEnumerable<string> items, string separator, string defaultValue)
+    public static string JoinStringOrDefault(this IEnumerable<string> items, string separator, string defaultValue = "")
     {
         string result = string.Join(separator, items);
         return result.Length > 0 ? result : defaultValue;

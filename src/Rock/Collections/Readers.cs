@@ -77,6 +77,7 @@ namespace System.Collections.Generic
         IEnumerable<TValue> IReadOnlyDictionary<TKey, TValue>.Values => Dictionary.Values;
 
         public bool ContainsKey(TKey key) => m_dictionary != null && m_dictionary.ContainsKey(key);
+        public bool Contains(TKey key) => ContainsKey(key);
         public bool ContainsAnyKey<TEnumerator>(TEnumerator keys) where TEnumerator : IEnumerator<TKey>
         {
             while (keys.MoveNext())

@@ -48,6 +48,8 @@ public struct Vector3I : IEquatable<Vector3I>
     public static bool operator ==(Vector3I a, Vector3I b) => a.x == b.x && a.y == b.y && a.z == b.z;
     public static bool operator !=(Vector3I a, Vector3I b) => !(a == b);
 
+    // Whole parts of the components (like a cast to int).
+    public static explicit operator Vector3I(Vector3 v) => new Vector3I((int)v.x, (int)v.y, (int)v.z);
     public static implicit operator Vector3(Vector3I v) => new Vector3(v.x, v.y, v.z);
     public static implicit operator Vector3Int(Vector3I v) => new Vector3Int(v.x, v.y, v.z);
     public static implicit operator Vector3I(Vector3Int v) => new Vector3I(v.x, v.y, v.z);
