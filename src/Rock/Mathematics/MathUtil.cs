@@ -76,6 +76,15 @@ public static partial class MathUtil
         return result;
     }
 
+    // Index of the lowest set bit, -1 when no bit is set.
+    public static int BitScanLow(uint value)
+    {
+        if (value == 0) return -1;
+        int index = 0;
+        for (; (value & 1) == 0; value >>= 1) index++;
+        return index;
+    }
+
     public static byte GetByte(int value, int byteIndex) => (byte)(value >> (byteIndex * 8));
     public static int SetByte(int value, int byteIndex, byte byteValue) => value & ~(0xFF << (byteIndex * 8)) | byteValue << (byteIndex * 8);
 
