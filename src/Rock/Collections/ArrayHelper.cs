@@ -196,3 +196,9 @@ public static partial class ArrayHelper
 
     public static ArraySlice<T>.Enumerator GetArrayEnumerator<T>(this T[] array) => new ArraySlice<T>.Enumerator(array, 0, array != null ? array.Length : 0);
 }
+
+public static class ArrayExtensions
+{
+    // True when no item is there twice.
+    public static bool IsDistinct<T>(ArrayReader<T> items) => items.HasUniqueElements();
+}
