@@ -82,8 +82,8 @@ public struct Vector2I : IEquatable<Vector2I>
     public static Vector2I Min(Vector2I a, Vector2I b) => new Vector2I(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
     public static Vector2I Max(Vector2I a, Vector2I b) => new Vector2I(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
 
-    // True when the rectangles [minA, maxA] and [minB, maxB] (ends included) overlap.
-    public static bool Intersects(Vector2I minA, Vector2I maxA, Vector2I minB, Vector2I maxB) => minA.x <= maxB.x && minB.x <= maxA.x && minA.y <= maxB.y && minB.y <= maxA.y;
+    // True when the rectangles [minA, maxA) and [minB, maxB) (max excluded, as in BoundsI) overlap.
+    public static bool Intersects(Vector2I minA, Vector2I maxA, Vector2I minB, Vector2I maxB) => minA.x < maxB.x && minB.x < maxA.x && minA.y < maxB.y && minB.y < maxA.y;
 
     public static Vector2I operator +(Vector2I a, Vector2I b) => new Vector2I(a.x + b.x, a.y + b.y);
     public static Vector2I operator -(Vector2I a, Vector2I b) => new Vector2I(a.x - b.x, a.y - b.y);
