@@ -94,13 +94,63 @@ public class OrderedHashSet<T> : IReadOnlyList<T>
         public int IndexOf(T item) => m_set != null ? m_set.IndexOf(item) : -1;
         public T[] ToArray() => m_set != null ? m_set.ToArray() : EmptyArray<T>.Value;
 
-        public List<T>.Enumerator GetEnumerator() => (m_set ?? Empty).GetEnumerator();
+        // The items from the last added to the first.
+        public View Reversed => new View(m_set ?? Empty, Count - 1, -1);
+        // The items from 'item' on (from the first when it is not in the set).
+        public View StartWith(T item) => new View(m_set ?? Empty, 0, 1).StartWith(item);
+
+        public Enumerator GetEnumerator() => new Enumerator(m_set ?? Empty, 0, 1);
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         private static readonly OrderedHashSet<T> Empty = new OrderedHashSet<T>();
 
         public static implicit operator Reader(OrderedHashSet<T> set) => new Reader(set);
+    }
+
+    // The items of a live set from a start index, forwards (step 1) or backwards (step -1).
+    public readonly struct View : IEnumerable<T>
+    {
+        private readonly OrderedHashSet<T> m_set;
+        private readonly int m_start;
+        private readonly int m_step;
+
+        public View(OrderedHashSet<T> set, int start, int step)
+        {
+            m_set = set;
+            m_start = start;
+            m_step = step;
+        }
+
+        public View StartWith(T item)
+        {
+            int index = m_set.IndexOf(item);
+            return new View(m_set, index >= 0 ? index : m_step > 0 ? 0 : m_set.Count - 1, m_step);
+        }
+
+        public Enumerator GetEnumerator() => new Enumerator(m_set, m_start, m_step);
+        IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public struct Enumerator : IEnumerator<T>
+    {
+        private readonly OrderedHashSet<T> m_set;
+        private readonly int m_step;
+        private int m_index;
+
+        public Enumerator(OrderedHashSet<T> set, int start, int step)
+        {
+            m_set = set;
+            m_step = step;
+            m_index = start - step;
+        }
+
+        public T Current => m_set.m_items[m_index];
+        object IEnumerator.Current => Current;
+        public bool MoveNext() => (uint)(m_index += m_step) < (uint)m_set.m_items.Count;
+        public void Reset() => throw new NotSupportedException();
+        public void Dispose() { }
     }
 }
 
