@@ -147,6 +147,9 @@ public static partial class ArrayHelper
         array[to] = item;
     }
 
+    // True when both hold the same items (in any order).
+    public static bool SetEquals<T>(this T[] array, IEnumerable<T> other) => new HashSet<T>(array.OrEmpty()).SetEquals(other ?? EmptyArray<T>.Value);
+
     public static bool HasUniqueElements<T>(this T[] array)
     {
         if (array == null) return true;

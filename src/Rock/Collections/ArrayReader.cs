@@ -19,6 +19,7 @@ namespace System.Collections.Generic
         public bool IsNullOrEmpty => Length == 0;
         public T this[int index] => m_array[index];
         public ReadOnlySpan<T> Span => m_array;
+        public ReadOnlySpan<T> AsSpan() => m_array;
 
         public static ArrayReader<T> CreateFrom(T[] array) => new ArrayReader<T>(array);
         // A reader of an array of a derived type (arrays of reference types are covariant).

@@ -26,6 +26,8 @@ public static partial class ArrayHelper
         return result;
     }
 
+    public static T[] Random<T>(this List<T> list, int count) => list.ToArray().Random(count);
+
     public static bool TryGetRandomItem<T>(this ReadOnlySpan<T> span, Func<T, bool> filter, out T item)
     {
         int found = 0;

@@ -52,4 +52,6 @@ public readonly struct CharSpan : IEquatable<CharSpan>
     public static bool operator !=(CharSpan a, CharSpan b) => !a.Equals(b);
     public static bool operator ==(CharSpan a, string b) => a.Equals(b);
     public static bool operator !=(CharSpan a, string b) => !a.Equals(b);
+    public static bool operator ==(string a, CharSpan b) => b.Equals(a);
+    public static bool operator !=(string a, CharSpan b) => !b.Equals(a);
 }
