@@ -23,7 +23,7 @@ namespace Player
             s_Game = Assembly.Load("Assembly-CSharp");
             PlayerLoopRunner.Boot(s_Game, StaticField("GameConstants", "MenuScenePath") as string ?? "MainMenu", CreateMainMenu);
             int run = PlayerLoopRunner.Run(frames);
-            Console.WriteLine($"Dorvoria: {run} frames run{(PlayerLoopRunner.QuitRequested ? ", quit by the game" : "")}.");
+            System.Console.WriteLine($"Dorvoria: {run} frames run{(PlayerLoopRunner.QuitRequested ? ", quit by the game" : "")}.");
             return 0;
         }
 

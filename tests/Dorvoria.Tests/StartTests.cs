@@ -1,13 +1,32 @@
+using System.Diagnostics;
+using System.IO;
 using Xunit;
 
 namespace Dorvoria.Tests
 {
+    // The start, run as the program runs: one player per process, as with Unity.
     public class StartTests
     {
-        [Fact]
-        public void TheStartExitsCleanly()
+        internal static (int code, string output) RunStart(params string[] args)
         {
-            Assert.Equal(0, Player.Program.Main(new string[0]));
+            var dll = Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "Dorvoria.dll");
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            info.ArgumentList.Add(dll);
+            foreach (var a in args) info.ArgumentList.Add(a);
+            info.WorkingDirectory = Directory.CreateTempSubdirectory("dorvoria-start").FullName;
+            using var p = Process.Start(info);
+            var err = p.StandardError.ReadToEndAsync();
+            string output = p.StandardOutput.ReadToEnd();
+            Assert.True(p.WaitForExit(120000), "the start did not exit");
+            return (p.ExitCode, output + err.Result);
+        }
+
+        [Fact]
+        public void TheStartRunsTheFramesAskedAndExits()
+        {
+            var (code, output) = RunStart("--frames", "30");
+            Assert.Equal(0, code);
+            Assert.Contains("30 frames run", output);
         }
     }
 }

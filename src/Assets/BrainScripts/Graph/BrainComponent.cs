@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BeauUtil;
 using UnityEngine;
 
 public class BrainComponent : AiBrain, IPersistentBehaviourLateLoad<DataBrain>

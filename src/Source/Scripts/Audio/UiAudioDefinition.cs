@@ -1,4 +1,3 @@
-using Nemesis.TextProcessing;
 using UnityEngine;
 using UnityEngine.Audio;
 

@@ -1,5 +1,4 @@
 using System;
-using Nemesis.TextProcessing;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "Game/Formatter/Temperature")]

@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using BeauUtil;
-using BeauUtil.Debugger;
-using BeauUtil.Editor;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,6 +1,4 @@
 using System;
-using BeauUtil;
-using BeauUtil.Debugger;
 using UnityEngine;
 
 public static class AiGraphStorageBuilder

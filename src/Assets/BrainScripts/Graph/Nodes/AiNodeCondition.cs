@@ -1,6 +1,4 @@
 using System;
-using BeauData;
-using BeauUtil;
 using UnityEngine;
 
 [NodeDescription("Condition", "Runs one of the children based on the value of the parameter")]

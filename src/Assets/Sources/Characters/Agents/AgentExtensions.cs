@@ -1,5 +1,4 @@
 using System;
-using LorriMex.AI;
 using UnityEngine;
 
 public static class AgentExtensions

@@ -1,4 +1,3 @@
-using Nemesis.TextProcessing;
 using Steamworks;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-using NetStack.Serialization;
-using Pathfinding.Util;
 using System;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using NetStack.Serialization;
 using Unity.Networking.Smart;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,5 +1,4 @@
 using System;
-using Velvino.Utils;
 using Rock.UI;
 using UnityEngine;
 using UnityEngine.AI;

@@ -1,5 +1,4 @@
 using System.Linq;
-using NaughtyAttributes;
 using UnityEngine;
 
 /// <summary>

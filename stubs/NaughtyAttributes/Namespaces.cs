@@ -1,7 +1,0 @@
-// Stand-in for NaughtyAttributes: src/ imports the namespace(s) below but takes nothing from them, so they only need to exist;
-// a namespace with no type is not written into an assembly, hence one internal marker type in each.
-
-namespace NaughtyAttributes
-{
-    internal static class NamespaceMarker { }
-}
