@@ -53,6 +53,12 @@ namespace UnityEngine.Networking
             ?? throw new InvalidOperationException("The request's download handler is not a DownloadHandlerBuffer");
     }
 
+    public sealed class DownloadHandlerTexture : DownloadHandler
+    {
+        // Nothing is ever received, so there is no texture.
+        public Texture2D texture => null;
+    }
+
     public class UploadHandler
     {
         public string contentType { get; set; }
