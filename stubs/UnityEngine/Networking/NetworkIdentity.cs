@@ -55,7 +55,6 @@ namespace UnityEngine.Networking
 
         [NonSerialized] internal NetworkInstanceId m_NetId;
         [NonSerialized] internal bool m_IsServer, m_IsClient, m_HasAuthority, m_IsLocalPlayer;
-        [NonSerialized] internal float m_LastSendTime;
         [NonSerialized] NetworkBehaviour[] m_Behaviours;
         [NonSerialized] List<NetworkConnection> m_Observers;
         [NonSerialized] ReadOnlyCollection<NetworkConnection> m_ObserversView;
