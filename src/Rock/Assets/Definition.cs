@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>Game data asset identified by a stable asset id (saved games and the network refer to it by the id).</summary>
-public abstract class Definition : ScriptableObject
+public abstract class Definition : LocalizedScriptableObject
 {
     [SerializeField, ReadOnlyField]
     private GUID m_assetId;
