@@ -44,9 +44,3 @@ public struct InputSchemeReference
     public UnityEngine.InputSystem.InputActionAsset Asset => m_asset;
     public string BindingGroup => m_bindingGroup;
 }
-
-/// <summary>Texts that react when the text preprocessing changes (input bindings, hint device).</summary>
-public interface ITextPreProcessingNotify
-{
-    void Notify();
-}
