@@ -63,29 +63,37 @@ public abstract class UiScreenManager : MonoBehaviour
     }
 
     /// <summary>Closes the screen (or the instance of the prefab); false when it was not open.</summary>
-    public bool Close(UiScreen screen) => Close(FindOpened(screen), true);
+    public bool Close(UiScreen screen) => CloseOpened(FindOpened(screen));
 
-    public bool CloseTop() => Close(TopScreen, true);
+    public bool CloseTop() => CloseOpened(TopScreen);
 
+    /// <summary>Empties the stack first, so the screens hide with the manager no longer active.</summary>
     public void CloseAll()
     {
-        while (m_stack.Count > 0)
-            Close(TopScreen, false);
+        var screens = m_stack.ToArray();
+        m_stack.Clear();
+        for (int i = screens.Length - 1; i >= 0; i--)
+            Closed(screens[i]);
     }
 
-    private bool Close(UiScreen instance, bool showNext)
+    private bool CloseOpened(UiScreen instance)
     {
         if (instance == null)
             return false;
 
         bool wasTop = instance == TopScreen;
         m_stack.Remove(instance);
+        Closed(instance);
+        if (wasTop && TopScreen != null)
+            SetShown(TopScreen, true);
+        return true;
+    }
+
+    private void Closed(UiScreen instance)
+    {
         SetShown(instance, false);
         instance.OnClose();
         OnClosed(instance);
-        if (wasTop && showNext && TopScreen != null)
-            SetShown(TopScreen, true);
-        return true;
     }
 
     private UiScreen FindOpened(UiScreen screen)
