@@ -93,7 +93,7 @@ public class HelpScreenUI : MonoBehaviour
         StringSpan[] enablePages;
         if (DevSettings.Instance.FullHelp)
         {
-            enablePages = m_pageData.Select(s => s.Key).Union(m_pageData.SelectMany(s => s.Value.Page.Sections.Select(x => new StringSpan(string.Format("{0}{1}{2}", s.Key, Help.Separator, x.Id))))).ToArray();
+            enablePages = m_pageData.Select(s => s.Key).Union(m_pageData.SelectMany(s => s.Value.Page.Sections.Select(x => new StringSpan(string.Format("{0}{1}{2}", s.Key, Help.SectionSeparator, x.Id))))).ToArray();
         }
         else
         {
