@@ -5,7 +5,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public class ShaderProperties : ISerializationCallbackReceiver
+    public sealed class MaterialPropertyBlock : ISerializationCallbackReceiver
     {
         internal Dictionary<int, object> m_values = new Dictionary<int, object>();
         void ISerializationCallbackReceiver.OnBeforeSerialize() { }
@@ -52,10 +52,6 @@ namespace UnityEngine
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Vector4[] GetVectorArray(int nameID) => Get<Vector4[]>(nameID);
         public Matrix4x4[] GetMatrixArray(int nameID) => Get<Matrix4x4[]>(nameID);
-    }
-
-    public sealed class MaterialPropertyBlock : ShaderProperties
-    {
         public bool isEmpty => m_values.Count == 0;
         public void Clear() => m_values.Clear();
         internal void CopyTo(MaterialPropertyBlock dest)
@@ -67,13 +63,13 @@ namespace UnityEngine
 
     public class Material : Object, ISerializationCallbackReceiver
     {
-        private readonly ShaderProperties m_properties = new ShaderProperties();
+        private readonly MaterialPropertyBlock m_properties = new MaterialPropertyBlock();
         private HashSet<string> m_keywords = new HashSet<string>();
         void ISerializationCallbackReceiver.OnBeforeSerialize() { }
         void ISerializationCallbackReceiver.OnAfterDeserialize() => m_keywords = new HashSet<string>(m_keywords);
         private static readonly int s_color = Shader.PropertyToID("_Color"), s_mainTex = Shader.PropertyToID("_MainTex");
 
-        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Shader shader) { this.shader = shader; name = ""; }
         public Material(Material source)
         {
             shader = source.shader;
@@ -139,7 +135,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
-        internal static readonly ShaderProperties s_globals = new ShaderProperties();
+        internal static readonly MaterialPropertyBlock s_globals = new MaterialPropertyBlock();
         internal readonly List<(string name, ShaderPropertyType type)> m_properties = new List<(string, ShaderPropertyType)>();
 
         public static int PropertyToID(string name)
