@@ -2,6 +2,7 @@
 // and settings; reading .material/.materials gives the renderer its own copies as Unity does; nothing is drawn.
 using System;
 using System.Collections.Generic;
+using Unity.Collections;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -88,6 +89,7 @@ namespace UnityEngine
         private Vector3[] m_positions = new Vector3[0];
         public int positionCount { get => m_positions.Length; set => Array.Resize(ref m_positions, value); }
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, m_positions, Math.Min(positions.Length, m_positions.Length));
+        public void SetPositions(NativeArray<Vector3> positions) => SetPositions(positions.ToArray());
     }
 
     public sealed class TrailRenderer : Renderer

@@ -4,6 +4,8 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using Unity.Collections;
+using UnityEngine.Rendering;
 using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine
@@ -67,6 +69,22 @@ namespace UnityEngine
         public Color[] GetPixels() => (Color[])Pixels.Clone();
         public void SetPixels(Color[] colors) => Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length));
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < colors.Length && i < Pixels.Length; i++) Pixels[i] = colors[i]; }
+        public NativeArray<T> GetRawTextureData<T>() where T : struct => new NativeArray<byte>(Rgba(), Allocator.None).Reinterpret<T>();
+        public void LoadRawTextureData<T>(NativeArray<T> data) where T : struct
+        {
+            var bytes = data.Reinterpret<byte>();
+            for (int i = 0; i < Pixels.Length && 4 * i + 3 < bytes.Length; i++) Pixels[i] = new Color32(bytes[4 * i], bytes[4 * i + 1], bytes[4 * i + 2], bytes[4 * i + 3]);
+        }
+        private byte[] Rgba()
+        {
+            var bytes = new byte[Pixels.Length * 4];
+            for (int i = 0; i < Pixels.Length; i++)
+            {
+                Color32 c = Pixels[i];
+                bytes[4 * i] = c.r; bytes[4 * i + 1] = c.g; bytes[4 * i + 2] = c.b; bytes[4 * i + 3] = c.a;
+            }
+            return bytes;
+        }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) m_readable = false; }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
 
@@ -107,14 +125,11 @@ namespace UnityEngine
         internal byte[] EncodePng()
         {
             var raw = new MemoryStream();
+            byte[] rgba = Rgba();
             for (int y = height - 1; y >= 0; y--)
             {
                 raw.WriteByte(0);
-                for (int x = 0; x < width; x++)
-                {
-                    Color32 c = Pixels[y * width + x];
-                    raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b); raw.WriteByte(c.a);
-                }
+                raw.Write(rgba, y * width * 4, width * 4);
             }
             byte[] bytes = raw.ToArray();
             var z = new MemoryStream();
@@ -199,10 +214,17 @@ namespace UnityEngine
         public Bounds bounds => new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f),
             new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0.2f));
 
+        private Vector2[] m_uv;
+        public void SetVertexAttribute<T>(VertexAttribute channel, NativeArray<T> src) where T : struct
+        {
+            if (channel == VertexAttribute.TexCoord0) m_uv = src.Reinterpret<Vector2>().ToArray();
+        }
+
         public Vector2[] uv
         {
             get
             {
+                if (m_uv != null) return (Vector2[])m_uv.Clone();
                 float w = texture != null && texture.width > 0 ? texture.width : 1f, h = texture != null && texture.height > 0 ? texture.height : 1f;
                 return new[] { new Vector2(rect.xMin / w, rect.yMax / h), new Vector2(rect.xMax / w, rect.yMax / h), new Vector2(rect.xMin / w, rect.yMin / h), new Vector2(rect.xMax / w, rect.yMin / h) };
             }
