@@ -5,8 +5,6 @@ using Unity.Mathematics;
 
 using UnityEngine;
 
-namespace Rock.InventorySystem
-{
 	public abstract class InventoryAggregate : InventoryBase, IInventoryRestack
 	{
 		public override int Version
@@ -303,4 +301,3 @@ namespace Rock.InventorySystem
 			return inventory.UsedSlotCount == 0;
 		}
 	}
-}

@@ -2,8 +2,6 @@ using System;
 
 using UnityEngine;
 
-namespace Rock.InventorySystem
-{
 	public abstract class InventoryBase : MonoBehaviour, IInventory
 	{
 		public abstract int Version { get; }
@@ -75,4 +73,3 @@ namespace Rock.InventorySystem
 			return amount;
 		}
 	}
-}

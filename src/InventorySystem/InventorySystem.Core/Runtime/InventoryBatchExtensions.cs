@@ -2,8 +2,6 @@ using System;
 
 using UnityEngine;
 
-namespace Rock.InventorySystem
-{
 	public static class InventoryBatchExtensions
 	{
 		private static InventoryItem[] m_tmpItems = new InventoryItem[128];
@@ -126,4 +124,3 @@ namespace Rock.InventorySystem
 			return true;
 		}
 	}
-}

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.Profiling;
-namespace Dorvoria
-{
 	[Serializable]
 	public class InventoryItemCollection : ISerializationCallbackReceiver
 	{
@@ -352,4 +350,3 @@ namespace Dorvoria
 			RefreshSlotCounts();
 		}
 	}
-}

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-namespace Dorvoria
-{
 	public class InventoryItemComparer : IComparer<InventoryItem>
 	{
 		public static readonly InventoryItemComparer Instance = new InventoryItemComparer();
@@ -31,4 +29,3 @@ namespace Dorvoria
 			return x.Item.name.CompareTo(y.Item.name);
 		}
 	}
-}

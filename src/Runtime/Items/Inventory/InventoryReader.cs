@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace Dorvoria
-{
 	public readonly struct InventoryReader : IEnumerable<InventoryItem>
 	{
 		public readonly ArrayReader<InventoryItem> Slots;
@@ -27,4 +25,3 @@ namespace Dorvoria
 			return GetEnumerator();
 		}
 	}
-}

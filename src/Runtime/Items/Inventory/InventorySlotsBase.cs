@@ -1,7 +1,5 @@
 using UnityEngine;
 
-namespace Dorvoria
-{
 	public abstract class InventorySlotsBase : InventoryBase, IInventoryRestack
 	{
 		private static PropertySet m_tmpStats = new PropertySet(8);
@@ -23,4 +21,3 @@ namespace Dorvoria
 			}
 		}
 	}
-}

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-namespace Dorvoria
-{
 	public class InventoryState
 	{
 		public struct InventoryElement
@@ -82,4 +80,3 @@ namespace Dorvoria
 			return statCount;
 		}
 	}
-}

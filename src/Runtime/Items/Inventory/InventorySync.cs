@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-namespace Dorvoria
-{
 	public class InventorySync : NetworkStateComponentBits
 	{
 		private const float m_fullSyncThreshold = 0.75f;
@@ -122,4 +120,3 @@ namespace Dorvoria
 			}
 		}
 	}
-}

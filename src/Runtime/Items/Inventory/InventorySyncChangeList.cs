@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-namespace Dorvoria
-{
 	public class InventorySyncChangeList
 	{
 		private InventoryState m_state = new InventoryState();
@@ -67,4 +65,3 @@ namespace Dorvoria
 			}
 		}
 	}
-}

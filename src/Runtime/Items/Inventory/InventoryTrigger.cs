@@ -1,7 +1,5 @@
 using UnityEngine;
 
-namespace Dorvoria
-{
 	public class InventoryTrigger : MonoBehaviour
 	{
 		[NotNull]
@@ -57,4 +55,3 @@ namespace Dorvoria
 			return false;
 		}
 	}
-}

@@ -2,8 +2,6 @@ using Rock;
 using UnityEngine;
 using UnityEngine.Serialization;
 
-namespace Dorvoria
-{
 	public class InventoryUiData : MonoBehaviour, ILocalizable
 	{
 		[NotNull]
@@ -57,4 +55,3 @@ namespace Dorvoria
 			handler.Process(ref m_inventoryHold);
 		}
 	}
-}

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace Dorvoria
-{
 	public readonly struct InventoryUniqueList : IEnumerable<InventoryItem>
 	{
 		public readonly InventoryReader Items;
@@ -102,4 +100,3 @@ namespace Dorvoria
 			return new InventoryUniqueList(new InventoryReader(storage, source.Count - removedItems));
 		}
 	}
-}

@@ -1,5 +1,3 @@
-namespace Dorvoria
-{
 using UnityEngine.UIElements;
 using UI = global::UI;
 
@@ -43,4 +41,3 @@ public class GridModuleDeathLootData : MonoBehaviour {
     }
 }
 
-}
