@@ -81,3 +81,23 @@ public static class InventoryUiExtensions
 		return -1;
 	}
 }
+
+public static class InventorySlotCollectionExtensions
+{
+	/// <summary>Adds a slot element for each of the first count slots (empty ones past the items).</summary>
+	public static void AddItems<TElement>(this ItemCollection<InventorySlotUiData, TElement> collection, IInventoryView view, int count, InventoryItem[] items) where TElement : ItemElement<InventorySlotUiData>
+	{
+		for (int i = 0; i < count; i++)
+			collection.Add(new InventorySlotUiData(view, i, items.At(i)));
+	}
+
+	/// <summary>Adds a slot element showing one of each item, empty ones past the items.</summary>
+	public static void AddItemDefinitions<TElement>(this ItemCollection<InventorySlotUiData, TElement> collection, IInventoryView view, int count, IReadOnlyList<ItemDefinition> items) where TElement : ItemElement<InventorySlotUiData>
+	{
+		for (int i = 0; i < count; i++)
+		{
+			var item = i < items.Count ? items[i] : null;
+			collection.Add(new InventorySlotUiData(view, i, item != null ? new InventoryItem(item, 1) : default));
+		}
+	}
+}
