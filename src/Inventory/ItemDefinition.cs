@@ -60,7 +60,10 @@ public class ItemDefinition : Definition
 
     public T GetPrefab<T>(int variantIndex) where T : Component
     {
-        return variantIndex >= 0 && variantIndex < VariantCount && Prefabs[variantIndex] != null && Prefabs[variantIndex].TryGetComponent(out T result) ? result : null;
+        T result = null;
+        if (variantIndex >= 0 && variantIndex < VariantCount && Prefabs[variantIndex] != null)
+            Prefabs[variantIndex].TryGetComponent(out result);
+        return result;
     }
 
     public bool TryGetPrefab<T>(string variantKey, out T prefab) where T : Component
