@@ -28,7 +28,7 @@ public class ItemDefinition : Definition
     public int MaxStack => Mathf.Max(1, m_maxStack);
     public string HelpPageId => m_helpPageId;
     public bool EnabledInBuild => m_enabledInBuild;
-    public int VariantCount => Prefabs != null ? Prefabs.Length : 0;
+    public virtual int VariantCount => Prefabs != null ? Prefabs.Length : 0;
 
     /// <summary>The stats of the item and of its default prefab's components, gathered once.</summary>
     public PropertySet Stats

@@ -8,7 +8,7 @@ using UnityEngine;
 
 		public abstract CooperativeResult ValidateTransfer(InventoryBase source, InventoryBase target, GameObject user);
 
-		public abstract int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount);
+		public abstract int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount = int.MaxValue);
 
 		public abstract int GetAmount(ItemDefinition item, int maxRequiredAmount);
 
@@ -45,7 +45,7 @@ using UnityEngine;
 			return GetAmount(item, stats, amount) >= amount;
 		}
 
-		public bool Contains(ItemDefinition item, int amount)
+		public bool Contains(ItemDefinition item, int amount = 1)
 		{
 			return GetAmount(item, amount) >= amount;
 		}
