@@ -2,22 +2,20 @@ using System;
 
 using UnityEngine;
 
-namespace Rock.InventorySystem
-{
 	public abstract class InventoryBase : MonoBehaviour, IInventory
 	{
 		public abstract int Version { get; }
 
 		public abstract CooperativeResult ValidateTransfer(InventoryBase source, InventoryBase target, GameObject user);
 
-		public abstract int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount);
+		public abstract int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount = int.MaxValue);
 
 		public abstract int GetAmount(ItemDefinition item, int maxRequiredAmount);
 
 		public abstract int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace);
 
 
-		public abstract int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex);
+		public abstract int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex = 0);
 
 		public abstract int Remove(GameObject context, ItemDefinition item, PropertySetReader stats, int amountToRemove, int hintSlotIndex);
 
@@ -47,7 +45,7 @@ namespace Rock.InventorySystem
 			return GetAmount(item, stats, amount) >= amount;
 		}
 
-		public bool Contains(ItemDefinition item, int amount)
+		public bool Contains(ItemDefinition item, int amount = 1)
 		{
 			return GetAmount(item, amount) >= amount;
 		}
@@ -75,4 +73,3 @@ namespace Rock.InventorySystem
 			return amount;
 		}
 	}
-}
