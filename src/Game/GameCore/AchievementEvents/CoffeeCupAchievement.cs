@@ -96,7 +96,7 @@ public class CoffeeCupAchievement
     bool IPersistentSaveCondition.ShouldSave() =>
         Time.time - m_lastDrinkTime < m_buffLenght + m_achievementTimeWindow;
 
-    void IPersistentBehaviour<DataCoffeeCupAchievement>.Save(DataCoffeeCupAchievement data)
+    void IPersistentBehaviourBase<DataCoffeeCupAchievement>.Save(DataCoffeeCupAchievement data)
     {
         m_achievementCompletitionRemainingTime -= Mathf.Min(Time.time - m_lastDrinkTime, m_buffLenght);
         data.CaffeinatedTimeRemaining = m_achievementCompletitionRemainingTime;

@@ -1,0 +1,64 @@
+using System;
+
+/// <summary>Value of a property: a number (an int or a float) or an object, with its type.</summary>
+[Serializable]
+public readonly struct PropertyValue : IEquatable<PropertyValue>
+{
+    /// <summary>Where the value is kept: numbers as a double, which holds any int and float exactly.</summary>
+    public readonly struct ValueStorage
+    {
+        public readonly double Number;
+        public readonly object ObjectValue;
+
+        public ValueStorage(double number, object objectValue)
+        {
+            Number = number;
+            ObjectValue = objectValue;
+        }
+    }
+
+    public static readonly PropertyValue Null = default;
+
+    public readonly PropertyType Type;
+    public readonly ValueStorage Storage;
+
+    private PropertyValue(PropertyType type, ValueStorage storage)
+    {
+        Type = type;
+        Storage = storage;
+    }
+
+    public bool IsNull => Type == PropertyType.None;
+    public int Int => (int)Storage.Number;
+    public float Float => (float)Storage.Number;
+    public object ObjectValue => Storage.ObjectValue;
+
+    public static PropertyValue FromInt(int value) => new PropertyValue(PropertyType.Int, new ValueStorage(value, null));
+    public static PropertyValue FromFloat(float value) => new PropertyValue(PropertyType.Float, new ValueStorage(value, null));
+    public static PropertyValue FromObject(object value) => value == null ? Null : new PropertyValue(PropertyType.Object, new ValueStorage(0, value));
+
+    public static implicit operator PropertyValue(int value) => FromInt(value);
+    public static implicit operator PropertyValue(float value) => FromFloat(value);
+    public static implicit operator PropertyValue(UnityEngine.Object value) => FromObject(value);
+
+    /// <summary>The value as T when it is of the given type; throws when it is not.</summary>
+    public T GetValue<T>(PropertyType type)
+    {
+        if (Type != type)
+            throw new InvalidOperationException($"Property value is {Type}, not {type}");
+        return (T)Boxed;
+    }
+
+    /// <summary>The value as T when it is of the given type, else the default value.</summary>
+    public T GetValueOrDefault<T>(PropertyType type, T defaultValue) => Type == type && Boxed is T value ? value : defaultValue;
+
+    private object Boxed => Type == PropertyType.Int ? Int : Type == PropertyType.Float ? Float : Storage.ObjectValue;
+
+    public bool Equals(PropertyValue other) => Type == other.Type && Storage.Number == other.Storage.Number && Equals(Storage.ObjectValue, other.Storage.ObjectValue);
+    public override bool Equals(object obj) => obj is PropertyValue other && Equals(other);
+    public override int GetHashCode() => HashCode.Combine(Type, Storage.Number, Storage.ObjectValue);
+    public static bool operator ==(PropertyValue a, PropertyValue b) => a.Equals(b);
+    public static bool operator !=(PropertyValue a, PropertyValue b) => !a.Equals(b);
+
+    public override string ToString() => Type == PropertyType.Object ? Storage.ObjectValue?.ToString() : IsNull ? "null" : Storage.Number.ToString(System.Globalization.CultureInfo.InvariantCulture);
+}
