@@ -11,6 +11,8 @@ public struct ObjectReference
     public int ReferenceId;
     public GUID SceneObjectId;
     public string Name;
+    /// <summary>Id of the object in saves before 1.23.234 (a dynamic object's "prefab, name"), read by their upgrades only.</summary>
+    public string IdString;
 
     public bool IsNull => ReferenceId == 0 && SceneObjectId == default;
 

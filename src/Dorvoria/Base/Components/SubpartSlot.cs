@@ -9,7 +9,7 @@ using UnityObject = UnityEngine.Object;
 /// Class responsible for management of subparts.
 /// </summary>
 [SelectionBase]
-public class SubpartSlot : NetworkChild, IPersistentBehaviour<DataSubpartSlot>
+public class SubpartSlot : NetworkChild, IPersistentBehaviour<DataSubpartSlot>, IPersistentHierarchy
 {
     public const string SubpartPropertyName = "m_subpart";
 

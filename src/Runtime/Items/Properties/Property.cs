@@ -8,12 +8,16 @@ public enum PropertyType
     None,
     Int,
     Float,
+    String,
     Object,
 }
 
 /// <summary>A named value that items and objects carry in a <see cref="PropertySet"/> (an item stat, a quest requirement group).</summary>
 public class Property : Definition
 {
+    [SerializeField]
+    private PropertyType m_type = PropertyType.Float;
+
     [SerializeField]
     private string m_displayName;
 
@@ -26,6 +30,9 @@ public class Property : Definition
     [SerializeField, Tooltip("Format of the value when there is no formatter")]
     private string m_format = "0.##";
 
+    /// <summary>Type of the values the property holds.</summary>
+    public PropertyType Type => m_type;
+
     public string Name => string.IsNullOrEmpty(m_displayName) ? name : m_displayName;
 
     public bool IsInternal => m_internal;
@@ -34,7 +41,7 @@ public class Property : Definition
     {
         if (m_formatter != null)
             m_formatter.Format(value, string.IsNullOrEmpty(format) ? m_format : format, output);
-        else if (value.Type == PropertyType.Object)
+        else if (value.Type == PropertyType.String || value.Type == PropertyType.Object)
             output.Append(value.ObjectValue is UnityEngine.Object obj ? obj.name : value.ObjectValue?.ToString());
         else
             output.Append(value.Float.ToString(string.IsNullOrEmpty(format) ? m_format : format, System.Globalization.CultureInfo.InvariantCulture));

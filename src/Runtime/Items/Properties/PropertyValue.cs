@@ -1,6 +1,6 @@
 using System;
 
-/// <summary>Value of a property: a number (an int or a float) or an object, with its type.</summary>
+/// <summary>Value of a property: a number (an int or a float), a text or an object, with its type.</summary>
 [Serializable]
 public readonly struct PropertyValue : IEquatable<PropertyValue>
 {
@@ -31,15 +31,33 @@ public readonly struct PropertyValue : IEquatable<PropertyValue>
     public bool IsNull => Type == PropertyType.None;
     public int Int => (int)Storage.Number;
     public float Float => (float)Storage.Number;
+    public string String => Storage.ObjectValue as string;
     public object ObjectValue => Storage.ObjectValue;
 
     public static PropertyValue FromInt(int value) => new PropertyValue(PropertyType.Int, new ValueStorage(value, null));
     public static PropertyValue FromFloat(float value) => new PropertyValue(PropertyType.Float, new ValueStorage(value, null));
+    public static PropertyValue FromString(string value) => value == null ? Null : new PropertyValue(PropertyType.String, new ValueStorage(0, value));
     public static PropertyValue FromObject(object value) => value == null ? Null : new PropertyValue(PropertyType.Object, new ValueStorage(0, value));
 
     public static implicit operator PropertyValue(int value) => FromInt(value);
     public static implicit operator PropertyValue(float value) => FromFloat(value);
+    public static implicit operator PropertyValue(string value) => FromString(value);
     public static implicit operator PropertyValue(UnityEngine.Object value) => FromObject(value);
+
+    /// <summary>The value as the given type: numbers as int or float, anything as its text; a null value stays null.</summary>
+    public PropertyValue Convert(PropertyType type)
+    {
+        if (Type == type || IsNull)
+            return this;
+        switch (type)
+        {
+            case PropertyType.Int: return FromInt(Type == PropertyType.Float ? (int)Math.Round(Storage.Number) : int.TryParse(String, out int i) ? i : 0);
+            case PropertyType.Float: return FromFloat(Type == PropertyType.Int ? Int : float.TryParse(String, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : 0f);
+            case PropertyType.String: return FromString(ToString());
+            case PropertyType.Object: return FromObject(Type == PropertyType.String ? Storage.ObjectValue : null);
+            default: return Null;
+        }
+    }
 
     /// <summary>The value as T when it is of the given type; throws when it is not.</summary>
     public T GetValue<T>(PropertyType type)
@@ -52,7 +70,7 @@ public readonly struct PropertyValue : IEquatable<PropertyValue>
     /// <summary>The value as T when it is of the given type, else the default value.</summary>
     public T GetValueOrDefault<T>(PropertyType type, T defaultValue) => Type == type && Boxed is T value ? value : defaultValue;
 
-    private object Boxed => Type == PropertyType.Int ? Int : Type == PropertyType.Float ? Float : Storage.ObjectValue;
+    private object Boxed => Type == PropertyType.Int ? Int : Type == PropertyType.Float ? (object)Float : Storage.ObjectValue;
 
     public bool Equals(PropertyValue other) => Type == other.Type && Storage.Number == other.Storage.Number && Equals(Storage.ObjectValue, other.Storage.ObjectValue);
     public override bool Equals(object obj) => obj is PropertyValue other && Equals(other);
@@ -60,5 +78,5 @@ public readonly struct PropertyValue : IEquatable<PropertyValue>
     public static bool operator ==(PropertyValue a, PropertyValue b) => a.Equals(b);
     public static bool operator !=(PropertyValue a, PropertyValue b) => !a.Equals(b);
 
-    public override string ToString() => Type == PropertyType.Object ? Storage.ObjectValue?.ToString() : IsNull ? "null" : Storage.Number.ToString(System.Globalization.CultureInfo.InvariantCulture);
+    public override string ToString() => Type >= PropertyType.String ? Storage.ObjectValue?.ToString() : IsNull ? "null" : Storage.Number.ToString(System.Globalization.CultureInfo.InvariantCulture);
 }

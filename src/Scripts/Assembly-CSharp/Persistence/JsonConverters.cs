@@ -50,7 +50,7 @@ public class DynamicDefinitionJsonConverter : DefinitionJsonConverter
     protected override Definition Find(GUID assetId) => base.Find(assetId) ?? DynamicAssetDatabase.LoadDynamicDefinition(assetId) as Definition;
 }
 
-/// <summary>Writes a property set as an object of values by property asset id: ints, floats, or definitions by asset id.</summary>
+/// <summary>Writes a property set as an object of values by property asset id: numbers, texts, or definitions by asset id.</summary>
 public class PropertySetConverter : JsonConverter<PropertySet>
 {
     public override void WriteJson(JsonWriter writer, PropertySet value, JsonSerializer serializer)
@@ -66,6 +66,8 @@ public class PropertySetConverter : JsonConverter<PropertySet>
                 writer.WriteValue(propertyValue.Int);
             else if (propertyValue.Type == PropertyType.Float)
                 writer.WriteValue(propertyValue.Float);
+            else if (propertyValue.Type == PropertyType.String)
+                writer.WriteValue(propertyValue.String);
             else if (propertyValue.ObjectValue is Definition definition && definition != null)
                 writer.WriteValue(definition.AssetId.ToString());
             else
@@ -90,12 +92,17 @@ public class PropertySetConverter : JsonConverter<PropertySet>
             }
 
             var token = pair.Value;
-            if (token.Type == JTokenType.Integer)
-                result.Set(property, (int)token);
+            if (property.Type == PropertyType.Object)
+            {
+                if (token.Type == JTokenType.String && RuntimeAssetDatabase.TryGetDefinition(GUID.Parse((string)token), out Definition definition))
+                    result.Set(property, definition);
+            }
+            else if (token.Type == JTokenType.Integer)
+                result.Set(property, PropertyValue.FromInt((int)token).Convert(property.Type));
             else if (token.Type == JTokenType.Float)
-                result.Set(property, (float)token);
-            else if (token.Type == JTokenType.String && RuntimeAssetDatabase.TryGetDefinition(GUID.Parse((string)token), out Definition definition))
-                result.Set(property, definition);
+                result.Set(property, PropertyValue.FromFloat((float)token).Convert(property.Type));
+            else if (token.Type == JTokenType.String)
+                result.Set(property, PropertyValue.FromString((string)token).Convert(property.Type));
         }
         return result;
     }

@@ -45,11 +45,12 @@ public static class PersistenceExtensions
         return data;
     }
 
-    /// <summary>Loads data saved on its own into the object, with late and post loads done at once.</summary>
-    public static void LoadStandalone(this GameObject obj, DataGameObject data)
+    /// <summary>Loads data saved on its own into the object, with late and post loads done at once; gives the object back.</summary>
+    public static GameObject LoadStandalone(this GameObject obj, DataGameObject data)
     {
         var context = new PersistentContext();
         context.Run(() => context.LoadObject(obj, data));
+        return obj;
     }
 
     /// <summary>Saves an object of the scene under its scene object id; null when it has none.</summary>
@@ -100,6 +101,12 @@ public static class PersistenceExtensions
     public static ObjectReference SaveReference(this GameObject obj) => (PersistentContext.Current ?? new PersistentContext()).SaveReference(obj);
 
     public static GameObject LoadReference(this ObjectReference reference) => (PersistentContext.Current ?? new PersistentContext()).LoadReference(reference);
+
+    public static bool TryLoadReference(this ObjectReference reference, out GameObject result)
+    {
+        result = reference.LoadReference();
+        return result != null;
+    }
 
     public static T LoadReference<T>(this ObjectReference reference) => reference.TryLoadReference(out T result) ? result : default;
 

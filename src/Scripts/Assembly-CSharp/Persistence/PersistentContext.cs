@@ -162,9 +162,11 @@ public class PersistentContext
         return data;
     }
 
-    /// <summary>Loads each data component into the next component of the object that saves that type of data.</summary>
+    /// <summary>Loads each data component into the next component of the object that saves that type of data; no data loads nothing.</summary>
     public void LoadObject(GameObject obj, DataGameObject data)
     {
+        if (data == null)
+            return;
         if (data.ReferenceId != 0)
             m_loadedObjects[data.ReferenceId] = obj;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 
-public class LandingSiteOccupancy : MonoBehaviour, IPersistentBehaviour<DataLandingSiteOccupancy>
+public class LandingSiteOccupancy : MonoBehaviour, IPersistentBehaviour<DataLandingSiteOccupancy>, IPersistentSaveCondition
 {
     [Serializable]
     public struct OccupiedLandingSite

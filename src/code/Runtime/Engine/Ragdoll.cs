@@ -8,7 +8,7 @@ using UnityEngine.Playables;
 /// <summary>
 /// Ragdoll logic, this component is always driven by simulation.
 /// </summary>
-public class Ragdoll : PreciseColliderBase, IPersistentBehaviour<DataRagdoll>
+public class Ragdoll : PreciseColliderBase, IPersistentBehaviour<DataRagdoll>, IPersistentSaveCondition
 {
 	[SerializeField, Tooltip("Energy threshold for putting body into sleep")]
 	private float m_bodySleepThreshold = 0.005f;

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Serialization;
 
-public abstract class DepositLocation : RegenerationLocation, IDeposit, IPersistentBehaviour<DataOreDepositLocation>
+public abstract class DepositLocation : RegenerationLocation, IDeposit, IPersistentBehaviour<DataOreDepositLocation>, IPersistentSaveCondition
 {
 	public float SyncDistance
 	{

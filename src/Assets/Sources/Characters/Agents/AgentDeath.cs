@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 
-public class AgentDeath : NetworkBehaviour, IPersistentBehaviourLateLoad<DataAgentDeath>
+public class AgentDeath : NetworkBehaviour, IPersistentBehaviourLateLoad<DataAgentDeath>, IPersistentSaveCondition, IPersistentBehaviourPostLoad
 {
     [Tooltip("GameObjects or components which get enabled on death.")]
     [NotNull]

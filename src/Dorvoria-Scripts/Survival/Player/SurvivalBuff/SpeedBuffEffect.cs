@@ -4,7 +4,7 @@ using Rock.Persistent.Data;
 using Rock.Scheduling;
 using UnityEngine;
 
-public class SpeedBuffEffect : EventHandlerBehaviour<SpeedBuffEvent>, IPersistentBehaviour<DataSpeedBuff>
+public class SpeedBuffEffect : EventHandlerBehaviour<SpeedBuffEvent>, IPersistentBehaviour<DataSpeedBuff>, IPersistentSaveCondition
 {
 	[NotNull]
 	[SerializeField]

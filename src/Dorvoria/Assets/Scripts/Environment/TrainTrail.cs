@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Rock;
 
-public class TrainTrail : NetworkBehaviour, IPersistentBehaviourLateLoad<DataTrainTrail>
+public class TrainTrail : NetworkBehaviour, IPersistentBehaviourLateLoad<DataTrainTrail>, IPersistentSaveCondition
 {
 	[NotNull]
 	[SerializeField] private PlayableContainer m_container;

@@ -59,6 +59,6 @@ public class PlayerSaving : MonoBehaviour
 
     public void QuickLoad()
     {
-        QuickSaveSlot.TryLoad(instant: true);
+        QuickSaveSlot.TryLoad(loadIncompatible: false, applyMods: false);
     }
 }

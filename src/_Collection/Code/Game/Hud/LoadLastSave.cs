@@ -24,7 +24,7 @@ public class LoadLastSave : MonoBehaviour
         if (lastSave.Exists)
         {
             // Compatibility check
-            if (!lastSave.Load(force: Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftShift), true))
+            if (!lastSave.Load(loadIncompatible: Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftShift), true))
             {
                 MainMenuManager.Instance.Open(m_compatibilityError);
             }

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityObject = UnityEngine.Object;
 
-public class HelperTurretDroneModule : NetworkBehaviour, IRemoveCondition, IPersistentBehaviour<DataTurretDroneModule>
+public class HelperTurretDroneModule : NetworkBehaviour, IRemoveCondition, IPersistentBehaviour<DataTurretDroneModule>, IPersistentSaveCondition
 {
 	[SerializeField, NotNull]
 	[Tooltip("Notification displayed to player when object cannot be removed")]
