@@ -50,13 +50,19 @@ public class DynamicDefinitionJsonConverter : DefinitionJsonConverter
     protected override Definition Find(GUID assetId) => base.Find(assetId) ?? DynamicAssetDatabase.LoadDynamicDefinition(assetId) as Definition;
 }
 
-/// <summary>Writes a property set as an object of values by property asset id: numbers, texts, or definitions by asset id.</summary>
-public class PropertySetConverter : JsonConverter<PropertySet>
+/// <summary>
+/// Writes a property set (or a reader of one) as an object of values by property asset id: numbers, texts, or definitions
+/// by asset id.
+/// </summary>
+public class PropertySetConverter : JsonConverter
 {
-    public override void WriteJson(JsonWriter writer, PropertySet value, JsonSerializer serializer)
+    public override bool CanConvert(Type objectType) => objectType == typeof(PropertySet) || objectType == typeof(PropertySetReader);
+
+    public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
+        var set = value is PropertySetReader reader ? reader : new PropertySetReader((PropertySet)value);
         writer.WriteStartObject();
-        foreach (var item in value.Items)
+        foreach (var item in set.Items)
         {
             if (item.Property == null)
                 continue;
@@ -76,12 +82,12 @@ public class PropertySetConverter : JsonConverter<PropertySet>
         writer.WriteEndObject();
     }
 
-    public override PropertySet ReadJson(JsonReader reader, Type objectType, PropertySet existingValue, bool hasExistingValue, JsonSerializer serializer)
+    public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
     {
         if (reader.TokenType == JsonToken.Null)
-            return null;
+            return objectType == typeof(PropertySetReader) ? (object)PropertySetReader.EmptySet : null;
 
-        var result = existingValue ?? new PropertySet();
+        var result = existingValue as PropertySet ?? new PropertySet();
         result.Clear();
         foreach (var pair in JObject.Load(reader))
         {
@@ -104,7 +110,7 @@ public class PropertySetConverter : JsonConverter<PropertySet>
             else if (token.Type == JTokenType.String)
                 result.Set(property, PropertyValue.FromString((string)token).Convert(property.Type));
         }
-        return result;
+        return objectType == typeof(PropertySetReader) ? (object)new PropertySetReader(result) : result;
     }
 }
 
