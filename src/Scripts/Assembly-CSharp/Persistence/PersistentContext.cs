@@ -40,16 +40,9 @@ public class PersistentContext
 
     public void Save<TSaver, TData>(TSaver saver, ref TData data) where TSaver : IPersistentSaver<TData> where TData : Data
     {
-        var previous = Current;
-        Current = this;
-        try
-        {
-            saver.Save(ref data);
-        }
-        finally
-        {
-            Current = previous;
-        }
+        var result = data;
+        Run(() => saver.Save(ref result));
+        data = result;
     }
 
     public void Load<TSaver, TData>(TSaver saver, TData data) where TSaver : IPersistentSaver<TData> where TData : Data
