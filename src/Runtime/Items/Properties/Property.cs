@@ -21,6 +21,9 @@ public class Property : Definition
     [SerializeField]
     private string m_displayName;
 
+    [SerializeField, TextArea]
+    private string m_description;
+
     [SerializeField, Tooltip("Kept out of the texts that list properties")]
     private bool m_internal;
 
@@ -34,6 +37,8 @@ public class Property : Definition
     public PropertyType Type => m_type;
 
     public string Name => string.IsNullOrEmpty(m_displayName) ? name : m_displayName;
+
+    public string Description => m_description;
 
     public bool IsInternal => m_internal;
 

@@ -33,6 +33,7 @@ public readonly struct PropertyValue : IEquatable<PropertyValue>
     public float Float => (float)Storage.Number;
     public string String => Storage.ObjectValue as string;
     public object ObjectValue => Storage.ObjectValue;
+    public object Object => Storage.ObjectValue;
 
     public static PropertyValue FromInt(int value) => new PropertyValue(PropertyType.Int, new ValueStorage(value, null));
     public static PropertyValue FromFloat(float value) => new PropertyValue(PropertyType.Float, new ValueStorage(value, null));
