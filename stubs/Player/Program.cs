@@ -8,7 +8,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 
-namespace Player
+namespace UnityPlayer
 {
     public static class Program
     {
