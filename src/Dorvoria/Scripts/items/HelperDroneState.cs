@@ -13,4 +13,16 @@ public enum HelperDroneState : byte
     InBay,
     InDepo,
     Docking,
+    Delivery,
+}
+
+public static class HelperDroneStateExtensions
+{
+    /// <summary>True while the drone moves between its module and its destination.</summary>
+    public static bool IsTransitional(this HelperDroneState state) => state switch
+    {
+        HelperDroneState.Deploying or HelperDroneState.Loading or HelperDroneState.Traveling or HelperDroneState.GoingSurface
+            or HelperDroneState.GoingUnderground or HelperDroneState.Docking => true,
+        _ => false,
+    };
 }
