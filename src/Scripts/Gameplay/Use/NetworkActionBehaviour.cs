@@ -8,7 +8,7 @@ public abstract class NetworkActionBehaviour : NetworkBehaviour, IUseActionProvi
 
     private UseEventStore m_store;
 
-    public UseEventStore GetEvents(bool create)
+    public UseEventStore GetEvents(bool create = true)
     {
         if(create && m_store == null)
             m_store = new UseEventStore();
