@@ -22,6 +22,7 @@ public class Player : NetworkBehaviour
     private string m_id;
     private string m_name = string.Empty;
     private ulong m_steamId;
+    private bool m_isHost;
 
     /// <summary> Raised for a player object created for a new or a loaded player, before its saved data is loaded. </summary>
     public static event Action<Player> Instantiated;
@@ -37,7 +38,7 @@ public class Player : NetworkBehaviour
         {
             foreach (var player in Players)
             {
-                if (player.isServer ? player.isLocalPlayer : player.m_id == HostId)
+                if (player.isServer ? player.isLocalPlayer : player.m_isHost)
                     return player.gameObject;
             }
             return null;
@@ -66,8 +67,6 @@ public class Player : NetworkBehaviour
                 m_banned.Remove(m_steamId);
         }
     }
-
-    private const string HostId = "local";
 
     public static void RaiseInstantiated(Player player)
     {
@@ -116,6 +115,7 @@ public class Player : NetworkBehaviour
         writer.WriteString(m_id ?? string.Empty);
         writer.WriteString(m_name);
         writer.WritePackedUInt64(m_steamId);
+        writer.WriteBool(isLocalPlayer);
         return true;
     }
 
@@ -124,6 +124,7 @@ public class Player : NetworkBehaviour
         m_id = reader.ReadString();
         m_name = reader.ReadString();
         m_steamId = reader.ReadPackedUInt64();
+        m_isHost = reader.ReadBool();
     }
 
     public override string ToString() => $"{m_name} ({m_id})";
