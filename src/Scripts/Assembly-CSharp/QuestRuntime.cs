@@ -52,6 +52,9 @@ public class QuestRuntime
 
 	public int LastUpdateFrame => m_lastUpdateFrame;
 
+	/// <summary>Player whose quests are being updated (the current quest context).</summary>
+	public GameObject Player => QuestActions.Context.Player.gameObject;
+
 	public bool IsVisible
 	{
 		get

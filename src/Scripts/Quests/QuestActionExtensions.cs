@@ -5,9 +5,34 @@ using Random =
 	Unity.Mathematics.Random;
 
 public static class QuestActionExtensions {
-	public static void Add(this QuestActionsInfo actions, TaskDescription desc, Progress progress, NetworkIdentity marker, TaskActionPlayers players = default) {
-		Add(actions, desc, progress, QuestExtensions.GetMarker(desc, marker), players);
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, Progress progress, NetworkIdentity target, TaskActionPlayers players = default) {
+		Add(actions, desc, progress, QuestExtensions.GetMarker(desc, target), players);
 	}
+
+	// Forms the tasks call with fewer or named arguments: progress and marker object may be left out
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, Progress progress = default, NetworkIdentity identity = null) =>
+		Add(actions, desc, progress, QuestExtensions.GetMarker(desc, identity));
+
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, Progress progress, Component targetObject) =>
+		Add(actions, desc, progress, targetObject ? targetObject.GetComponent<NetworkIdentity>() : null);
+
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, in TaskMarkerData marker, Progress progress = default) =>
+		Add(actions, desc, progress, marker);
+
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, TaskActionArgument formatArg, Progress progress = default, NetworkIdentity identity = null) =>
+		Add(actions, desc, formatArg, progress, QuestExtensions.GetMarker(desc, identity));
+
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, TaskActionArgument formatArg, in TaskMarkerData markerData, Progress progress = default) =>
+		Add(actions, desc, formatArg, progress, markerData);
+
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, TaskActionArgument formatArg, TaskActionPlayers target, Progress progress = default) =>
+		Add(actions, desc, formatArg, progress, (NetworkIdentity)null, target);
+
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, TaskActionArgument formatArg1, TaskActionArgument formatArg2, Progress progress = default, NetworkIdentity identity = null) =>
+		Add(actions, desc, formatArg1, formatArg2, progress, QuestExtensions.GetMarker(desc, identity));
+
+	public static void Add(this QuestActionsInfo actions, TaskDescription desc, TaskActionArgument formatArg1, TaskActionArgument formatArg2, TaskActionArgument formatArg3, TaskActionArgument formatArg4, Progress progress = default, NetworkIdentity identity = null) =>
+		Add(actions, desc, formatArg1, formatArg2, formatArg3, formatArg4, progress, QuestExtensions.GetMarker(desc, identity));
 
 	public static void Add(this QuestActionsInfo actions, TaskDescription desc, TaskActionArgument formatArg, Progress progress, NetworkIdentity marker, TaskActionPlayers players = default) {
 		Add(actions, desc, formatArg, progress, QuestExtensions.GetMarker(desc, marker), players);

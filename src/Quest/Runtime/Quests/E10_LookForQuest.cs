@@ -1,5 +1,4 @@
 using System;
-using PrefsKeys = DorvoriaQuestContext.PlayerPrefsKeys;
 using UnityEngine;
 
 public class E10_LookForQuest : EventQuest

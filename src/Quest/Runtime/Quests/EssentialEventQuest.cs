@@ -2,7 +2,6 @@ using Rock.World;
 
 using UnityEngine;
 using UnityEngine.Networking;
-using PrefsKeys = DorvoriaQuestContext.PlayerPrefsKeys;
 
 public abstract class EssentialEventQuest : EventQuest
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rock.World;
 
 using UnityEngine;
-using PrefsKeys = DorvoriaQuestContext.PlayerPrefsKeys;
 
 public class Q01_CraftCore : Quest
 {

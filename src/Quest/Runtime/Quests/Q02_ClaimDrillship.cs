@@ -3,7 +3,6 @@ using Rock.World;
 
 using UnityEngine;
 using UnityEngine.Networking;
-using PrefsKeys = DorvoriaQuestContext.PlayerPrefsKeys;
 
 public class Q02_ClaimDrillship : Quest
 {

@@ -4,7 +4,6 @@ using Rock.World;
 
 using UnityEngine;
 using UnityEngine.Serialization;
-using PrefsKeys = DorvoriaQuestContext.PlayerPrefsKeys;
 
 public class Q03_RepairDrillship : Task, IQuestSkipCondition
 {

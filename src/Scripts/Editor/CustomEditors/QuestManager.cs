@@ -19,6 +19,7 @@ public class QuestManager : NetworkBehaviour, IPersistentBehaviour<DataPlayerQue
 	[DisplayPlay("Quests", 70)]
 	private object Editor_Quests => m_runtimes.Select(s => new KeyValuePair<UnityEngine.Object, string>(s.Quest, s.ToString())).ToDictionaryEnumerable();
 
+	public static OrderedHashSet<QuestManager>.Reader Instances => TrackingHandler<QuestManager>.Instances;
 	public ArrayReader<QuestRuntime> Quests => m_runtimes;
 	public HashSetReader<QuestRuntime> ActiveQuests => m_activeQuests;
 	public ListReader<QuestManagerState> States => m_states;

@@ -168,6 +168,8 @@ public static class QuestExtensions
 		return reachableNodes.Intersect(allowedNodes);
 	}
 
+	public static void GetReachableLandingSites(this QuestRuntime runtime, HashSet<LandingSite> result) => runtime.Quest.GetReachableLandingSites(result);
+
 	public static void GetReachableLandingSites(this Quest quest, HashSet<LandingSite> result)
 	{
 		if (quest != null)
