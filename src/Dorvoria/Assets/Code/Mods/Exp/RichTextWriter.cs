@@ -15,14 +15,14 @@ public struct RichTextStyle
 	public bool IsBold;
 	public bool IsItalic;
 
-	public RichTextStyle(string name, Color? color, int? size, bool bold, bool italic)
+	public RichTextStyle(string name, Color? color, int? size, bool isBold = false, bool isItalic = false)
 	{
 		Name = name;
 		HasColor = color != null;
 		Color = color.GetValueOrDefault();
 		Size = size.GetValueOrDefault();
-		IsBold = bold;
-		IsItalic = italic;
+		IsBold = isBold;
+		IsItalic = isItalic;
 	}
 }
 
