@@ -70,7 +70,7 @@ public class LavaSource : TrackingBehaviour<LavaSource>
             {
                 foreach (QuestRuntime quest in questManagerState.Manager.Quests)
                 {
-                    if (!quest.Quest.IsEvent && quest.State != ObjectiveState.Inactive && !quest.IsSkipped)
+                    if (!quest.Quest.IsEvent && quest.State != QuestState.Inactive && !quest.IsSkipped)
                     {
                         return true;
                     }
