@@ -5,6 +5,6 @@ global using Rock.Quests;
 namespace Rock.Quests { }
 
 // Older scripts import the framework under its earlier name Reactor; the types they take from it stand in Rock.Quests
-// and the global namespace.
+// and the global namespace (its NetworkServer is the engine's, in UnityEngine.Networking).
 namespace Reactor.Quests { }
 namespace Reactor.Localization.Text { }

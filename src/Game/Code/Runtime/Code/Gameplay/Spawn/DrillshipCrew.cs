@@ -1,5 +1,5 @@
 using System;
-using Reactor;
+using UnityEngine.Networking;
 using Shared;
 using UnityEngine;
 using UnityEngine.Serialization;

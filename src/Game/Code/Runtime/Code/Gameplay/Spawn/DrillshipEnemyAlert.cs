@@ -1,4 +1,4 @@
-using Reactor;
+using UnityEngine.Networking;
 using UnityEngine;
 
 public class DrillshipEnemyAlert : EventHandlerBehaviour<DamageEvent>
