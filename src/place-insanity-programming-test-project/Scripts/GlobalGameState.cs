@@ -18,6 +18,16 @@ public struct GlobalGameState
 
 	public static event ChangedDelegate StateChanged;
 
+	/// <summary>State as of the end of the last frame.</summary>
+	public static GlobalGameState LastState => m_state;
+
+	/// <summary>State brought up to date now (raises StateChanged when it changed).</summary>
+	public static GlobalGameState GetState()
+	{
+		OnUpdate();
+		return m_state;
+	}
+
 	static GlobalGameState()
 	{
 		ApplicationCallbacks.EndUpdate += OnUpdate;

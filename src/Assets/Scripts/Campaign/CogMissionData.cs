@@ -4,7 +4,7 @@ public struct CogMissionData : IData
     public Structure Structure;
     public PatrolPath PatrolPath;
 
-    public CogMissionData(CogDrillshipBrain drillship, Structure structure, PatrolPath patrolPath)
+    public CogMissionData(CogDrillshipBrain drillship, Structure structure, PatrolPath patrolPath = null)
     {
         Drillship = drillship;
         Structure = structure;
