@@ -27,7 +27,7 @@ public class TaskBuildModules : TaskScript<TaskBuildModules.Arguments>, IQuestSk
         return ModuleHelper.GetObjectCount(DorvoriaQuestContext.PlayerBinding.FacilityRuntime, args.Modules) >= args.RequiredCount;
     }
 
-    public bool UpdateProgress(List<ItemDefinition> modules, int requiredCount)
+    public bool UpdateProgress(List<ItemDefinition> modules, int requiredCount = 1)
     {
         var args = new Arguments
         {

@@ -51,6 +51,11 @@ public static class QuestBindingExtensions
         return TryGetOtherPlayers(null, context, predicate, sortComparer, out players);
     }
 
+    public static bool TryGetPlayers<TContext>(this QuestPlayerBinding a, TContext context, Func<TContext, QuestPlayerBinding, bool> predicate, out TaskActionPlayers players)
+    {
+        return TryGetOtherPlayers(null, context, predicate, null, out players);
+    }
+
     public static bool TryGetOtherPlayers(this QuestPlayerBinding player, Func<QuestPlayerBinding, bool> predicate, IComparer<QuestPlayerBinding> sortComparer, out TaskActionPlayers players)
     {
         using var _ = Temporary(m_tmpPlayers);

@@ -91,7 +91,7 @@ public class TaskRecordAndDestroyDrill : Task
 					continue;
 				}
 
-				foreach(Player player in Player.Players)
+				foreach(Player player in global::Player.Players)
 				{
 					Vector3 offset = player.transform.position - reachableDrill.transform.position;
 					if(offset.sqrMagnitude < closeEnoughDistance)
