@@ -1,0 +1,6 @@
+/// <summary>How the modules of a <see cref="GridContainer"/> changed.</summary>
+public enum ModuleChangeKind
+{
+    Added,
+    Removed,
+}
