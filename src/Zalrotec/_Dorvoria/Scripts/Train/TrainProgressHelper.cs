@@ -41,7 +41,7 @@ public static class TrainProgressHelper
         return 1.0f;
     }
 
-    public static float CalculateSurfaceDeployProgress(Train train, out float totalTime)
+    public static float CalculateSurfaceDeployProgress(this Train train, out float totalTime)
     {
         totalTime = 0.0f;
 
@@ -58,7 +58,7 @@ public static class TrainProgressHelper
         return 1.0f;
     }
 
-    public static float CalculatePackUndergroundProgress(Train train, out float totalTime)
+    public static float CalculatePackUndergroundProgress(this Train train, out float totalTime)
     {
         totalTime = 0.0f;
 
@@ -75,7 +75,7 @@ public static class TrainProgressHelper
         return 1.0f;
     }
 
-    public static float CalculateDeployInterpolator(Train train)
+    public static float CalculateDeployInterpolator(this Train train)
     {
         if (train.State == TrainState.Deploy)
         {
@@ -105,17 +105,17 @@ public static class TrainProgressHelper
         totalTime += stateTotalTime;
     }
 
-    public static float GetSurfaceCancelTime(Train train)
+    public static float GetSurfaceCancelTime(this Train train)
     {
         return (train.SurfaceCancelPosition - train.Path.StartPosition) / train.Speed;
     }
 
-    public static float GetSurfaceProgress(Train train)
+    public static float GetSurfaceProgress(this Train train)
     {
         return Mathf.InverseLerp(train.Path.StartPosition, train.Path.DivePosition, train.Position);
     }
 
-    public static float GetUndergroundProgress(Train train)
+    public static float GetUndergroundProgress(this Train train)
     {
         return Mathf.InverseLerp(train.Path.DivePosition, train.Path.EndPosition, train.Position);
     }
