@@ -413,7 +413,7 @@ public class Train : NetworkBehaviour, IPersistentBehaviourLateLoad<DataTrain>, 
         return false;
     }
 
-    public void Teleport(LandingSite landingSite, TrainState state, bool hasFinished)
+    public void Teleport(LandingSite landingSite, TrainState state, bool hasFinished = false)
     {
         if (!IsServer())
             return;
