@@ -39,7 +39,7 @@ public struct BuildingInventory
 
         if (amount == 1)
         {
-            return m_inventory.Remove(item) == 1;
+            return m_inventory.Remove(item, 1) == 1;
         }
 
         if (m_inventory.Contains(item, amount))
@@ -63,7 +63,7 @@ public struct BuildingInventory
             return true;
         }
 
-        if (m_inventory.TryFindSlot(item, InventorySearch.None, out int index))
+        if (m_inventory.TryFindSlot(item, 0, out int index))
         {
             InventoryItem removedItem = m_inventory.GetSlot(index);
             removedItemStats.SetStats(removedItem.Stats);
