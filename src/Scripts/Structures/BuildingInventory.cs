@@ -68,7 +68,7 @@ public struct BuildingInventory
             InventoryItem removedItem = m_inventory.GetSlot(index);
             removedItemStats.SetStats(removedItem.Stats);
 
-            return m_inventory.Remove(index) == 1;
+            return m_inventory.Remove(index, 1) == 1;
         }
 
         return false;
