@@ -197,6 +197,9 @@ public class TrainUpgrades : InventoryBase, IPersistentBehaviour<DataTrainUpgrad
         return true;
     }
 
+    /// <summary>Factories list the item unless it is an upgrade installed already or lower than the installed one.</summary>
+    public bool IsVisible(ItemDefinition item) => !IsInstalled(item) && ValidateUpgrade(null, item);
+
     public override int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount)
         => GetAmount(item, maxRequiredAmount);
 
