@@ -44,7 +44,7 @@ public class ItemDefinition : Definition
         }
     }
 
-    public Sprite GetIcon() => m_icon;
+    public override Sprite GetIcon() => m_icon;
 
     public virtual void GetStats(PropertySet result)
     {

@@ -77,7 +77,7 @@ public class SaveList : MonoBehaviour, ITemplateInitializer<string>
 			var array = saves.ToArray();
 			Array.Sort(array, comparer);
 
-			this.EnsureItems(m_container.gameObject, default, new ArrayEnumerator<string>(array), HideFlags.DontSave);
+			this.EnsureItems(m_container.gameObject, default, array.GetArrayEnumerator(), HideFlags.DontSave);
 		}
 	}
 

@@ -9,6 +9,9 @@ public abstract class Definition : LocalizedScriptableObject
 
     public GUID AssetId => m_assetId;
 
+    /// <summary>Icon shown for the definition in the UI; a definition has none unless its kind gives one.</summary>
+    public virtual Sprite GetIcon() => null;
+
     /// <summary>A new definition gets a unique asset id.</summary>
     protected virtual void Reset()
     {

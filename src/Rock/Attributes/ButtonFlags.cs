@@ -39,6 +39,7 @@ public enum ButtonFlags
     Playmode = PlayMode,
     PlayModeOnly = PlayMode,
     PlaymodeOnly = PlayMode,
+    InEditModeOnly = EditMode,
     CallInPlayMode = PlayMode,
     EnabledOnPlay = PlayMode,
     InPlayMode = PlayMode,

@@ -120,4 +120,5 @@ public class ReorderableListAttribute : Attribute
     public bool AllowSelection = true;
     public int MaxIndent = -1;
     public string Title;
+    public float[] Widths;
 }

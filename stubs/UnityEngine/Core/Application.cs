@@ -125,6 +125,7 @@ namespace UnityEngine
         public static void UnloadAsset(Object assetToUnload) { }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindAll(typeof(T), true).Cast<T>().ToArray();
         public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindAll(type, true).ToArray();
+        public static Object InstanceIDToObject(int instanceID) { lock (Object.s_Live) return Object.s_Live.TryGetValue(instanceID, out var o) && !o.m_Destroyed ? o : null; }
     }
 
     // The project holds no Resources folder content: loads find nothing unless the game installs its own overrideAPI.

@@ -48,7 +48,7 @@ public class Recipe : Definition
         }
     }
 
-    public Sprite GetIcon() => m_output.Item != null ? m_output.Item.Icon : null;
+    public override Sprite GetIcon() => m_output.Item != null ? m_output.Item.Icon : null;
 
     public bool HasCategory(ArrayReader<RecipeCategory> categories)
     {
