@@ -255,6 +255,7 @@ public class SpiderSurface : NetworkBehaviour, IPersistentBehaviour<DataSpiderSu
 }
 
 #region Data classes
+#if false // a copy of DataSpiderSurface (src/Assets/Scripts/Assembly-CSharp/DataSpiderSurface.cs, the fuller one: NormalizedTime defaults to -1)
 public class DataSpiderSurface : DataComponent 
 {
 	public bool Surfaced;
@@ -262,4 +263,5 @@ public class DataSpiderSurface : DataComponent
 	public bool IsPeriscopeAnimationRunning;
 	public SpiderAnimationType AnimationType;
 }
+#endif
 #endregion
