@@ -25,7 +25,7 @@ public static partial class WorldUpdateSystem
         for (int i = 0; i < m_clientData.Length; i++)
         {
             ref var data = ref m_clientData.Data[i];
-            if (data.Connection != null && data.Entries != null && data.Connection.isReady && NetworkServer.connections.Contains(data.Connection))
+            if (data.Connection != null && data.Entries != null && data.Connection.isReady)
                 SendUpdate(ref data);
         }
     }
