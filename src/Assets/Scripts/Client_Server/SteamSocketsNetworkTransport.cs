@@ -5,6 +5,9 @@ public class SteamSocketsNetworkTransport : INetworkTransport
 {
     private SteamSocketsMode m_mode = SteamSocketsMode.P2P;
 
+    [UnityEngine.RuntimeInitializeOnLoadMethod]
+    private static void Init() => Transport.Current = new SteamSocketsNetworkTransport();
+
     public NetworkHost AddHost(int port, string ip, bool listen)
     {
         var utils = SteamNetworkingLayer.Utils;
