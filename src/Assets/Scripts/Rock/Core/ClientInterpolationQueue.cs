@@ -35,7 +35,7 @@ public class ClientInterpolationQueue<TState>
         m_interpolator = 0f;
     }
 
-    public void Push(TState state, bool finalState)
+    public void Push(TState state, bool finalState = false)
     {
         m_queue.Enqueue(state);
         m_hasFinalState = finalState;
