@@ -10,6 +10,8 @@ public class NetworkEventForward<TEvent, TSerializer> : NetworkBehaviour where T
 
     protected virtual void Awake()
     {
+        // The call site must stand before the server's first event comes (it is not made with the component).
+        GC.KeepAlive(m_rpcEvent);
         var events = GetComponentInParent<GameObjectEvents>();
         if (events == null)
             return;

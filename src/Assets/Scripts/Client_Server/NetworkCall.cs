@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -39,6 +41,7 @@ namespace UnityEngine.Networking
 public abstract class NetworkCallSite
 {
     private static readonly Dictionary<int, NetworkCallSite> m_sites = new Dictionary<int, NetworkCallSite>();
+    private static bool m_allSitesMade;
 
     private readonly bool m_isCommand;
     private readonly int m_channel;
@@ -81,6 +84,8 @@ public abstract class NetworkCallSite
     private static void Receive(NetworkMessage msg, bool isCommand)
     {
         int hash = msg.reader.ReadInt32();
+        if (!m_sites.ContainsKey(hash) && !m_allSitesMade)
+            MakeAllSites();
         if (!m_sites.TryGetValue(hash, out var site) || site.m_isCommand != isCommand)
         {
             Debug.LogError($"Unknown network {(isCommand ? "command" : "RPC")} {hash} from {msg.conn}");
@@ -90,6 +95,23 @@ public abstract class NetworkCallSite
         {
             try { site.Receive(msg.reader, msg.conn); }
             catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+
+    // Call sites stand in static fields, made when their class is first used: a message may come before that.
+    private static void MakeAllSites()
+    {
+        m_allSitesMade = true;
+        Type[] types;
+        try { types = typeof(NetworkCallSite).Assembly.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+        foreach (var type in types.Where(t => !t.ContainsGenericParameters))
+        {
+            if (type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Any(f => typeof(NetworkCallSite).IsAssignableFrom(f.FieldType)))
+            {
+                try { RuntimeHelpers.RunClassConstructor(type.TypeHandle); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
     }
 
