@@ -122,9 +122,10 @@ public static class NetworkSerializer
         if (m_containerMethods != null)
             return m_containerMethods;
         m_containerMethods = new List<(Type Type, MethodInfo Write, MethodInfo Read)>();
-        var containers = AppDomain.CurrentDomain.GetAssemblies()
-            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-            .Where(t => t.IsDefined(typeof(NetworkSerializerContainerAttribute), false));
+        Type[] types;
+        try { types = typeof(NetworkSerializer).Assembly.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+        var containers = types.Where(t => t.IsDefined(typeof(NetworkSerializerContainerAttribute), false));
         foreach (var container in containers)
         {
             var methods = container.GetMethods(BindingFlags.Public | BindingFlags.Static);
