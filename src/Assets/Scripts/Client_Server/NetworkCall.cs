@@ -62,6 +62,10 @@ public abstract class NetworkCallSite
         ClientMessageHandlers.Add(MsgType.Rpc, msg => Receive(msg, false));
     }
 
+    // The handlers stand before the first message comes, whether or not a call site was made.
+    [RuntimeInitializeOnLoadMethod]
+    private static void Init() { }
+
     protected NetworkCallSite(bool isCommand, Delegate handler, int channelId, bool remoteOnly, int cmdHash)
     {
         m_isCommand = isCommand;
