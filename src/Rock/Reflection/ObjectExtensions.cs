@@ -12,4 +12,7 @@ public static class ObjectExtensions
         result = default;
         return false;
     }
+
+    /// <summary>Casts the value to a type derived from its own when it is one.</summary>
+    public static bool TryCast<TIn, TOut>(this TIn obj, out TOut result) where TOut : TIn => TryCast<TOut>(obj, out result);
 }
