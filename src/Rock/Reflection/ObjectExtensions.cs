@@ -13,6 +13,6 @@ public static class ObjectExtensions
         return false;
     }
 
-    /// <summary>Casts the value to a type derived from its own when it is one.</summary>
-    public static bool TryCast<TIn, TOut>(this TIn obj, out TOut result) where TOut : TIn => TryCast<TOut>(obj, out result);
+    /// <summary>Casts the value, seen as a TIn, when it is a TOut.</summary>
+    public static bool TryCast<TIn, TOut>(this TIn obj, out TOut result) => TryCast<TOut>(obj, out result);
 }

@@ -69,14 +69,6 @@ public static class UniversalRenderPipelineAssetExtensions
         "shadowDepthBias", "shadowNormalBias", "mainLightShadowmapResolution", "additionalLightsShadowmapResolution",
     };
 
-    /// <summary>A copy of the asset that can be changed without changing the asset.</summary>
-    public static UniversalRenderPipelineAsset Clone(this UniversalRenderPipelineAsset asset)
-    {
-        var clone = Object.Instantiate(asset);
-        clone.name = asset.name;
-        return clone;
-    }
-
     /// <summary>Copies the shadow quality (distance, cascades, biases, resolutions) to the other asset.</summary>
     public static void CopyShadowSettingsTo(this UniversalRenderPipelineAsset source, UniversalRenderPipelineAsset target)
     {
