@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>Anything items can be put into and taken from; each call returns the amount it handled.</summary>
 public interface IInventory
 {
-    int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex);
+    int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex = 0);
     int Remove(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex);
     int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount);
     int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace);
