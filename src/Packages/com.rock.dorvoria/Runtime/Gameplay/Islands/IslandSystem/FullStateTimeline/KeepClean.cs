@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// Scope for changes to a shared material asset made while playing: in the editor the asset is left unmodified
@@ -7,9 +6,9 @@ using UnityEngine;
 /// </summary>
 public readonly struct KeepClean : IDisposable
 {
-    private readonly Object m_target;
+    private readonly UnityEngine.Object m_target;
 
-    public KeepClean(Object target) => m_target = target;
+    public KeepClean(UnityEngine.Object target) => m_target = target;
 
     public void Dispose()
     {
