@@ -24,7 +24,7 @@ public static class PhysicsExtensions
     public static bool WithinDistance(this Collider collider, Vector3 position, float distance) => (collider.ClosestPoint(position) - position).sqrMagnitude <= distance * distance;
 
     /// <summary>Whether the point is inside the collider or no further than the tolerance from it.</summary>
-    public static bool Contains(this Collider collider, Vector3 position, float tolerance) => collider.WithinDistance(position, tolerance);
+    public static bool Contains(this Collider collider, Vector3 position, float tolerance = 0f) => collider.WithinDistance(position, tolerance);
 
     /// <summary>Raycast against this collider alone, also when it is disabled (precise hit colliders are kept disabled).</summary>
     public static bool RaycastOurs(this Collider collider, Ray ray, out RaycastHit hit)
