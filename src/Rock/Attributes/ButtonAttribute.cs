@@ -1,9 +1,8 @@
-using System;
-
 // Names of the button modes in other versions of the scripts: the same flags.
 global using ButtonMode = ButtonFlags;
 global using ButtonDisplayMode = ButtonFlags;
 global using FlagsEx = ButtonFlags;
+using System;
 
 /// <summary>Space drawn before or after an inspector button.</summary>
 public enum ButtonSpacing

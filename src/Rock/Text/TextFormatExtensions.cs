@@ -15,6 +15,14 @@ public static class TextFormatExtensions
 
     public static void SetTextValue<T>(this TMP_Text text, T value) => Set(text, Builder.ConcatValue(value));
 
+    /// <summary>The value as the stat (an item property) writes it: its formatter or its number format.</summary>
+    public static void SetStatFormat(this TMP_Text text, Property stat, PropertyValue value)
+    {
+        var builder = Builder;
+        stat.Format(value, null, builder);
+        Set(text, builder);
+    }
+
     public static void SetTextFormat<T0>(this TMP_Text text, string format, T0 arg0) => Set(text, Builder.ConcatFormat(format, arg0));
     public static void SetTextFormat<T0>(this TMP_Text text, string format, T0 arg0, SimpleNumberFormat numberFormat) => Set(text, Builder.ConcatFormat(format, arg0, numberFormat));
     public static void SetTextFormat<T0,T1>(this TMP_Text text, string format, T0 arg0, T1 arg1) => Set(text, Builder.ConcatFormat(format, arg0, arg1));

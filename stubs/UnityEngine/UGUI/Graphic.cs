@@ -37,6 +37,7 @@ namespace UnityEngine.UI
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         public int fillOrigin { get; set; }
         public float alphaHitTestMinimumThreshold { get; set; }
+        public bool useSpriteMesh { get; set; }
     }
 
     public class RawImage : MaskableGraphic

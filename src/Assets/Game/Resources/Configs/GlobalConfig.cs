@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The game's config assets, one per type, registered by the config bundles when they load (<see cref="BundleConfig"/>).

@@ -1,0 +1,45 @@
+using System;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+public static class InputActionExtensions
+{
+    /// <summary>The action is performed now: a button held past its press point, a value being given.</summary>
+    public static bool IsPerformed(this InputAction action) => action.phase == InputActionPhase.Performed;
+
+    public static bool TryGetBinding(this InputAction action, int bindingIndex, out InputBinding binding)
+    {
+        var bindings = action.bindings;
+        bool found = bindingIndex >= 0 && bindingIndex < bindings.Count;
+        binding = found ? bindings[bindingIndex] : default;
+        return found;
+    }
+
+    public static bool HasUsage(this InputControl control, string usage)
+    {
+        foreach (var candidate in control.usages)
+            if (string.Equals(candidate, usage, StringComparison.OrdinalIgnoreCase))
+                return true;
+        return false;
+    }
+
+    /// <summary>The control of the device at the path, read from <paramref name="indexInPath"/> (after the device part).</summary>
+    public static bool TryFindChild(this InputDevice device, string path, int indexInPath, out InputControl control)
+    {
+        control = InputControlPath.TryFindChild(device, path, indexInPath);
+        return control != null;
+    }
+
+    /// <summary>The Input System key of a key of the old input manager (None for mouse buttons and keys it lacks).</summary>
+    public static Key ToKey(this KeyCode keyCode)
+    {
+        string name = keyCode switch
+        {
+            KeyCode.Return => nameof(Key.Enter),
+            KeyCode.BackQuote => nameof(Key.Backquote),
+            KeyCode.Numlock => nameof(Key.NumLock),
+            _ => keyCode.ToString().Replace("Alpha", "Digit").Replace("Keypad", "Numpad").Replace("Control", "Ctrl"),
+        };
+        return Enum.TryParse(name, out Key key) ? key : Key.None;
+    }
+}
