@@ -177,5 +177,8 @@ namespace Unity.AI.Navigation
 {
     public class NavMeshLink : UnityEngine.MonoBehaviour
     {
+        public int area { get; set; }
+        // No navigation mesh is baked here: there is no registered link to move.
+        public void UpdateLink() { }
     }
 }

@@ -85,6 +85,7 @@ namespace UnityEngine
         public Avatar avatar { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
+        public float speed { get; set; } = 1f;
 
         public int layerCount => runtimeAnimatorController != null ? runtimeAnimatorController.m_Layers.Count : 0;
         public AnimatorControllerParameter[] parameters => runtimeAnimatorController != null ? runtimeAnimatorController.m_Parameters.ToArray() : new AnimatorControllerParameter[0];

@@ -161,3 +161,6 @@ namespace Unity.Mathematics
         public float2 NextFloat2() => new float2(NextFloat(), NextFloat());
     }
 }
+
+// Imported by a debug screen that takes none of its types.
+namespace Unity.Mathematics.Geometry { }

@@ -63,6 +63,7 @@ namespace UnityEngine
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
         public Bounds localBounds { get; set; }
+        public Mesh sharedMesh { get; set; }
     }
 
     public enum SpriteDrawMode { Simple, Sliced, Tiled }

@@ -3,6 +3,7 @@ namespace UnityEngine.Video
 {
     public sealed class VideoClip : Object
     {
+        public double length { get; internal set; }
     }
 
     public sealed class VideoPlayer : Behaviour
@@ -10,6 +11,7 @@ namespace UnityEngine.Video
         public VideoClip clip { get; set; }
         public string url { get; set; }
         public bool isLooping { get; set; }
+        public RenderTexture targetTexture { get; set; }
         [field: System.NonSerialized] public double time { get; set; }
         [field: System.NonSerialized] public bool isPrepared { get; private set; }
         [field: System.NonSerialized] public bool isPlaying { get; private set; }

@@ -1,6 +1,12 @@
-/// <summary>State of a tool's input action for the frame: triggered this frame, actuated (held).</summary>
+/// <summary>State of a tool's input from the values set each update: actuated (held), triggered (pressed with the last value).</summary>
 public struct InputActionState
 {
-    public bool Triggered;
-    public bool IsActuated;
+    public bool IsActuated { get; private set; }
+    public bool Triggered { get; private set; }
+
+    public void SetValue(bool actuated)
+    {
+        Triggered = actuated && !IsActuated;
+        IsActuated = actuated;
+    }
 }
