@@ -485,7 +485,7 @@ public class Turret : ToolUser, IPersistentBehaviourLateLoad<DataTurret>
 
         float shootingRange = m_weapon.AiMinimumRange;
         float distanceRange = m_weapon.Range * m_trackingRange;
-        TeamMask enemies = Rock.TeamRelations.GetEnemies(m_team);
+        TeamMask enemies = TeamRelations.GetEnemies(m_team);
 
         // Detect possible range change.
         if (!m_detector.IsValid ||
