@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 using UnityEngine.InputSystem;
 
 public static class InputActionExtensions
@@ -28,18 +27,5 @@ public static class InputActionExtensions
     {
         control = InputControlPath.TryFindChild(device, path, indexInPath);
         return control != null;
-    }
-
-    /// <summary>The Input System key of a key of the old input manager (None for mouse buttons and keys it lacks).</summary>
-    public static Key ToKey(this KeyCode keyCode)
-    {
-        string name = keyCode switch
-        {
-            KeyCode.Return => nameof(Key.Enter),
-            KeyCode.BackQuote => nameof(Key.Backquote),
-            KeyCode.Numlock => nameof(Key.NumLock),
-            _ => keyCode.ToString().Replace("Alpha", "Digit").Replace("Keypad", "Numpad").Replace("Control", "Ctrl"),
-        };
-        return Enum.TryParse(name, out Key key) ? key : Key.None;
     }
 }
