@@ -25,7 +25,7 @@ public struct ModId : IEquatable<ModId>, IComparable<ModId>
         get { return Id != 0 || LocalDir != null && LocalDir.StartsWith("/"); }
     }
 
-    public ModId(ulong id, string debugName)
+    public ModId(ulong id, string debugName = null)
         : this(id, null, debugName) { }
 
     public ModId(string localDir, string debugName)

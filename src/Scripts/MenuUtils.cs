@@ -19,7 +19,7 @@ public class MenuUtils : MonoBehaviour
 		if (Settings.Current.Multiplayer.MaxPlayers > 0 && ModManager.Configuration.Mods.Count > 0)
 		{
 			var slot = SavedGame.GetAutoSaveSlot();
-			SavedGame.SaveNewGame(slot, Path.GetFileNameWithoutExtension(Setup.GameScenePath),
+			SavedGame.SaveNewGame(slot, Path.GetFileNameWithoutExtension(GameConstants.IslandScenePath),
 				Settings.Current, true);
 
 			MainMenuVideo.SetEnabled(true);
@@ -34,7 +34,7 @@ public class MenuUtils : MonoBehaviour
 		}
 		else
 		{
-			LoadScene(Setup.GameScenePath);
+			LoadScene(GameConstants.IslandScenePath);
 		}
 	}
 

@@ -54,6 +54,8 @@ namespace Steamworks
         public static CSteamID GetCoplayFriend(int iCoplayFriend) => default;
         public static void RequestFriendRichPresence(CSteamID steamIDFriend) { }
         public static void SetPlayedWith(CSteamID steamIDUserPlayedWith) { }
+        public static bool SetRichPresence(string pchKey, string pchValue) => false;
+        public static string GetFriendRichPresence(CSteamID steamIDFriend, string pchKey) => string.Empty;
         public static void ActivateGameOverlayToUser(string pchDialog, CSteamID steamID) { }
         public static void ActivateGameOverlayToWebPage(string pchURL, EActivateGameOverlayToWebPageMode eMode = EActivateGameOverlayToWebPageMode.k_EActivateGameOverlayToWebPageMode_Default) { }
     }

@@ -51,6 +51,11 @@ public struct ModConfig
 		m_mods = mods;
 	}
 
+	public static ModConfig Create(IEnumerable<Element> mods)
+	{
+		return new ModConfig(mods.ToArray());
+	}
+
 
 	public void SetTitle(int index, string title)
 	{

@@ -32,7 +32,7 @@ public class Achievement
 		DiscordAPI.SetAchievement(DiscordId, currentProgress >= maxProgress ? 100 : Math.Min(99, currentProgress * 100 / maxProgress));
 	}
 
-	public void AutoProgress(int oldValue, int newValue, int maxValue, int notificationDelta)
+	public void AutoProgress(int oldValue, int newValue, int maxValue, int notificationDelta = 1)
 	{
 		if (newValue >= maxValue)
 		{

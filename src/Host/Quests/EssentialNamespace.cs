@@ -1,0 +1,2 @@
+// Namespace the quest tasks import for the essential modules' types; those types stand in the global namespace.
+namespace Dorvoria.Essential { }
