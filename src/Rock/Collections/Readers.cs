@@ -19,6 +19,7 @@ namespace System.Collections.Generic
         public bool Contains(T item) => m_list != null && m_list.Contains(item);
         public T[] ToArray() => m_list != null ? m_list.ToArray() : EmptyArray<T>.Value;
         public void CopyTo(T[] array, int index) => m_list?.CopyTo(array, index);
+        public void CopyTo(int index, T[] array, int arrayIndex, int count) => m_list?.CopyTo(index, array, arrayIndex, count);
 
         public List<T>.Enumerator GetEnumerator() => (m_list ?? Empty.m_list).GetEnumerator();
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
