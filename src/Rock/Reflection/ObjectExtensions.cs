@@ -12,4 +12,7 @@ public static class ObjectExtensions
         result = default;
         return false;
     }
+
+    /// <summary>Casts the value, seen as a TIn, when it is a TOut.</summary>
+    public static bool TryCast<TIn, TOut>(this TIn obj, out TOut result) => TryCast<TOut>(obj, out result);
 }

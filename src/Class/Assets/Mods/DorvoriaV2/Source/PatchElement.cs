@@ -1,8 +1,6 @@
-/// <summary>
-/// Asset changed by a content patch: its id and the loaded asset
-/// </summary>
+/// <summary>An asset a content patch changed: its id and the definition the patch was applied to.</summary>
 public struct PatchElement
 {
-	public GUID AssetId;
-	public Definition Asset;
+    public GUID AssetId;
+    public Definition Asset;
 }
