@@ -504,6 +504,7 @@ public class CallDrillshipBehaviour : UnityEngine.Networking.NetworkBehaviour
                 Underground = 0x00000001,
                 ToPlayer    = 0x00000002,
                 Invalid     = 0x000000FF,
+                None        = Invalid,
         }
 }
 

@@ -60,7 +60,7 @@ public static class LocalizationManager
         }
     }
 
-    public static void Localize(ILocalizable target) => target.Localize(Processor);
+    public static void Localize(this ILocalizable target) => target.Localize(Processor);
 
     /// <summary>Localizes the target now and again on each change of language.</summary>
     public static void Register(ILocalizable target)

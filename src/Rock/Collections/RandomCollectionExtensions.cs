@@ -8,6 +8,19 @@ public static partial class ArrayHelper
     public static T RandomItem<T>(this T[] array) => array.Length > 0 ? array[Rng.Range(0, array.Length)] : throw new InvalidOperationException("Array is empty");
     public static T RandomItem<T>(this ReadOnlySpan<T> span) => span.Length > 0 ? span[Rng.Range(0, span.Length)] : throw new InvalidOperationException("Span is empty");
 
+    // A random item of those whose bit is set in 'remaining' (a bag drawn without repeats); its bit is cleared.
+    public static T RandomItem<T>(this ArrayReader<T> array, ref BitField64 remaining)
+    {
+        int pick = Rng.Range(0, remaining.CountBitsSet);
+        for (int i = 0; i < array.Length; i++)
+            if (remaining.GetBit(i) && pick-- == 0)
+            {
+                remaining.ClearBit(i);
+                return array[i];
+            }
+        throw new InvalidOperationException("No item remaining");
+    }
+
     // A random item other than the one at 'exceptIndex' (that one only when it is the only item).
     public static T RandomItemExcept<T>(this T[] array, int exceptIndex)
     {

@@ -276,7 +276,7 @@ public class CustomTexturePickerUI : MonoBehaviour
         };
 
         CallResult<SubmitItemUpdateResult_t>.APIDispatchDelegate apiCall = (param, _) => OnDecalPackUploaded(param);
-        WorkshopUpload.Upload(update, apiDispatch: apiCall);
+        WorkshopUpload.Upload(update, null, apiCall);
     }
     public void OnDecalPackUploaded(SubmitItemUpdateResult_t param)
     {

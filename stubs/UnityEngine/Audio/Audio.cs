@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's audio (AudioSource, AudioClip, AudioListener) and UnityEngine.Audio: sources hold their clip and
 // settings and are "playing" from Play until Stop; mixer playables sit in their graph. Nothing is heard.
+using System.Collections.Generic;
 using UnityEngine.Playables;
 
 namespace UnityEngine
@@ -53,8 +54,17 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
+    // A mixer holds its exposed parameters (nothing is mixed).
+    public class AudioMixer : Object
+    {
+        readonly Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
+        public bool SetFloat(string name, float value) { m_Parameters[name] = value; return true; }
+        public bool GetFloat(string name, out float value) => m_Parameters.TryGetValue(name, out value);
+    }
+
     public class AudioMixerGroup : Object
     {
+        public AudioMixer audioMixer { get; set; }
     }
 
     public class AudioMixerSnapshot : Object

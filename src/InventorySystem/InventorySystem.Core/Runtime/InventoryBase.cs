@@ -10,7 +10,7 @@ using UnityEngine;
 
 		public abstract int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount = int.MaxValue);
 
-		public abstract int GetAmount(ItemDefinition item, int maxRequiredAmount);
+		public abstract int GetAmount(ItemDefinition item, int maxRequiredAmount = int.MaxValue);
 
 		public abstract int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace);
 

@@ -134,7 +134,7 @@ public static class DetectorHandleExtensions
         return false;
     }
 
-    public static bool IsTargetVisible(DetectorJobs.TargetPair item, float3 detectorPosition, Component targetComponent, in RaycastHit raycast)
+    public static bool IsTargetVisible(this DetectorJobs.TargetPair item, float3 detectorPosition, Component targetComponent, in RaycastHit raycast)
     {
         if (item.CastIndex < 0 && item.CastIndex != -1)
         {
