@@ -1,6 +1,9 @@
 /// <summary>Type tests on any object.</summary>
 public static class ObjectExtensions
 {
+    /// <summary>The value is null, or a destroyed engine object (a value of a value type never is).</summary>
+    public static bool IsNull<T>(this T value) => value == null || value is UnityEngine.Object obj && obj == null;
+
     /// <summary>Casts the object when it is a T.</summary>
     public static bool TryCast<T>(this object obj, out T result)
     {

@@ -21,19 +21,26 @@ namespace Rock.Scheduler
 
         private static readonly List<Entry> m_scaled = new List<Entry>(64);
         private static readonly List<Entry> m_unscaled = new List<Entry>(16);
+        private static readonly List<Entry> m_fixedScaled = new List<Entry>(16);
+        private static readonly List<Entry> m_fixedUnscaled = new List<Entry>(4);
         private static long m_order;
 
         static SchedulerHelper()
         {
             ApplicationCallbacks.EndUpdate += Update;
+            ApplicationCallbacks.BeginFixedUpdate += FixedUpdate;
         }
 
-        public static int Count => m_scaled.Count + m_unscaled.Count;
+        public static int Count => m_scaled.Count + m_unscaled.Count + m_fixedScaled.Count + m_fixedUnscaled.Count;
 
         /// <summary>Runs the action after the delay in seconds, of real time when unscaledTime is set.</summary>
-        public static void OnUpdate(float delay, Action action, bool unscaledTime = false)
+        public static void OnUpdate(float delay, Action action, bool unscaledTime = false) => Add(unscaledTime ? m_unscaled : m_scaled, delay, action, unscaledTime);
+
+        /// <summary>Runs the action in the first fixed update after the delay in seconds, of real time when unscaledTime is set.</summary>
+        public static void OnFixedUpdate(float delay, Action action, bool unscaledTime = false) => Add(unscaledTime ? m_fixedUnscaled : m_fixedScaled, delay, action, unscaledTime);
+
+        private static void Add(List<Entry> list, float delay, Action action, bool unscaledTime)
         {
-            var list = unscaledTime ? m_unscaled : m_scaled;
             var entry = new Entry
             {
                 Time = (unscaledTime ? UnityEngine.Time.unscaledTimeAsDouble : UnityEngine.Time.timeAsDouble) + Math.Max(delay, 0f),
@@ -56,6 +63,13 @@ namespace Rock.Scheduler
         {
             Run(m_scaled, UnityEngine.Time.timeAsDouble);
             Run(m_unscaled, UnityEngine.Time.unscaledTimeAsDouble);
+        }
+
+        /// <summary>Runs the fixed update calls which are due.</summary>
+        public static void FixedUpdate()
+        {
+            Run(m_fixedScaled, UnityEngine.Time.timeAsDouble);
+            Run(m_fixedUnscaled, UnityEngine.Time.unscaledTimeAsDouble);
         }
 
         private static void Run(List<Entry> list, double now)
@@ -97,6 +111,16 @@ public static class SchedulingExtensions
     public static void OnUpdate<T>(this T obj, float delay, Action<T> action, bool unscaledTime = false) where T : class
     {
         Rock.Scheduler.SchedulerHelper.OnUpdate(delay, () =>
+        {
+            if (IsAlive(obj))
+                action(obj);
+        }, unscaledTime);
+    }
+
+    /// <summary>Calls the action with the object in the first fixed update after the delay, if it still exists.</summary>
+    public static void OnFixedUpdate<T>(this T obj, float delay, Action<T> action, bool unscaledTime = false) where T : class
+    {
+        Rock.Scheduler.SchedulerHelper.OnFixedUpdate(delay, () =>
         {
             if (IsAlive(obj))
                 action(obj);

@@ -6,6 +6,7 @@ public struct Progress : IEquatable<Progress>
 	public enum KindEnum : ushort
 	{
 		Null,
+		None = Null,
 		Binary,
 		Continuous,
 		Discrete,

@@ -67,6 +67,51 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 		StartShutdownRoutine();
 	}
 
+	/// <summary>Cogs of no drillship crew: those near a player shut down, the others disappear.</summary>
+	public void ShutdownCrewlessCogs()
+	{
+		var players = new List<Vector3>(Player.Players.Count);
+		foreach (Player player in Player.Players)
+		{
+			players.Add(player.transform.position);
+		}
+		foreach (Agent agent in Agent.Instances)
+		{
+			if (!agent.TryGetComponent<TrainCrewMember>(out _))
+			{
+				m_tmpList.Add(agent.gameObject);
+			}
+		}
+		foreach (GameObject cog in m_tmpList)
+		{
+			if (IsNearbyPlayer(players.ToArray(), cog.transform.position))
+			{
+				PrepareShutdown(cog);
+			}
+			else
+			{
+				UnityEngine.Object.Destroy(cog);
+			}
+		}
+		m_tmpList.Clear();
+		StartShutdownRoutine();
+	}
+
+	/// <summary>The cogs of a drillship crew shut down.</summary>
+	public void ShutdownTrainCrew(TrainCrew crew)
+	{
+		foreach (var reference in crew.Crew)
+		{
+			TrainCrewMember member = reference.GetValueOrDefault();
+			if (member != null)
+			{
+				member.Team.SetTeam(TeamId.None, false);
+				PrepareShutdown(member.gameObject);
+			}
+		}
+		StartShutdownRoutine();
+	}
+
 	private bool IsNearbyPlayer(ReadOnlySpan<Vector3> players, Vector3 cogPosition)
 	{
 		foreach (Vector3 player in players)

@@ -14,6 +14,14 @@ public class HelperDroneModuleUi : MonoBehaviour {
         public int Severity;
     }
 
+    /// <summary>Values of <see cref="Data.Severity"/>: normal, warning (<see cref="IsWarning"/>), critical (<see cref="IsCritical"/>).</summary>
+    public static class UiSeverity
+    {
+        public const int Low = 0;
+        public const int Medium = 1;
+        public const int High = 2;
+    }
+
     [NotNull, SerializeField]
     private HelperDroneModule m_module;
     [NotNull, SerializeField]

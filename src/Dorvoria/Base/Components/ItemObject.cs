@@ -37,6 +37,13 @@ public abstract class ItemObject : NetworkBehaviour, IHelpProvider, IDetailsUiPr
 
     #endregion
 
+    /// <summary>The variant of the item this object is.</summary>
+    public bool TryGetVariant(out ItemVariant variant)
+    {
+        variant = default;
+        return Item != null && Item.TryGetVariant(VariantKey, out variant);
+    }
+
     #region IHelpProvider
 
     string IHelpProvider.HelpCommand => Item == null ? null : Item.HelpPageId;

@@ -39,6 +39,15 @@ public class HandComputerRuntime : NetworkBehaviour, IPersistentBehaviour<DataHa
 
     public bool IsOn(ComputerAppItem item) => TryGetApp(item, out var app) && app.IsOn;
 
+    /// <summary>Whether the player has the app, and if so whether it is on and can be switched now.</summary>
+    public bool TryGetState(ComputerAppItem item, out bool isOn, out bool isAvailable)
+    {
+        bool found = TryGetApp(item, out var app);
+        isOn = found && app.IsOn;
+        isAvailable = found && app.IsAvailable;
+        return found;
+    }
+
     /// <summary>
     /// Switches the app on or off for the local player; false when the player has no such app or it isn't available.
     /// </summary>
