@@ -54,6 +54,17 @@ namespace UnityEngine.UI
 
         protected bool IsPressed() => IsActive() && IsInteractable() && m_PointerDown;
 
+        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
+        // The visual state is held; no color, sprite or animation transition is shown here.
+        protected SelectionState currentSelectionState { get; private set; }
+        protected virtual void DoStateTransition(SelectionState state, bool instant) => currentSelectionState = state;
+
+        // Explicit navigation gives its target; automatic navigation has no layout to search here and finds none.
+        public virtual Selectable FindSelectableOnLeft() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnLeft : null;
+        public virtual Selectable FindSelectableOnRight() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnRight : null;
+        public virtual Selectable FindSelectableOnUp() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnUp : null;
+        public virtual Selectable FindSelectableOnDown() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnDown : null;
+
         public virtual void OnMove(AxisEventData eventData)
         {
             if (navigation.mode != Navigation.Mode.Explicit) return;
@@ -156,6 +167,10 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
+        [SerializeField] Direction m_Direction;
+        public Direction direction { get => m_Direction; set => m_Direction = value; }
 
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
