@@ -84,3 +84,29 @@ public class DisplayIfAttribute : Attribute
 /// <summary>Shows a non-serialized member (its current value) in the inspector.</summary>
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
 public class ShowInInspectorAttribute : Attribute { }
+
+/// <summary>Heading drawn above the member in the inspector.</summary>
+[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method)]
+public class TitleAttribute : Attribute
+{
+    public readonly string Title;
+
+    public TitleAttribute(string title) => Title = title;
+}
+
+/// <summary>Inspector options of a collection field.</summary>
+[Flags]
+public enum OptionFlags
+{
+    None = 0,
+    /// <summary>Offers sorting the elements.</summary>
+    Sort = 1,
+}
+
+[AttributeUsage(AttributeTargets.Field)]
+public class OptionsAttribute : Attribute
+{
+    public readonly OptionFlags Flags;
+
+    public OptionsAttribute(OptionFlags flags) => Flags = flags;
+}

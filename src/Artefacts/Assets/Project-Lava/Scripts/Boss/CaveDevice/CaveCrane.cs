@@ -8,6 +8,7 @@ public class CaveCrane : Drillship, IPersistentBehaviour<DataCaveCrane>, IPersis
     public enum State
     {
         Normal,
+        Idle = Normal,
         Destroyed,
         Removed
     }

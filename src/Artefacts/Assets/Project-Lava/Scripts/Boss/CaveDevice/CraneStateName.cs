@@ -1,0 +1,2 @@
+// Another version names the cave crane states CraneState.
+global using CraneState = CaveCrane.State;
