@@ -164,7 +164,7 @@ public static class TemplateCollection
 	/// </summary>
 	/// <param name="owner">Container holding the children.</param>
 	/// <param name="flags">Only children having all of these flags are destroyed.</param>
-	public static void Destroy(GameObject owner, HideFlags flags = HideFlags.DontSave)
+	public static void Destroy(this GameObject owner, HideFlags flags = HideFlags.DontSave)
 	{
 		for (int i = owner.transform.childCount - 1; i >= 0; i--)
 		{
@@ -189,7 +189,7 @@ public static class TemplateCollection
 	/// The method sets further children state to inactive. I.e., if you call the method as Ensure(owner, null, 5)
 	/// and the owner has 7 children, then the last two children will be disabled.
 	/// </remarks>
-	public static void Ensure(GameObject owner, GameObject template, int count, HideFlags flags = HideFlags.DontSave)
+	public static void Ensure(this GameObject owner, GameObject template = null, int count = 0, HideFlags flags = HideFlags.DontSave)
 	{
 		Ensure<object>(owner, template, count, null, null, flags);
 	}
@@ -212,7 +212,7 @@ public static class TemplateCollection
 	/// The method sets further children state to inactive. I.e., if you call the method as Ensure(owner, null, 5)
 	/// and the owner has 7 children, then the last two children will be disabled.
 	/// </remarks>
-	public static void Ensure<TContext>(GameObject owner, GameObject template, int count, TContext context, Action<TContext, GameObject> setupFunc, HideFlags flags = HideFlags.DontSave)
+	public static void Ensure<TContext>(this GameObject owner, GameObject template, int count, TContext context, Action<TContext, GameObject> setupFunc, HideFlags flags = HideFlags.DontSave)
 	{
 		var ownerTransform = owner.transform;
 		while (ownerTransform.childCount < count)
@@ -244,7 +244,7 @@ public static class TemplateCollection
 		}
 	}
 
-	public static void Ensure<TContext, TData, TEnumerator>(GameObject owner, ITemplateItem<TContext, TData> template, TContext context, TEnumerator enumerator, HideFlags flags = HideFlags.DontSave) 
+	public static void Ensure<TContext, TData, TEnumerator>(this GameObject owner, ITemplateItem<TContext, TData> template, TContext context, TEnumerator enumerator, HideFlags flags = HideFlags.DontSave) 
 		where TEnumerator : IEnumerator<TData>
 	{
 		Transform ownerTransform = owner.transform;
