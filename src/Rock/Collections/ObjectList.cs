@@ -3,7 +3,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 
 // Two lists of objects switched together: Enable(true) activates the first list and deactivates the second,
-// Enable(false) the opposite. Game objects are activated, components enabled.
+// Enable(false) the opposite (as Extensions.SetActive switches them).
 [Serializable]
 public struct ObjectList
 {
@@ -19,22 +19,7 @@ public struct ObjectList
 
     public void Enable(bool enabled)
     {
-        SetActive(m_enabled, enabled);
-        SetActive(m_disabled, !enabled);
-    }
-
-    private static void SetActive(Object[] objects, bool active)
-    {
-        if (objects == null) return;
-        foreach (var obj in objects)
-        {
-            switch (obj)
-            {
-                case GameObject gameObject: gameObject.SetActive(active); break;
-                case Behaviour behaviour: behaviour.enabled = active; break;
-                case Renderer renderer: renderer.enabled = active; break;
-                case Collider collider: collider.enabled = active; break;
-            }
-        }
+        m_enabled.SetActive(enabled);
+        m_disabled.SetActive(!enabled);
     }
 }

@@ -1,9 +1,16 @@
+using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
 
-// Editor bookkeeping (undo records, dirty marks) that scripts call on objects they change in edit mode.
-// In a player build there is no undo history and nothing to save, so these do nothing there.
+// Editor services that scripts call on objects they change in edit mode (undo records, dirty marks, delayed calls,
+// progress bars, prefab-linked instances). In a player build there is no editor: the bookkeeping does nothing and the
+// object and scene operations are the plain runtime ones.
 public static partial class EditorUtils
 {
+    // Raised after edit-mode changes settle (from the editor's delayed call); never in a player build.
+    public static event Action Delayed;
+
     public static void RecordUndo(this Object obj, string name)
     {
 #if UNITY_EDITOR
@@ -22,6 +29,106 @@ public static partial class EditorUtils
     {
 #if UNITY_EDITOR
         UnityEditor.EditorUtility.SetDirty(obj);
+#endif
+    }
+
+    public static T RecordUndoAddComponent<T>(GameObject go) where T : Component
+    {
+#if UNITY_EDITOR
+        if (!Application.isPlaying) return UnityEditor.Undo.AddComponent<T>(go);
+#endif
+        return go.AddComponent<T>();
+    }
+
+    public static void RecordUndoDestroy(Object obj)
+    {
+#if UNITY_EDITOR
+        if (!Application.isPlaying) { UnityEditor.Undo.DestroyObjectImmediate(obj); return; }
+#endif
+        Object.DestroyImmediate(obj);
+    }
+
+    // An instance that keeps its link to the prefab in edit mode.
+    public static T Instantiate<T>(T prefab, Transform parent) where T : Object
+    {
+#if UNITY_EDITOR
+        if (!Application.isPlaying) return (T)UnityEditor.PrefabUtility.InstantiatePrefab(prefab, parent);
+#endif
+        return Object.Instantiate(prefab, parent);
+    }
+
+    public static T Instantiate<T>(T prefab, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+    {
+        var instance = Instantiate(prefab, parent);
+        var transform = instance.GetGameObject().transform;
+        transform.SetPositionAndRotation(position, rotation);
+        return instance;
+    }
+
+    public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => SceneManager.LoadSceneAsync(sceneName, parameters);
+
+    // Loads a scene by its asset path, also one that is not in the build settings when playing in the editor.
+    public static AsyncOperation LoadSceneAtPathAsync(string scenePath, LoadSceneParameters parameters)
+    {
+#if UNITY_EDITOR
+        return UnityEditor.SceneManagement.EditorSceneManager.LoadSceneAsyncInPlayMode(scenePath, parameters);
+#else
+        return SceneManager.LoadSceneAsync(scenePath, parameters);
+#endif
+    }
+
+    public static Scene LoadSceneAtPath(string scenePath, LoadSceneParameters parameters)
+    {
+#if UNITY_EDITOR
+        return UnityEditor.SceneManagement.EditorSceneManager.LoadSceneInPlayMode(scenePath, parameters);
+#else
+        return SceneManager.LoadScene(scenePath, parameters);
+#endif
+    }
+
+    // Runs the action once the editor is done with the current change (not from inside OnValidate).
+    public static void DelayCall(Action action)
+    {
+#if UNITY_EDITOR
+        UnityEditor.EditorApplication.delayCall += () => { action(); Delayed?.Invoke(); };
+#endif
+    }
+
+    public static void DelayCall<T>(T target, Action<T> action) where T : Object
+    {
+#if UNITY_EDITOR
+        DelayCall(() => { if (target != null) action(target); });
+#endif
+    }
+
+    public static void OnBeforeDomainReload(Action action)
+    {
+#if UNITY_EDITOR
+        UnityEditor.AssemblyReloadEvents.beforeAssemblyReload += () => action();
+#endif
+    }
+
+    // True when the user cancels.
+    public static bool DisplayCancelableProgressBar(string title, string info, float progress)
+    {
+#if UNITY_EDITOR
+        return UnityEditor.EditorUtility.DisplayCancelableProgressBar(title, info, progress);
+#else
+        return false;
+#endif
+    }
+
+    public static void ClearProgressBar()
+    {
+#if UNITY_EDITOR
+        UnityEditor.EditorUtility.ClearProgressBar();
+#endif
+    }
+
+    public static void RepaintSceneView()
+    {
+#if UNITY_EDITOR
+        UnityEditor.SceneView.RepaintAll();
 #endif
     }
 }

@@ -33,6 +33,14 @@ namespace UnityEngine
             }
         }
 
+        // An error when the object is not in the expected state (a null entry is no error).
+        public static ValidationErrors ValidateActivation(this Object obj, bool active)
+        {
+            if (obj == null || obj.GetActive() == active)
+                return ValidationErrors.None;
+            return ValidationErrors.Create($"'{obj.name}' ({obj.GetType().Name}) should be {(active ? "active" : "inactive")}");
+        }
+
         public static void SetActive(this Object[] objects, bool active) => SetActive((ReadOnlySpan<Object>)objects, active);
 
         public static void SetActive(this Span<Object> objects, bool active) => SetActive((ReadOnlySpan<Object>)objects, active);

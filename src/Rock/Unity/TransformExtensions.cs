@@ -30,12 +30,7 @@ public static class TransformExtensions
     public static void DestroyChildrenAuto(this Transform transform)
     {
         for (int i = transform.childCount - 1; i >= 0; i--)
-        {
-            if (Application.isPlaying)
-                Object.Destroy(transform.GetChild(i).gameObject);
-            else
-                Object.DestroyImmediate(transform.GetChild(i).gameObject);
-        }
+            transform.GetChild(i).gameObject.DestroyAuto();
     }
 
     public static void SetLocalRotationX(this Transform transform, float angle) => SetLocalEulerAngle(transform, 0, angle);
