@@ -1,7 +1,7 @@
 // Stand-in for the Unity player executable: starts the game assembly as the engine would. It runs the
 // [RuntimeInitializeOnLoadMethod]s, builds the main menu scene's objects from the game's own classes (found by name, so a
-// class not built yet is reported and skipped), runs frames until Application.Quit or `--frames N`, and exits 0.
-// The game reads its other arguments (+load <save>, -newgame_screen, -skip-preload, -mods_resolved...) from the process
+// class not built yet is reported and skipped) and the console reader, runs frames until Application.Quit or `--frames N`,
+// and exits 0. The game reads its other arguments (+load <save>, -newgame_screen, -skip-preload, -mods_resolved...) from the process
 // command line, as in a Unity player.
 using System;
 using System.Reflection;
@@ -31,6 +31,11 @@ namespace UnityPlayer
         // new-game screen, and MainMenuBehaviour with its serialized fields. Objects are activated once their fields are set.
         private static void CreateMainMenu()
         {
+            // The console reader: lines typed on the standard input run as console commands, in every scene.
+            var console = new GameObject("ConsoleReader");
+            UnityEngine.Object.DontDestroyOnLoad(console);
+            Add(console, "ConsoleReaderBehaviour");
+
             var root = new GameObject("MainMenu", typeof(RectTransform));
             root.SetActive(false);
             Add(root, "UnityEngine.Canvas");
