@@ -2,8 +2,8 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 
 /// <summary>
-/// Loads the types marked with <see cref="ConsolePreloadAttribute"/> at startup: runs their static constructors, which create
-/// their console variables, and registers their [ConCommand] methods as console commands.
+/// Loads the console at startup: runs the static constructors of the types marked with <see cref="ConsolePreloadAttribute"/>,
+/// which create their console variables, and registers the [ConCommand] methods of every type (Console_old's too) as commands.
 /// </summary>
 public static class ConsolePreloader
 {
@@ -17,9 +17,8 @@ public static class ConsolePreloader
         m_loaded = true;
         foreach (var type in typeof(ConsolePreloadAttribute).Assembly.GetTypes())
         {
-            if (!type.IsDefined(typeof(ConsolePreloadAttribute), false))
-                continue;
-            RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            if (type.IsDefined(typeof(ConsolePreloadAttribute), false))
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
             CommandFactory.RegisterFromType(type);
         }
     }
