@@ -7,14 +7,18 @@ namespace Dorvoria.Tests
     // The start, run as the program runs: one player per process, as with Unity.
     public class StartTests
     {
-        internal static (int code, string output) RunStart(params string[] args)
+        internal static (int code, string output) RunStart(params string[] args) => RunStartWithInput(null, args);
+
+        // With input, the lines are typed on the start's standard input.
+        internal static (int code, string output) RunStartWithInput(string input, params string[] args)
         {
             var dll = Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "Dorvoria.dll");
-            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = input != null, UseShellExecute = false };
             info.ArgumentList.Add(dll);
             foreach (var a in args) info.ArgumentList.Add(a);
             info.WorkingDirectory = Directory.CreateTempSubdirectory("dorvoria-start").FullName;
             using var p = Process.Start(info);
+            if (input != null) { p.StandardInput.Write(input); p.StandardInput.Close(); }
             var err = p.StandardError.ReadToEndAsync();
             string output = p.StandardOutput.ReadToEnd();
             Assert.True(p.WaitForExit(120000), "the start did not exit");

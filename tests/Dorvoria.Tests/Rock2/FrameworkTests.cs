@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Dorvoria.Tests.Rock2
+{
+    // Object events, pools and the scheduler, through the game's behaviours.
+    [Collection("Engine")]
+    public class FrameworkTests : SceneTest
+    {
+        [Fact]
+        public void DeathEventsReachTheMatchingHandlersWhileTheyAreEnabled()
+        {
+            var go = New("Victim");
+            var events = go.AddComponent<GameObjectEvents>();
+            var killers = new List<GameObject>();
+            var killed = new UnityEvent<GameObject>();
+            killed.AddListener(killers.Add);
+            var byLava = Add<KilledByEvent>(go, "m_events", events, "m_killed", killed, "m_damageTypes", new EnumMask<DamageType>(1u << (int)DamageType.Lava));
+            go.SetActive(true);
+            var killer = New("Killer");
+            events.Raise(new DeathEvent(killer, DamageType.Lava));
+            events.Raise(new DeathEvent(killer, DamageType.Melee));
+            byLava.enabled = false;
+            events.Raise(new DeathEvent(killer, DamageType.Lava));
+            Assert.Equal(new[] { killer }, killers);
+        }
+
+        [Fact]
+        public void HandlersWithAPriorityRunBeforeTheOthers()
+        {
+            var go = New("Victim");
+            var events = go.AddComponent<GameObjectEvents>();
+            var order = new List<string>();
+            var killed = new UnityEvent<GameObject>();
+            killed.AddListener(_ => order.Add("killed"));
+            var died = new UnityEvent();
+            died.AddListener(() => order.Add("died"));
+            Add<KilledByEvent>(go, "m_events", events, "m_killed", killed);
+            Add<DeathEventBehaviour>(go, "m_events", events, "m_event", died, "m_priority", 0);
+            go.SetActive(true);
+            events.Raise(new DeathEvent(null, DamageType.Heat));
+            Assert.Equal(new[] { "died", "killed" }, order);
+        }
+
+        [Fact]
+        public void StoppedPooledInstancesAreReused()
+        {
+            var root = New("Root");
+            root.SetActive(true);
+            var prefab = Add<PooledPrefab>(New("Effect"));
+            try
+            {
+                var first = prefab.Instantiate(root.transform, Vector3.zero, Quaternion.identity);
+                first.Stop();
+                Assert.False(first.gameObject.activeSelf);
+                var again = prefab.Instantiate(root.transform, Vector3.one, Quaternion.identity);
+                Assert.Same(first, again);
+                Assert.True(again.gameObject.activeSelf);
+                Assert.Equal(Vector3.one, again.transform.position);
+                Assert.NotSame(again, prefab.Instantiate(root.transform, Vector3.zero, Quaternion.identity));
+                Assert.Same(prefab.Pool, PoolContainer.Instance.Pools[prefab]);
+            }
+            finally
+            {
+                Object.DestroyImmediate(PoolContainer.Instance.gameObject);
+            }
+        }
+
+        [Fact]
+        public void StunsEndInTheOrderTheyAreDueUnlessCancelled()
+        {
+            var ends = new List<string>();
+            StunEffect Stun(string name, float duration)
+            {
+                var go = New(name);
+                var end = new UnityEvent();
+                end.AddListener(() => ends.Add(name));
+                var stun = Add<StunEffect>(go, "m_events", go.AddComponent<GameObjectEvents>(), "m_onStun", new UnityEvent<float>(), "m_onStunEnd", end);
+                go.SetActive(true);
+                ((IPersistentBehaviour<DataStun>)stun).Load(new DataStun { StunDuration = duration });
+                return stun;
+            }
+            Stun("long", 0.5f);
+            Stun("short", 0.25f);
+            Stun("cancelled", 0.1f).enabled = false;
+            RunFrames(12);
+            Assert.Empty(ends);
+            RunFrames(30);
+            Assert.Equal(new[] { "short", "long" }, ends);
+        }
+    }
+}
