@@ -132,6 +132,15 @@ public class Curve
         return best;
     }
 
+    public readonly struct Tessellation
+    {
+        public readonly CurveLineEnumerator Segments;
+        public Tessellation(Curve curve, float step) => Segments = new CurveLineEnumerator(curve, step);
+    }
+
+    /// <summary> The path as straight lines of at most the step length. </summary>
+    public Tessellation Tessellate(float step = 5f) => new Tessellation(this, step);
+
     /// <summary>
     /// Places a straight line of the length with its start on the path at the distance and its end on the path further on;
     /// returns the distance of the end.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Rock;
 using UnityEngine;
 using UnityEngine.Assertions;
-using Dorvoria.Character.Drone;
 using Dorvoria.Vehicle.Module;
 using Dorvoria.Essential;
 

@@ -5,7 +5,6 @@ using Rock.Collections;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Networking;
-using Dorvoria.Character.Tool;
 using Dorvoria.Loadout;
 using Dorvoria.Vehicle;
 using Dorvoria.World.Deposits;

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using Rock;
 using UnityEngine.Networking;
-using Dorvoria.Character;
 using Dorvoria.Vehicle;
 
 /// <summary>

@@ -32,8 +32,14 @@ namespace UnityEngine.Animations
 
     public struct AnimationHumanStream
     {
-        // No pose is computed here.
+        // No pose is computed here: goals and hints are taken and dropped.
         public void SolveIK() { }
+        public void SetGoalPosition(AvatarIKGoal index, Vector3 pos) { }
+        public void SetGoalRotation(AvatarIKGoal index, Quaternion rot) { }
+        public void SetGoalWeightPosition(AvatarIKGoal index, float value) { }
+        public void SetGoalWeightRotation(AvatarIKGoal index, float value) { }
+        public void SetHintPosition(AvatarIKHint index, Vector3 pos) { }
+        public void SetHintWeightPosition(AvatarIKHint index, float value) { }
     }
 
     public struct TransformStreamHandle

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator and its controller types: parameters, layer weights and the current state of each
+// Stand-in for UnityEngine's Animator and its controller types: parameters, layer weights, IK goals and the current state of each
 // layer are stored and read back; no state machine runs and no pose is computed.
 using System;
 using System.Collections.Generic;
@@ -39,28 +39,47 @@ namespace UnityEngine
         public float normalizedTime => m_NormalizedTime;
         public float length => 0f; // no clip is bound to a state here
         public float speedMultiplier => 1f;
+        public int shortNameHash => m_Hash;
+    }
+
+    public struct HumanBone
+    {
+        public string boneName, humanName;
+    }
+
+    public struct HumanDescription
+    {
+        public HumanBone[] human;
     }
 
     public class Avatar : Object
     {
         public bool isHuman { get; internal set; }
+        public HumanDescription humanDescription { get; internal set; }
     }
 
     public class RuntimeAnimatorController : Object
     {
         internal readonly List<string> m_Layers = new List<string>();
         internal readonly List<AnimatorControllerParameter> m_Parameters = new List<AnimatorControllerParameter>();
+        internal readonly List<AnimationClip> m_Clips = new List<AnimationClip>();
+
+        public AnimationClip[] animationClips => m_Clips.ToArray();
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
         readonly Dictionary<AnimationClip, AnimationClip> m_Overrides = new Dictionary<AnimationClip, AnimationClip>();
 
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
         public AnimatorOverrideController(RuntimeAnimatorController controller)
         {
+            runtimeAnimatorController = controller;
             if (controller == null) return;
             m_Layers.AddRange(controller.m_Layers);
             m_Parameters.AddRange(controller.m_Parameters);
+            m_Clips.AddRange(controller.m_Clips);
         }
 
         public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
@@ -80,6 +99,8 @@ namespace UnityEngine
         [NonSerialized] internal readonly Dictionary<string, float> m_StreamProperties = new Dictionary<string, float>();
         [NonSerialized] Vector3 m_LookAtPosition;
         [NonSerialized] float m_LookAtWeight;
+        // IK goals (0-3) and hints (4-7): position, rotation and their weights, as set for the next IK pass.
+        [NonSerialized] readonly (Vector3 position, Quaternion rotation, float positionWeight, float rotationWeight)[] m_IK = new (Vector3, Quaternion, float, float)[8];
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
@@ -140,6 +161,13 @@ namespace UnityEngine
 
         public void SetLookAtPosition(Vector3 lookAtPosition) => m_LookAtPosition = lookAtPosition;
         public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) => m_LookAtWeight = weight;
+
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => m_IK[(int)goal].position = goalPosition;
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) => m_IK[(int)goal].rotation = goalRotation;
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) => m_IK[(int)goal].positionWeight = value;
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) => m_IK[(int)goal].rotationWeight = value;
+        public void SetIKHintPosition(AvatarIKHint hint, Vector3 hintPosition) => m_IK[4 + (int)hint].position = hintPosition;
+        public void SetIKHintPositionWeight(AvatarIKHint hint, float value) => m_IK[4 + (int)hint].positionWeight = value;
 
         public void Update(float deltaTime) { }
         public void Rebind() => m_States.Clear();

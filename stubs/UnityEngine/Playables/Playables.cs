@@ -30,6 +30,7 @@ namespace UnityEngine.Playables
     public struct FrameData
     {
         public float deltaTime { get; internal set; }
+        public PlayableOutput output { get; internal set; }
     }
 
     internal sealed class GraphData

@@ -6,7 +6,6 @@ using UnityEngine.Networking;
 using GameAnalyticsSDK;
 using GameAnalyticsSDK.Events;
 using GameAnalyticsSDK.Wrapper;
-using Toolbox;
 
 public class GameAnalyticsPlayerStatus : MonoBehaviour
 {

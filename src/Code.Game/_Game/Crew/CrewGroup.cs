@@ -15,4 +15,8 @@ public readonly ref struct CrewGroup
         m_agents = MemoryMarshal.CreateSpan(ref list, 1);
         m_definition = MemoryMarshal.CreateSpan(ref definition, 1);
     }
+
+    public ref CrewGroupDefinition Definition => ref m_definition[0];
+    public ref ArrayList<Agent> AgentList => ref m_agents[0];
+    public ReadOnlySpan<Agent> Agents => m_agents[0].AsReadOnlySpan();
 }
