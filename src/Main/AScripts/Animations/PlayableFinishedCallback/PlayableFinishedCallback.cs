@@ -23,6 +23,9 @@ public class PlayableFinishedCallback : PlayableBehaviour
         // Each playable gets its own copy of the template: the time seen last is per playable.
         var playable = ScriptPlayable<PlayableFinishedCallback>.Create(graph, new PlayableFinishedCallback(template.m_finished, template.m_reverseFinished), 1);
         playable.ConnectInput(0, input, 0, 1f);
+        // It stands for its input: same duration, and its time set is the input's.
+        playable.SetDuration(input.GetDuration());
+        playable.SetPropagateSetTime(true);
         return playable;
     }
 
