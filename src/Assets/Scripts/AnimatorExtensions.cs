@@ -156,7 +156,8 @@ public static class AnimatorExtensions
         return null;
     }
 
-    private static Transform FindInHierarchy(Transform transform, string name)
+    /// <summary> The transform of the name in the hierarchy under (and with) the transform, depth first. </summary>
+    internal static Transform FindInHierarchy(Transform transform, string name)
     {
         if (transform.name == name)
             return transform;

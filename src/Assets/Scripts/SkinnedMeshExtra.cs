@@ -16,24 +16,11 @@ public struct SkinnedMeshData
         var skeleton = animator.transform;
         var bones = new Transform[Bones?.Length ?? 0];
         for (int i = 0; i < bones.Length; i++)
-            bones[i] = Find(skeleton, Bones[i]);
+            bones[i] = AnimatorExtensions.FindInHierarchy(skeleton, Bones[i]);
 
         renderer.sharedMesh = Mesh;
         renderer.bones = bones;
-        renderer.rootBone = Find(skeleton, RootBone);
-    }
-
-    private static Transform Find(Transform root, string name)
-    {
-        if (root.name == name)
-            return root;
-        for (int i = 0; i < root.childCount; i++)
-        {
-            var found = Find(root.GetChild(i), name);
-            if (found != null)
-                return found;
-        }
-        return null;
+        renderer.rootBone = AnimatorExtensions.FindInHierarchy(skeleton, RootBone);
     }
 }
 
