@@ -1,7 +1,8 @@
 using System.IO;
 using System.IO.Compression;
+using UnityEngine.Networking;
 
-/// <summary>Deflate compression of saved byte data (map memory layers).</summary>
+/// <summary>Deflate compression of saved and sent byte data (map memory layers).</summary>
 public static class Compression
 {
     public static byte[] Compress(byte[] data)
@@ -26,5 +27,20 @@ public static class Compression
         if (length < maxLength)
             System.Array.Resize(ref result, length);
         return result;
+    }
+
+    /// <summary>Writes the data compressed, after its compressed length.</summary>
+    public static void WriteCompressed(NetworkWriter writer, byte[] data)
+    {
+        byte[] compressed = Compress(data);
+        writer.WritePackedUInt32((uint)compressed.Length);
+        writer.WriteBytes(compressed);
+    }
+
+    /// <summary>Reads data written by <see cref="WriteCompressed"/> into the array (of the data's size).</summary>
+    public static void ReadCompressed(NetworkReader reader, byte[] target)
+    {
+        byte[] data = Decompress(reader.ReadBytes((int)reader.ReadPackedUInt32()), target.Length);
+        System.Array.Copy(data, target, data.Length);
     }
 }

@@ -12,7 +12,13 @@ public static class TrainNotificationHelper
 		Surfacing,
 		CannotSurfaceAutomatically,
 		AlreadyNearby,
-		Destroyed
+		Destroyed,
+		// The same responses as the call drillship behaviour names them
+		DrillDamaged = Destroyed,
+		NoSiteNearPlayer = SiteUnreachable,
+		AlreadyAtPlayer = AlreadyNearby,
+		SiteOccupied = LandingSiteOccupied,
+		CannotSurface = CannotSurfaceAutomatically,
 	}
 	public static string GetNotificationId(Response response)
 	{

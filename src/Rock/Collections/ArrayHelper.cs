@@ -47,9 +47,9 @@ public static partial class ArrayHelper
         if (array != null) Array.Clear(array, 0, array.Length);
     }
 
-    public static void Fill<T>(T[] array, T value)
+    public static void Fill<T>(this T[] array, T value, int startIndex = 0)
     {
-        for (int i = 0; i < array.Length; i++) array[i] = value;
+        for (int i = startIndex; i < array.Length; i++) array[i] = value;
     }
 
     // Copies 'source' to the start of 'array' and clears the rest of it.

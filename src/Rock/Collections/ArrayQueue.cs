@@ -50,6 +50,13 @@ public class ArrayQueue<T>
         return item;
     }
 
+    /// <summary>Removes the count oldest elements.</summary>
+    public void Dequeue(int count)
+    {
+        if (count > m_count) throw new InvalidOperationException("Queue has fewer elements");
+        for (int i = 0; i < count; i++) Dequeue();
+    }
+
     public bool TryDequeue(out T item)
     {
         if (m_count == 0)

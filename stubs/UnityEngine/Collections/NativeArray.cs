@@ -102,6 +102,7 @@ namespace Unity.Collections
 
         public T[] ToArray() => AsSpan().ToArray();
 
+        public static void Copy(NativeArray<T> src, NativeArray<T> dst, int length) => Copy(src, 0, dst, 0, length);
         public static void Copy(NativeArray<T> src, int srcIndex, NativeArray<T> dst, int dstIndex, int length) =>
             src.AsSpan().Slice(srcIndex, length).CopyTo(dst.AsSpan().Slice(dstIndex, length));
         public static void Copy(T[] src, int srcIndex, NativeArray<T> dst, int dstIndex, int length) =>

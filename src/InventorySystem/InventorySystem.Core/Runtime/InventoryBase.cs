@@ -19,7 +19,7 @@ using UnityEngine;
 
 		public abstract int Remove(GameObject context, ItemDefinition item, PropertySetReader stats, int amountToRemove, int hintSlotIndex);
 
-		public abstract int Remove(GameObject context, ItemDefinition item, int amountToRemove, int hintSlotIndex);
+		public abstract int Remove(GameObject context, ItemDefinition item, int amountToRemove, int hintSlotIndex = 0);
 
 
 
