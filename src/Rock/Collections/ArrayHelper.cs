@@ -26,6 +26,7 @@ public static partial class ArrayHelper
     public static ListReader<T> OrEmpty<T>(this List<T> list) => list ?? ListReader<T>.Empty;
 
     public static T At<T>(this T[] array, int index, T defaultValue = default) => array != null && (uint)index < (uint)array.Length ? array[index] : defaultValue;
+    public static T At<T>(this ArraySlice<T> slice, int index, T defaultValue = default) => (uint)index < (uint)slice.Count ? slice[index] : defaultValue;
     public static T At<T>(this ArrayReader<T> array, int index, T defaultValue = default) => (uint)index < (uint)array.Length ? array[index] : defaultValue;
     public static T At<T>(this ListReader<T> list, int index, T defaultValue = default) => (uint)index < (uint)list.Count ? list[index] : defaultValue;
     public static T At<T>(this List<T> list, int index, T defaultValue = default) => list != null && (uint)index < (uint)list.Count ? list[index] : defaultValue;

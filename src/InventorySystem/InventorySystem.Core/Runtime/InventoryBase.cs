@@ -12,7 +12,7 @@ using UnityEngine;
 
 		public abstract int GetAmount(ItemDefinition item, int maxRequiredAmount = int.MaxValue);
 
-		public abstract int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace);
+		public abstract int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace = int.MaxValue);
 
 
 		public abstract int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex = 0);

@@ -108,7 +108,7 @@ public class LandingSite : TrackingBehaviour<LandingSite>, ITrainTarget, ILocali
         }
     }
 
-    public static LandingSite Find(Vector2 position, int islandLevel, float maxDistance)
+    public static LandingSite Find(Vector2 position, int islandLevel, float maxDistance = float.PositiveInfinity)
     {
         float maxDistSqr = maxDistance * maxDistance;
 

@@ -20,13 +20,15 @@ public struct InputBindingOverrideData
 public static class InputBindingOverrideExtensions
 {
     /// <summary>The overridden bindings of the asset.</summary>
-    public static IEnumerable<InputBindingOverrideData> ExportOverrides(this InputActionAsset asset)
+    public static List<InputBindingOverrideData> ExportOverrides(this InputActionAsset asset)
     {
+        var overrides = new List<InputBindingOverrideData>();
         foreach (var map in asset.actionMaps)
             foreach (var action in map.actions)
                 foreach (var binding in action.bindings)
                     if (binding.overridePath != null)
-                        yield return new InputBindingOverrideData(action, binding, binding.overridePath);
+                        overrides.Add(new InputBindingOverrideData(action, binding, binding.overridePath));
+        return overrides;
     }
 
     /// <summary>Overrides the bindings listed; with <paramref name="removeOtherOverrides"/> the other bindings get their default path back.</summary>

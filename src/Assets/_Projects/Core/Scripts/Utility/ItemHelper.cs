@@ -74,12 +74,12 @@ public static class ItemHelper
 			providedAmount;
 	}
 
-	public static bool CalculateProgress(IList<InventoryItem> items, InventoryBase inventory, ref Progress[] progress)
+	public static bool CalculateProgress(this IList<InventoryItem> items, InventoryBase inventory, ref Progress[] progress)
 	{
 		return CalculateProgress(items, (InventoryContext)MemoryMarshal.CreateSpan(ref inventory, 1), ref progress);
 	}
 
-	public static bool CalculateProgress(IList<InventoryItem> items, InventoryContext inventories, ref Progress[] progress)
+	public static bool CalculateProgress(this IList<InventoryItem> items, InventoryContext inventories, ref Progress[] progress)
 	{
 		bool isElementCompleted = true;
 		

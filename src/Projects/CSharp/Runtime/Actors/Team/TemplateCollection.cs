@@ -282,6 +282,12 @@ public static class TemplateCollection
 
 
 	/// <summary>
+	/// <see cref="EnsureItems{TData, TEnumerator}"/> for a setter of several item types: the items' type is the enumerator's.
+	/// </summary>
+	public static void EnsureItems<TData>(this ITemplateInitializer<TData> setter, GameObject container, GameObject template, IEnumerator<TData> enumerator, HideFlags flags = HideFlags.DontSave)
+		=> EnsureItems<TData, IEnumerator<TData>>(setter, container, template, enumerator, flags);
+
+	/// <summary>
 	/// Ensures that the container has an active child for every enumerated item and sets each item up with <paramref name="setter"/>.
 	/// Further children are deactivated.
 	/// </summary>
