@@ -12,7 +12,7 @@ public static class WeaponEffectRpcExtensions
         }
     }
 
-    public static void OnRpcPlayOneShot(WeaponEffectDefinition definition, Vector3 position, Vector3 direction, Vector3 normal, int hitIndex)
+    public static void OnRpcPlayOneShot(this WeaponEffectDefinition definition, Vector3 position, Vector3 direction, Vector3 normal, int hitIndex)
     {
         WeaponEffectFlags flags = WeaponEffectFlags.None;
         foreach (var effect in definition.Effects)

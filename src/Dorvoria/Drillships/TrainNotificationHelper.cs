@@ -12,7 +12,13 @@ public static class TrainNotificationHelper
 		Surfacing,
 		CannotSurfaceAutomatically,
 		AlreadyNearby,
-		Destroyed
+		Destroyed,
+		// the names another version's drillship call gives the same answers
+		DrillDamaged = Destroyed,
+		NoSiteNearPlayer = SiteUnreachable,
+		AlreadyAtPlayer = AlreadyNearby,
+		SiteOccupied = LandingSiteOccupied,
+		CannotSurface = CannotSurfaceAutomatically,
 	}
 	public static string GetNotificationId(Response response)
 	{

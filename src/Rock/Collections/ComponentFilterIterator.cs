@@ -42,6 +42,8 @@ public struct ComponentFilterIterator<T> : IEnumerator<T>, IEnumerable<T> where 
 
     public void Dispose() { }
 
+    public bool Any() => GetEnumerator().MoveNext();
+
     public ComponentFilterIterator<T> GetEnumerator() => this;
     IEnumerator<T> IEnumerable<T>.GetEnumerator() => this;
     IEnumerator IEnumerable.GetEnumerator() => this;

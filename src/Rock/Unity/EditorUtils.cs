@@ -94,7 +94,7 @@ public static partial class EditorUtils
 #endif
     }
 
-    public static void DelayCall<T>(T target, Action<T> action) where T : Object
+    public static void DelayCall<T>(this T target, Action<T> action) where T : Object
     {
 #if UNITY_EDITOR
         DelayCall(() => { if (target != null) action(target); });

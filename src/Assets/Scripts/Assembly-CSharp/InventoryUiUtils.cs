@@ -152,7 +152,7 @@ public static class InventoryUiUtils
 		}
 	}
 
-	public static void TransferTo(InventorySlotUi slot, InventoryTabUi otherTab, int hintTargetSlot, InventoryItem slotItem)
+	public static void TransferTo(this InventorySlotUi slot, InventoryTabUi otherTab, int hintTargetSlot, InventoryItem slotItem)
 	{
 		IInventoryView targetView = otherTab[0];
 		if (targetView != null && slot.Inventory.Inventory == targetView.Inventory && otherTab.InventoryCount > 1)
@@ -165,7 +165,7 @@ public static class InventoryUiUtils
 		}
 	}
 
-	public static void TransferTo(InventorySlotUi slotUi, IInventoryView target, int hintTargetSlot, InventoryItem slot)
+	public static void TransferTo(this InventorySlotUi slotUi, IInventoryView target, int hintTargetSlot, InventoryItem slot)
 	{
 		if (!NetworkServer.active && slotUi.TryGetSlot(out var currentSlot) && currentSlot.Item == slot.Item && currentSlot.Stats.Matches(slot.Stats))
 		{

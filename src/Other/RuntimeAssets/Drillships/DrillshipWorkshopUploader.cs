@@ -65,7 +65,7 @@ public class DrillshipWorkshopUploader : MonoBehaviour
     {
         var drillShip = GetDrillship();
 
-        if (drillShip.TryGetComponent<PaintPalette>(out var paint) && paint.UsesLocalDecals())
+        if (drillShip.TryGetComponent<PaintPalette>(out var paint) && PaintjobDownloader.UsesLocalDecals(paint))
         {
             m_localDecalsWarning.SetActive(true);
             return;

@@ -29,7 +29,7 @@ public class GameAnalyticsSetup : MonoBehaviour
 				builds[i] = Application.version;
 			}
 
-			if (!Application.isEditor && StorePlatform.Current == StorePlatform.Steam)
+			if (!Application.isEditor && StorePlatform.Current == StorePlatform.Kind.Steam)
 			{
 				GameAnalytics.SetCustomId("steam_" + Steam.SteamUserId);	
 			}

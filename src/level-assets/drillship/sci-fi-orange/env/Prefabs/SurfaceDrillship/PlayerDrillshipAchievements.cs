@@ -17,7 +17,7 @@ public class PlayerDrillshipAchievements : MonoBehaviour
             foreach (var obj in m_production.ProductionQueues)
             {
                 if (obj.QueueSize != 0 && obj.TryCast(out FactoryStation station) &&
-                    station.HasActiveOrder && station.State == FactoryStationState.Producing)
+                    station.ActiveRecipe != null && station.IsRunning && station.InputsLoaded)
                 {
                     counter++;
                 }
