@@ -22,6 +22,15 @@ namespace UnityEngine.Networking
         public NetworkConnection connectionToClient => netIdentity.connectionToClient;
         public NetworkConnection connectionToServer => netIdentity.connectionToServer;
 
+        // Guard of server-only calls (the game's HLAPI): false, with a warning naming the caller, when not on the server.
+        public bool IsServer([System.Runtime.CompilerServices.CallerMemberName] string inMethodName = "",
+            [System.Runtime.CompilerServices.CallerFilePath] string inFilePath = "", [System.Runtime.CompilerServices.CallerLineNumber] int inLineNumber = 0)
+        {
+            if (isServer) return true;
+            Debug.LogWarning($"{GetType().Name}.{inMethodName} may be called on the server only ({inFilePath}:{inLineNumber})", this);
+            return false;
+        }
+
         protected uint syncVarDirtyBits => m_SyncVarDirtyBits;
         public void SetDirtyBit(uint dirtyBit) => m_SyncVarDirtyBits |= dirtyBit;
         public void ClearAllDirtyBits() { m_SyncVarDirtyBits = 0; m_LastSendTime = Time.time; }

@@ -1,0 +1,45 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The game's network manager: the host disconnects clients (kick, ban); a client whose connection ends goes back to
+/// the main menu, which tells why.
+/// </summary>
+public class DorvoriaNetworkManager : NetworkManager
+{
+    // Transport end reasons from here on carry a DisconnectReason (see SteamSocketsNetworkHost.ReasonShutdown).
+    const int AppEndReason = 1000;
+
+    public static void DisconnectClient(NetworkConnection connection, DisconnectReason reason)
+    {
+        if (connection.hostId != null)
+            connection.hostId.Disconnect(connection.connectionId, reason, null);
+        else
+            Debug.LogWarning($"Local connection {connection} cannot be disconnected");
+    }
+
+    protected override void LateUpdate()
+    {
+        var connection = client?.connection;
+        if (singleton == this && connection?.hostId != null && connection.hostId.ReceiveDisconnect(out int connectionId, out int endReason) && connectionId == connection.connectionId)
+        {
+            bool isApp = endReason >= AppEndReason && endReason < AppEndReason + byte.MaxValue;
+            ReturnToMainMenu(isApp ? (DisconnectReason)(endReason - AppEndReason) : (DisconnectReason)byte.MaxValue, endReason, connection.hostId.GetReasonDesc(endReason));
+            return;
+        }
+        base.LateUpdate();
+    }
+
+    /// <summary>Ends the game (loading the main menu ends the network) and shows the reason there.</summary>
+    public void ReturnToMainMenu(DisconnectReason reason, int endReason, string desc)
+    {
+        Debug.Log($"Returning to main menu: {reason}, end reason {endReason} {desc}");
+        Time.timeScale = 1.0f;
+        SceneManager.LoadSceneAsync(GameConstants.EffectiveMenuScenePath).completed += _ =>
+        {
+            var screen = MainMenuManager.Instance.Open(GlobalConfig<DisconnectedUi>.Value.Screen);
+            screen.GetComponentInChildren<DisconnectedUi>().SetReason(reason, endReason, desc);
+        };
+    }
+}
