@@ -9,6 +9,18 @@ public struct SubTriggerRaycast
     public float Unused;
     public float3 Direction;
     public float HitDistance;
+    public int TransformFromInterfaceId;
+
+    // Another version's form of the same ray: already in the shape's space, its hit laid over HitDistance.
+    public (float3 Origin, float3 Direction) Ray => (Origin, Direction);
+    public float4x4 Matrix => UnityEngine.Matrix4x4.identity;
+    public unsafe HitInfo* Hit { get { fixed (float* distance = &HitDistance) return (HitInfo*)distance; } }
+
+    public struct HitInfo
+    {
+        public float Distance;
+        public int TransformFromInterfaceId;
+    }
 }
 
 /// <summary>

@@ -33,6 +33,14 @@ namespace Rock.Unity.Culling
             m_entry.VisibleDistanceSq = visibleDistance * visibleDistance;
             m_entry.InvisibleDistanceSq = invisibleDistance * invisibleDistance;
             m_entry.Remove = CullingSystem<TObserver>.Remove;
+            var storage = isDynamic ? CullingDynamicStorage.Data : CullingStaticStorage.Data;
+            if (m_entry.Storage == storage)
+                storage.Set(m_entry);
+            else
+            {
+                m_entry.Storage?.Remove(m_entry);
+                storage.Add(m_entry);
+            }
             m_entry.IsVisible = !CullingSystem<TObserver>.TryGetPosition(out var observer) || m_entry.DistanceSq(observer) <= m_entry.VisibleDistanceSq;
             isVisible = m_entry.IsVisible;
         }
@@ -41,6 +49,7 @@ namespace Rock.Unity.Culling
         {
             if (m_entry != null)
             {
+                m_entry.Storage?.Remove(m_entry);
                 m_entry.Remove(m_entry);
                 m_entry = null;
             }
@@ -57,6 +66,8 @@ namespace Rock.Unity.Culling
         public float VisibleDistanceSq;
         public float InvisibleDistanceSq;
         public System.Action<CullingEntry> Remove;
+        public CullingStorageData Storage;
+        public int Index;
 
         public float DistanceSq(float3 observer) => math.distancesq(IsDynamic ? (float3)Transform.position : (float3)Position, observer);
 
