@@ -12,13 +12,7 @@ public static class TrainNotificationHelper
 		Surfacing,
 		CannotSurfaceAutomatically,
 		AlreadyNearby,
-		Destroyed,
-		// the names another version's drillship call gives the same answers
-		DrillDamaged = Destroyed,
-		NoSiteNearPlayer = SiteUnreachable,
-		AlreadyAtPlayer = AlreadyNearby,
-		SiteOccupied = LandingSiteOccupied,
-		CannotSurface = CannotSurfaceAutomatically,
+		Destroyed
 	}
 	public static string GetNotificationId(Response response)
 	{
