@@ -59,6 +59,12 @@ public static partial class CollectionExtensions
         return true;
     }
 
+    public static T First<T>(this IEnumerable<T> items)
+    {
+        using (var e = items.GetEnumerator())
+            return e.MoveNext() ? e.Current : throw new InvalidOperationException("The sequence is empty");
+    }
+
     public static T FirstOrDefault<T>(this List<T> list) => list.Count > 0 ? list[0] : default;
     public static T FirstOrDefault<T>(this ListReader<T> list) => list.Count > 0 ? list[0] : default;
     public static T Last<T>(this List<T> list) => list[list.Count - 1];

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Application, RuntimePlatform, NetworkReachability, PlayerPrefs, Resources,
 // JsonUtility, ISerializationCallbackReceiver): a player that runs (not the editor) with its folders under the working
-// directory, Quit ending the frame loop, PlayerPrefs in a file under persistentDataPath, Resources holding no assets,
-// JsonUtility through Newtonsoft.Json over the fields Unity serializes.
+// directory, Quit ending the frame loop, PlayerPrefs in a file under persistentDataPath, Resources holding no assets
+// (built-in ones are empty objects), JsonUtility through Newtonsoft.Json over the fields Unity serializes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -125,6 +125,15 @@ namespace UnityEngine
         public static void UnloadAsset(Object assetToUnload) { }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindAll(typeof(T), true).Cast<T>().ToArray();
         public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindAll(type, true).ToArray();
+
+        // Built-in assets (primitive meshes...): one empty object of the type per path, made on first use.
+        static readonly Dictionary<string, Object> s_Builtin = new Dictionary<string, Object>();
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            if (!s_Builtin.TryGetValue(path, out Object asset))
+                (s_Builtin[path] = asset = (Object)Activator.CreateInstance(typeof(T), true)).name = path;
+            return asset as T;
+        }
     }
 
     // The project holds no Resources folder content: loads find nothing unless the game installs its own overrideAPI.

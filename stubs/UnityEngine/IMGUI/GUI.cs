@@ -92,6 +92,8 @@ namespace UnityEngine
         public static void FocusControl(string name) => s_FocusedControl = name ?? string.Empty;
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
+        public static void BeginGroup(Rect position) { }
+        public static void EndGroup() { }
     }
 
     public static class GUILayoutUtility
