@@ -3,6 +3,6 @@ using System.Runtime.InteropServices;
 
 public static class ArrayUtility
 {
-    /// <summary>A span of one element over the variable (a single item seen as a list).</summary>
+    // A one-element span over the referenced value (a single field read as a list), without copying.
     public static ReadOnlySpan<T> CreateReadOnlySpan<T>(ref T item) => MemoryMarshal.CreateReadOnlySpan(ref item, 1);
 }

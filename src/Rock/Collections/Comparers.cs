@@ -1,15 +1,16 @@
 using System;
+using System.Collections.Generic;
 
-/// <summary>Equality of enum values (dictionary keys) without boxing.</summary>
-public sealed class EnumComparer<T> : IEqualityComparer<T> where T : struct, Enum
+// Equality of enum values by their bits, without boxing them (dictionary keys).
+public sealed class EnumComparer<T> : IEqualityComparer<T> where T : unmanaged, Enum
 {
     public static readonly EnumComparer<T> Default = new EnumComparer<T>();
 
-    public bool Equals(T x, T y) => EqualityComparer<T>.Default.Equals(x, y);
-    public int GetHashCode(T value) => EqualityComparer<T>.Default.GetHashCode(value);
+    public bool Equals(T x, T y) => x.ToUInt64() == y.ToUInt64();
+    public int GetHashCode(T value) => value.ToUInt64().GetHashCode();
 }
 
-/// <summary>Order of values by their own comparison.</summary>
+// Order of values by their own CompareTo, without boxing them.
 public sealed class ComparableComparer<T> : IComparer<T> where T : IComparable<T>
 {
     public static readonly ComparableComparer<T> Instance = new ComparableComparer<T>();

@@ -1,11 +1,12 @@
+// Character helpers for text writers.
 public static class CharExtensions
 {
-    private const string HexDigits = "0123456789ABCDEF";
-
-    /// <summary>The two hexadecimal digits of the byte.</summary>
+    // The two uppercase hex digits of the byte.
     public static void ByteToHex(byte value, out char high, out char low)
     {
-        high = HexDigits[value >> 4];
-        low = HexDigits[value & 0xF];
+        high = HexDigit(value >> 4);
+        low = HexDigit(value & 0xF);
     }
+
+    private static char HexDigit(int value) => (char)(value < 10 ? '0' + value : 'A' + value - 10);
 }

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-/// <summary>Developer mode of a running game (switched by DevModeInput's key combination): shows debug tools and lifts limits.</summary>
+// The game's developer mode: off until switched on (DevModeInput's key combination); debug tools and texts read it.
 public static class DevMode
 {
     private static bool m_enabled;
@@ -20,6 +20,6 @@ public static class DevMode
         }
     }
 
-    /// <summary>Developer mode, or running in the editor.</summary>
-    public static bool EnabledOrEditor => Enabled || Application.isEditor;
+    // Developer mode, or always in the editor.
+    public static bool EnabledOrEditor => m_enabled || Application.isEditor;
 }

@@ -1,54 +1,54 @@
 using UnityEngine;
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
 
-/// <summary>
-/// Preview content shown in the editor under UI that gets its content at run time (a details UI shows the details of
-/// a prefab the developer picks, kept in the editor's preferences). Previews are never saved; a running game has none.
-/// </summary>
+// A preview object shown under a UI prefab while it is edited outside play mode; the player has none.
 public static class EditorPreviewHelper
 {
+#if UNITY_EDITOR
     private const string PreviewName = "[Preview]";
+#endif
 
-    /// <summary>The prefab picked for the preferences key, else the asset of the default name; none outside the editor.</summary>
-    public static GameObject GetPrefab(string prefsKey, string defaultAssetName)
+    // The preview prefab chosen under the key, else the prefab named 'defaultName'.
+    public static GameObject GetPrefab(string key, string defaultName)
     {
 #if UNITY_EDITOR
-        string path = UnityEditor.EditorPrefs.GetString(prefsKey, string.Empty);
-        if (string.IsNullOrEmpty(path))
-        {
-            var guids = UnityEditor.AssetDatabase.FindAssets(defaultAssetName + " t:GameObject");
-            path = guids.Length > 0 ? UnityEditor.AssetDatabase.GUIDToAssetPath(guids[0]) : string.Empty;
-        }
-        return UnityEditor.AssetDatabase.LoadAssetAtPath<GameObject>(path);
+        string path = EditorPrefs.GetString(key);
+        string[] found = string.IsNullOrEmpty(path) ? AssetDatabase.FindAssets(defaultName + " t:Prefab") : null;
+        if (found != null)
+            path = found.Length > 0 ? AssetDatabase.GUIDToAssetPath(found[0]) : null;
+        return path != null ? AssetDatabase.LoadAssetAtPath<GameObject>(path) : null;
 #else
         return null;
 #endif
     }
 
-    public static void SetPrefab(string prefsKey, GameObject prefab)
+    public static void SetPrefab(string key, GameObject prefab)
     {
 #if UNITY_EDITOR
-        UnityEditor.EditorPrefs.SetString(prefsKey, prefab != null ? UnityEditor.AssetDatabase.GetAssetPath(prefab) : string.Empty);
+        EditorPrefs.SetString(key, prefab != null ? AssetDatabase.GetAssetPath(prefab) : string.Empty);
 #endif
     }
 
-    /// <summary>Shows an unsaved instance of the prefab under the parent while not playing.</summary>
     public static void ShowPreview(GameObject prefab, Transform parent)
     {
-        if (Application.isPlaying || prefab == null)
-            return;
+#if UNITY_EDITOR
         HidePreviews(parent);
+        if (prefab == null || Application.isPlaying)
+            return;
         var preview = Object.Instantiate(prefab, parent, false);
         preview.name = PreviewName;
-        preview.hideFlags = HideFlags.DontSave;
+        preview.hideFlags = HideFlags.DontSave | HideFlags.NotEditable;
+#endif
     }
 
     public static void HidePreviews(Transform parent)
     {
+#if UNITY_EDITOR
         for (int i = parent.childCount - 1; i >= 0; i--)
-        {
-            var child = parent.GetChild(i).gameObject;
-            if (child.name == PreviewName && (child.hideFlags & HideFlags.DontSave) == HideFlags.DontSave)
-                Object.DestroyImmediate(child);
-        }
+            if (parent.GetChild(i).name == PreviewName)
+                Object.DestroyImmediate(parent.GetChild(i).gameObject);
+#endif
     }
 }
