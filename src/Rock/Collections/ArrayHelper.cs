@@ -26,8 +26,8 @@ public static partial class ArrayHelper
     public static ListReader<T> OrEmpty<T>(this List<T> list) => list ?? ListReader<T>.Empty;
 
     public static T At<T>(this T[] array, int index, T defaultValue = default) => array != null && (uint)index < (uint)array.Length ? array[index] : defaultValue;
-    public static T At<T>(this ArraySlice<T> slice, int index, T defaultValue = default) => (uint)index < (uint)slice.Count ? slice[index] : defaultValue;
     public static T At<T>(this ArrayReader<T> array, int index, T defaultValue = default) => (uint)index < (uint)array.Length ? array[index] : defaultValue;
+    public static T At<T>(this ArraySlice<T> slice, int index, T defaultValue = default) => (uint)index < (uint)slice.Count ? slice[index] : defaultValue;
     public static T At<T>(this ListReader<T> list, int index, T defaultValue = default) => (uint)index < (uint)list.Count ? list[index] : defaultValue;
     public static T At<T>(this List<T> list, int index, T defaultValue = default) => list != null && (uint)index < (uint)list.Count ? list[index] : defaultValue;
     public static T Last<T>(this T[] array) => array[array.Length - 1];
@@ -43,15 +43,18 @@ public static partial class ArrayHelper
     public static T[] ToArray<T>(this T[] array) => (T[])array.Clone();
     public static T[] CloneArray<T>(this T[] array) => array != null ? (T[])array.Clone() : null;
 
-    public static void Clear<T>(T[] array)
+    public static void Clear<T>(this T[] array)
     {
         if (array != null) Array.Clear(array, 0, array.Length);
     }
 
+    // Sets the elements from 'startIndex' to the end to 'value'.
     public static void Fill<T>(this T[] array, T value, int startIndex = 0)
     {
         for (int i = startIndex; i < array.Length; i++) array[i] = value;
     }
+
+    public static void Fill(this byte[] array, byte value) => Fill<byte>(array, value);
 
     // Copies 'source' to the start of 'array' and clears the rest of it.
     public static void Fill<T>(T[] array, IReadOnlyList<T> source)

@@ -50,10 +50,9 @@ public class ArrayQueue<T>
         return item;
     }
 
-    /// <summary>Removes the count oldest elements.</summary>
+    // Drops the 'count' oldest elements.
     public void Dequeue(int count)
     {
-        if (count > m_count) throw new InvalidOperationException("Queue has fewer elements");
         for (int i = 0; i < count; i++) Dequeue();
     }
 

@@ -8,17 +8,15 @@ public static partial class ArrayHelper
     public static T RandomItem<T>(this T[] array) => array.Length > 0 ? array[Rng.Range(0, array.Length)] : throw new InvalidOperationException("Array is empty");
     public static T RandomItem<T>(this ReadOnlySpan<T> span) => span.Length > 0 ? span[Rng.Range(0, span.Length)] : throw new InvalidOperationException("Span is empty");
 
-    // A random item of those whose bit is set in 'remaining' (a bag drawn without repeats); its bit is cleared.
-    public static T RandomItem<T>(this ArrayReader<T> array, ref BitField64 remaining)
+    // A random item among those whose bit is still set in 'remaining'; clears that bit (draws without repeats).
+    public static T RandomItem<T>(this ArrayReader<T> reader, ref BitField64 remaining)
     {
-        int pick = Rng.Range(0, remaining.CountBitsSet);
-        for (int i = 0; i < array.Length; i++)
-            if (remaining.GetBit(i) && pick-- == 0)
-            {
-                remaining.ClearBit(i);
-                return array[i];
-            }
-        throw new InvalidOperationException("No item remaining");
+        int found = 0, index = -1;
+        for (int i = 0; i < reader.Length && i < BitField64.BitCount; i++)
+            if (remaining.GetBit(i) && Rng.Range(0, ++found) == 0) index = i;
+        if (index < 0) throw new InvalidOperationException("No item remaining");
+        remaining.ClearBit(index);
+        return reader[index];
     }
 
     // A random item other than the one at 'exceptIndex' (that one only when it is the only item).

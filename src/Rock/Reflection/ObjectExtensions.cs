@@ -1,4 +1,4 @@
-/// <summary>Type tests on any object.</summary>
+/// <summary>Type tests on any object; raising an event that may have no handler.</summary>
 public static class ObjectExtensions
 {
     /// <summary>The value is null, or a destroyed engine object (a value of a value type never is).</summary>
@@ -18,4 +18,6 @@ public static class ObjectExtensions
 
     /// <summary>Casts the value, seen as a TIn, when it is a TOut.</summary>
     public static bool TryCast<TIn, TOut>(this TIn obj, out TOut result) => TryCast<TOut>(obj, out result);
+
+    public static void Raise(this System.Action action) => action?.Invoke();
 }

@@ -272,7 +272,7 @@ public class CustomTexturePickerUI : MonoBehaviour
             ContentPath = pack.DirectoryPath,
             PreviewPath = GetThumbnail(pack.DirectoryPath),
             Dependencies = EmptyArray<ModId>.Value,
-            Visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic
+            Visibility = (int)ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic
         };
 
         CallResult<SubmitItemUpdateResult_t>.APIDispatchDelegate apiCall = (param, _) => OnDecalPackUploaded(param);

@@ -15,7 +15,7 @@ using UnityEngine;
 		public abstract int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace = int.MaxValue);
 
 
-		public abstract int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex = 0);
+		public abstract int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount = 1, int hintSlotIndex = 0);
 
 		public abstract int Remove(GameObject context, ItemDefinition item, PropertySetReader stats, int amountToRemove, int hintSlotIndex);
 

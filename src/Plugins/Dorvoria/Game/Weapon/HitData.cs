@@ -94,7 +94,7 @@ public struct HitData
     /// Creates new hit data.
     /// </summary>
     public HitData(ToolUser source, Weapon weapon, Component collider, in Vector3 position, in Vector3 normal,
-        in Vector3 direction, float distance, in HitStats stats, int hitIndex, in Vector3 barycentric = default)
+        in Vector3 direction, float distance, in HitStats stats, int hitIndex = 0, in Vector3 barycentric = default)
     {
         Source = source;
         Weapon = weapon;
