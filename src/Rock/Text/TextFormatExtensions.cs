@@ -6,14 +6,6 @@ public static class TextFormatExtensions
 {
     private static readonly StringBuilder m_builder = new StringBuilder(256);
 
-    /// <summary>The value as the stat (an item property) writes it: its formatter or its number format.</summary>
-    public static TMP_Text SetStatFormat(this TMP_Text text, Property stat, PropertyValue value)
-    {
-        var builder = Builder;
-        stat.Format(value, null, builder);
-        return Set(text, builder);
-    }
-
     private static StringBuilder Builder => m_builder.Clear();
 
     private static TMP_Text Set(TMP_Text text, StringBuilder value)
