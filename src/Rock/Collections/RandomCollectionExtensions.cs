@@ -8,6 +8,17 @@ public static partial class ArrayHelper
     public static T RandomItem<T>(this T[] array) => array.Length > 0 ? array[Rng.Range(0, array.Length)] : throw new InvalidOperationException("Array is empty");
     public static T RandomItem<T>(this ReadOnlySpan<T> span) => span.Length > 0 ? span[Rng.Range(0, span.Length)] : throw new InvalidOperationException("Span is empty");
 
+    // A random item among those whose bit is still set in 'remaining'; clears that bit (draws without repeats).
+    public static T RandomItem<T>(this ArrayReader<T> reader, ref BitField64 remaining)
+    {
+        int found = 0, index = -1;
+        for (int i = 0; i < reader.Length && i < BitField64.BitCount; i++)
+            if (remaining.GetBit(i) && Rng.Range(0, ++found) == 0) index = i;
+        if (index < 0) throw new InvalidOperationException("No item remaining");
+        remaining.ClearBit(index);
+        return reader[index];
+    }
+
     // A random item other than the one at 'exceptIndex' (that one only when it is the only item).
     public static T RandomItemExcept<T>(this T[] array, int exceptIndex)
     {

@@ -9,7 +9,7 @@ public struct DamageEvent
     public GameObject Source;
     public Tool Tool;
 
-    public DamageEvent(float damage, DamageType damageType, Vector3 hitPoint, Vector3 hitNormal, GameObject source, Tool tool)
+    public DamageEvent(float damage, DamageType damageType, Vector3 hitPoint, Vector3 hitNormal, GameObject source, Tool tool = null)
     {
         Damage = damage;
         DamageType = damageType;
