@@ -18,7 +18,7 @@ public class ClaimProxyUseComponent : ProxyUseComponent, IUseComponent
         if (NetworkServer.active && Player.Local.AsCrew().PrimaryDrillship && GetState(user) == UseState.Usable)
         {
             m_confirmDialogPrefab.Show(
-                onYes: () =>
+                confirmAction: () =>
                 {
                     if (user != null)
                     {

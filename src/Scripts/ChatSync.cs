@@ -25,6 +25,23 @@ public static partial class ChatSync
         }
     }
 
+    // Client to server: the message (the server knows the author); server to its remote clients but one: author and message.
+    private static void Send(string message, string author, NetworkConnection except)
+    {
+        var writer = new NetworkWriter();
+        writer.StartMessage(MsgChat);
+        if (NetworkServer.active)
+            writer.WriteString(author);
+        writer.WriteString(message);
+        writer.FinishMessage();
+
+        if (!NetworkServer.active)
+            ClientScene.readyConnection?.SendWriter(writer, Channels.DefaultReliable);
+        else foreach (var conn in NetworkServer.connections)
+            if (conn != null && conn != except && !conn.isLocal)
+                conn.SendWriter(writer, Channels.DefaultReliable);
+    }
+
     private static void OnChat(NetworkMessage netMsg)
     {
         string from;

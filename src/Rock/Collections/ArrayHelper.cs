@@ -47,10 +47,13 @@ public static partial class ArrayHelper
         if (array != null) Array.Clear(array, 0, array.Length);
     }
 
-    public static void Fill<T>(T[] array, T value)
+    // Sets the elements from 'startIndex' to the end to 'value'.
+    public static void Fill<T>(this T[] array, T value, int startIndex = 0)
     {
-        for (int i = 0; i < array.Length; i++) array[i] = value;
+        for (int i = startIndex; i < array.Length; i++) array[i] = value;
     }
+
+    public static void Fill(this byte[] array, byte value) => Fill<byte>(array, value);
 
     // Copies 'source' to the start of 'array' and clears the rest of it.
     public static void Fill<T>(T[] array, IReadOnlyList<T> source)

@@ -50,6 +50,12 @@ public class ArrayQueue<T>
         return item;
     }
 
+    // Drops the 'count' oldest elements.
+    public void Dequeue(int count)
+    {
+        for (int i = 0; i < count; i++) Dequeue();
+    }
+
     public bool TryDequeue(out T item)
     {
         if (m_count == 0)

@@ -26,7 +26,7 @@ namespace System.Collections.Generic
         public static ArrayReader<T> CreateFrom<TSource>(ArrayReader<TSource> source) where TSource : T => new ArrayReader<T>((T[])(object)source.Source);
         public static ArrayReader<T> CreateFrom(List<T> list) => new ArrayReader<T>(list.ToArray());
 
-        public int IndexOf(T item) => m_array != null ? Array.IndexOf(m_array, item) : -1;
+        public int IndexOf(T item, int startIndex = 0) => m_array != null ? Array.IndexOf(m_array, item, startIndex) : -1;
         public int FindIndex(Predicate<T> match) => m_array != null ? Array.FindIndex(m_array, match) : -1;
         public bool Contains(T item) => IndexOf(item) >= 0;
         public T[] ToArray() => Length == 0 ? EmptyArray<T>.Value : (T[])m_array.Clone();

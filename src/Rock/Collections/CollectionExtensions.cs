@@ -40,6 +40,14 @@ public static partial class CollectionExtensions
         list.RemoveAt(last);
     }
 
+    // Removes the first element equal to 'item' by the comparer.
+    public static bool Remove<T>(this List<T> list, T item, IEqualityComparer<T> comparer)
+    {
+        int index = list.FindIndex(x => comparer.Equals(x, item));
+        if (index >= 0) list.RemoveAt(index);
+        return index >= 0;
+    }
+
     public static T Pop<T>(this List<T> list)
     {
         int last = list.Count - 1;

@@ -19,7 +19,7 @@ public struct NativeArrayStorage<T> : IStorage<T>, IDisposable where T : struct
     void IStorage.Resize(int capacity)
     {
         var data = new NativeArray<T>(capacity, Allocator.Persistent, NativeArrayOptions.UninitializedMemory);
-        NativeArray<T>.Copy(Data, data, Math.Min(Data.Length, capacity));
+        NativeArray<T>.Copy(Data, 0, data, 0, Math.Min(Data.Length, capacity));
         Data.Dispose();
         Data = data;
     }

@@ -1,4 +1,4 @@
-/// <summary>Type tests on any object.</summary>
+/// <summary>Type tests on any object; raising an event that may have no handler.</summary>
 public static class ObjectExtensions
 {
     /// <summary>Casts the object when it is a T.</summary>
@@ -15,4 +15,6 @@ public static class ObjectExtensions
 
     /// <summary>Casts the value, seen as a TIn, when it is a TOut.</summary>
     public static bool TryCast<TIn, TOut>(this TIn obj, out TOut result) => TryCast<TOut>(obj, out result);
+
+    public static void Raise(this System.Action action) => action?.Invoke();
 }

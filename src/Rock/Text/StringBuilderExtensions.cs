@@ -6,6 +6,8 @@ using System.Text;
 public static class StringBuilderExtensions
 {
     public static StringBuilder Concat(this StringBuilder text, int value, uint decimalPlaces = 0, uint padding = 0) => text.Concat((long)value, decimalPlaces, padding);
+    // The integer right-aligned in 'padding' characters, filled on the left with 'fillChar'.
+    public static StringBuilder Concat(this StringBuilder text, int value, uint padding, char fillChar) => WriteNumber(text, value.ToString(CultureInfo.InvariantCulture), 0, padding, fillChar);
     public static StringBuilder Concat(this StringBuilder text, uint value, uint decimalPlaces = 0, uint padding = 0) => text.Concat((long)value, decimalPlaces, padding);
     public static StringBuilder Concat(this StringBuilder text, ulong value, uint decimalPlaces = 0, uint padding = 0) => WriteNumber(text, value.ToString(CultureInfo.InvariantCulture), decimalPlaces, padding);
     public static StringBuilder Concat(this StringBuilder text, long value, uint decimalPlaces = 0, uint padding = 0) => WriteNumber(text, value.ToString(CultureInfo.InvariantCulture), decimalPlaces, padding);
@@ -119,6 +121,25 @@ public static class StringBuilderExtensions
         }
     }
 
+    private readonly struct Args7<T0, T1, T2, T3, T4, T5, T6> : IArgs
+    {
+        private readonly Args<T0, T1, T2, T3, T4, T5> m_first; private readonly T6 m_6;
+
+        public Args7(T0 a0, T1 a1, T2 a2, T3 a3, T4 a4, T5 a5, T6 a6)
+        {
+            m_first = new Args<T0, T1, T2, T3, T4, T5>(6, a0, a1, a2, a3, a4, a5);
+            m_6 = a6;
+        }
+
+        public int Count => 7;
+
+        public void Write(int index, StringBuilder text, FormatArgs format)
+        {
+            if (index == 6) text.ConcatValue(m_6, format);
+            else m_first.Write(index, text, format);
+        }
+    }
+
     private static StringBuilder Format<TArgs>(StringBuilder text, ReadOnlySpan<char> format, TArgs args, FormatArgs defaults) where TArgs : IArgs
     {
         int i = 0;
@@ -176,6 +197,7 @@ public static class StringBuilderExtensions
     public static StringBuilder ConcatFormat<T0,T1,T2,T3,T4,T5>(this StringBuilder text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5, SimpleNumberFormat? numberFormat) => Format(text, format.AsSpan(), new Args<T0,T1,T2,T3,T4,T5>(6, arg0, arg1, arg2, arg3, arg4, arg5), numberFormat.HasValue ? FormatArgs.From(numberFormat.Value) : FormatArgs.Default);
     public static StringBuilder ConcatFormat<T0,T1,T2,T3,T4,T5>(this StringBuilder text, ReadOnlySpan<char> format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5) => Format(text, format, new Args<T0,T1,T2,T3,T4,T5>(6, arg0, arg1, arg2, arg3, arg4, arg5), FormatArgs.Default);
     public static StringBuilder ConcatFormat<T0,T1,T2,T3,T4,T5>(this StringBuilder text, ReadOnlySpan<char> format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5, SimpleNumberFormat? numberFormat) => Format(text, format, new Args<T0,T1,T2,T3,T4,T5>(6, arg0, arg1, arg2, arg3, arg4, arg5), numberFormat.HasValue ? FormatArgs.From(numberFormat.Value) : FormatArgs.Default);
+    public static StringBuilder ConcatFormat<T0,T1,T2,T3,T4,T5,T6>(this StringBuilder text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5, T6 arg6, SimpleNumberFormat numberFormat) => Format(text, format.AsSpan(), new Args7<T0,T1,T2,T3,T4,T5,T6>(arg0, arg1, arg2, arg3, arg4, arg5, arg6), FormatArgs.From(numberFormat));
 
     // The string as a format argument.
     public static SubformatStringSpan CreateSubformat(this string text) => new SubformatStringSpan(text);

@@ -1,7 +1,7 @@
 using System.Text;
 using UnityEngine;
 
-// Display forms of strings.
+// Display forms of strings; tests on strings that may be null.
 public static class StringExtensions
 {
     private static readonly GUIContent s_tempContent = new GUIContent(string.Empty);
@@ -30,4 +30,6 @@ public static class StringExtensions
         s_tempContent.image = null;
         return s_tempContent;
     }
+
+    public static bool IsNullOrWhiteSpace(this string text) => string.IsNullOrWhiteSpace(text);
 }

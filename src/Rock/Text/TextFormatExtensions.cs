@@ -26,4 +26,5 @@ public static class TextFormatExtensions
     public static void SetTextFormat<T0,T1,T2,T3,T4>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3, arg4));
     public static void SetTextFormat<T0,T1,T2,T3,T4>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, SimpleNumberFormat numberFormat) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3, arg4, numberFormat));
     public static void SetTextFormat<T0,T1,T2,T3,T4,T5>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3, arg4, arg5));
+    public static void SetTextFormat<T0,T1,T2,T3,T4,T5,T6>(this TMP_Text text, string format, T0 arg0, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5, T6 arg6, SimpleNumberFormat numberFormat) => Set(text, Builder.ConcatFormat(format, arg0, arg1, arg2, arg3, arg4, arg5, arg6, numberFormat));
 }

@@ -272,11 +272,11 @@ public class CustomTexturePickerUI : MonoBehaviour
             ContentPath = pack.DirectoryPath,
             PreviewPath = GetThumbnail(pack.DirectoryPath),
             Dependencies = EmptyArray<ModId>.Value,
-            Visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic
+            Visibility = (int)ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic
         };
 
         CallResult<SubmitItemUpdateResult_t>.APIDispatchDelegate apiCall = (param, _) => OnDecalPackUploaded(param);
-        WorkshopUpload.Upload(update, apiDispatch: apiCall);
+        WorkshopUpload.Upload(update, null, apiCall);
     }
     public void OnDecalPackUploaded(SubmitItemUpdateResult_t param)
     {

@@ -126,7 +126,7 @@ public class SavedGame
 		Debug.LogFormat("Saving: {0}", slot.Name);
 
 		var sceneData = new DataSceneBase();
-		SceneSaver.SaveBase(sceneData, sceneName, settings, compressInventories: true);
+		SceneSaver.SaveBase(sceneData, sceneName, settings, saveStartupSettings: true);
 
 		slot.WriteSave(sceneData, saveScreenshot);
 	}

@@ -59,7 +59,7 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 			{
 				if (agent != null)
 				{
-					agent.Target.Team.SetTeam(TeamId.None, broadcast: false);
+					agent.Target.Team.SetTeam(TeamId.None, notifyChildHierarchy: false);
 					PrepareShutdown(agent.gameObject);
 				}
 			}

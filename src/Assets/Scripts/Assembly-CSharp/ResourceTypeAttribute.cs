@@ -11,7 +11,7 @@ public class ResourceTypeAttribute : NotNullAttribute
     {
     }
 
-    public ResourceTypeAttribute(Type type, bool nullable) : base(nullable)
+    public ResourceTypeAttribute(Type type, bool allowNull) : base(allowNull)
     {
         ResourceType = type;
         ShowInInspector = true;

@@ -10,16 +10,16 @@ using UnityEngine;
 
 		public abstract int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount = int.MaxValue);
 
-		public abstract int GetAmount(ItemDefinition item, int maxRequiredAmount);
+		public abstract int GetAmount(ItemDefinition item, int maxRequiredAmount = int.MaxValue);
 
-		public abstract int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace);
+		public abstract int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace = int.MaxValue);
 
 
-		public abstract int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex = 0);
+		public abstract int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount = 1, int hintSlotIndex = 0);
 
 		public abstract int Remove(GameObject context, ItemDefinition item, PropertySetReader stats, int amountToRemove, int hintSlotIndex);
 
-		public abstract int Remove(GameObject context, ItemDefinition item, int amountToRemove, int hintSlotIndex);
+		public abstract int Remove(GameObject context, ItemDefinition item, int amountToRemove, int hintSlotIndex = 0);
 
 
 

@@ -11,11 +11,12 @@ public static class PersistenceExtensions
         return data;
     }
 
-    /// <summary>Saves into the given data, created when null.</summary>
-    public static void Save<T>(this GameObject obj, ref T data) where T : DataGameObject, new()
+    /// <summary>Saves into the given data, created when null (under the given object id when there is one).</summary>
+    public static void Save<T>(this GameObject obj, ref T data, string objectId = null) where T : DataGameObject, new()
     {
         var result = data ?? new T();
         PersistentContext.Use(context => context.SaveObject(obj, result));
+        if (objectId != null) result.ObjectId = objectId;
         data = result;
     }
 

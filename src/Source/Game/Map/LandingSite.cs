@@ -108,7 +108,7 @@ public class LandingSite : TrackingBehaviour<LandingSite>, ITrainTarget, ILocali
         }
     }
 
-    public static LandingSite Find(Vector2 position, int islandLevel, float maxDistance)
+    public static LandingSite Find(Vector2 position, int islandLevel, float maxDistance = float.MaxValue)
     {
         float maxDistSqr = maxDistance * maxDistance;
 
@@ -130,7 +130,7 @@ public class LandingSite : TrackingBehaviour<LandingSite>, ITrainTarget, ILocali
         return closestSite;
     }
 
-    public static LandingSite FindFree(GameObject drillship, Vector2 position, int islandLevel, float maxDistance)
+    public static LandingSite FindFree(GameObject drillship, Vector2 position, int islandLevel, float maxDistance = float.MaxValue)
     {
         float maxDistSqr = maxDistance * maxDistance;
 
@@ -156,7 +156,7 @@ public class LandingSite : TrackingBehaviour<LandingSite>, ITrainTarget, ILocali
         return closestSite;
     }
 
-    public static LandingSite FindFree(GameObject drillship, Vector3 position, float maxDistance)
+    public static LandingSite FindFree(GameObject drillship, Vector3 position, float maxDistance = float.MaxValue)
     {
         float maxDistSqr = maxDistance * maxDistance;
 

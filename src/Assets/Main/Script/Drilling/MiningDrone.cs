@@ -227,7 +227,7 @@ public class MiningDrone : NetworkBehaviour, IPersistentBehaviourLateLoad<DataMi
     {
         if (player.TryGetComponent<SurfaceMapReveal>(out var reveal))
         {
-            reveal.Memory.SetCircle(Island.Current.Levels.GetIslandLevel(position), setTo: true, position.GetXZ(), radius);
+            reveal.Memory.SetCircle(Island.Current.Levels.GetIslandLevel(position), surface: true, position.GetXZ(), radius);
         }
     }
 

@@ -36,7 +36,7 @@ public class TaskBuildModulesAndItems : TaskScript<TaskBuildModulesAndItems.Argu
         var isModuleBuilt = ModuleHelper.GetObjectCount(DorvoriaQuestContext.PlayerBinding.FacilityRuntime, args.Modules);
         if(isModuleBuilt >= args.RequiredCount)
         {
-            if(ItemHelper.CalculateProgress(args.ExtraItems, DorvoriaQuestContext.PlayerBinding.GroupAndOnlineCargo, drainCargo: false).IsCompleted
+            if(ItemHelper.CalculateProgress(args.ExtraItems, DorvoriaQuestContext.PlayerBinding.GroupAndOnlineCargo).IsCompleted
                 //Just to make sure no quest will end up in error state
                 || QuestBehaviour.Quest.Stage >= 10)
             {

@@ -36,7 +36,7 @@ public static class ProductionListExtensions
                 m_tmpInputs.Add(new InventoryItem(input.Item, input.Amount * missingRecipeStackCount));
             }
 
-            var availableItemsProgress = ItemHelper.CalculateProgress(m_tmpInputs, DorvoriaQuestContext.PlayerBinding.GroupAndCargo, includeStatsInCount: false);
+            var availableItemsProgress = ItemHelper.CalculateProgress(m_tmpInputs, DorvoriaQuestContext.PlayerBinding.GroupAndCargo);
             if (availableItemsProgress.IsCompleted == false)
             {
                 continue;
@@ -131,7 +131,7 @@ public static class ProductionListExtensions
         {
             // We have nothing in-flight, check whether the player has enough to supply the run. If so,
             // don't wait until the barge arrives, just take them and produce on worktable.
-            var playerItems = ItemHelper.CalculateProgress(m_tmpOnlineWorktable, DorvoriaQuestContext.PlayerBinding.Inventory, includeStatsInCount: false);
+            var playerItems = ItemHelper.CalculateProgress(m_tmpOnlineWorktable, DorvoriaQuestContext.PlayerBinding.Inventory);
             if (playerItems.IsCompleted)
             {
                 if (producer.IsRunning == false)

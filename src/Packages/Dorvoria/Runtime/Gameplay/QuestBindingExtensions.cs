@@ -33,7 +33,7 @@ public static class QuestBindingExtensions
 
     public static bool TryFindPlayersWith(this QuestPlayerBinding player, IList<InventoryItem> items, out TaskActionPlayers players)
     {
-        return player.TryGetOtherPlayers(items, (i, a) => a.IsConnectedAndAwake && ItemHelper.CalculateProgress(i, a.Inventory, includeStatsInCount: false).IsCompleted, DistanceComparer, out players);
+        return player.TryGetOtherPlayers(items, (i, a) => a.IsConnectedAndAwake && ItemHelper.CalculateProgress(i, a.Inventory).IsCompleted, DistanceComparer, out players);
     }
 
     public static bool TryFindPlayersWith(this QuestPlayerBinding player, InventoryItem item, out TaskActionPlayers players)

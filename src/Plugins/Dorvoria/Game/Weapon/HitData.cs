@@ -74,7 +74,7 @@ public struct HitData
     /// <summary>
     /// Creates new
     /// </summary>
-    public HitData(ToolUser source, Weapon weapon, in HitStats stats, in Contact contact, Vector3 direction, float distance, int hitIndex)
+    public HitData(ToolUser source, Weapon weapon, in HitStats stats, in Contact contact, Vector3 direction, float distance, int hitIndex = 0)
     {
         Source = source;
         Weapon = weapon;
@@ -94,7 +94,7 @@ public struct HitData
     /// Creates new hit data.
     /// </summary>
     public HitData(ToolUser source, Weapon weapon, Component collider, in Vector3 position, in Vector3 normal,
-        in Vector3 direction, float distance, in HitStats stats, int hitIndex, in Vector3 barycentric = default)
+        in Vector3 direction, float distance, in HitStats stats, int hitIndex = 0, in Vector3 barycentric = default)
     {
         Source = source;
         Weapon = weapon;
@@ -113,7 +113,7 @@ public struct HitData
     /// <summary>
     ///     Creates new hit data based on given Unity hit data.
     /// </summary>
-    public HitData(ToolUser source, Weapon weapon, in RaycastHit hit, in Vector3 direction, in HitStats stats, int hitIndex, GameObject hitRoot)
+    public HitData(ToolUser source, Weapon weapon, in RaycastHit hit, in Vector3 direction, in HitStats stats, int hitIndex = 0, GameObject root = null)
     {
         Source = source;
         Weapon = weapon;
@@ -126,7 +126,7 @@ public struct HitData
         Stats = stats;
         Distance = hit.distance;
         Flags = HitFlags.DirectHit;
-        Root = hitRoot;
+        Root = root != null ? root : GetHitRoot(hit.collider);
     }
 
     /// <summary>

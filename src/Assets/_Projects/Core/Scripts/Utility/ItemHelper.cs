@@ -42,7 +42,7 @@ public static class ItemHelper
 		return CalculateProgress(item, (InventoryContext)MemoryMarshal.CreateSpan(ref inventory, 1));
 	}
 
-	public static Progress CalculateProgress(IList<InventoryItem> items, InventoryBase inventory, bool progressByItemType = false)
+	public static Progress CalculateProgress(this IList<InventoryItem> items, InventoryBase inventory, bool progressByItemType = false)
 	{
 		return CalculateProgress(items, (InventoryContext)MemoryMarshal.CreateSpan(ref inventory, 1), progressByItemType);
 	}
@@ -54,7 +54,7 @@ public static class ItemHelper
 		return Progress.Discrete(amount, totalAmount);
 	}
 
-	public static Progress CalculateProgress(IList<InventoryItem> items, InventoryContext inventories, bool progressByItemType = false)
+	public static Progress CalculateProgress(this IList<InventoryItem> items, InventoryContext inventories, bool progressByItemType = false)
 	{
 		int amount = 0, totalAmount = 0;
 		for (int i = 0; i < items.Count; i++)
@@ -74,12 +74,12 @@ public static class ItemHelper
 			providedAmount;
 	}
 
-	public static bool CalculateProgress(IList<InventoryItem> items, InventoryBase inventory, ref Progress[] progress)
+	public static bool CalculateProgress(this IList<InventoryItem> items, InventoryBase inventory, ref Progress[] progress)
 	{
 		return CalculateProgress(items, (InventoryContext)MemoryMarshal.CreateSpan(ref inventory, 1), ref progress);
 	}
 
-	public static bool CalculateProgress(IList<InventoryItem> items, InventoryContext inventories, ref Progress[] progress)
+	public static bool CalculateProgress(this IList<InventoryItem> items, InventoryContext inventories, ref Progress[] progress)
 	{
 		bool isElementCompleted = true;
 		

@@ -26,6 +26,16 @@ public static class NetworkInventorySerialization
         writer.SerializeSlot(slot.Item, slot.Amount, slot.Stats.Items, 0, slot.Stats.Items.Count);
     }
 
+    public static void SerializeSlot<T>(this NetworkWriter writer, ItemDefinition item, int amount, T stats, int firstStatIndex, int statCount) where T : struct, IReadOnlyList<PropertyItem>
+    {
+        writer.WritePackedUInt32(Utils.PackFlag((uint) amount, statCount > 0));
+        if (amount > 0)
+        {
+            RuntimeAssetCache<NetworkResources>.Instance.Items.Serialize(writer, item);
+            if (statCount > 0) writer.SerializePropertySet(stats, firstStatIndex, statCount);
+        }
+    }
+
     public static InventoryItem DeserializeSlot(this NetworkReader reader, PropertySet propertySet)
     {
         InventoryItem result = InventoryItem.Null;

@@ -256,7 +256,7 @@ public class TrainUpgrades : InventoryBase, IPersistentBehaviour<DataTrainUpgrad
         return true;
     }
 
-    public override int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex)
+    public override int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex = 0)
     {
         if (!ValidateUpgrade(context, item))
         {
