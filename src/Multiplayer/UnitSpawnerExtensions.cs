@@ -18,7 +18,7 @@ public static class UnitSpawnerExtensions
             instance.gameObject.SetActive(true);
     }
 
-    public static void DespawnSafe(this UnitSpawner spawner, Agent instance, bool destroy)
+    public static void DespawnSafe(this UnitSpawner spawner, Agent instance, bool destroy = false)
     {
         if (spawner != null)
             spawner.Despawn(instance, destroy);

@@ -16,7 +16,7 @@ public static partial class ChatSync
         Send(message, Player.LocalIdentity.TryGetComponentSafe(out Player player) ? player.Name : "?", null);
     }
 
-    public static void SystemMessage(string message, string author)
+    public static void SystemMessage(string message, string author = "")
     {
         if (NetworkServer.active)
         {

@@ -121,7 +121,7 @@ public class ActiveUsers : UseContext, IPersistentBehaviourLateLoad<DataActiveUs
         return -1;
     }
 
-    public bool IsActiveUser(GameObject user, ValidationFlags flags) {
+    public bool IsActiveUser(GameObject user, ValidationFlags flags = ValidationFlags.Default) {
         if (Contains(user)) return true;
         if (flags == ValidationFlags.OnDemand) return TestRules(user);
         if (flags == ValidationFlags.OnDemandMultiUser) return TestRules(user, true);

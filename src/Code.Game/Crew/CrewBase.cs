@@ -19,7 +19,7 @@ using static DevSettings;
 /// charge of spawning these agents and defending the location in their own way.
 /// </remarks>
 public abstract class CrewBase : MonoBehaviour, ISerializationCallbackReceiver,
-    IPersistentBehaviourLateLoad<DataCrew>, IPersistentBehaviourPostLoad
+    IPersistentBehaviourLateLoad<DataCrew>, IPersistentBehaviourPostLoad, IDataProvider
 {
     [NotNull][SerializeField] protected CrewDefinition m_definition;
     [NotNull][SerializeField] protected MissionReference m_missionReference;

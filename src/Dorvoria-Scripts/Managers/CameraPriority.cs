@@ -28,7 +28,7 @@ public class CameraPriority : TrackingBehaviour<CameraPriority>
 
 	public static CameraPriority Active => m_active;
 
-	public static Camera GetActiveCamera(int display)
+	public static Camera GetActiveCamera(int display = 0)
 	{
 		if (m_active != null && m_active.Camera != null)
 		{

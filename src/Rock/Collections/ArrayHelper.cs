@@ -27,6 +27,7 @@ public static partial class ArrayHelper
 
     public static T At<T>(this T[] array, int index, T defaultValue = default) => array != null && (uint)index < (uint)array.Length ? array[index] : defaultValue;
     public static T At<T>(this ArrayReader<T> array, int index, T defaultValue = default) => (uint)index < (uint)array.Length ? array[index] : defaultValue;
+    public static T At<T>(this ArraySlice<T> slice, int index, T defaultValue = default) => (uint)index < (uint)slice.Count ? slice[index] : defaultValue;
     public static T At<T>(this ListReader<T> list, int index, T defaultValue = default) => (uint)index < (uint)list.Count ? list[index] : defaultValue;
     public static T At<T>(this List<T> list, int index, T defaultValue = default) => list != null && (uint)index < (uint)list.Count ? list[index] : defaultValue;
     public static T Last<T>(this T[] array) => array[array.Length - 1];
@@ -42,7 +43,7 @@ public static partial class ArrayHelper
     public static T[] ToArray<T>(this T[] array) => (T[])array.Clone();
     public static T[] CloneArray<T>(this T[] array) => array != null ? (T[])array.Clone() : null;
 
-    public static void Clear<T>(T[] array)
+    public static void Clear<T>(this T[] array)
     {
         if (array != null) Array.Clear(array, 0, array.Length);
     }

@@ -47,6 +47,11 @@ public struct ArrayList<T> : IReadOnlyList<T>
         Count += items.Length;
     }
 
+    public void AddRange<TEnumerator>(TEnumerator items) where TEnumerator : IEnumerator<T>
+    {
+        while (items.MoveNext()) Add(items.Current);
+    }
+
     public void Insert(int index, T item)
     {
         if ((uint)index > (uint)Count) throw new ArgumentOutOfRangeException(nameof(index));

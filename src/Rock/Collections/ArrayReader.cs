@@ -18,6 +18,7 @@ namespace System.Collections.Generic
         public bool IsNull => m_array == null;
         public bool IsNullOrEmpty => Length == 0;
         public T this[int index] => m_array[index];
+        public T this[uint index] => m_array[index];
         public ReadOnlySpan<T> Span => m_array;
         public ReadOnlySpan<T> AsSpan() => m_array;
 

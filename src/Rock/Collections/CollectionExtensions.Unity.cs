@@ -21,4 +21,14 @@ public static partial class CollectionExtensions
         }
         return closest;
     }
+
+    // Engine objects are not IEquatable, so the span's own IndexOf and Contains don't take them.
+    public static int IndexOf<T>(this ReadOnlySpan<T> span, T item) where T : UnityEngine.Object
+    {
+        for (int i = 0; i < span.Length; i++)
+            if (span[i] == item) return i;
+        return -1;
+    }
+
+    public static bool Contains<T>(this ReadOnlySpan<T> span, T item) where T : UnityEngine.Object => span.IndexOf(item) >= 0;
 }

@@ -67,9 +67,20 @@ public static partial class CollectionExtensions
         return true;
     }
 
+    public static bool TryGetIndex<T>(this List<T> list, T item, out int index)
+    {
+        index = list.IndexOf(item);
+        return index >= 0;
+    }
+
     public static T FirstOrDefault<T>(this List<T> list) => list.Count > 0 ? list[0] : default;
     public static T FirstOrDefault<T>(this ListReader<T> list) => list.Count > 0 ? list[0] : default;
     public static T Last<T>(this List<T> list) => list[list.Count - 1];
+
+    public static void AddRange<T, TEnumerator>(this List<T> list, TEnumerator items) where TEnumerator : IEnumerator<T>
+    {
+        while (items.MoveNext()) list.Add(items.Current);
+    }
 
     public static void AddRangeFast<T>(this List<T> list, T[] items)
     {
@@ -100,6 +111,14 @@ public static partial class CollectionExtensions
     public static Span<T> AsSpan<T>(this List<T> list) => list.ToArray();
 
     public static ArrayReverseEnumerator<T> ReverseReader<T>(this List<T> list) => new ArrayReverseEnumerator<T>(list);
+
+    // Copies the set into the array (grown when too small) and gives the copied part: the set may change meanwhile.
+    public static ArraySlice<T> CopyTo<T>(this HashSet<T> set, ref T[] array)
+    {
+        ArrayHelper.EnsureCapacity(ref array, set.Count);
+        set.CopyTo(array);
+        return new ArraySlice<T>(array, 0, set.Count);
+    }
 
     // Enumerates the items, the list is cleared when the enumeration ends.
     public static IEnumerable<T> EnumerateAndClear<T>(this List<T> list)
@@ -135,6 +154,9 @@ public static partial class CollectionExtensions
         if (!dictionary.TryGetValue(key, out var value)) dictionary.Add(key, value = new TValue());
         return value;
     }
+
+    // Adds the value to the key's list (created when missing).
+    public static void Add<TKey, TValue>(this Dictionary<TKey, List<TValue>> dictionary, TKey key, TValue value) => dictionary.GetOrCreate(key).Add(value);
 
     public static bool SetEquals<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, Dictionary<TKey, TValue> other)
     {

@@ -17,6 +17,8 @@ namespace System.Collections.Generic
 
         public int IndexOf(T item) => m_list != null ? m_list.IndexOf(item) : -1;
         public bool Contains(T item) => m_list != null && m_list.Contains(item);
+        // An item seen as one of its base types (an Inventory looked up as an InventoryBase).
+        public bool Contains<TItem>(TItem item) where TItem : class => item is T value && Contains(value);
         public T[] ToArray() => m_list != null ? m_list.ToArray() : EmptyArray<T>.Value;
         public void CopyTo(T[] array, int index) => m_list?.CopyTo(array, index);
         public void CopyTo(int index, T[] array, int arrayIndex, int count) => m_list?.CopyTo(index, array, arrayIndex, count);

@@ -29,6 +29,8 @@ public struct ClosestHelper<T> where T : Component
     // Takes the item as the result when it is closer; true when it did.
     public bool Include(T item) => item != null && Include(item, GetMetric(item));
 
+    public bool Include<TMetric>(T item, TMetric metric) where TMetric : ClosestHelperExtensions.IMetric<T> => item != null && Include(item, metric.Eval(item));
+
     public bool Include(T item, float metric)
     {
         if (item == null || metric >= ResultMetric) return false;

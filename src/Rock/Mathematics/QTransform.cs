@@ -90,6 +90,7 @@ public struct QTransform : IEquatable<QTransform>
     public static bool operator !=(QTransform a, QTransform b) => !(a == b);
 
     public static implicit operator QTransform(Transform transform) => new QTransform(transform);
+    public static explicit operator Unity.Mathematics.RigidTransform(QTransform transform) => new Unity.Mathematics.RigidTransform(transform.Orientation, transform.Position);
 
     public bool Equals(QTransform other) => Position.Equals(other.Position) && Orientation.Equals(other.Orientation);
     public override bool Equals(object obj) => obj is QTransform other && Equals(other);

@@ -4,7 +4,7 @@ public class DroneSupportHologramSpawner : DroneHologramSpawner
 {
     protected override VerticalPlacement? GetDestination()
     {
-        if (Drone.TryGetModule<HelperDroneModule>(out var module)
+        if (Drone.TryGetModule(out HelperDroneModule module)
             && module.Call is DeliveryDroneCall call
             && call.DeliveryModule.DeliveryPlacement.HasValue)
         {

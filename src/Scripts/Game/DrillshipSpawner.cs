@@ -25,6 +25,8 @@ public partial class DrillshipSpawner : MonoBehaviour, IPersistentBehaviourLateL
             drillship.TryGetComponentSafe(out MissionTime);
             SpawnTime      = spawnTime;
         }
+
+        public InstanceInfo(TrainWagons drillship, float spawnTime) : this(drillship, default, spawnTime) { }
     }
 
     [Serializable]

@@ -504,7 +504,7 @@ public class SavedGame
 			var comps = obj.Components;
 			foreach (var crew in comps.OfType<DataTrainCrew>())
 			{
-				if (crew.TeamId == TeamId.None)
+				if (crew.TeamId == (byte)TeamId.None)
 				{
 					for (int index = 0; index < crew.Crew.Length; index++)
 					{
@@ -512,7 +512,7 @@ public class SavedGame
 						{
 							if (crew.Crew[index].ReferenceId == player.ReferenceId)
 							{
-								crew.TeamId = TeamId.Player;
+								crew.TeamId = (byte)TeamId.Player;
 								break;
 							}
 						}
@@ -538,7 +538,7 @@ public class SavedGame
 					{
 						ArrayHelper.RemoveAt(ref crew.Crew, index);
 						index--;
-						crew.TeamId = TeamId.Cog;
+						crew.TeamId = (byte)TeamId.Cog;
 					}
 				}
 			}

@@ -62,7 +62,7 @@ public abstract class AiNode
     /// </summary>
     /// <param name="childNode">The child node that has finished. Only use if your node has more than one child!</param>
     /// <param name="childResult">If true the child node was successful, otherwise it failed.</param>
-    public abstract AiResult OnChildFinished(AiNode childNode, bool childResult);
+    public virtual AiResult OnChildFinished(AiNode childNode, bool childResult) => throw new System.InvalidOperationException("Leaf node has no children");
 
     /// <summary>
     /// Called on each tick to do work.

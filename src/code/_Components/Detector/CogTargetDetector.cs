@@ -5,7 +5,7 @@ using NotNull = JetBrains.Annotations.NotNullAttribute;
 
 public class CogTargetDetector : MonoBehaviour
 {
-    [NotNull]
+    [@NotNull]
     [SerializeField, Tooltip("Transform representing the detector, for example eyes")]
     private Transform m_transform;
     [SerializeField, Tooltip("Local offset relative to transform")]

@@ -10,7 +10,7 @@ public class DebugTeamSwitcher : MonoBehaviour
     /// <summary>
     /// We need a reference to team so we can change it to test it with other scripts.
     /// </summary>
-    [NotNull]
+    [@NotNull]
     [SerializeField]
     private Team m_team;
 

@@ -172,7 +172,7 @@ public class PaintPalette : NetworkBehaviour, IPersistentBehaviour<DataPaintPale
 	public void SetDirtyBits( int slot, byte dirtyBits )
 	{
 		SetDirtyBit( 1u << slot );
-		m_syncDirtyFields[slot] |= new( dirtyBits );
+		m_syncDirtyFields[slot] |= new BitField8( dirtyBits );
 
 		m_pendingPatterns.SetBit( slot );
 	}

@@ -13,7 +13,7 @@ public class ModLoadDialogUi : MonoBehaviour
     Action m_switchMods;
     Action m_cancel;
     
-    public void Show(ArrayReader<ModId> mods, Action continueAction, Action switchModsAction, Action cancelAction)
+    public void Show(ArrayReader<ModId> mods, Action continueAction, Action switchModsAction, Action cancelAction = null)
     {
         m_continue = continueAction;
         m_switchMods = switchModsAction;

@@ -27,6 +27,8 @@ public struct RecipeOrder
     }
 
     public static bool operator >(RecipeOrder lhs, RecipeOrder rhs) => rhs < lhs;
+    public static bool operator >=(RecipeOrder lhs, RecipeOrder rhs) => !(lhs < rhs);
+    public static bool operator <=(RecipeOrder lhs, RecipeOrder rhs) => !(rhs < lhs);
 
     public static RecipeOrder MaxValue = new RecipeOrder
     {

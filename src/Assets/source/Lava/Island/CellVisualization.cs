@@ -10,7 +10,7 @@ public class CellVisualization : MonoBehaviour
         float sphereSizeMain = 3f;
         float sphereSizeSub = 1f;
 
-        _ = GetComponentsInChildren(m_sites);
+        GetComponentsInChildren(m_sites);
         var centerPosition = transform.position + (Vector3.up * sphereSizeMain * 0.5f);
 
         foreach (var site in m_sites.EnumerateAndClear())

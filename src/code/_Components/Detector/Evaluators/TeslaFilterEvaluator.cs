@@ -32,7 +32,7 @@ public struct TeslaFilterEvaluator : IDetectorEvaluator
         DetectorStorage<TeslaFilterEvaluator>.UseSphereCasts = true;
     }
 
-    public TeslaFilterEvaluator(float range, float leachRange, float precisionAngle, float coneAngle, float agentRadius, float sightCastRadius, TeamMask teamMask, int currentTarget, Vector3 localOffset = default)
+    public TeslaFilterEvaluator(float range, float leachRange, float precisionAngle, float coneAngle, float agentRadius, float sightCastRadius, TeamMask teamMask, int currentTarget = 0, Vector3 localOffset = default)
     {
         LocalOffset = localOffset;
         MinDot = Mathf.Cos(Mathf.Deg2Rad * coneAngle);

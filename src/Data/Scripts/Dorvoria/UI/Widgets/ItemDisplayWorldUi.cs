@@ -37,7 +37,7 @@ public class ItemDisplayWorldUi : MonoBehaviour
     }
     
     [PublicAPI]
-    public void SetItem(Sprite itemIcon, int inventoryCount, int targetCount, Color textColor, bool markerVisible = false)
+    public void SetItem(Sprite itemIcon, int inventoryCount = 0, int targetCount = 0, Color textColor = default, bool markerVisible = false)
     {
         if (m_itemIcon != itemIcon)
         {

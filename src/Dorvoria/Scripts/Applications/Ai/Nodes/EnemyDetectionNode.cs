@@ -417,7 +417,7 @@ public class EnemyDetectionNode : AiNode, IAiNodeDebug
         }
 
         // raycast from detector
-        if (Detector.Handle.TryGetVisibleTarget(out var detectedTarget, out var hit))
+        if (Detector.Handle.TryGetVisibleTarget(out Target detectedTarget, out var hit))
         {
             if (target == detectedTarget || TargetEvaluator.IsBetterTarget(agentPosition, target, false, detectedTarget, false))
             {

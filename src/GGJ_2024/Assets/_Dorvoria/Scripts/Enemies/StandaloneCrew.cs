@@ -28,7 +28,7 @@ public class StandaloneCrew : CrewBase, IPersistentBehaviourLateLoad<DataStandal
 	{
 		for (var i = 0; i < Groups.Count; i++)
 		{
-			ref var group = ref Groups[i];
+			var group = Groups[i];
 			group.AgentList.RemoveDead();
 
 			m_timers[i] = group.Agents.Length > 0

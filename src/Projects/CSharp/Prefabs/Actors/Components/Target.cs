@@ -1,11 +1,12 @@
 using UnityEngine;
+using UnityEngine.Networking;
 
 /// <summary>
 /// Something enemies, turrets and drones aim at: its team, tags, aim point and radius.
 /// While active it is kept in <see cref="TargetStorage"/>, where the detectors find it.
 /// </summary>
 [DisallowMultipleComponent]
-public class Target : MonoBehaviour, ITeamChangeNotify
+public class Target : NetworkBehaviour, ITeamChangeNotify
 {
     [SerializeField, Tooltip("Team of the target, found in the parents when not set")]
     private Team m_team;

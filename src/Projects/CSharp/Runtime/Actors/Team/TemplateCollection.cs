@@ -291,6 +291,9 @@ public static class TemplateCollection
 	/// <param name="template">A template to be used to instantiate new children. If null, the first child of the container is used.</param>
 	/// <param name="enumerator">Enumerator of the items.</param>
 	/// <param name="flags">The flags to be used when creating.</param>
+	public static void EnsureItems<TData>(this ITemplateInitializer<TData> setter, GameObject container, GameObject template, IEnumerator<TData> enumerator, HideFlags flags = HideFlags.DontSave)
+		=> EnsureItems<TData, IEnumerator<TData>>(setter, container, template, enumerator, flags);
+
 	public static void EnsureItems<TData, TEnumerator>(this ITemplateInitializer<TData> setter, GameObject container, GameObject template, TEnumerator enumerator, HideFlags flags = HideFlags.DontSave)
 		where TEnumerator : IEnumerator<TData>
 	{

@@ -155,6 +155,8 @@ where T : class
         Add(new UseCondition<T>(name, mode, test, notify));
     }
 
+    public void Add(string name, UseConditionMode mode, Func<T, bool> test) => Add(name, mode, test, _ => { });
+
     public bool Test(T instance, UseConditionMode mask, out UseConditionInfo failedCondition)
     {
         for (int i = 0, cnt = m_conditions.Count; i < cnt; i++)

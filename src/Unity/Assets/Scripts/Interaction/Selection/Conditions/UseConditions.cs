@@ -26,6 +26,9 @@ public static class UseConditions
         return new UseCondition<T>(nameof(IsNear), UseConditionMode.Enable, (s) => IsWithinDistance(CurrentUserContext.Current, s.transform, distance), notifyAction);
     }
 
+    public static UseCondition<T> IsNear<T>(float distance, System.Func<T, Transform> transformGetter)
+    where T : Behaviour => IsNear(distance, transformGetter, NotifyTooFar);
+
     public static UseCondition<T> IsNear<T>(float distance, System.Func<T, Transform> transformGetter, System.Action<Behaviour> notifyAction)
     where T : Behaviour
     {

@@ -32,7 +32,7 @@ public class MapLinkUi : MonoBehaviour, ITemplateInitializer<IslandLevelLink>
 				}
 			}
 		}
-		m_markerContainer.gameObject.EnsureItems(this, m_markerTemplate.gameObject, m_links.GetEnumerator());
+		this.EnsureItems(m_markerContainer.gameObject, m_markerTemplate.gameObject, m_links.GetEnumerator());
 	}
 
 	void ITemplateInitializer<IslandLevelLink>.Setup(GameObject instance, IslandLevelLink link)
