@@ -153,8 +153,8 @@ public struct AzimuthElevation
         }
     }
 
-    // Rotation looking in the direction, without roll.
-    public Quaternion GetQuaternion() => Quaternion.Euler(-Elevation * Mathf.Rad2Deg, Azimuth * Mathf.Rad2Deg, 0f);
+    // Rotation looking in the direction, with the roll (radians) around it.
+    public Quaternion GetQuaternion(float roll = 0f) => Quaternion.Euler(-Elevation * Mathf.Rad2Deg, Azimuth * Mathf.Rad2Deg, roll * Mathf.Rad2Deg);
 
     // Turns the rotation by the yaw and the pitch (radians, pitch up is positive), keeping the elevation in [minElevation, maxElevation].
     public static void Add(ref Quaternion rotation, float deltaYaw, float deltaPitch, float minElevation, float maxElevation)

@@ -74,7 +74,7 @@ public class OnlineCargo : InventoryAggregate, IComparer<Inventory>
 		return base.Remove(context, item, stats, amountToRemove, hintSlotIndex);
 	}
 
-	public override int Remove(GameObject context, ItemDefinition item, int amountToRemove, int hintSlotIndex)
+	public override int Remove(GameObject context, ItemDefinition item, int amountToRemove, int hintSlotIndex = 0)
 	{
 		Sort(context);
 		return base.Remove(context, item, amountToRemove, hintSlotIndex);

@@ -199,7 +199,7 @@ using UnityEngine;
 			return math.min(amount, maxRequiredAmount);
 		}
 
-		public override int GetAmount(ItemDefinition item, int maxRequiredAmount)
+		public override int GetAmount(ItemDefinition item, int maxRequiredAmount = int.MaxValue)
 		{
 			int amount = 0;
 
