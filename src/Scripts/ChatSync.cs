@@ -36,10 +36,16 @@ public static partial class ChatSync
         writer.FinishMessage();
 
         if (!NetworkServer.active)
+        {
             ClientScene.readyConnection?.SendWriter(writer, Channels.DefaultReliable);
-        else foreach (var conn in NetworkServer.connections)
+            return;
+        }
+
+        foreach (var conn in NetworkServer.connections)
+        {
             if (conn != null && conn != except && !conn.isLocal)
                 conn.SendWriter(writer, Channels.DefaultReliable);
+        }
     }
 
     private static void OnChat(NetworkMessage netMsg)
