@@ -40,6 +40,14 @@ public static partial class CollectionExtensions
         list.RemoveAt(last);
     }
 
+    // Removes the first element equal to 'item' by the comparer.
+    public static bool Remove<T>(this List<T> list, T item, IEqualityComparer<T> comparer)
+    {
+        int index = list.FindIndex(x => comparer.Equals(x, item));
+        if (index >= 0) list.RemoveAt(index);
+        return index >= 0;
+    }
+
     public static T Pop<T>(this List<T> list)
     {
         int last = list.Count - 1;
@@ -59,6 +67,12 @@ public static partial class CollectionExtensions
         return true;
     }
 
+    public static bool TryGetIndex<T>(this List<T> list, T item, out int index)
+    {
+        index = list.IndexOf(item);
+        return index >= 0;
+    }
+
     public static T First<T>(this IEnumerable<T> items)
     {
         using (var e = items.GetEnumerator())
@@ -68,6 +82,11 @@ public static partial class CollectionExtensions
     public static T FirstOrDefault<T>(this List<T> list) => list.Count > 0 ? list[0] : default;
     public static T FirstOrDefault<T>(this ListReader<T> list) => list.Count > 0 ? list[0] : default;
     public static T Last<T>(this List<T> list) => list[list.Count - 1];
+
+    public static void AddRange<T, TEnumerator>(this List<T> list, TEnumerator items) where TEnumerator : IEnumerator<T>
+    {
+        while (items.MoveNext()) list.Add(items.Current);
+    }
 
     public static void AddRangeFast<T>(this List<T> list, T[] items)
     {
@@ -98,6 +117,14 @@ public static partial class CollectionExtensions
     public static Span<T> AsSpan<T>(this List<T> list) => list.ToArray();
 
     public static ArrayReverseEnumerator<T> ReverseReader<T>(this List<T> list) => new ArrayReverseEnumerator<T>(list);
+
+    // Copies the set into the array (grown when too small) and gives the copied part: the set may change meanwhile.
+    public static ArraySlice<T> CopyTo<T>(this HashSet<T> set, ref T[] array)
+    {
+        ArrayHelper.EnsureCapacity(ref array, set.Count);
+        set.CopyTo(array);
+        return new ArraySlice<T>(array, 0, set.Count);
+    }
 
     // Enumerates the items, the list is cleared when the enumeration ends.
     public static IEnumerable<T> EnumerateAndClear<T>(this List<T> list)
@@ -133,6 +160,9 @@ public static partial class CollectionExtensions
         if (!dictionary.TryGetValue(key, out var value)) dictionary.Add(key, value = new TValue());
         return value;
     }
+
+    // Adds the value to the key's list (created when missing).
+    public static void Add<TKey, TValue>(this Dictionary<TKey, List<TValue>> dictionary, TKey key, TValue value) => dictionary.GetOrCreate(key).Add(value);
 
     public static bool SetEquals<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, Dictionary<TKey, TValue> other)
     {
