@@ -32,5 +32,22 @@ namespace Dorvoria.Tests
             Assert.Equal(0, code);
             Assert.Contains("30 frames run", output);
         }
+
+        [Fact]
+        public void TheNewGameScreenArgumentOpensTheNewGameScreen()
+        {
+            var (code, output) = RunStart("--frames", "30", "-newgame_screen");
+            Assert.Equal(0, code);
+            Assert.Contains("Main menu: the new-game screen is open", output);
+        }
+
+        [Fact]
+        public void LoadingASaveThatDoesNotExistFallsBackToTheMenu()
+        {
+            var (code, output) = RunStart("--frames", "30", "+load", "no-such-save");
+            Assert.Equal(0, code);
+            Assert.Contains("Game startup time", output);
+            Assert.Contains("30 frames run", output);
+        }
     }
 }

@@ -107,3 +107,6 @@ namespace Unity.Mathematics
         public RigidTransform(float4x4 transform) { rot = new quaternion(transform); pos = transform.c3.xyz; }
     }
 }
+
+// Unity.Mathematics.Geometry: imported by DevScreenMotionDebug, which takes nothing from it; an internal marker holds it.
+namespace Unity.Mathematics.Geometry { internal static class NamespaceMarker { } }

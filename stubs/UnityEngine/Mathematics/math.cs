@@ -161,6 +161,3 @@ namespace Unity.Mathematics
         public float2 NextFloat2() => new float2(NextFloat(), NextFloat());
     }
 }
-
-// Imported by a debug screen that takes none of its types.
-namespace Unity.Mathematics.Geometry { }

@@ -14,7 +14,7 @@ public class NavMeshDoor : MonoBehaviour
 	{
 		get
 		{
-			if (!(base.TryGetComponentSafe<NavMeshLink>() == null))
+			if (!(this.TryGetComponentSafe<NavMeshLink>() == null))
 			{
 				return null;
 			}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Networking;
 
 [DefaultExecutionOrder(1)]
 public class TrainUpgradeSegments : MonoBehaviour

@@ -33,11 +33,18 @@ public static class GlobalConfig
         foreach (var pair in m_configs)
             if (pair.Value is T derived)
                 return derived;
+        // No bundle registered one (a build without the config bundles): the config's defaults serve.
+        if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract)
+        {
+            var defaults = ScriptableObject.CreateInstance(typeof(T));
+            SetConfig(typeof(T), defaults);
+            return defaults as T;
+        }
         return null;
     }
 }
 
-/// <summary>The registered config asset of the type (null while none is registered).</summary>
+/// <summary>The registered config asset of the type (its defaults while none is registered; null for a component).</summary>
 public static class GlobalConfig<T> where T : Object
 {
     public static T Value

@@ -35,7 +35,7 @@ public class MapUi : MonoBehaviour
     {
         get
         {
-            if (TryCacheComponent(Player.Local, ref m_boardedDrillship) && m_boardedDrillship.TrainWagons != null)
+            if (UnityObjectExtensions.TryCacheComponent(Player.Local, ref m_boardedDrillship) && m_boardedDrillship.TrainWagons != null)
             {
                 return m_boardedDrillship.TrainWagons.Train.TravelPosition;
             }
@@ -115,26 +115,26 @@ public class MapUi : MonoBehaviour
 
     private bool TryGetNewMapImage(out Texture2D image)
     {
-        if (!TryCacheComponent(Island.Current.Levels.Levels[m_islandLevel], ref m_mapImages))
+        if (!UnityObjectExtensions.TryCacheComponent(Island.Current.Levels.Levels[m_islandLevel], ref m_mapImages))
         {
             image = null;
             return true;
         }
 
-        if (!TryCacheComponent(Player.Local, ref m_boardedDrillship) || !TryCacheComponent(Player.Local, ref m_crewMember))
+        if (!UnityObjectExtensions.TryCacheComponent(Player.Local, ref m_boardedDrillship) || !UnityObjectExtensions.TryCacheComponent(Player.Local, ref m_crewMember))
         {
             image = m_mapImages.GetDefaultTexture(m_surface);
             return true;
         }
 
         GameObject drillship = m_boardedDrillship.TrainWagons.GetGameObject();
-        if (!TryCacheComponentSafe(m_boardedDrillship.TrainWagons, ref m_boardedTeam) || TeamRelations.IsEnemyOf(m_crewMember.Team, (TeamId)m_boardedTeam))
+        if (!UnityObjectExtensions.TryCacheComponentSafe(m_boardedDrillship.TrainWagons, ref m_boardedTeam) || TeamRelations.IsEnemyOf(m_crewMember.Team, (TeamId)m_boardedTeam))
         {
             drillship = m_crewMember.PrimaryDrillship.GetGameObject();
         }
 
         ArrayReader<CellMaterial> materials = EmptyArray<CellMaterial>.Value;
-        if (!TryCacheComponentSafe(drillship, ref m_upgrades))
+        if (!UnityObjectExtensions.TryCacheComponentSafe(drillship, ref m_upgrades))
         {
             image = m_mapImages.GetDefaultTexture(m_surface);
             return true;

@@ -18,6 +18,8 @@ public class ConCommandCustom : ConCommand
 	public override Delegate CallSite => Handler;
 	public override string Usage => Description;
 
+	public ConCommandCustom() : this(CommandFactory.CurrentDescriptor) {}
+
 	public ConCommandCustom(in CommandDescriptor desc)
 		: this(desc.Name, desc.Description, desc.Flags, desc.Method.ToDelegate<CommandDelegate>()) {}
 

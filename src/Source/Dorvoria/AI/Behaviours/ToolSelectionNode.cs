@@ -117,7 +117,7 @@ public class ToolSelectionNode : AiNode
 
     private bool IsTooCloseFor(ToolItemDefinition weapon, ref Weapon cache)
     {
-        var me = AiThread.Current.Context.transform;
+        var me = ((Component)AiThread.Current.Context).transform;
         if (weapon.Prefab.TryCacheComponentSafe(ref cache) && cache.AiMinimumRange > 0)
         {
             return (me.position-Target.WorldAimPoint).sqrMagnitude < (cache.AiMinimumRange*cache.AiMinimumRange);
