@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Dorvoria.Tests.Items
+{
+    // Items and recipes made as assets, inventories as components; the host for what only the server runs.
+    public abstract class ItemsTest : SceneTest
+    {
+        private readonly List<Object> m_assets = new List<Object>();
+        private NetworkManager m_host;
+        private ItemCategory m_category;
+        protected static readonly PropertySetReader NoStats = PropertySetReader.EmptySet;
+
+        protected T Asset<T>(params object[] fields) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                FieldInfo field = null;
+                for (var type = typeof(T); field == null; type = type.BaseType)
+                    field = type.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                field.SetValue(asset, fields[i + 1]);
+            }
+            m_assets.Add(asset);
+            return asset;
+        }
+
+        protected ItemDefinition Item(string name, int maxStack)
+        {
+            var item = Asset<ItemDefinition>("m_maxStack", maxStack, "m_category", m_category ??= Asset<ItemCategory>());
+            item.name = name;
+            return item;
+        }
+
+        protected Inventory NewInventory(int capacity, GameObject parent = null) => Add<Inventory>(New("Inventory", parent), "m_capacity", capacity);
+
+        protected void Host()
+        {
+            m_host = New("Network").AddComponent<NetworkManager>();
+            m_host.autoCreatePlayer = false;
+            m_host.StartHost();
+        }
+
+        public override void Dispose()
+        {
+            m_host?.StopHost();
+            base.Dispose();
+            foreach (var asset in m_assets) Object.DestroyImmediate(asset);
+        }
+    }
+
+    // Adding, removing, stacking and moving items in the game's inventories, with their capacity and slot rules.
+    [Collection("Engine")]
+    public class InventoryTests : ItemsTest
+    {
+        [Fact]
+        public void ItemsStackUpToTheirLimitWithinTheCapacity()
+        {
+            var ore = Item("Ore", 10);
+            var chest = NewInventory(2);
+
+            Assert.Equal(20, chest.Add(ore, NoStats, 25));
+            Assert.Equal(2, chest.UsedSlotCount);
+            Assert.False(chest.CanAdd(ore, 1, NoStats));
+            Assert.Equal(15, chest.Remove(ore, 15));
+            Assert.Equal(5, chest.GetAmount(ore));
+            Assert.Equal(1, chest.UsedSlotCount);
+            Assert.Equal(15, chest.GetSpace(ore, NoStats));
+        }
+
+        [Fact]
+        public void ItemsWithOtherStatsOrNoStackingTakeSlotsOfTheirOwn()
+        {
+            var ore = Item("Ore", 10);
+            var tool = Item("Tool", 1);
+            var purity = Asset<ItemStat>();
+            var pure = new PropertySet(purity, 3);
+            var chest = NewInventory(4);
+
+            chest.Add(ore, pure, 3);
+            chest.Add(ore, NoStats, 3);
+            Assert.Equal(2, chest.UsedSlotCount);
+            Assert.Equal(3, chest.GetAmount(ore, pure));
+            Assert.Equal(6, chest.GetAmount(ore));
+            Assert.Equal(3, chest.GetStat(0, purity).Int);
+
+            Assert.Equal(2, chest.Add(tool, NoStats, 5));
+            Assert.Equal(4, chest.UsedSlotCount);
+            Assert.Equal(0, chest.Remove(ore, new PropertySet(purity, 4), 3));
+        }
+
+        [Fact]
+        public void ATransferMovesWhatFitsAndIsRefusedWhenNothingFits()
+        {
+            var ore = Item("Ore", 10);
+            var player = NewInventory(2);
+            var box = NewInventory(1);
+            player.Add(ore, NoStats, 15);
+
+            Assert.Equal(10, InventoryBase.Transfer(player, box, ore, NoStats, 15));
+            Assert.Equal(5, player.GetAmount(ore));
+            Assert.Equal(10, box.GetAmount(ore));
+
+            Assert.Equal(0, InventoryBase.Transfer(player, box, ore, NoStats, 5));
+            Assert.Equal(5, player.GetAmount(ore));
+            Assert.False(player.MoveAllItems(box));
+            Assert.Equal(5, player.GetAmount(ore));
+        }
+
+        [Fact]
+        public void ABatchIsAddedOrRemovedWholeOrNotAtAll()
+        {
+            var ore = Item("Ore", 10);
+            var coal = Item("Coal", 10);
+            var recipe = Asset<Recipe>("m_inputs", new[] { new InventoryItem(ore, 4), new InventoryItem(coal, 2), new InventoryItem(ore, 4) });
+            var chest = NewInventory(2);
+            chest.Add(coal, NoStats, 1);
+
+            Assert.False(chest.RemoveBatch(recipe.UniqueInputs));
+            Assert.Equal(1, chest.GetAmount(coal));
+            Assert.True(chest.AddBatch(recipe.UniqueInputs));
+            Assert.Equal(8, chest.GetAmount(ore));
+            Assert.False(chest.AddBatch(recipe.UniqueInputs));
+            Assert.Equal(8, chest.GetAmount(ore));
+            Assert.Equal(3, chest.GetAmount(coal));
+            Assert.True(chest.RemoveBatch(recipe.UniqueInputs));
+            Assert.Equal(0, chest.GetAmount(ore));
+        }
+
+        [Fact]
+        public void MovingASlotOntoAnotherMergesTheSameItemAndSwapsOthers()
+        {
+            var ore = Item("Ore", 10);
+            var coal = Item("Coal", 10);
+            var chest = NewInventory(4);
+            chest.SetSlot(0, new InventoryItem(ore, 8));
+            chest.SetSlot(1, new InventoryItem(ore, 6));
+            chest.SetSlot(2, new InventoryItem(coal, 1));
+
+            chest.MoveTo(1, 0, 6);
+            Assert.Equal(10, chest.GetSlot(0).Amount);
+            Assert.Equal(4, chest.GetSlot(1).Amount);
+            chest.MoveTo(2, 0, 1);
+            Assert.Equal(coal, chest.GetSlot(0).Item);
+            Assert.Equal(ore, chest.GetSlot(2).Item);
+            chest.MoveTo(0, 3, 1);
+            Assert.Equal(coal, chest.GetSlot(3).Item);
+            Assert.False(chest.TryGetSlot(0, out _));
+
+            chest.Remove(2, 7);
+            chest.Restack();
+            Assert.Equal(2, chest.UsedSlotCount);
+            Assert.Equal((coal, 1), (chest.GetSlot(0).Item, chest.GetSlot(0).Amount));
+            Assert.Equal((ore, 7), (chest.GetSlot(1).Item, chest.GetSlot(1).Amount));
+        }
+
+        [Fact]
+        public void ALoadedInventoryKeepsOnlyTheSlotsOfItsCapacity()
+        {
+            var ore = Item("Ore", 10);
+            var saved = NewInventory(3);
+            saved.Add(ore, NoStats, 25);
+            var data = new DataInventory();
+            ((IPersistentBehaviour<DataInventory>)saved).Save(data);
+
+            var loaded = NewInventory(2);
+            ((IPersistentBehaviour<DataInventory>)loaded).Load(data);
+            ((IPersistentBehaviourPostLoad)loaded).PostLoad();
+            Assert.Equal(20, loaded.GetAmount(ore));
+        }
+    }
+}
