@@ -107,7 +107,10 @@ public abstract class Producer : NetworkBehaviour
         if (m_progress >= 1)
         {
             if (TryCreateOutput())
+            {
+                OnRecipeProduced(m_activeRecipe);
                 Complete();
+            }
         }
         else if (PreProcess())
         {
@@ -149,7 +152,7 @@ public abstract class Producer : NetworkBehaviour
     }
 
     /// <summary>Announces the produced recipe (on the object's events and to all listeners).</summary>
-    protected void OnRecipeProduced(Recipe recipe)
+    private void OnRecipeProduced(Recipe recipe)
     {
         var args = new RecipeProducedEvent { Recipe = recipe };
         if (m_events != null)
