@@ -104,31 +104,28 @@ public abstract class Producer : NetworkBehaviour
     {
         TryPushOutput();
         float progressPerSecond = 0;
-        if (m_progress >= 1)
-        {
-            if (TryCreateOutput())
-            {
-                OnRecipeProduced(m_activeRecipe);
-                Complete();
-            }
-        }
-        else if (PreProcess())
+        if (m_progress < 1 && PreProcess())
         {
             progressPerSecond = m_speed / Mathf.Max(0.01f, m_activeRecipe.ProductionTime);
             UpdateProgress(progressPerSecond);
         }
-        else
+        else if (m_progress < 1)
         {
             m_inputsLoaded = TrySyncInputs() && m_activeRecipe != null && m_queueSize != 0;
+        }
+        if (m_progress >= 1 && TryCreateOutput())
+        {
+            OnRecipeProduced(m_activeRecipe);
+            Complete();
         }
         m_viewProgressPerSecond = m_progress > 0 && m_progress < 1 ? progressPerSecond : 0;
         m_state = GetState();
     }
 
-    /// <summary>Whether production can go on this frame: running, a recipe queued and its inputs loaded.</summary>
+    /// <summary>Whether production can go on this frame: running, a producible recipe queued and its inputs loaded.</summary>
     protected virtual bool PreProcess()
     {
-        if (!m_isRunning || m_activeRecipe == null || m_queueSize == 0)
+        if (!m_isRunning || m_activeRecipe == null || m_queueSize == 0 || !IsProducible(m_activeRecipe))
             return false;
         m_inputsLoaded = TrySyncInputs();
         return m_inputsLoaded;
