@@ -10,13 +10,17 @@ namespace Dorvoria.Tests
         internal static (int code, string output) RunStart(params string[] args) => RunStartWithInput(null, args);
 
         // With input, the lines are typed on the start's standard input.
-        internal static (int code, string output) RunStartWithInput(string input, params string[] args)
+        internal static (int code, string output) RunStartWithInput(string input, params string[] args) =>
+            RunStartIn(Directory.CreateTempSubdirectory("dorvoria-start").FullName, input, args);
+
+        // In the given working directory (the player's data folders are under it).
+        internal static (int code, string output) RunStartIn(string workDir, string input, params string[] args)
         {
             var dll = Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "Dorvoria.dll");
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = input != null, UseShellExecute = false };
             info.ArgumentList.Add(dll);
             foreach (var a in args) info.ArgumentList.Add(a);
-            info.WorkingDirectory = Directory.CreateTempSubdirectory("dorvoria-start").FullName;
+            info.WorkingDirectory = workDir;
             using var p = Process.Start(info);
             if (input != null) { p.StandardInput.Write(input); p.StandardInput.Close(); }
             var err = p.StandardError.ReadToEndAsync();

@@ -182,7 +182,8 @@ namespace UnityEngine
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrEmpty(json)) return;
-            JsonConvert.PopulateObject(json, objectToOverwrite, s_Settings);
+            // The whole text is read first: a malformed one changes nothing, as with Unity's parser.
+            JsonSerializer.Create(s_Settings).Populate(JToken.Parse(json).CreateReader(), objectToOverwrite);
             (objectToOverwrite as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 

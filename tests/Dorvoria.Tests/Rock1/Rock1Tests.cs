@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Rock.Text;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.AI;
@@ -108,6 +109,39 @@ namespace Dorvoria.Tests.Rock1
             Assert.InRange(stats.PathCalculationMs, 30, 5000);
             var added = NavMeshGlobalStats.Stats - before;
             Assert.Equal((1, stats.PathCalculationMs), (added.SuccessfulPaths, added.TotalCalculationDurationMs));
+        }
+
+        [Fact]
+        public void GridModulesTakeTheCellsOfTheirRotatedBoundsInTheContainer()
+        {
+            var grid = Add<GridContainer>(New("Grid"));
+            var module = Add<GridModule>(New("Module", grid.gameObject), "SizeX", 2, "SizeY", 2, "SizeZ", 4);
+            module.transform.localPosition = new Vector3(1, 0, 3); // cell (2, 0, 6), turned a quarter: 4 long in x, 2 back in z
+            module.transform.localRotation = Quaternion.Euler(0, 90, 0);
+            grid.gameObject.SetActive(true);
+            Assert.Equal(new BoundsI(new Vector3I(2, 0, 4), new Vector3I(6, 2, 6)), module.Bounds);
+            bool Empty(int x, int y, int z) => grid.IsAreaEmpty(new Vector3I(x, y, z), Vector3I.One);
+            Assert.Equal(new[] { false, false, true, true }, new[] { Empty(2, 0, 4), Empty(5, 1, 5), Empty(6, 0, 4), Empty(2, 0, 3) });
+            grid.SetObstacle(module, new BoundsI(new Vector3I(8, 0, 8), new Vector3I(10, 2, 10)));
+            Assert.False(Empty(9, 1, 9));
+            grid.ClearObstacle(module);
+            module.gameObject.SetActive(false);
+            Assert.True(Empty(9, 1, 9) && Empty(5, 1, 5));
+        }
+
+        [Fact]
+        public void HelpCommandsNameThePageAndSectionThePlayerHasVisited()
+        {
+            Assert.True(Help.TryParseCommand("?Drillship#Engines", out char command, out StringSpan pageAndSection));
+            Help.SplitPageId(pageAndSection, out StringSpan page, out StringSpan section);
+            Assert.Equal(('?', "Drillship", "Engines"), (command, page.ToString(), section.ToString()));
+            var help = Add<PlayerHelp>(New("Player"));
+            Assert.True(help.SetVisited(page));
+            Assert.False(help.SetVisited("Drillship")); // the same characters: already visited
+            Assert.True(help.IsVisited("Drillship") && !help.IsVisited("Drill") && !help.IsVisited(section));
+            var data = new PlayerHelp.DataPlayerHelp();
+            ((IPersistentBehaviourBase<PlayerHelp.DataPlayerHelp>)help).Save(data);
+            Assert.Equal("Drillship", data.Pages.Single().Name);
         }
     }
 }

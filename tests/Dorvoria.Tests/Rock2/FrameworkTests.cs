@@ -90,5 +90,41 @@ namespace Dorvoria.Tests.Rock2
             RunFrames(30);
             Assert.Equal(new[] { "short", "long" }, ends);
         }
+
+        [Fact]
+        public void ABoardingDroneReturnsWhenItsTimeoutRunsOutUnlessItIsReset()
+        {
+            var drone = Add<BoardingDrone>(New("Drone"), "m_timeout", 0.5f);
+            drone.DeployTo(Add<BoardingDroneLocation>(New("Site")));
+            RunFrames(20);
+            drone.ResetTimeout();
+            RunFrames(20); // past the first timeout
+            Assert.True(drone.IsDeployed && !drone.HasTimeouted);
+            RunFrames(20);
+            Assert.True(!drone.IsDeployed && drone.HasTimeouted);
+        }
+
+        [Fact]
+        public void TheArmorDropEffectFollowsItsCurveUntilItEndsOrIsDisabled()
+        {
+            var go = New("Player");
+            var events = go.AddComponent<GameObjectEvents>();
+            var group = go.AddComponent<CanvasGroup>();
+            var effect = Add<ArmorDropPostprocess>(go, "m_events", events, "m_canvasGroup", group, "m_curve", AnimationCurve.Linear(0, 1, 0.5f, 0.5f));
+            go.SetActive(true);
+            events.Raise(new ArmorChangedEvent(null, 0.5f, null, 0f));
+            RunFrames(15);
+            Assert.InRange(group.alpha, 0.7f, 0.8f);
+            RunFrames(20);
+            Assert.Equal(0f, group.alpha);
+            events.Raise(new ArmorChangedEvent(null, 0.5f, null, 0.2f)); // armor left: no effect
+            Assert.Equal(0f, group.alpha);
+            events.Raise(new ArmorChangedEvent(null, 0.5f, null, 0f));
+            RunFrames(5);
+            effect.enabled = false;
+            effect.enabled = true;
+            RunFrames(5);
+            Assert.Equal(0f, group.alpha);
+        }
     }
 }
