@@ -32,7 +32,7 @@ namespace UnityEngine
         public static bool isFocused => true;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
+        public static string version => "1.33.156"; // the newest save version the game upgrades to (SavedGame)
         public static string productName => "Dorvoria";
         public static string companyName => "Dorvoria";
         public static string identifier => "com.Dorvoria.Dorvoria";
