@@ -1,0 +1,227 @@
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Dorvoria.Tests.Ui
+{
+    // The game's texts, screens, tooltips, HUD markers and notices, and help pages. Texts come from a language file of the
+    // test (xx.json); the default language is set again afterwards.
+    [Collection("Engine")]
+    public class UiTests : SceneTest
+    {
+        private static readonly string LanguageFile = Path.Combine(LocalizationManager.Folder, "xx.json");
+
+        private static void UseLanguage(string texts)
+        {
+            Directory.CreateDirectory(LocalizationManager.Folder);
+            File.WriteAllText(LanguageFile, texts);
+            LocalizationManager.SetLanguage("xx");
+        }
+
+        [Fact]
+        public void AKeyMadeFromTheAssetNameShowsTheLanguagesTextAndAMissingKeyShowsTheKey()
+        {
+            var message = ScriptableObject.CreateInstance<HudMessageAsset>();
+            message.name = "drillReady";
+            message.TitleLocalization = "Drill ready";
+            message.TextLocalization = "Board the drillship";
+            UseLanguage("{ \"hud.message.drillReady.title\": \"Foreuse prête\" }");
+            message.GenerateIds();
+            HudMessageData data = message;
+            Assert.Equal("Foreuse prête", data.Title.Text);
+            Assert.Equal("hud.message.drillReady.text", data.Text.Text);
+            Object.DestroyImmediate(message);
+        }
+
+        [Fact]
+        public void ALocalizedBehaviourFormatsItsTextAgainWhenTheLanguageChanges()
+        {
+            UseLanguage("{}");
+            var text = Add<TextMeshProUGUI>(New("Version"));
+            Add<VersionText>(text.gameObject, "m_id", "menu.version", "m_format", "{0} ({1})", "m_comment", "", "m_text", text);
+            text.gameObject.SetActive(true);
+            Assert.Equal("menu.version", text.text);
+            UseLanguage("{ \"menu.version\": \"Version {0}, {1}\" }");
+            Assert.Equal($"Version {Application.version}, EarlyAccess", text.text);
+        }
+
+        [Fact]
+        public void TheMainMenuStacksItsScreensAndResumesTheGameWhenTheLastOneHides()
+        {
+            var root = New("MainMenu");
+            var manager = Add<MainMenuManager>(root);
+            var menu = Add<MenuUtils>(root);
+            var title = Add<UiScreen>(New("Title", root));
+            var options = Add<UiScreen>(New("Options", root));
+            title.gameObject.SetActive(false);
+            options.gameObject.SetActive(false);
+            root.SetActive(true);
+
+            menu.OpenMainMenu(options);
+            menu.OpenMainMenu(title);
+            Assert.Same(manager, UiScreenManager<MainMenuManager>.Instance);
+            Assert.Equal(new[] { title }, manager.ScreenStack);
+            Assert.False(options.gameObject.activeSelf);
+            Time.timeScale = 0f;
+            manager.Open(options);
+            Assert.False(title.gameObject.activeSelf);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(manager.CloseTop());
+            Assert.True(title.gameObject.activeSelf);
+            Assert.True(manager.CloseTop());
+            Assert.False(manager.CloseTop());
+            Assert.False(manager.IsActive);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void AScreenGivenAsAPrefabIsOpenedAsOneInstanceUnderTheManager()
+        {
+            var root = New("MainMenu");
+            var manager = Add<MainMenuManager>(root);
+            var prefab = Add<UiScreen>(New("Dialog", New("Prefabs")));
+            root.SetActive(true);
+            var dialog = manager.Open(prefab);
+            Assert.Same(root.transform, dialog.transform.parent);
+            Assert.True(manager.IsOpened(prefab));
+            Assert.True(manager.Close(prefab));
+            Assert.False(dialog.gameObject.activeSelf);
+            Assert.Same(dialog, manager.Open(prefab));
+        }
+
+        [Fact]
+        public void ATooltipShowsTheTextItWasGivenWhileThePointerIsOverItsElement()
+        {
+            var item = New("Category");
+            var tooltip = New("Tooltip", item);
+            var label = Add<TextMeshProUGUI>(New("Label", tooltip));
+            var ui = Add<InventoryCategoryFilterItemUi>(item, "m_filter", Add<InventoryCategoryFilter>(New("Filter")), "m_toggle", Add<Toggle>(New("Toggle", item)),
+                "m_icon", Add<Image>(New("Icon", item)), "m_tooltip", Add<TooltipText>(item, "m_tooltip", tooltip, "m_label", label));
+            tooltip.SetActive(false);
+            item.SetActive(true);
+            var category = ScriptableObject.CreateInstance<ItemCategory>();
+            category.name = "Tools";
+            ui.SetData(category);
+            ExecuteEvents.Execute(item, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            Assert.True(tooltip.activeSelf);
+            Assert.Equal("Tools", label.text);
+            ExecuteEvents.Execute(item, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
+            Assert.False(tooltip.activeSelf);
+
+            ui.SetData(null);
+            ExecuteEvents.Execute(item, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            Assert.False(tooltip.activeSelf);
+            Object.DestroyImmediate(category);
+        }
+
+        [Fact]
+        public void AHudMarkerGetsItsElementOnTheScreenOrAtItsEdgeUntilItIsRemoved()
+        {
+            var hud = New("Hud");
+            hud.AddComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+            var markers = hud.AddComponent<CameraHudMarkers>();
+            markers.Screen = hud.AddComponent<Canvas>();
+            markers.Camera = New("Camera", hud).AddComponent<Camera>();
+            var elementPrefab = New("MarkerUi", New("Prefabs"));
+            elementPrefab.AddComponent<RectTransform>();
+            var ship = Add<PrefabHudMarker>(New("Ship"), "m_uiElementPrefab", elementPrefab.AddComponent<HudMarkerElement>(), "m_visibilityDistance", 100f);
+            ship.transform.position = new Vector3(0, 0, 50);
+            hud.SetActive(true);
+            ship.gameObject.SetActive(true);
+            RunFrames(1);
+
+            var element = Assert.Single(hud.GetComponentsInChildren<HudMarkerElement>());
+            Assert.Same(ship, element.Source);
+            Assert.True(element.IsOnScreen);
+            ship.transform.position = new Vector3(10, 0, -50);
+            ship.UpdatePosition();
+            RunFrames(1);
+            Assert.False(element.IsOnScreen);
+            ship.transform.position = new Vector3(0, 0, 500);
+            ship.UpdatePosition();
+            RunFrames(1);
+            Assert.False(element.gameObject.activeSelf);
+            ship.gameObject.SetActive(false);
+            RunFrames(1);
+            Assert.True(element == null);
+        }
+
+        [Fact]
+        public void ANoticeShowsItsLocalizedTextWithItsArgumentsUntilItStops()
+        {
+            var notice = ScriptableObject.CreateInstance<HudNotification>();
+            notice.name = "drillBroken";
+            notice.Text = new LocalizedString("hud.notification.drillBroken", "Drill broken", null);
+            UseLanguage("{ \"hud.notification.drillBroken\": \"Drill broken, {0} s to repair\" }");
+            var display = New("Notices");
+            var template = Add<TextMeshProUGUI>(New("Notice", New("Templates")));
+            Add<HudNotificationDisplay>(display, "m_container", New("List", display), "m_template", template.gameObject);
+            display.SetActive(true);
+
+            HudNotifications.Add(notice, 30);
+            RunFrames(1);
+            var shown = display.GetComponentsInChildren<TextMeshProUGUI>();
+            Assert.Equal("Drill broken, 30 s to repair", Assert.Single(shown).text);
+            notice.StopPlaying();
+            RunFrames(1);
+            Assert.Empty(display.GetComponentsInChildren<TextMeshProUGUI>());
+
+            HudNotifications.Add("noSuchNotice");
+            Assert.Contains(Log, line => line.Contains("'noSuchNotice' not found"));
+            Assert.True(HudNotifications.Contains("noSuchNotice"));
+            HudNotifications.Remove("noSuchNotice");
+            Object.DestroyImmediate(notice);
+        }
+
+        [Fact]
+        public void TheHelpScreenListsThePagesThatHelpCommandsEnabled()
+        {
+            var player = New("Player", New("Prefabs"));
+            player.AddComponent<NetworkIdentity>(); player.AddComponent<Player>();
+            var host = New("NetworkManager").AddComponent<NetworkManager>();
+            host.playerPrefab = player;
+            host.StartHost();
+            var helpPages = New("HelpPages");
+            helpPages.AddComponent<NetworkIdentity>(); helpPages.AddComponent<EnabledHelpPages>();
+            helpPages.SetActive(true);
+            Help.RunCommandServer("drills");
+
+            var screen = New("Help");
+            var list = New("List", screen);
+            var templates = New("Templates");
+            var g = New("Group", templates);
+            var group = Add<HelpListGroupUi>(g, "m_label", g.AddComponent<TextMeshProUGUI>(), "m_itemContainer", g, "m_toggle", g.AddComponent<Toggle>());
+            var i = New("Item", templates);
+            var item = Add<HelpListElementUi>(i, "m_label", i.AddComponent<TextMeshProUGUI>(), "m_toggle", i.AddComponent<Toggle>(), "m_unreadMark", New("Unread", i));
+            var pages = New("Pages", screen);
+            Add<HelpPageGroup>(pages, "m_groupName", new LocalizedString("Machines"));
+            Add<HelpPageUI>(New("Drills", pages), "m_pageId", "drills", "m_pageName", new LocalizedString("Drills"));
+            Add<HelpPageUI>(New("Cranes", pages), "m_pageId", "cranes", "m_pageName", new LocalizedString("Cranes"));
+            var title = Add<TextMeshProUGUI>(New("Title", screen));
+            var (back, forward) = (InputActionReference.Create(new InputAction("Back")), InputActionReference.Create(new InputAction("Forward")));
+            Add<HelpScreenUI>(screen, "m_pageList", list, "m_pageListGroupTemplate", group, "m_pageListItemTemplate", item, "m_pageContainer", pages, "m_title", title, "m_historyBack", back, "m_historyForward", forward);
+            screen.SetActive(true);
+            Assert.Equal("Drills", title.text);
+            Assert.Equal(new[] { "Drills" }, list.GetComponentsInChildren<HelpListElementUi>().Select(e => e.Label.text));
+            Object.DestroyImmediate(back);
+            Object.DestroyImmediate(forward);
+        }
+
+        public override void Dispose()
+        {
+            if (File.Exists(LanguageFile)) File.Delete(LanguageFile);
+            LocalizationManager.SetLanguage(LocalizationManager.DefaultLanguageCode);
+            Time.timeScale = 1f;
+            HudNotifications.Remove("drillBroken");
+            NetworkManager.Shutdown();
+            foreach (var player in Object.FindObjectsByType<Player>(FindObjectsSortMode.None)) Object.DestroyImmediate(player.gameObject);
+            base.Dispose();
+        }
+    }
+}
