@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's serialization as Instantiate uses it: the game's fields that Unity serializes (public or
 // [SerializeField], not [NonSerialized], of a serializable type) are copied deeply, the engine's own state is copied
-// whole, and references to objects inside the copied tree point to their copies.
+// whole, and references to objects inside the copied tree point to their copies. Objects held by [SerializeReference]
+// fields are copied whatever their type, once per copied object, so that references shared inside it stay shared.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +16,13 @@ namespace UnityEngine
         private const BindingFlags kFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         private static readonly Assembly s_Engine = typeof(Object).Assembly;
         private static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
+        [ThreadStatic] private static Dictionary<object, object> s_Refs;
+
+        private sealed class ByReference : IEqualityComparer<object>
+        {
+            bool IEqualityComparer<object>.Equals(object x, object y) => ReferenceEquals(x, y);
+            int IEqualityComparer<object>.GetHashCode(object o) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(o);
+        }
 
         internal static bool IsSerialized(FieldInfo f)
         {
@@ -53,12 +61,13 @@ namespace UnityEngine
 
         internal static void CopyFields(object src, object dst, Dictionary<int, Object> map, int depth = 0)
         {
+            if (depth == 0) (s_Refs ??= new Dictionary<object, object>(new ByReference())).Clear();
             (src as ISerializationCallbackReceiver)?.OnBeforeSerialize();
-            foreach (var f in Fields(src.GetType())) f.SetValue(dst, Copy(f.GetValue(src), map, depth + 1));
+            foreach (var f in Fields(src.GetType())) f.SetValue(dst, Copy(f.GetValue(src), map, depth + 1, f.IsDefined(typeof(SerializeReference), true)));
             (dst as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
-        private static object Copy(object v, Dictionary<int, Object> map, int depth)
+        private static object Copy(object v, Dictionary<int, Object> map, int depth, bool byRef = false)
         {
             switch (v)
             {
@@ -67,23 +76,26 @@ namespace UnityEngine
                 case string _: return v;
                 case Array a when a.Rank == 1:
                     var arr = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
-                    for (int i = 0; i < a.Length; i++) arr.SetValue(Copy(a.GetValue(i), map, depth), i);
+                    for (int i = 0; i < a.Length; i++) arr.SetValue(Copy(a.GetValue(i), map, depth, byRef), i);
                     return arr;
             }
             var t = v.GetType();
-            if (t.IsPrimitive || t.IsEnum || depth > 10) return depth > 10 && !t.IsValueType ? null : v;
+            byRef &= !t.IsValueType;
+            if (byRef && s_Refs.TryGetValue(v, out var shared)) return shared;
+            if (t.IsPrimitive || t.IsEnum || depth > 10 && !byRef) return depth > 10 && !t.IsValueType ? null : v;
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(t);
-                foreach (var e in (IList)v) list.Add(Copy(e, map, depth));
+                foreach (var e in (IList)v) list.Add(Copy(e, map, depth, byRef));
                 return list;
             }
             if (t.IsValueType && t.Assembly == s_Engine) return v;
-            if (!IsSerializableType(t, false) && !t.IsValueType) return v;
+            if (!byRef && !IsSerializableType(t, false) && !t.IsValueType) return v;
             var copy = t.IsValueType ? Activator.CreateInstance(t)
                 : t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                     ? Activator.CreateInstance(t, true) : FormatterServices.GetUninitializedObject(t);
-            CopyFields(v, copy, map, depth);
+            if (byRef) s_Refs[v] = copy;
+            CopyFields(v, copy, map, byRef ? 1 : depth);
             return copy;
         }
     }

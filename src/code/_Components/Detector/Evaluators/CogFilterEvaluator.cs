@@ -25,6 +25,12 @@ public struct CogFilterEvaluator : IDetectorEvaluator
     public int CurrentTargetInstanceId;
     public bool TargetProjectiles;
 
+    static CogFilterEvaluator()
+    {
+        DetectorStorage<CogFilterEvaluator>.MaxCastsPerDetector = 16;
+        DetectorStorage<CogFilterEvaluator>.UseSphereCasts = true;
+    }
+
     public bool Evaluate(DetectorTransform detector, TargetTransform target, TargetSettings targetSettings, out float metric, out DetectorCast cast)
     {
         float3 eye = Math.transform(detector.Transform, LocalOffset);
