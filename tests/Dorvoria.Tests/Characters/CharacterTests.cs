@@ -300,6 +300,46 @@ namespace Dorvoria.Tests.Characters
         }
     }
 
+    // Helper drones: a drone bay of the drillship sends its drone out to work and takes it back.
+    [Collection("Engine")]
+    public class HelperDroneTests : ServerTest
+    {
+        [Fact]
+        public void AHelperDroneFliesOutWorksAndComesBackIntoItsModule()
+        {
+            var ship = New("ship");
+            ship.AddComponent<Submarine>();
+            ship.AddComponent<Team>().SetTeam(TeamId.Player);
+            var bay = New("drone bay", ship);
+            bay.AddComponent<NetworkIdentity>();
+            var (clip, animator, pivot) = (new AnimationClip(), bay.AddComponent<Animator>(), New("pivot", bay).transform);
+            var hatch = Add<ToggleAnimation>(bay, "m_animator", animator, "m_enableClip", clip, "m_disableClip", clip, "m_notifications", bay.AddComponent<PlayableNotifications>());
+            var module = Add<HelperDroneModule>(bay, "m_module", Add<PackableModule>(bay, "m_animator", animator, "m_close", clip, "m_open", clip, "m_standby", clip, "m_run", clip, "m_deployState", true),
+                "m_animation", hatch, "m_target", Add<Target>(bay), "m_pivot", pivot);
+            Spawned(ship);
+            var go = New("drone");
+            go.AddComponent<NetworkIdentity>();
+            go.AddComponent<Team>();
+            var drone = Add<HelperDrone>(go, "m_target", Add<Target>(go), "m_animator", go.AddComponent<Animator>(), "m_visible", New("body", go),
+                "m_travelTime", 0.2f, "m_surfaceDuration", 0.1f, "m_undergroundDuration", 0.1f);
+            Spawned(go);
+            var states = new List<HelperDroneState>();
+            drone.StateChanged += () => states.Add(drone.CurrentState);
+            module.SetDrone(drone);
+            Assert.Equal(TeamId.Player, drone.Target.Team.TeamId);
+            drone.Deploy(new VerticalPlacement(new Vector3(30, 0, 0), 0f));
+            hatch.SetState(true);
+            RunFrames(30);
+            Assert.Equal(new Vector3(30, 0, 0), go.transform.position);
+            drone.Return();
+            RunFrames(30);
+            hatch.SetState(false);
+            Assert.Same(pivot, go.transform.parent);
+            Assert.Equal(new[] { HelperDroneState.Ready, HelperDroneState.Deploying, HelperDroneState.Traveling, HelperDroneState.GoingSurface, HelperDroneState.Working,
+                HelperDroneState.GoingUnderground, HelperDroneState.Traveling, HelperDroneState.Loading, HelperDroneState.Ready }, states);
+        }
+    }
+
     // Detectors: the targets a cog's eyes find through the detection jobs, by team, view and sight.
     [Collection("Engine")]
     public class DetectorTests : SceneTest
