@@ -274,13 +274,18 @@ namespace Dorvoria.Tests.Characters
         }
 
         [Fact]
-        public void AButtonUsesTheActionItNamesOnAnotherObject()
+        public void AButtonUsesTheActionItNamesOnAnotherObjectAndAClientOnlyForItsPlayer()
         {
-            var door = New("door");
-            door.AddComponent<NetworkIdentity>();
-            var clip = new AnimationClip();
-            var toggle = Add<NetworkUseAnimation>(door, "m_animator", door.AddComponent<Animator>(), "m_enableClip", clip, "m_disableClip", clip);
-            Spawned(door);
+            NetworkUseAnimation Door(bool spawned)
+            {
+                var door = New("door");
+                door.AddComponent<NetworkIdentity>();
+                var clip = new AnimationClip();
+                var animation = Add<NetworkUseAnimation>(door, "m_animator", door.AddComponent<Animator>(), "m_enableClip", clip, "m_disableClip", clip);
+                if (spawned) Spawned(door); else door.SetActive(true);
+                return animation;
+            }
+            var toggle = Door(true);
             var users = new List<GameObject>();
             var pressed = new GameObjectEvent();
             pressed.AddListener(users.Add);
@@ -297,6 +302,10 @@ namespace Dorvoria.Tests.Characters
             broken.Use(player);
             Assert.True(toggle.TargetState);
             Assert.Single(users);
+            var unspawned = Door(false);
+            Assert.False(unspawned.Actions.Use("Use", player));
+            Assert.False(unspawned.TargetState);
+            Assert.Contains(Log, line => line.StartsWith("Client called use on 'door' with other object than Player.Local"));
         }
     }
 
@@ -372,6 +381,22 @@ namespace Dorvoria.Tests.Characters
             wall.SetActive(true);
             RunFrames(3);
             Assert.Equal(new Component[] { felt, ahead }, detector.Handle.GetTargets().Select(e => e.Target));
+        }
+
+        [Fact]
+        public void ATeslaHoldsItsCurrentTargetFirstUpToItsLeashRange()
+        {
+            var tesla = new TeslaFilterEvaluator(10, 20, 0, 90, 0, 0, TeamRelations.GetEnemies(TeamId.Cog), currentTarget: 7);
+            var eye = new DetectorTransform { Rotation = Unity.Mathematics.quaternion.identity };
+            bool Sees(int id, float z, out float metric) => tesla.Evaluate(eye, new TargetTransform { Position = new Unity.Mathematics.float3(0, 0, z) },
+                new TargetSettings { InstanceId = id }, out metric, out _);
+            Assert.True(Sees(7, 15, out var metric));
+            Assert.Equal(float.MinValue, metric);
+            Assert.False(Sees(8, 15, out _));
+            Assert.True(Sees(8, 5, out metric));
+            Assert.Equal(5, metric);
+            Assert.False(Sees(7, 25, out _));
+            Assert.False(Sees(8, -5, out _));
         }
     }
 }
