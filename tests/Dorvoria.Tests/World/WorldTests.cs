@@ -1,0 +1,169 @@
+using System.Linq;
+using Dorvoria.Tests.Networking;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Rendering.Universal;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Dorvoria.Tests.World
+{
+    [Collection("Engine")]
+    public class WorldTests : HostTest
+    {
+        [Fact]
+        public void APlayerPicksOreFromADepositAsFarAsHisInventoryTakesIt()
+        {
+            var prefab = New("PlayerPrefab");
+            Add<NetworkIdentity>(prefab);
+            Add<Inventory>(prefab, "m_capacity", 3);
+            var player = StartSingleplayer(prefab);
+            var inventory = player.GetComponent<Inventory>();
+            var ore = ScriptableObject.CreateInstance<ItemDefinition>();
+            var deposit = New("Deposit");
+            Add<NetworkIdentity>(deposit);
+            var visuals = New("Visuals", deposit);
+            var rock = New("Rock", visuals);
+            var location = Add<DepositLocationSurface>(deposit, "m_ore", ore, "m_deposit",
+                Add<DepositPrefab>(visuals, "m_parts", new[] { new DepositPrefab.Part { GameObject = rock, MinYield = 0, MaxYield = 100 } }));
+            var picking = Add<DepositPicking>(deposit, "m_deposit", location);
+            deposit.SetActive(true);
+            NetworkServer.Spawn(deposit);
+            location.Yield = 5;
+            try
+            {
+                player.transform.position = new Vector3(0, 0, 20);
+                ((IUseComponent)picking).Use(player);
+                Assert.Equal((0, 5), (inventory.GetAmount(ore), location.Yield));
+                player.transform.position = Vector3.zero;
+                ((IUseComponent)picking).Use(player);
+                Assert.Equal(3, inventory.GetAmount(ore));
+                Assert.Equal(2, location.Yield);
+                Assert.True(rock.activeSelf);
+                inventory.Remove(ore, 3);
+                ((IUseComponent)picking).Use(player);
+                Assert.Equal((2, 0), (inventory.GetAmount(ore), location.Yield));
+                Assert.False(rock.activeSelf);
+                Assert.Equal(UseState.Disabled, ((IUseComponent)picking).GetState(player));
+            }
+            finally
+            {
+                Object.DestroyImmediate(ore);
+            }
+        }
+
+        [Fact]
+        public void APalettesDecalsArePaintedOnTheLayersTheyAreOnOnly()
+        {
+            var ship = New("Ship");
+            var palette = Add<PaintPalette>(ship, "m_patterns", new[] { new PaintPalette.Pattern(Color.red) });
+            var hull = New("Hull", ship);
+            var renderer = Add<MeshRenderer>(hull);
+            renderer.sharedMaterial = new Material(Shader.Find("Paint job"));
+            var element = Add<PaintElement>(hull, "m_renderers", new[] { new PaintElement.Element { Renderer = renderer, RendererToElement = Matrix4x4.identity } });
+            Add<SinglePaintContainer>(hull, "m_elements", new[] { element });
+            ship.SetActive(true);
+            var logo = ScriptableObject.CreateInstance<ResourceDefinition>();
+            logo.Resource = new Texture2D(4, 4);
+            try
+            {
+                palette.SetDecal(0, 0, new PaintDecal(Color.white) { TextureResource = logo, Layers = PaintDecalLayer.Exterior | PaintDecalLayer.Hull });
+                palette.SetDecal(0, 1, new PaintDecal(Color.black) { TextureResource = logo, Layers = PaintDecalLayer.Interior });
+                palette.SetDecal(0, 2, new PaintDecal(Color.black)); // no texture: painted nowhere
+                palette.Apply();
+                // The container paints its elements with every layer of the pattern.
+                Assert.Equal(0b011, renderer.material.GetInt(PaintPatternProperties.DecalMaskId));
+                element.ApplyPaint(palette.GetRuntime(0), PaintDecalLayer.Interior | PaintDecalLayer.Guts, Matrix4x4.identity);
+                Assert.Equal(0b010, renderer.material.GetInt(PaintPatternProperties.DecalMaskId));
+                element.ApplyPaint(palette.GetRuntime(0), PaintDecalLayer.Hull, Matrix4x4.identity);
+                Assert.Equal(0b001, renderer.material.GetInt(PaintPatternProperties.DecalMaskId));
+                Assert.Same(logo.Resource, renderer.material.GetTexture(PaintPatternProperties.DecalId[0]));
+            }
+            finally
+            {
+                Object.DestroyImmediate(logo.Resource);
+                Object.DestroyImmediate(logo);
+            }
+        }
+
+        [Fact]
+        public void APaletteSendsThePatternsAndDecalsChangedSinceItWasSpawned()
+        {
+            var server = Add<PaintPalette>(New("Palette"), "m_patterns", new[]
+            {
+                new PaintPalette.Pattern(Color.red) { Tag = "hull" }, new PaintPalette.Pattern(Color.blue) { Tag = "drill" },
+            });
+            var client = Add<PaintPalette>(New("ClientPalette"));
+            Sync(server, client, true);
+            Assert.Equal(new[] { "hull", "drill" }, client.Patterns.Select(p => p.Tag));
+
+            client[0].Tag = "kept";
+            server.SetDecal(1, 1, new PaintDecal(Color.green) { Layers = PaintDecalLayer.Drill, Position = new Vector3(0.5f, 1f, -2f) });
+            Sync(server, client, false);
+            Assert.Equal(new[] { "kept", "drill" }, client.Patterns.Select(p => p.Tag));
+            var decal = client[1].Decals[1];
+            Assert.Equal((PaintDecalLayer.Drill, new Vector3(0.5f, 1f, -2f)), (decal.Layers, decal.Position));
+            Assert.Equal(Color.green, decal.Gradient.Single());
+        }
+
+        private static void Sync(PaintPalette server, PaintPalette client, bool fullState)
+        {
+            var writer = new NetworkWriter();
+            server.OnSerialize(writer, fullState);
+            client.OnDeserialize(new NetworkReader(writer.ToArray()), fullState);
+        }
+
+        [Fact]
+        public void TheAntialiasingOptionSetsTheCamerasModeAndKeepsMotionVectorsForTemporalOnly()
+        {
+            var go = New("Camera");
+            var camera = Add<Camera>(go);
+            var data = Add<UniversalAdditionalCameraData>(go);
+            Add<CameraOptions>(go);
+            go.SetActive(true);
+            var before = Options.Instance.Antialiasing;
+            try
+            {
+                camera.depthTextureMode = DepthTextureMode.Depth | DepthTextureMode.MotionVectors;
+                Options.Instance.Antialiasing = AntialiasOption.TaaHigh;
+                Assert.Equal(AntialiasingMode.TemporalAntiAliasing, data.antialiasing);
+                Assert.Equal(DepthTextureMode.Depth | DepthTextureMode.MotionVectors, camera.depthTextureMode);
+                Options.Instance.Antialiasing = AntialiasOption.SmaaLow;
+                Assert.Equal((AntialiasingMode.SubpixelMorphologicalAntiAliasing, AntialiasingQuality.Low), (data.antialiasing, data.antialiasingQuality));
+                Assert.Equal(DepthTextureMode.Depth, camera.depthTextureMode);
+            }
+            finally
+            {
+                Options.Instance.Antialiasing = before;
+            }
+        }
+
+        [Fact]
+        public void AQualityLevelBringsItsProfileReadOnceUnlessTheSettingsAreCustom()
+        {
+            var options = ScriptableObject.CreateInstance<Options>();
+            var (level, lodBias, grass, mips) = (QualitySettings.GetQualityLevel(), QualitySettings.lodBias, QualitySettings.terrainDetailDensityScale, QualitySettings.globalTextureMipmapLimit);
+            try
+            {
+                options.SetRenderQuality(1, false);
+                Assert.Equal((1, 1, 1), (options.BloomQuality, options.ShadowQuality, options.SsaoQuality));
+                float lod = options.Lod;
+                QualitySettings.lodBias = lod + 1;
+                options.ShadowQuality = 0;
+                Assert.True(options.CustomQuality);
+                options.SetRenderQuality(4, true);
+                Assert.Equal((4, 0), (options.RenderQuality, options.ShadowQuality));
+                options.SetRenderQuality(4, false);
+                Assert.Equal((2, 4, 4), (options.BloomQuality, options.ShadowQuality, options.SsaoQuality));
+                options.SetRenderQuality(1, false);
+                Assert.Equal(lod, options.Lod);
+            }
+            finally
+            {
+                QualitySettings.SetQualityLevel(level);
+                (QualitySettings.lodBias, QualitySettings.terrainDetailDensityScale, QualitySettings.globalTextureMipmapLimit) = (lodBias, grass, mips);
+                Object.DestroyImmediate(options);
+            }
+        }
+    }
+}
