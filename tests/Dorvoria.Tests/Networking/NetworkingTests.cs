@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 namespace Dorvoria.Tests.Networking
 {
     // A singleplayer game as StartMultiplayer starts it (a host nobody can join), stopped after the test; a remote client's
-    // connection whose messages are kept (the engine stand-in opens no socket).
+    // connection (the engine stand-in opens no socket): what is sent on it is kept, and received by a client over it.
     public abstract class HostTest : SceneTest
     {
         protected GameObject StartSingleplayer(GameObject playerPrefab = null)
@@ -55,7 +55,14 @@ namespace Dorvoria.Tests.Networking
             public override bool GetCurrentPing(int connectionId, out int pingMs) { pingMs = 0; return false; }
             public override bool ReceiveConnect(out int connectionId) { connectionId = 0; return false; }
             public override bool ReceiveDisconnect(out int connectionId, out int connectionEndReason) { connectionId = connectionEndReason = 0; return false; }
-            public override bool ReceiveData(out int connectionId, out NetworkRawBuffer data) { connectionId = 0; data = default; return false; }
+            private int m_received;
+            public override bool ReceiveData(out int connectionId, out NetworkRawBuffer data)
+            {
+                bool any = m_received < Sent.Count;
+                connectionId = 1;
+                data = any ? new NetworkRawBuffer(Sent[m_received++], IntPtr.Zero, null) : default;
+                return any;
+            }
             public override string GetReasonDesc(int connectionEndReason) => "";
         }
     }
@@ -101,6 +108,32 @@ namespace Dorvoria.Tests.Networking
             player.GetComponent<GameObjectEvents>().Raise(new DamageDealtEvent(teammate, null, new Vector3(0, 0, 80), 5f, false));
             player.GetComponent<GameObjectEvents>().Raise(new DamageDealtEvent(teammate, null, Vector3.zero, 0f, false));
             Assert.Equal(TargetHitFlags.Friendly | TargetHitFlags.LongRange, Assert.Single(hits).Flags);
+        }
+
+        [Fact]
+        public void AStaticRpcRunsOnTheRemoteClientsWithItsArgumentsNotAgainOnTheHost()
+        {
+            var miner = StartSingleplayer().GetComponent<NetworkIdentity>();
+            var remote = new RemoteClient();
+            var client = new NetworkClient(remote.Connection);
+            var mined = new List<MiningEvent>();
+            EventHandler<MiningEvent> onMined = mined.Add;
+            MiningEvent.Mined += onMined;
+            try
+            {
+                var mining = new MiningEvent { Miner = miner, Amount = 3, Location = new Vector3(1, 2, 3), Flags = MiningFlags.Player | MiningFlags.PlaySound };
+                mining.SendRpc();
+                Assert.Empty(mined);
+                mining.SendRpc(remote.Connection);
+                RunFrames(1);
+                var received = Assert.Single(mined);
+                Assert.Equal((miner, 3, new Vector3(1, 2, 3), mining.Flags), (received.Miner, received.Amount, received.Location, received.Flags));
+            }
+            finally
+            {
+                MiningEvent.Mined -= onMined;
+                client.Shutdown();
+            }
         }
 
         [Fact]
