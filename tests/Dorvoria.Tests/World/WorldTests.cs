@@ -26,25 +26,23 @@ namespace Dorvoria.Tests.World
             var rock = New("Rock", visuals);
             var location = Add<DepositLocationSurface>(deposit, "m_ore", ore, "m_deposit",
                 Add<DepositPrefab>(visuals, "m_parts", new[] { new DepositPrefab.Part { GameObject = rock, MinYield = 0, MaxYield = 100 } }));
-            var picking = Add<DepositPicking>(deposit, "m_deposit", location);
+            IUseComponent picking = Add<DepositPicking>(deposit, "m_deposit", location);
             deposit.SetActive(true);
             NetworkServer.Spawn(deposit);
             location.Yield = 5;
             try
             {
-                player.transform.position = new Vector3(0, 0, 20);
-                ((IUseComponent)picking).Use(player);
+                player.transform.position = new Vector3(0, 0, 20); // too far to reach it
+                picking.Use(player);
                 Assert.Equal((0, 5), (inventory.GetAmount(ore), location.Yield));
                 player.transform.position = Vector3.zero;
-                ((IUseComponent)picking).Use(player);
-                Assert.Equal(3, inventory.GetAmount(ore));
-                Assert.Equal(2, location.Yield);
-                Assert.True(rock.activeSelf);
+                picking.Use(player);
+                // Three slots of one ore: the rest stays in the deposit.
+                Assert.Equal((3, 2, true), (inventory.GetAmount(ore), location.Yield, rock.activeSelf));
                 inventory.Remove(ore, 3);
-                ((IUseComponent)picking).Use(player);
-                Assert.Equal((2, 0), (inventory.GetAmount(ore), location.Yield));
-                Assert.False(rock.activeSelf);
-                Assert.Equal(UseState.Disabled, ((IUseComponent)picking).GetState(player));
+                picking.Use(player);
+                Assert.Equal((2, 0, false), (inventory.GetAmount(ore), location.Yield, rock.activeSelf));
+                Assert.Equal(UseState.Disabled, picking.GetState(player));
             }
             finally
             {
