@@ -33,4 +33,5 @@ public enum MapMarkerFlags
     VisibleInShroud = 1 << 2,
     MapLevelPanel = 1 << 3,
     VisibleOffscreen = 1 << 4,
+    FadeLabel = 1 << 5,
 }

@@ -14,7 +14,7 @@ public struct MapMarkerData
     public bool MapLevelPanel => Flags.HasFlag(MapMarkerFlags.MapLevelPanel);
     public bool VisibleOffscreen => Flags.HasFlag(MapMarkerFlags.VisibleOffscreen);
 
-    public MapMarkerData(Vector3 position, int islandLevel, Sprite icon, string tooltip, Vector2 sizeOverride, bool surface, bool essential) : this(position, islandLevel, icon, tooltip, sizeOverride, GetFlags(surface, essential)) { }
+    public MapMarkerData(Vector3 position, int islandLevel, Sprite icon, string tooltip, Vector2 sizeOverride, bool surface, bool essential = false, bool fadeLabel = false) : this(position, islandLevel, icon, tooltip, sizeOverride, GetFlags(surface, essential, fadeLabel)) { }
 
     public MapMarkerData(Vector3 position, int islandLevel, Sprite icon, string tooltip, Vector2 sizeOverride, MapMarkerFlags flags)
     {
@@ -28,8 +28,9 @@ public struct MapMarkerData
 
     public bool IsOnLevel(int islandLevel, bool surface) => Surface == surface && IslandLevel == islandLevel;
 
-    private static MapMarkerFlags GetFlags(bool surface, bool essential) =>
+    private static MapMarkerFlags GetFlags(bool surface, bool essential, bool fadeLabel) =>
         MapMarkerFlags.None
         | (surface ? MapMarkerFlags.Surface : 0)
-        | (essential ? MapMarkerFlags.Essential : 0);
+        | (essential ? MapMarkerFlags.Essential : 0)
+        | (fadeLabel ? MapMarkerFlags.FadeLabel : 0);
 }

@@ -11,4 +11,7 @@ public static class EditorResources
 
 	/// <summary>Folder of the editor resources</summary>
 	public static string Path;
+
+	/// <summary>Cone mesh the gizmos draw as arrow heads; set by the editor tools</summary>
+	public static UnityEngine.Mesh ConeMesh;
 }

@@ -10,7 +10,7 @@ using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RGBAHalf = 17 }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12, BGRA32 = 14, RGBAHalf = 17 }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
@@ -87,6 +87,7 @@ namespace UnityEngine
         }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) m_readable = false; }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
+        public void Compress(bool highQuality) => format = format == TextureFormat.RGB24 ? TextureFormat.DXT1 : TextureFormat.DXT5;
 
         internal bool Load(byte[] data, bool markNonReadable)
         {

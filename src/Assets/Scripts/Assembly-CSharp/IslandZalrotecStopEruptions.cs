@@ -20,15 +20,15 @@ public class IslandZalrotecStopEruptions : MonoBehaviour
 		}
 		if (current.State == current.BeforeEruptionState)
 		{
-			current.SetStates(new IslandState[1] { current.NormalState }, 0, markEruption: true);
+			current.SetStates(new IslandState[1] { current.NormalState }, 0, forceReactivate: true);
 		}
 		else if (current.State == current.NormalState)
 		{
-			current.SetStates(new IslandState[1] { current.NormalState }, 0, markEruption: false);
+			current.SetStates(new IslandState[1] { current.NormalState }, 0, forceReactivate: false);
 		}
 		else if (current.State != current.EruptionState && current.States[0] != current.State)
 		{
-			current.SetStates(current.StateCycle.TakeWhile((IslandState s) => s != current.NormalState).Append(current.NormalState).ToArray(), 0, markEruption: false);
+			current.SetStates(current.StateCycle.TakeWhile((IslandState s) => s != current.NormalState).Append(current.NormalState).ToArray(), 0, forceReactivate: false);
 		}
 	}
 }

@@ -92,12 +92,12 @@ public class BallisticDebug : MonoBehaviour {
                 target,
                 UsedSpeed,
                 Gravity,
-                ref dir,
-                ref dur,
-                ref apex,
-                ref dir2,
-                ref dur2,
-                ref apex2
+                out dir,
+                out dur,
+                out apex,
+                out dir2,
+                out dur2,
+                out apex2
             )
         ) {
             CalculatedTime = dur;
