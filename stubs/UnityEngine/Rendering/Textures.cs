@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (Texture, Texture2D, RenderTexture, Sprite, ImageConversion and the texture enums): textures
-// keep their size, format and settings; Texture2D keeps a managed pixel array; PNG/JPEG headers give LoadImage its size and
-// EncodeToPNG/EncodeToJPG write the pixels as a plain PNG (no JPEG codec here); nothing is drawn.
+// keep their size, format and settings; Texture2D keeps a managed pixel array; PNG/JPEG headers give LoadImage its size,
+// EncodeToTGA writes an uncompressed TGA and EncodeToPNG/JPG/EXR write the pixels as a plain PNG (no JPEG or EXR codec here);
+// nothing is drawn.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -123,6 +124,14 @@ namespace UnityEngine
             return false;
         }
 
+        internal byte[] EncodeTga()
+        {
+            byte[] rgba = Rgba(), tga = new byte[18 + rgba.Length];
+            tga[2] = 2; tga[12] = (byte)width; tga[13] = (byte)(width >> 8); tga[14] = (byte)height; tga[15] = (byte)(height >> 8); tga[16] = 32; tga[17] = 8;
+            for (int i = 0; i < rgba.Length; i += 4) { tga[18 + i] = rgba[i + 2]; tga[19 + i] = rgba[i + 1]; tga[20 + i] = rgba[i]; tga[21 + i] = rgba[i + 3]; }
+            return tga;
+        }
+
         internal byte[] EncodePng()
         {
             var raw = new MemoryStream();
@@ -176,6 +185,8 @@ namespace UnityEngine
         public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodePng();
         public static byte[] EncodeToJPG(this Texture2D tex, int quality) => tex.EncodePng();
         public static byte[] EncodeToJPG(this Texture2D tex) => tex.EncodePng();
+        public static byte[] EncodeToEXR(this Texture2D tex) => tex.EncodePng();
+        public static byte[] EncodeToTGA(this Texture2D tex) => tex.EncodeTga();
     }
 
     public class RenderTexture : Texture
