@@ -32,7 +32,7 @@ namespace UnityEngine
         public static bool isFocused => true;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
+        public static string version => "1.33.156"; // the newest save version the game upgrades to (SavedGame)
         public static string productName => "Dorvoria";
         public static string companyName => "Dorvoria";
         public static string identifier => "com.Dorvoria.Dorvoria";
@@ -182,7 +182,8 @@ namespace UnityEngine
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrEmpty(json)) return;
-            JsonConvert.PopulateObject(json, objectToOverwrite, s_Settings);
+            // The whole text is read first: a malformed one changes nothing, as with Unity's parser.
+            JsonSerializer.Create(s_Settings).Populate(JToken.Parse(json).CreateReader(), objectToOverwrite);
             (objectToOverwrite as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
