@@ -94,10 +94,10 @@ namespace Dorvoria.Tests.Quests
             var log = Screen<QuestLogUi>();
             RunFrames(1);
             Assert.Same(quests[1], log.SelectedQuest);
-            Assert.False(Part<Toggle>(log, "m_questVisible").isOn);
-            Assert.True(Part<Button>(log, "m_abandonButton").interactable);
             log.SetQuestActive();
             Assert.True(quests[1].IsVisible && !quests[0].IsVisible);
+            Assert.True(Part<Toggle>(log, "m_questVisible").isOn);
+            Assert.False(Part<Button>(log, "m_setVisible").interactable);
             log.AbandonSelectedQuest();
             RunFrames(30);
             Assert.Equal(QuestState.Aborted, quests[1].State);
@@ -106,13 +106,38 @@ namespace Dorvoria.Tests.Quests
         }
 
         [Fact]
-        public void AGameQuestIsNeitherOfferedNorStartedWhileThePlayerHasNoDrillship()
+        public void AGameQuestIsNeitherOfferedNorStartedWithoutADrillshipAndALoadedActiveOneIsAborted()
         {
             var quest = StartQuests(Quest<GameQuestConditions>(Add<TaskDestroy>(QuestObject("Drilling"), "m_data", Target()))).Quests[0];
             PlayerQuests.StartQuest(quest);
             RunFrames(30);
             Assert.Equal(QuestState.NotStarted, quest.State);
             Assert.False(PlayerQuests.HasAvailableQuest);
+            var saved = quest.Save();
+            saved.State = QuestState.Active;
+            quest.Load(saved);
+            RunFrames(1);
+            Assert.Equal(QuestState.Aborted, quest.State);
+        }
+
+        [Fact]
+        public void AnEventQuestRunsWithoutBeingOfferedAndTheLogListsItApartFromQuests()
+        {
+            QuestSceneBinding.Instance.Preconditions = Add<TaskPreconditions>(QuestSceneBinding.Instance.gameObject);
+            var lava = Add<LavaSource>(New("Lava"));
+            lava.gameObject.SetActive(true);
+            var lookAround = Asset<TaskDescription>();
+            var quest = StartQuests(Add<E10_LookForQuest>(QuestObject("LookForQuest"), "m_lookAroundTask", lookAround, "m_description", Asset<QuestDescription>())).Quests[0];
+            Assert.True(quest.IsActive && !quest.IsAvailable);
+            Assert.Same(lookAround, Action(quest).TaskDescription);
+            var log = Screen<QuestLogUi>();
+            RunFrames(1);
+            Assert.Same(quest, log.SelectedQuest);
+            Assert.True(Part<Transform>(log, "m_eventPanel").gameObject.activeSelf);
+            Assert.False(Part<Button>(log, "m_abandonButton").interactable);
+            lava.SetSourceActive(false);
+            RunFrames(1);
+            Assert.True(quest.IsCompleted);
         }
 
         [Fact]
