@@ -175,6 +175,18 @@ public class MiningDroneModule : NetworkBehaviour, IDrillshipSystem
         return false;
     }
 
+    // The deposits holding one of the ores, in the form DeployDrone calls.
+    private static bool TryGetRandomDeposit(ArrayReader<DepositLocationSurface> deposits, ArrayReader<ItemDefinition> ores,
+        float droneReach, int agentId, int areaMask, out DepositLocationSurface deposit, out Vector3 location)
+    {
+        Span<ushort> indices = stackalloc ushort[deposits.Count];
+        int count = 0;
+        foreach (ushort index in DepositGroupHelper.CreateSingle(deposits, indices))
+            if (ores.Contains(deposits[index].Ore))
+                indices[count++] = index;
+        return TryGetRandomDeposit(deposits, indices.Slice(0, count), droneReach, agentId, areaMask, out deposit, out location);
+    }
+
     private static bool TryGetRandomDeposit(ArrayReader<DepositLocationSurface> deposits, Span<ushort> depositIndices, 
         float droneReach, int agentId, int areaMask, out DepositLocationSurface deposit, out Vector3 location)
     {

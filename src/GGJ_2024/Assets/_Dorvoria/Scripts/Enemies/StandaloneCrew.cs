@@ -92,6 +92,33 @@ public class StandaloneCrew : CrewBase, IPersistentBehaviourLateLoad<DataStandal
 
 	#region Base functions overrides
 
+	// A group below the reinforcement threshold respawns at a spawn location of the crew's type, once the cooldown that
+	// started with its first loss has passed; an empty group at enable (timer 0) respawns at once.
+	protected override void SpawnAgents(Span<GroupInfo> reinforcements, int maxAgentCount)
+	{
+		if (m_locations == null || !m_locations.Locations.TryGetRandomItem(this, (comp, elem) => elem.SpawnType == comp.m_definition.SpawnType, out var location) || location.Points.Length == 0)
+			return;
+
+		for (var i = 0; i < reinforcements.Length && maxAgentCount > 0; i++)
+		{
+			var info = reinforcements[i];
+			if (info.Reinforcement <= 0)
+				continue;
+			if (float.IsPositiveInfinity(m_timers[i]))
+				m_timers[i] = Time.time + m_respawnCooldownTime;
+			if (Time.time < m_timers[i] || info.AgentCount >= info.GroupSize * m_reinforcementThreshold)
+				continue;
+
+			Span<QTransform> points = stackalloc QTransform[Mathf.Min(info.Reinforcement, maxAgentCount, location.Points.Length)];
+			for (var p = 0; p < points.Length; p++)
+				points[p] = new QTransform(location.CenterPoint.position + location.Points[p], location.CenterPoint.rotation);
+			var agents = Groups[i].SpawnAgents(m_spawner, points, Context);
+			OnAgentsSpawn(agents);
+			maxAgentCount -= agents.Length;
+			m_timers[i] = float.PositiveInfinity;
+		}
+	}
+
 	protected override void OnAgentsSpawn(ReadOnlySpan<Agent> agents)
 	{
 		base.OnAgentsSpawn(agents);
