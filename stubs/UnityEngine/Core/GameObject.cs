@@ -81,7 +81,9 @@ namespace UnityEngine
             if (m_Destroyed) return;
             if (activeInHierarchy) DeactivateTree(this, true);
             foreach (var child in m_Transform.m_Children.ToArray()) child.m_GameObject.DestroyTree();
-            foreach (var c in m_Components.ToArray()) if (!(c is Transform)) c.DestroyComponent();
+            var components = m_Components.Where(c => !(c is Transform)).ToArray();
+            foreach (var c in components) c.OnDestroying();
+            foreach (var c in components) c.FinishDestroy();
             var parent = m_Transform.m_Parent;
             parent?.m_Children.Remove(m_Transform);
             m_Transform.MarkDestroyed();

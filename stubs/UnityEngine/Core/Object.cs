@@ -181,10 +181,12 @@ namespace UnityEngine
 
         internal static Object CreateBlank(Type type)
         {
+            Object o;
             if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                return (Object)Activator.CreateInstance(type, true);
-            var o = (Object)FormatterServices.GetUninitializedObject(type);
-            o.Register();
+                o = (Object)Activator.CreateInstance(type, true);
+            else
+                (o = (Object)FormatterServices.GetUninitializedObject(type)).Register();
+            ObjectCopier.InitSerializedFields(o);
             return o;
         }
 
@@ -248,7 +250,16 @@ namespace UnityEngine
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInParent(includeInactive, results);
         public Component[] GetComponentsInParent(Type t, bool includeInactive = false) => gameObject.GetComponentsInParent(t, includeInactive);
 
-        internal virtual void DestroyComponent()
+        internal void DestroyComponent()
+        {
+            OnDestroying();
+            FinishDestroy();
+        }
+
+        // Destroying runs in two steps, so that a destroyed object's components still see each other in OnDestroy.
+        internal virtual void OnDestroying() { }
+
+        internal void FinishDestroy()
         {
             m_GameObject?.m_Components.Remove(this);
             MarkDestroyed();
@@ -279,11 +290,7 @@ namespace UnityEngine
         internal virtual void OnEnableInternal() { }
         internal virtual void OnDisableInternal() { }
 
-        internal override void DestroyComponent()
-        {
-            Disable();
-            base.DestroyComponent();
-        }
+        internal override void OnDestroying() => Disable();
     }
 
     public class MonoBehaviour : Behaviour
@@ -326,14 +333,12 @@ namespace UnityEngine
             if (SendMessageInternal("Start") is IEnumerator routine) StartCoroutine(routine);
         }
 
-        internal override void DestroyComponent()
+        internal override void OnDestroying()
         {
             bool awoken = m_Awoken;
             Disable();
             StopAllCoroutines();
             if (awoken) SendMessageInternal("OnDestroy");
-            m_GameObject?.m_Components.Remove(this);
-            MarkDestroyed();
         }
 
         public Coroutine StartCoroutine(IEnumerator routine)

@@ -2,6 +2,7 @@
 // [SerializeField], not [NonSerialized], of a serializable type) are copied deeply, the engine's own state is copied
 // whole, and references to objects inside the copied tree point to their copies. Objects held by [SerializeReference]
 // fields are copied whatever their type, once per copied object, so that references shared inside it stay shared.
+// A new object's serialized fields are filled as Unity's serializer leaves them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,6 +57,25 @@ namespace UnityEngine
                     foreach (var f in t.GetFields(kFields))
                         if (t.Assembly == s_Engine ? !f.IsNotSerialized && !f.IsLiteral : IsSerialized(f)) list.Add(f);
                 return s_Fields[type] = list.ToArray();
+            }
+        }
+
+        // As Unity's serializer leaves a new object: the game's serialized fields left null hold an empty string, array
+        // or list, or a new instance of their serializable class (recursively, to Unity's depth); [SerializeReference]
+        // fields and object references stay null.
+        internal static void InitSerializedFields(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in Fields(target.GetType()))
+            {
+                var t = f.FieldType;
+                if (f.DeclaringType.Assembly == s_Engine || t.IsValueType || f.IsDefined(typeof(SerializeReference), true) || f.GetValue(target) != null) continue;
+                object value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : ElementType(t) != null ? Activator.CreateInstance(t)
+                    : !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(kFields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : null;
+                if (value == null) continue;
+                if (!(value is string) && !(value is IList)) InitSerializedFields(value, depth + 1);
+                f.SetValue(target, value);
             }
         }
 
