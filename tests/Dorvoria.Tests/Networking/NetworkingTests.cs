@@ -111,7 +111,7 @@ namespace Dorvoria.Tests.Networking
         }
 
         [Fact]
-        public void AStaticRpcRunsOnTheRemoteClientsWithItsArgumentsNotAgainOnTheHost()
+        public void AStaticRpcRunsOnTheHostsOwnClientAndOnTheRemoteClientsWithItsArguments()
         {
             var miner = StartSingleplayer().GetComponent<NetworkIdentity>();
             var remote = new RemoteClient();
@@ -123,11 +123,12 @@ namespace Dorvoria.Tests.Networking
             {
                 var mining = new MiningEvent { Miner = miner, Amount = 3, Location = new Vector3(1, 2, 3), Flags = MiningFlags.Player | MiningFlags.PlaySound };
                 mining.SendRpc();
-                Assert.Empty(mined);
+                var local = Assert.Single(mined);
+                Assert.Equal((miner, 3, new Vector3(1, 2, 3), mining.Flags), (local.Miner, local.Amount, local.Location, local.Flags));
                 mining.SendRpc(remote.Connection);
                 RunFrames(1);
-                var received = Assert.Single(mined);
-                Assert.Equal((miner, 3, new Vector3(1, 2, 3), mining.Flags), (received.Miner, received.Amount, received.Location, received.Flags));
+                Assert.Equal(2, mined.Count);
+                Assert.Equal((miner, 3, new Vector3(1, 2, 3), mining.Flags), (mined[1].Miner, mined[1].Amount, mined[1].Location, mined[1].Flags));
             }
             finally
             {

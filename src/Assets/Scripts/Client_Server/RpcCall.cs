@@ -57,12 +57,13 @@ public class RpcCall<T, T1, T2, T3, T4> : RpcCall<T, (T1, T2, T3, T4)> where T :
     public void CallRpc(T behaviour, NetworkConnection target, T1 arg1, T2 arg2, T3 arg3, T4 arg4) => CallRpc(behaviour, target, (arg1, arg2, arg3, arg4));
 }
 
-/// <summary>RPC of no object: the handler runs on the clients that observe the context object, on every client, or on one.</summary>
+/// <summary>RPC of no object: the handler runs on the clients that observe the context object, on every client, or on one;
+/// the host's own client too unless it is remote only (static events such as MiningEvent are raised only through it).</summary>
 public class StaticRpcCall<TData> : NetworkCallSite
 {
     private readonly Action<TData> m_handler;
 
-    public StaticRpcCall(Action<TData> handler, bool remoteOnly = true, int channel = 0, int cmdHash = 0)
+    public StaticRpcCall(Action<TData> handler, bool remoteOnly = false, int channel = 0, int cmdHash = 0)
         : base(false, handler, channel, remoteOnly, cmdHash)
     {
         m_handler = handler;
@@ -92,7 +93,7 @@ public class StaticRpcCall<TData> : NetworkCallSite
 
 public class StaticRpcCall<T1, T2> : StaticRpcCall<(T1, T2)>
 {
-    public StaticRpcCall(Action<(T1, T2)> handler, bool remoteOnly = true, int channel = 0, int cmdHash = 0)
+    public StaticRpcCall(Action<(T1, T2)> handler, bool remoteOnly = false, int channel = 0, int cmdHash = 0)
         : base(handler, remoteOnly, channel, cmdHash) { }
 
     public void CallRpc(T1 arg1, T2 arg2, NetworkIdentity context = null) => CallRpc((arg1, arg2), context);
@@ -100,7 +101,7 @@ public class StaticRpcCall<T1, T2> : StaticRpcCall<(T1, T2)>
 
 public class StaticRpcCall<T1, T2, T3> : StaticRpcCall<(T1, T2, T3)>
 {
-    public StaticRpcCall(Action<(T1, T2, T3)> handler, bool remoteOnly = true, int channel = 0, int cmdHash = 0)
+    public StaticRpcCall(Action<(T1, T2, T3)> handler, bool remoteOnly = false, int channel = 0, int cmdHash = 0)
         : base(handler, remoteOnly, channel, cmdHash) { }
 
     public void CallRpc(T1 arg1, T2 arg2, T3 arg3, NetworkIdentity context = null) => CallRpc((arg1, arg2, arg3), context);
