@@ -59,10 +59,16 @@ public static partial class EditorUtils
 
     public static T Instantiate<T>(T prefab, Vector3 position, Quaternion rotation, Transform parent) where T : Object
     {
-        var instance = Instantiate(prefab, parent);
-        var transform = instance.GetGameObject().transform;
-        transform.SetPositionAndRotation(position, rotation);
-        return instance;
+#if UNITY_EDITOR
+        if (!Application.isPlaying)
+        {
+            var instance = Instantiate(prefab, parent);
+            instance.GetGameObject().transform.SetPositionAndRotation(position, rotation);
+            return instance;
+        }
+#endif
+        // Placed before it wakes up, as components read their place in OnEnable (a grid module snaps to its grid).
+        return Object.Instantiate(prefab, position, rotation, parent);
     }
 
     public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => SceneManager.LoadSceneAsync(sceneName, parameters);
