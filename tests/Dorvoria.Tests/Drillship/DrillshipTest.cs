@@ -90,14 +90,15 @@ namespace Dorvoria.Tests.Drillship
         }
 
         // A module prefab of a new item (active, as prefab assets are): size in grid cubes, exterior side (none for an interior
-        // module), health.
-        protected GridModule ModulePrefab(string name, int size = 4, AxisFlags exterior = AxisFlags.Undefined, int hp = 0)
+        // module), health, other components.
+        protected GridModule ModulePrefab(string name, int size = 4, AxisFlags exterior = AxisFlags.Undefined, int hp = 0, System.Action<GridModule> add = null)
         {
             var go = New(name);
             var module = Add<GridModule>(go, "SizeX", size, "SizeY", size, "SizeZ", size, "ExteriorDirection", exterior);
             module.Item = Asset<ItemDefinition>("Prefabs", new ItemObject[] { module });
             if (hp > 0)
                 Add<DrillshipObjectHealth>(go, "m_events", Add<GameObjectEvents>(go), "m_maxHp", hp);
+            add?.Invoke(module);
             go.SetActive(true);
             return module;
         }

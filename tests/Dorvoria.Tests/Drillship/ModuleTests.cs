@@ -99,11 +99,10 @@ namespace Dorvoria.Tests.Drillship
         // A module of the drillship's hull with its destroyed variant.
         private GridModule HullModule(bool isDefault = false)
         {
-            var prefab = ModulePrefab("Wall", 4, AxisFlags.Right, 100);
+            var wreck = ModulePrefab("Wreck", 4, AxisFlags.Right, add: m => Add<DestroyedModule>(m.gameObject)).GetComponent<DestroyedModule>();
+            var prefab = ModulePrefab("Wall", 4, AxisFlags.Right, 100, m => Add<GridModuleDeath>(m.gameObject, "m_module", m,
+                "m_events", m.GetComponent<GameObjectEvents>(), "m_destroyedVariant", wreck));
             prefab.IsDefaultModule = isDefault;
-            var wreck = ModulePrefab("Wreck", 4, AxisFlags.Right);
-            Add<GridModuleDeath>(prefab.gameObject, "m_module", prefab, "m_events", prefab.GetComponent<GameObjectEvents>(),
-                "m_destroyedVariant", Add<DestroyedModule>(wreck.gameObject));
             return Spawn(prefab, 8, 0, 4);
         }
 
