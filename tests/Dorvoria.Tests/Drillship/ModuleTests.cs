@@ -1,11 +1,112 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Playables;
 using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Dorvoria.Tests.Drillship
 {
+    // A drillship joined as its prefab is (train, wagons, upgrades, core, runtime, hull temperature) with one segment whose
+    // grid holds the modules, standing deployed at a landing site; the server runs, as on the game's host.
+    public abstract class DrillshipTest : SceneTest
+    {
+        private readonly List<Object> m_assets = new List<Object>();
+        protected GameObject Root;
+        protected Train Train;
+        protected TrainWagons Wagons;
+        protected TrainUpgrades Upgrades;
+        protected TrainCore Core;
+        protected GridContainer Grid;
+        protected LandingSite Site;
+
+        protected DrillshipTest() => NetworkServer.Listen(0);
+
+        protected T Asset<T>(params object[] fields) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            asset.name = typeof(T).Name;
+            Set(asset, fields);
+            m_assets.Add(asset);
+            return asset;
+        }
+
+        protected LandingSite NewSite(string name, Vector3 position)
+        {
+            var node = New(name);
+            node.transform.position = position;
+            var site = Add<LandingSite>(New("Site", node), "m_node", Add<CellNode>(node));
+            node.SetActive(true);
+            return site;
+        }
+
+        // Not active until Activate: tests set the upgrades and add modules first.
+        protected void Build()
+        {
+            Site = NewSite("Island", Vector3.zero);
+            Root = New("Drillship");
+            Root.AddComponent<NetworkIdentity>();
+            var events = Add<GameObjectEvents>(Root);
+            Upgrades = Add<TrainUpgrades>(Root, "m_events", events, "m_core", Asset<TrainCoreItemDefinition>(),
+                "m_tracks", Asset<TrainTracksItemDefinition>("SurfaceMovementSpeed", 600f), "m_engine", Asset<TrainEngineItemDefinition>(),
+                "m_hull", Asset<TrainHullItemDefinition>(), "m_drill", Asset<TrainDrillItemDefinition>());
+            Core = Add<TrainCore>(Root, "m_upgrades", Upgrades);
+            Train = Add<Train>(Root, "m_upgrades", Upgrades, "m_location", Site, "m_hasFinished", true);
+            var travel = Add<TrainTravel>(Root, "m_train", Train, "m_upgrades", Upgrades);
+            travel.enabled = false;
+            Wagons = Add<TrainWagons>(Root, "m_train", Train, "m_core", Core, "m_definition", Asset<TrainWagonSetup>());
+            Set(Train, "m_wagons", Wagons, "m_travel", travel);
+            Add<TrainRuntime>(Root, "m_upgrades", Upgrades, "m_drillship", Wagons);
+            Set(travel, "m_temperature", Add<DrillshipTemperature>(Root, "m_upgrades", Upgrades, "m_drillship", Wagons));
+            Grid = Segment(New("Segment", Root)).Grid;
+        }
+
+        protected Wagon Segment(GameObject segment)
+        {
+            var effects = Add<WagonEffects>(segment, "m_deployEffect", New("Deploy", segment).AddComponent<PlayableDirector>(),
+                "m_packEffect", New("Pack", segment).AddComponent<PlayableDirector>());
+            var grid = Add<GridContainer>(New("Grid", segment));
+            Add<GridHealth>(grid.gameObject, "m_container", grid);
+            return Add<Wagon>(segment, "m_identity", segment.AddComponent<NetworkIdentity>(), "m_grid", grid, "m_effects", effects);
+        }
+
+        // Active and spawned on the server (in its first frame).
+        protected void Activate()
+        {
+            Root.SetActive(true);
+            RunFrames(1);
+        }
+
+        // A module prefab of a new item (active, as prefab assets are): size in grid cubes, exterior side (none for an interior
+        // module), health, other components.
+        protected GridModule ModulePrefab(string name, int size = 4, AxisFlags exterior = AxisFlags.Undefined, int hp = 0, System.Action<GridModule> add = null)
+        {
+            var go = New(name);
+            var module = Add<GridModule>(go, "SizeX", size, "SizeY", size, "SizeZ", size, "ExteriorDirection", exterior);
+            module.Item = Asset<ItemDefinition>("Prefabs", new ItemObject[] { module });
+            if (hp > 0)
+                Add<DrillshipObjectHealth>(go, "m_events", Add<GameObjectEvents>(go), "m_maxHp", hp);
+            add?.Invoke(module);
+            go.SetActive(true);
+            return module;
+        }
+
+        protected GridModule Spawn(GridModule prefab, int x, int y, int z, int rotation = 0) =>
+            GridModule.Spawn(prefab, Grid.transform, new GridPlacement(x, y, z, rotation));
+
+        protected static void Damage(Component target, float damage) =>
+            target.gameObject.Raise(new DamageEvent(damage, DamageType.Unknown, Vector3.zero, Vector3.up, null));
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            foreach (var asset in m_assets)
+                Object.DestroyImmediate(asset);
+            NetworkServer.Shutdown();
+        }
+    }
+
     // Modules in the drillship's grids: building and removing them, the placement rules, saving the grid, damage and destruction.
     [Collection("Engine")]
     public class ModuleTests : DrillshipTest
@@ -16,22 +117,30 @@ namespace Dorvoria.Tests.Drillship
             Activate();
         }
 
-        [Fact]
-        public void ABuiltModuleOccupiesItsPlaceInTheGridUntilRemoved()
+        private void DefaultHull(params GridModule[] modules)
         {
-            var changes = new List<(GridModule, ModuleChangeKind)>();
-            Grid.ModuleChanged += (m, kind) => changes.Add((m, kind));
-            var module = Spawn(ModulePrefab("Cabin"), 4, 0, 2);
+            Add<GridDefaultModules>(Grid.gameObject, "m_container", Grid, "m_defaultModules", modules);
+            RunFrames(1);
+        }
 
-            Assert.Same(module, Grid.GetModule(new GridPlacement(4, 0, 2, 0)));
-            Assert.Equal(new[] { module }, Wagons.GetModules().ToArray());
-            Assert.False(Grid.IsAreaEmpty(new Vector3I(7, 3, 5), Vector3I.One));
-            Assert.True(Grid.IsAreaEmpty(new Vector3I(8, 0, 2), new Vector3I(4, 4, 4)));
+        [Fact]
+        public void AModuleBuiltOverTheDefaultHullReplacesItUntilRemoved()
+        {
+            var wall = ModulePrefab("Wall", 4, AxisFlags.Right);
+            wall.IsDefaultModule = true;
+            var walls = new[] { Spawn(wall, 8, 0, 0), Spawn(wall, 8, 0, 4) };
+            DefaultHull(walls);
+
+            var module = Spawn(ModulePrefab("Turret", 4, AxisFlags.Right), 8, 0, 4);
+            Assert.Same(module, Grid.GetModule(new GridPlacement(8, 0, 4, 0)));
+            Assert.Equal((true, false), (walls[0].gameObject.activeSelf, walls[1].gameObject.activeSelf));
+            Assert.Equal(new[] { walls[0], module }, Wagons.GetModules().ToArray());
+            Assert.False(Grid.IsAreaEmpty(new Vector3I(11, 3, 7), Vector3I.One));
 
             Object.Destroy(module.gameObject);
             RunFrames(1);
-            Assert.True(Grid.IsAreaEmpty(new Vector3I(4, 0, 2), new Vector3I(4, 4, 4)));
-            Assert.Equal(new[] { (module, ModuleChangeKind.Added), (module, ModuleChangeKind.Removed) }, changes);
+            Assert.True(walls[1].gameObject.activeSelf);
+            Assert.True(Grid.IsAreaEmpty(new Vector3I(8, 0, 4), new Vector3I(4, 4, 4), ignoreDefaultModules: true));
         }
 
         [Fact]
@@ -41,17 +150,17 @@ namespace Dorvoria.Tests.Drillship
             cabin.IsDefaultModule = true;
             var wall = Spawn(ModulePrefab("Wall", 4, AxisFlags.Right), 8, 0, 0);
             Spawn(ModulePrefab("Ghost"), 0, 0, 4).gameObject.layer = Layers.Ghost;
-            var all = (Vector3I.Zero, new Vector3I(12, 4, 8));
+            var size = new Vector3I(12, 4, 8);
 
-            Assert.False(Grid.IsAreaEmpty(all.Item1, all.Item2, ignoreDefaultModules: true));
+            Assert.False(Grid.IsAreaEmpty(Vector3I.Zero, size, ignoreDefaultModules: true));
             wall.gameObject.SetActive(false);
-            Assert.False(Grid.IsAreaEmpty(all.Item1, all.Item2));
-            Assert.True(Grid.IsAreaEmpty(all.Item1, all.Item2, ignoreDefaultModules: true));
+            Assert.False(Grid.IsAreaEmpty(Vector3I.Zero, size));
+            Assert.True(Grid.IsAreaEmpty(Vector3I.Zero, size, ignoreDefaultModules: true));
 
             Grid.SetObstacle(Train, new BoundsI(new Vector3I(10, 0, 6), new Vector3I(12, 2, 8)));
-            Assert.False(Grid.IsAreaEmpty(all.Item1, all.Item2, ignoreDefaultModules: true));
+            Assert.False(Grid.IsAreaEmpty(Vector3I.Zero, size, ignoreDefaultModules: true));
             Grid.ClearObstacle(Train);
-            Assert.True(Grid.IsAreaEmpty(all.Item1, all.Item2, ignoreDefaultModules: true));
+            Assert.True(Grid.IsAreaEmpty(Vector3I.Zero, size, ignoreDefaultModules: true));
         }
 
         [Fact]
@@ -132,15 +241,20 @@ namespace Dorvoria.Tests.Drillship
         }
 
         [Fact]
-        public void ADestroyedDefaultModuleStaysInTheGridInactive()
+        public void ADestroyedDefaultModuleComesBackRepairedWhenItsWreckIsRemoved()
         {
             var module = HullModule(isDefault: true);
+            DefaultHull(module);
             Damage(module, 100);
             RunFrames(2);
-
             Assert.False(module.gameObject.activeSelf);
-            Assert.True(module.GetComponent<DestroyedModule>() == null);
-            Assert.NotNull(Assert.Single(Grid.Modules.ToArray()).GetComponent<DestroyedModule>());
+            var wreck = Assert.Single(Grid.Modules.ToArray());
+
+            Object.Destroy(wreck.gameObject);
+            RunFrames(1);
+
+            Assert.Same(module, Assert.Single(Grid.Modules.ToArray()));
+            Assert.Equal(1f, module.GetComponent<Health>().Level);
         }
 
         [Fact]

@@ -141,7 +141,7 @@ namespace Dorvoria.Tests.Drillship
             var segment = New("Segment prefab");
             var wagon = Segment(segment);
             segment.SetActive(true);
-            Set(Wagons.Definition, "LastWagonPrefab", wagon);
+            Wagons.Definition.LastWagonPrefab = wagon;
             Add<TrainUpgradeSegments>(Root, "m_wagons", Wagons, "m_events", Upgrades.Events);
             Activate();
 
@@ -155,7 +155,8 @@ namespace Dorvoria.Tests.Drillship
         [Fact]
         public void TheHullHeatsUpToItsEnvironmentAndBeyondTheRedlineTheExteriorTakesDamage()
         {
-            Set(Upgrades.Hull, "Temperature", 300f, "TemperatureFlow", 6000f, "DamagePerDegree", 6f);
+            Upgrades.Hull.TemperatureFlow = 6000f; // degrees a second, up to 400 from 20
+            Upgrades.Hull.DamagePerDegree = 6f; // redline at 300 degrees
             Activate();
             var exterior = Spawn(ModulePrefab("Wall", 4, AxisFlags.Right, 100), 8, 0, 4).GetComponent<Health>();
             var interior = Spawn(ModulePrefab("Cabin", 4, AxisFlags.Undefined, 100), 0, 0, 4).GetComponent<Health>();
