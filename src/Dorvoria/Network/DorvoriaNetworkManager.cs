@@ -3,8 +3,8 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// The game's network manager: the host disconnects clients (kick, ban); a client whose connection ends goes back to
-/// the main menu, which tells why.
+/// The game's network manager: the server loads the saved game chosen to load; the host disconnects clients (kick, ban);
+/// a client whose connection ends goes back to the main menu, which tells why.
 /// </summary>
 public class DorvoriaNetworkManager : NetworkManager
 {
@@ -17,6 +17,16 @@ public class DorvoriaNetworkManager : NetworkManager
             connection.hostId.Disconnect(connection.connectionId, reason, null);
         else
             Debug.LogWarning($"Local connection {connection} cannot be disconnected");
+    }
+
+    /// <summary>The server sets the scene to the saved game chosen to load (SavedGame.ApplySavedGame), if any.</summary>
+    public override void OnStartServer()
+    {
+        base.OnStartServer();
+        var game = StartMultiplayer.GameToLoad;
+        StartMultiplayer.GameToLoad = null;
+        if (game != null)
+            SavedGame.Load(game);
     }
 
     protected override void LateUpdate()

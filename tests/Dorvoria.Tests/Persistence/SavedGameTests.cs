@@ -53,7 +53,6 @@ namespace Dorvoria.Tests.Persistence
             RunFrames(2);
             Assert.True(crate == null);
             OpenIsland();
-            SavedGame.Load(StartMultiplayer.GameToLoad);
             Assert.Equal(0.25f, FindCrate().DecayProgress);
             Assert.Equal(new Vector3(1, 2, 3), FindCrate().transform.position);
         }
