@@ -9,7 +9,7 @@ using UnityEngine.Networking;
 /// Tracks the local player, the host's player, the players present and all players of the save.
 /// </summary>
 [DisallowMultipleComponent]
-public class Player : NetworkBehaviour
+public class Player : NetworkBehaviour, IPersistentBehaviour<DataPlayer>
 {
     private static readonly CommandCall<Player, string, ulong> m_cmdSetName =
         new CommandCall<Player, string, ulong>((x, data) => x.OnCmdSetName(data.Item1, data.Item2));
@@ -107,8 +107,18 @@ public class Player : NetworkBehaviour
     {
         m_name = name;
         m_steamId = steamId;
+        // A player new to the game is saved under "local" (the host's player, as the saves name it) or its Steam id.
+        if (string.IsNullOrEmpty(m_id))
+        {
+            m_id = isLocalPlayer ? "local" : steamId.ToString();
+            m_allPlayers[m_id] = this;
+        }
         SetDirtyBit(1);
     }
+
+    void IPersistentBehaviourBase<DataPlayer>.Save(DataPlayer data) => data.Id = m_id;
+
+    void IPersistentBehaviour<DataPlayer>.Load(DataPlayer data) => m_id = data.Id;
 
     public override bool OnSerialize(NetworkWriter writer, bool initialState)
     {
