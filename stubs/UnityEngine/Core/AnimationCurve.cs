@@ -33,16 +33,6 @@ namespace UnityEngine
         public WrapMode preWrapMode { get => m_PreInfinity; set => m_PreInfinity = value; }
         public WrapMode postWrapMode { get => m_PostInfinity; set => m_PostInfinity = value; }
 
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            if (Array.Exists(m_Curve, k => k.time == key.time)) return -1;
-            var list = new System.Collections.Generic.List<Keyframe>(m_Curve) { key };
-            keys = list.ToArray();
-            return Array.FindIndex(m_Curve, k => k.time == key.time);
-        }
-        public void RemoveKey(int index) { var list = new System.Collections.Generic.List<Keyframe>(m_Curve); list.RemoveAt(index); m_Curve = list.ToArray(); }
-
         public float Evaluate(float time)
         {
             int n = m_Curve.Length;

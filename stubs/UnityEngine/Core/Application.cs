@@ -15,7 +15,6 @@ using Newtonsoft.Json.Serialization;
 namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -28,16 +27,8 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode => false;
-        public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static string version => "1.33.156"; // the newest save version the game upgrades to (SavedGame)
-        public static string productName => "Dorvoria";
-        public static string companyName => "Dorvoria";
-        public static string identifier => "com.Dorvoria.Dorvoria";
-        public static string unityVersion => "2022.3.0f1";
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
         public static RuntimePlatform platform =>
             RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
             RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
@@ -51,11 +42,9 @@ namespace UnityEngine
         public static string dataPath => Folder("Dorvoria_Data", false);
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static string persistentDataPath => Folder("PersistentData", true);
-        public static string temporaryCachePath => Folder("TemporaryCache", true);
 
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
         public static void Quit() => PlayerLoopRunner.RequestQuit();
-        public static void Quit(int exitCode) => PlayerLoopRunner.RequestQuit();
 
         internal static bool AllowQuit() => wantsToQuit == null || wantsToQuit.GetInvocationList().Cast<Func<bool>>().All(f => f());
 
@@ -96,13 +85,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) => Values[key] = value;
         public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public static void SetFloat(string key, float value) => Values[key] = new JValue((double)value);
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
-        public static void SetString(string key, string value) => Values[key] = value;
-        public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void Save()
         {
             if (s_Values == null) return;
@@ -115,16 +97,7 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type systemTypeInstance) => ResourcesAPI.ActiveAPI.LoadAsset(path, systemTypeInstance);
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object[] LoadAll(string path) => new Object[0];
-        public static Object[] LoadAll(string path, Type systemTypeInstance) => new Object[0];
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(Load(path, type));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(null, false);
-        public static void UnloadAsset(Object assetToUnload) { }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindAll(typeof(T), true).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindAll(type, true).ToArray();
         public static Object InstanceIDToObject(int instanceID) { lock (Object.s_Live) return Object.s_Live.TryGetValue(instanceID, out var o) && !o.m_Destroyed ? o : null; }
 
         // Built-in assets (primitive meshes...): one empty object of the type per path, made on first use.

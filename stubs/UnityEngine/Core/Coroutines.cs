@@ -56,20 +56,6 @@ namespace UnityEngine
         public override void Reset() => m_WaitUntil = -1;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         private Action<AsyncOperation> m_Completed;
@@ -77,7 +63,6 @@ namespace UnityEngine
         internal bool m_WaitsForActivation;
         public bool isDone { get; private set; }
         public float progress => isDone ? 1f : m_WaitsForActivation && !allowSceneActivation ? 0.9f : 0f;
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
@@ -139,6 +124,5 @@ namespace UnityEngine
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest(LoadFromFile(path));
         public Object[] LoadAllAssets() => new Object[0];
         public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest(LoadAllAssets());
-        public void Unload(bool unloadAllLoadedObjects) => DestroyNow(this);
     }
 }

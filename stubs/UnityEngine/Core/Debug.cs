@@ -31,7 +31,6 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, Text(message), "");
         public static void Log(object message, Object context) => Write(LogType.Log, Text(message), "");
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), "");
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args), "");
         public static void LogWarning(object message) => Write(LogType.Warning, Text(message), "");
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, Text(message), "");
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), "");
@@ -44,20 +43,8 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace ?? "");
         public static void LogAssertion(object message) => Write(LogType.Assert, Text(message), Trace());
 
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void Assert(bool condition, string message) { if (!condition) LogAssertion(message); }
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void Assert(bool condition, object message, Object context) { if (!condition) LogAssertion(message); }
-
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0, bool depthTest = true) { }
-        public static void Break() { }
     }
 }
 
@@ -81,11 +68,5 @@ namespace UnityEngine.Assertions
 
         [Conditional("UNITY_ASSERTIONS")]
         public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && !o) Fail("Value was Null", message); }
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void IsNull(object value, string message = null) { if (!(value == null || value is Object o && !o)) Fail("Value was not Null", message); }
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void IsTrue(bool condition, string message = null) { if (!condition) Fail("Value was False", message); }
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void IsFalse(bool condition, string message = null) { if (condition) Fail("Value was True", message); }
     }
 }

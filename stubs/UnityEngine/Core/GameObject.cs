@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
-        public string tag { get => m_TagString; set => m_TagString = value; }
         public int layer { get => m_Layer; set => m_Layer = value; }
         public bool activeSelf => m_IsActive;
         public bool activeInHierarchy => m_IsActive && !m_Destroyed && (m_Transform.m_Parent is null || m_Transform.m_Parent.m_GameObject.activeInHierarchy);
@@ -147,13 +146,10 @@ namespace UnityEngine
             foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
             return null;
         }
-        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => c.GetType().Name == type && !c.m_Destroyed);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
         public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) => m_Components.Where(c => type.IsInstanceOfType(c) && !c.m_Destroyed).ToArray();
-        public void GetComponents(Type type, List<Component> results) { results.Clear(); results.AddRange(GetComponents(type)); }
 
         private IEnumerable<GameObject> Descendants(bool includeInactive)
         {
@@ -175,28 +171,10 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Descendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
         public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Descendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => Ancestors(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
         public Component GetComponentInParent(Type type, bool includeInactive = false) => Ancestors(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
         public T[] GetComponentsInParent<T>(bool includeInactive) => Ancestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInParent<T>(includeInactive)); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => Ancestors(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
-
-        private static IEnumerable<GameObject> ActiveObjects() => FindAll(typeof(GameObject), false).Cast<GameObject>();
-        public static GameObject Find(string name)
-        {
-            if (name.Contains('/'))
-            {
-                var parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                return ActiveObjects().Where(g => g.m_Transform.m_Parent is null && g.name == parts[0])
-                    .Select(g => g.m_Transform.Find(parts[1])).FirstOrDefault(t => t != null && t.m_GameObject.activeInHierarchy)?.m_GameObject;
-            }
-            return ActiveObjects().FirstOrDefault(g => g.name == name);
-        }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => ActiveObjects().FirstOrDefault(g => g.CompareTag(tag));
-        public static GameObject[] FindGameObjectsWithTag(string tag) => ActiveObjects().Where(g => g.CompareTag(tag)).ToArray();
     }
 }

@@ -13,9 +13,7 @@ namespace UnityEngine
         [SerializeField] private float m_XMin, m_YMin, m_Width, m_Height;
         public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-        public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
         public static Rect zero => new Rect(0, 0, 0, 0);
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
         public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
         public float x { get => m_XMin; set => m_XMin = value; }
         public float y { get => m_YMin; set => m_YMin = value; }
@@ -31,14 +29,6 @@ namespace UnityEngine
         public float xMax { get => Math.Max(m_XMin, m_XMin + m_Width); set => m_Width = value - m_XMin; }
         public float yMax { get => Math.Max(m_YMin, m_YMin + m_Height); set => m_Height = value - m_YMin; }
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public bool Contains(Vector3 p) => Contains((Vector2)p);
-        public bool Contains(Vector3 p, bool allowInverse) => Contains(p);
-        public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
-        public bool Overlaps(Rect o, bool allowInverse) => Overlaps(o);
-        public static Vector2 NormalizedToPoint(Rect r, Vector2 n) => new Vector2(Mathf.Lerp(r.x, r.xMax, n.x), Mathf.Lerp(r.y, r.yMax, n.y));
-        public static Vector2 PointToNormalized(Rect r, Vector2 p) => new Vector2(Mathf.InverseLerp(r.x, r.xMax, p.x), Mathf.InverseLerp(r.y, r.yMax, p.y));
-        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
         public bool Equals(Rect o) => m_XMin == o.m_XMin && m_YMin == o.m_YMin && m_Width == o.m_Width && m_Height == o.m_Height;
         public override bool Equals(object o) => o is Rect r && Equals(r);
         public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
@@ -50,22 +40,14 @@ namespace UnityEngine
     {
         private int m_XMin, m_YMin, m_Width, m_Height;
         public RectInt(int xMin, int yMin, int width, int height) { m_XMin = xMin; m_YMin = yMin; m_Width = width; m_Height = height; }
-        public RectInt(Vector2Int position, Vector2Int size) : this(position.x, position.y, size.x, size.y) { }
         public int x { get => m_XMin; set => m_XMin = value; }
         public int y { get => m_YMin; set => m_YMin = value; }
         public int width { get => m_Width; set => m_Width = value; }
         public int height { get => m_Height; set => m_Height = value; }
-        public int xMin { get => Math.Min(m_XMin, m_XMin + m_Width); set { int old = xMax; m_XMin = value; m_Width = old - m_XMin; } }
-        public int yMin { get => Math.Min(m_YMin, m_YMin + m_Height); set { int old = yMax; m_YMin = value; m_Height = old - m_YMin; } }
         public int xMax { get => Math.Max(m_XMin, m_XMin + m_Width); set => m_Width = value - m_XMin; }
         public int yMax { get => Math.Max(m_YMin, m_YMin + m_Height); set => m_Height = value - m_YMin; }
         public Vector2Int position { get => new Vector2Int(m_XMin, m_YMin); set { m_XMin = value.x; m_YMin = value.y; } }
-        public Vector2Int size { get => new Vector2Int(m_Width, m_Height); set { m_Width = value.x; m_Height = value.y; } }
-        public Vector2Int min { get => new Vector2Int(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
         public Vector2Int max { get => new Vector2Int(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
-        public Vector2 center => new Vector2(x + m_Width / 2f, y + m_Height / 2f);
-        public bool Contains(Vector2Int p) => p.x >= xMin && p.y >= yMin && p.x < xMax && p.y < yMax;
-        public bool Overlaps(RectInt o) => o.xMin < xMax && o.xMax > xMin && o.yMin < yMax && o.yMax > yMin;
         public bool Equals(RectInt o) => m_XMin == o.m_XMin && m_YMin == o.m_YMin && m_Width == o.m_Width && m_Height == o.m_Height;
         public override bool Equals(object o) => o is RectInt r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(m_XMin, m_YMin, m_Width, m_Height);
@@ -84,8 +66,6 @@ namespace UnityEngine
         public int bottom { get => m_Bottom; set => m_Bottom = value; }
         public int horizontal => m_Left + m_Right;
         public int vertical => m_Top + m_Bottom;
-        public Rect Add(Rect r) => new Rect(r.x - m_Left, r.y - m_Top, r.width + horizontal, r.height + vertical);
-        public Rect Remove(Rect r) => new Rect(r.x + m_Left, r.y + m_Top, r.width - horizontal, r.height - vertical);
         public override string ToString() => $"RectOffset (l:{left} r:{right} t:{top} b:{bottom})";
     }
 
@@ -108,7 +88,6 @@ namespace UnityEngine
         public bool Intersects(Bounds o) { var a = min; var b = max; var c = o.min; var d = o.max; return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z; }
         public Vector3 ClosestPoint(Vector3 p) => Vector3.Min(Vector3.Max(p, min), max);
         public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
         public bool IntersectRay(Ray ray, out float distance)
         {
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity; var a = min; var b = max;
@@ -122,8 +101,6 @@ namespace UnityEngine
             distance = tmin < 0 ? 0 : tmin;
             return tmax >= Math.Max(tmin, 0);
         }
-        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
         public bool Equals(Bounds o) => m_Center.Equals(o.m_Center) && m_Extents.Equals(o.m_Extents);
         public override bool Equals(object o) => o is Bounds b && Equals(b);
         public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
@@ -144,19 +121,8 @@ namespace UnityEngine
     {
         private Vector3 m_Normal; private float m_Distance;
         public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-        public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
-        public Plane(Vector3 a, Vector3 b, Vector3 c) { m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a)); m_Distance = -Vector3.Dot(m_Normal, a); }
         public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-        public Plane flipped => new Plane(-m_Normal, -m_Distance);
-        public void Flip() { m_Normal = -m_Normal; m_Distance = -m_Distance; }
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) => this = new Plane(inNormal, inPoint);
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c) => this = new Plane(a, b, c);
-        public void Translate(Vector3 translation) => m_Distance += Vector3.Dot(m_Normal, translation);
         public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(m_Normal, p) + m_Distance;
-        public Vector3 ClosestPointOnPlane(Vector3 p) => p - m_Normal * GetDistanceToPoint(p);
-        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0;
-        public bool SameSide(Vector3 a, Vector3 b) => GetSide(a) == GetSide(b);
         public bool Raycast(Ray ray, out float enter)
         {
             float vdot = Vector3.Dot(ray.direction, m_Normal), ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
@@ -176,8 +142,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.m_Mask;
         public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
-        public static int NameToLayer(string name) => Array.IndexOf(s_names, name);
-        public static int GetMask(params string[] names) { int m = 0; foreach (var n in names) { int l = NameToLayer(n); if (l != -1) m |= 1 << l; } return m; }
     }
 
     [Serializable]
@@ -185,8 +149,6 @@ namespace UnityEngine
     {
         private ulong u64_0, u64_1;
         public Hash128(ulong u64_0, ulong u64_1) { this.u64_0 = u64_0; this.u64_1 = u64_1; }
-        public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) : this(((ulong)u32_1 << 32) | u32_0, ((ulong)u32_3 << 32) | u32_2) { }
-        public bool isValid => u64_0 != 0 || u64_1 != 0;
         public static Hash128 Compute(string data) => Compute(Encoding.UTF8.GetBytes(data ?? ""));
         public static Hash128 Compute(byte[] data) { using var md5 = MD5.Create(); var h = md5.ComputeHash(data); return new Hash128(BitConverter.ToUInt64(h, 0), BitConverter.ToUInt64(h, 8)); }
         public void Append(string data) => this = Compute(ToString() + data);
@@ -201,8 +163,6 @@ namespace UnityEngine
         public bool Equals(Hash128 o) => u64_0 == o.u64_0 && u64_1 == o.u64_1;
         public override bool Equals(object o) => o is Hash128 h && Equals(h);
         public override int GetHashCode() => u64_0.GetHashCode() ^ u64_1.GetHashCode();
-        public static bool operator ==(Hash128 a, Hash128 b) => a.Equals(b);
-        public static bool operator !=(Hash128 a, Hash128 b) => !a.Equals(b);
     }
 
     public struct PropertyName : IEquatable<PropertyName>
@@ -210,11 +170,6 @@ namespace UnityEngine
         internal int id;
         private static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
         public PropertyName(string name) { lock (s_ids) { if (!s_ids.TryGetValue(name ?? "", out id)) s_ids[name ?? ""] = id = s_ids.Count + 1; } }
-        public PropertyName(PropertyName other) { id = other.id; }
-        public PropertyName(int id) { this.id = id; }
-        public static bool IsNullOrEmpty(PropertyName p) => p.id == 0 || p == new PropertyName("");
-        public static implicit operator PropertyName(string name) => new PropertyName(name);
-        public static implicit operator PropertyName(int id) => new PropertyName(id);
         public static bool operator ==(PropertyName a, PropertyName b) => a.id == b.id;
         public static bool operator !=(PropertyName a, PropertyName b) => a.id != b.id;
         public bool Equals(PropertyName o) => id == o.id;

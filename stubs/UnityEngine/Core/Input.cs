@@ -23,14 +23,10 @@ namespace UnityEngine
     {
         internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         public static Vector3 mousePosition { get; internal set; }
-        public static bool anyKey => s_Held.Count > 0;
         public static bool anyKeyDown => false;
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetMouseButton(int button) => s_Held.Contains(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
     }
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
@@ -55,13 +51,10 @@ namespace UnityEngine
         private static Resolution s_Resolution = new Resolution { width = 1920, height = 1080, refreshRateRatio = s_Rate };
         public static int width => s_Resolution.width;
         public static int height => s_Resolution.height;
-        public static float dpi => 96f;
         public static Resolution currentResolution => s_Resolution;
         public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRateRatio = s_Rate }, new Resolution { width = 1920, height = 1080, refreshRateRatio = s_Rate } };
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { s_Resolution = new Resolution { width = width, height = height, refreshRateRatio = s_Rate }; fullScreenMode = fullscreenMode; }
-        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
@@ -75,8 +68,5 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static int graphicsMemorySize => 0;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static int processorCount => Environment.ProcessorCount;
-        public static string deviceUniqueIdentifier => "n/a";
     }
 }

@@ -9,11 +9,7 @@ namespace UnityEngine
     public struct LazyLoadReference<T> where T : Object
     {
         [SerializeField] private T m_Asset;
-        public LazyLoadReference(T asset) { m_Asset = asset; }
         public T asset { get => m_Asset; set => m_Asset = value; }
-        public bool isSet => !(m_Asset is null);
-        public bool isBroken => !(m_Asset is null) && !m_Asset;
-        public static implicit operator LazyLoadReference<T>(T asset) => new LazyLoadReference<T>(asset);
     }
 
     public static class HashUtilities
@@ -39,8 +35,6 @@ namespace UnityEngine.Device
 {
     public static class Application
     {
-        public static bool isEditor => UnityEngine.Application.isEditor;
-        public static RuntimePlatform platform => UnityEngine.Application.platform;
     }
 }
 
@@ -48,8 +42,5 @@ namespace UnityEngine.Pool
 {
     public static class ListPool<T>
     {
-        private static readonly Stack<List<T>> s_Pool = new Stack<List<T>>();
-        public static List<T> Get() => s_Pool.Count > 0 ? s_Pool.Pop() : new List<T>();
-        public static void Release(List<T> toRelease) { toRelease.Clear(); s_Pool.Push(toRelease); }
     }
 }

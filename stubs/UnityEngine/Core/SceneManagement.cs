@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement
         public LoadSceneMode loadSceneMode;
         public LocalPhysicsMode localPhysicsMode;
         public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-        public LoadSceneParameters(LoadSceneMode mode, LocalPhysicsMode physicsMode) { loadSceneMode = mode; localPhysicsMode = physicsMode; }
     }
 
     [Serializable]
@@ -34,11 +33,7 @@ namespace UnityEngine.SceneManagement
         public string path => Data?.path ?? "";
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data?.loaded ?? false;
-        public bool isDirty => false;
-        public bool isSubScene { get => false; set { } }
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() => SceneManager.Roots(m_Handle).ToArray();
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(SceneManager.Roots(m_Handle)); }
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
         public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public bool Equals(Scene o) => m_Handle == o.m_Handle;
@@ -61,7 +56,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => s_Scenes.Count;
-        public static int loadedSceneCount => s_Scenes.Count(s => s.loaded);
         public static int sceneCountInBuildSettings => s_BuildPaths.Count;
 
         internal static Data Get(int handle) => handle == DontDestroyOnLoadHandle ? s_DontDestroy : s_Scenes.Find(s => s.handle == handle);
@@ -138,17 +132,12 @@ namespace UnityEngine.SceneManagement
             return true;
         }
         public static Scene GetSceneAt(int index) => new Scene(s_Scenes[index].handle);
-        public static Scene GetSceneByName(string name) => new Scene(s_Scenes.Find(s => s.name == name || s.path == name)?.handle ?? 0);
         public static Scene GetSceneByPath(string scenePath) => new Scene(s_Scenes.Find(s => s.path == scenePath)?.handle ?? 0);
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(s_Scenes.Find(s => s.buildIndex == buildIndex)?.handle ?? 0);
-        public static Scene CreateScene(string sceneName) { var d = Add(sceneName, ""); d.loaded = true; return new Scene(d.handle); }
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
             if (go.transform.parent is null && scene.IsValid()) go.m_SceneHandle = scene.handle;
         }
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, new LoadSceneParameters(LoadSceneMode.Single));
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadScene(sceneName, new LoadSceneParameters(mode));
         public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { var s = Begin(AddByName(sceneName), parameters.loadSceneMode, out _); return s; }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, mode);
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
@@ -167,20 +156,10 @@ namespace UnityEngine.SceneManagement
             op = new AsyncOperation(() => FinishLoad(scene, mode), true);
             return scene;
         }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            var d = scene.Data;
-            if (d == null || d == s_DontDestroy || s_Scenes.Count(s => s.loaded) <= 1 && d.loaded) return null;
-            return new AsyncOperation(() => { if (s_Scenes.Contains(d)) Unload(d); }, false);
-        }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
     }
 
     public static class SceneUtility
     {
         public static string GetScenePathByBuildIndex(int buildIndex) => SceneManager.BuildPath(buildIndex);
-        public static int GetBuildIndexByScenePath(string scenePath) => SceneManager.GetSceneByPath(scenePath).buildIndex;
     }
 }

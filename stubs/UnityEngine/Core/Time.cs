@@ -16,18 +16,13 @@ namespace UnityEngine
         public static float unscaledTime => (float)s_UnscaledTime;
         public static double unscaledTimeAsDouble => s_UnscaledTime;
         public static float unscaledDeltaTime => (float)s_UnscaledDeltaTime;
-        public static float fixedTime => (float)s_FixedTime;
         public static double fixedTimeAsDouble => s_FixedTime;
-        public static float fixedUnscaledDeltaTime => s_TimeScale == 0 ? fixedDeltaTime : fixedDeltaTime / s_TimeScale;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0 ? 0 : value; }
         public static int frameCount { get; private set; }
-        public static bool inFixedTimeStep => s_InFixedStep;
         public static float realtimeSinceStartup => (float)s_UnscaledTime;
         public static double realtimeSinceStartupAsDouble => s_UnscaledTime;
-        public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoadTime);
-        public static double timeSinceLevelLoadAsDouble => s_Time - s_LevelLoadTime;
 
         internal static void BeginFrame()
         {
