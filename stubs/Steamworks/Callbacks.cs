@@ -79,7 +79,6 @@ namespace Steamworks
     public struct ItemInstalled_t
     {
         public AppId_t m_unAppID;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 
     public struct CreateItemResult_t

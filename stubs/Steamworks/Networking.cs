@@ -28,7 +28,6 @@ namespace Steamworks
     public struct HSteamNetPollGroup
     {
         public uint Handle { get; }
-        public bool IsValid => Handle != 0;
     }
 
     public struct SteamNetworkingIdentity

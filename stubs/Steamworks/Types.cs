@@ -71,7 +71,6 @@ namespace Steamworks
         public override string ToString() => m_PublishedFileId.ToString();
         public static bool operator ==(PublishedFileId_t x, PublishedFileId_t y) => x.m_PublishedFileId == y.m_PublishedFileId;
         public static bool operator !=(PublishedFileId_t x, PublishedFileId_t y) => x.m_PublishedFileId != y.m_PublishedFileId;
-        public static explicit operator PublishedFileId_t(ulong value) => new PublishedFileId_t(value);
         public static explicit operator ulong(PublishedFileId_t that) => that.m_PublishedFileId;
     }
 

@@ -8,8 +8,6 @@ namespace UnityEngine.Animations
 {
     public interface IAnimationJob
     {
-        void ProcessAnimation(AnimationStream stream);
-        void ProcessRootMotion(AnimationStream stream);
     }
 
     // Implemented by components that show a preview graph in the editor's Animation window.
@@ -48,7 +46,6 @@ namespace UnityEngine.Animations
 
         public bool IsValid(AnimationStream stream) => m_Transform != null;
         public Vector3 GetPosition(AnimationStream stream) => m_Transform.position;
-        public void SetPosition(AnimationStream stream, Vector3 position) => m_Transform.position = position;
         public Quaternion GetRotation(AnimationStream stream) => m_Transform.rotation;
         public void SetRotation(AnimationStream stream, Quaternion rotation) => m_Transform.rotation = rotation;
         public Vector3 GetLocalPosition(AnimationStream stream) => m_Transform.localPosition;
@@ -72,7 +69,6 @@ namespace UnityEngine.Animations
         internal Dictionary<string, float> m_Values;
         internal string m_Name;
 
-        public bool IsValid(AnimationStream stream) => m_Values != null;
         public float GetFloat(AnimationStream stream) => m_Values.TryGetValue(m_Name, out var value) ? value : 0f;
         public void SetFloat(AnimationStream stream, float value) => m_Values[m_Name] = value;
     }
@@ -125,7 +121,6 @@ namespace UnityEngine.Animations
             new AnimationScriptPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, inputCount) { Behaviour = jobData }));
 
         public PlayableHandle GetHandle() => m_Handle;
-        public T GetJobData<T>() where T : struct, IAnimationJob => (T)m_Handle.m_Node.Behaviour;
         public void SetJobData<T>(T jobData) where T : struct, IAnimationJob => m_Handle.m_Node.Behaviour = jobData;
         public void SetProcessInputs(bool value) { }
         public static implicit operator Playable(AnimationScriptPlayable playable) => new Playable(playable.m_Handle);
@@ -141,7 +136,6 @@ namespace UnityEngine.Animations
         public PlayableHandle GetHandle() => m_Handle;
         public void ResetTrigger(int id) => Animator?.ResetTrigger(id);
         public void CrossFadeInFixedTime(int stateNameHash, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Animator?.Play(stateNameHash, layer);
-        public static implicit operator Playable(AnimatorControllerPlayable playable) => new Playable(playable.m_Handle);
     }
 
     public struct AnimationPlayableOutput : IPlayableOutput
@@ -153,8 +147,6 @@ namespace UnityEngine.Animations
             new AnimationPlayableOutput(new PlayableOutputHandle(PlayableOutput.Create(graph, name, target)));
 
         public PlayableOutputHandle GetHandle() => m_Handle;
-        public Animator GetTarget() => m_Handle.m_Node.Target as Animator;
-        public void SetTarget(Animator value) => m_Handle.m_Node.Target = value;
         public static implicit operator PlayableOutput(AnimationPlayableOutput output) => new PlayableOutput(output.m_Handle);
     }
 
@@ -167,7 +159,6 @@ namespace UnityEngine.Animations
     public interface IConstraint
     {
         int sourceCount { get; }
-        ConstraintSource GetSource(int index);
         void SetSource(int index, ConstraintSource source);
     }
 

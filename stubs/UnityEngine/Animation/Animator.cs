@@ -123,17 +123,12 @@ namespace UnityEngine
             return (int)~crc;
         }
 
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => m_Floats.TryGetValue(id, out var v) ? v : 0f;
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => m_Floats[id] = value;
 
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
         public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : 0;
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public void SetInteger(int id, int value) => m_Ints[id] = value;
 
-        public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => m_Bools.TryGetValue(id, out var v) && v;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => m_Bools[id] = value;
@@ -141,11 +136,9 @@ namespace UnityEngine
         // A trigger is a bool that stays set until it is reset (no state machine consumes it here).
         public void SetTrigger(string name) => SetBool(name, true);
         public void SetTrigger(int id) => SetBool(id, true);
-        public void ResetTrigger(string name) => SetBool(name, false);
         public void ResetTrigger(int id) => SetBool(id, false);
 
         public int GetLayerIndex(string layerName) => runtimeAnimatorController != null ? runtimeAnimatorController.m_Layers.IndexOf(layerName) : -1;
-        public float GetLayerWeight(int layerIndex) => m_LayerWeights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f;
         public void SetLayerWeight(int layerIndex, float weight) => m_LayerWeights[layerIndex] = weight;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_States.TryGetValue(layerIndex, out var s) ? s : default;
@@ -173,7 +166,6 @@ namespace UnityEngine
         public void Update(float deltaTime) { }
         public void Rebind() => m_States.Clear();
         public void WriteDefaultValues() { }
-        public void ApplyBuiltinRootMotion() { }
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject

@@ -16,13 +16,11 @@ namespace UnityEngine.Animations.Rigging
 
     public interface IAnimatableProperty<T>
     {
-        T Get(AnimationStream stream);
         void Set(AnimationStream stream, T value);
     }
 
     public interface IWeightedAnimationJob : IAnimationJob
     {
-        FloatProperty jobWeight { get; set; }
     }
 
     public struct AffineTransform
@@ -41,7 +39,6 @@ namespace UnityEngine.Animations.Rigging
         public static ReadWriteTransformHandle Bind(Animator animator, Transform transform) => new ReadWriteTransformHandle { m_Handle = animator.BindStreamTransform(transform) };
 
         public Vector3 GetPosition(AnimationStream stream) => m_Handle.GetPosition(stream);
-        public void SetPosition(AnimationStream stream, Vector3 position) => m_Handle.SetPosition(stream, position);
         public Quaternion GetRotation(AnimationStream stream) => m_Handle.GetRotation(stream);
         public void SetRotation(AnimationStream stream, Quaternion rotation) => m_Handle.SetRotation(stream, rotation);
     }
@@ -54,7 +51,6 @@ namespace UnityEngine.Animations.Rigging
 
         public bool IsValid(AnimationStream stream) => m_Handle.IsValid(stream);
         public Vector3 GetPosition(AnimationStream stream) => m_Handle.GetPosition(stream);
-        public Quaternion GetRotation(AnimationStream stream) => m_Handle.GetRotation(stream);
     }
 
     public struct FloatProperty : IAnimatableProperty<float>

@@ -8,7 +8,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public int samples { get; internal set; }
-        public int channels { get; internal set; } = 1;
         public int frequency { get; internal set; } = 44100;
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
     }
@@ -59,7 +58,6 @@ namespace UnityEngine.Audio
     {
         readonly Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
         public bool SetFloat(string name, float value) { m_Parameters[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => m_Parameters.TryGetValue(name, out value);
     }
 
     public class AudioMixerGroup : Object
@@ -96,8 +94,6 @@ namespace UnityEngine.Audio
         }
 
         public PlayableHandle GetHandle() => m_Handle;
-        public AudioClip GetClip() => m_Handle.m_Node.Behaviour as AudioClip;
-        public static implicit operator Playable(AudioClipPlayable playable) => new Playable(playable.m_Handle);
     }
 
     public struct AudioPlayableOutput : IPlayableOutput
@@ -109,7 +105,6 @@ namespace UnityEngine.Audio
             new AudioPlayableOutput(new PlayableOutputHandle(PlayableOutput.Create(graph, name, target)));
 
         public PlayableOutputHandle GetHandle() => m_Handle;
-        public AudioSource GetTarget() => m_Handle.m_Node.Target as AudioSource;
         public static implicit operator PlayableOutput(AudioPlayableOutput output) => new PlayableOutput(output.m_Handle);
     }
 }

@@ -102,7 +102,6 @@ namespace Unity.Collections
 
         public T[] ToArray() => AsSpan().ToArray();
 
-        public static void Copy(NativeArray<T> src, NativeArray<T> dst, int length) => Copy(src, 0, dst, 0, length);
         public static void Copy(NativeArray<T> src, int srcIndex, NativeArray<T> dst, int dstIndex, int length) =>
             src.AsSpan().Slice(srcIndex, length).CopyTo(dst.AsSpan().Slice(dstIndex, length));
         public static void Copy(T[] src, int srcIndex, NativeArray<T> dst, int dstIndex, int length) =>
@@ -123,7 +122,6 @@ namespace Unity.Collections
         NativeBuffer<T> m_Buffer;
 
         public NativeList(int initialCapacity, Allocator allocator) { m_Buffer = new NativeBuffer<T>(initialCapacity); }
-        public NativeList(Allocator allocator) : this(1, allocator) { }
 
         public bool IsCreated => m_Buffer != null;
         public int Capacity { get => m_Buffer.Items.Length; set => m_Buffer.SetCapacity(Math.Max(value, m_Buffer.Count)); }
@@ -139,12 +137,6 @@ namespace Unity.Collections
             }
         }
 
-        public T this[int index]
-        {
-            get => AsArray()[index];
-            set { var a = AsArray(); a[index] = value; }
-        }
-
         public void Add(in T value)
         {
             Length++;
@@ -152,13 +144,6 @@ namespace Unity.Collections
         }
 
         public void Clear() => Length = 0;
-
-        public void RemoveAtSwapBack(int index)
-        {
-            int last = Length - 1;
-            this[index] = this[last];
-            Length = last;
-        }
 
         public NativeArray<T> AsArray() => new NativeArray<T>(m_Buffer, 0, m_Buffer.Count);
 

@@ -15,7 +15,6 @@ namespace Unity.Collections
             for (int i = 0; i < bufferCount; i++) m_Lists[i] = new List<object>();
         }
 
-        public bool IsCreated => m_Lists != null;
         public Writer AsWriter() => new Writer { m_Lists = m_Lists };
         public Reader AsReader() => new Reader { m_Lists = m_Lists };
         public void Dispose() => m_Lists = null;

@@ -51,16 +51,6 @@ namespace UnityEngine
         public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); return d > 180f ? d - 360f : d; }
         public static float GammaToLinearSpace(float v) => v <= 0.04045f ? v / 12.92f : Pow((v + 0.055f) / 1.055f, 2.4f);
         public static float LinearToGammaSpace(float v) => v <= 0.0031308f ? v * 12.92f : 1.055f * Pow(v, 1f / 2.4f) - 0.055f;
-
-        private static readonly int[] P = MakePermutation();
-        private static int[] MakePermutation()
-        {
-            var p = new int[512]; var rng = new System.Random(0);
-            for (int i = 0; i < 256; i++) p[i] = i;
-            for (int i = 255; i > 0; i--) { int j = rng.Next(i + 1); (p[i], p[j]) = (p[j], p[i]); }
-            for (int i = 0; i < 256; i++) p[256 + i] = p[i];
-            return p;
-        }
     }
 
     public static class Random

@@ -27,8 +27,6 @@ namespace UnityEngine
 
     public sealed class GUIStyleState
     {
-        public Texture2D background { get; set; }
-        public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
     }
 
     public sealed class GUIStyle

@@ -1,6 +1,6 @@
 // Stand-in for the Input System's actions (InputAction, InputActionMap, InputActionAsset, InputActionReference, InputBinding):
-// bindings, paths and overrides are held as data; a caller feeds an action its value with SetValue (or its phase with SetPhase),
-// which steps the phase as the default interaction does, stamps the frame and raises started/performed/canceled.
+// bindings, paths and overrides are held as data; a caller sets an action's phase with SetPhase, which stamps the frame and
+// raises started/performed/canceled.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,12 +18,7 @@ namespace UnityEngine.InputSystem
             internal InputAction m_Action;
             internal InputActionPhase m_Phase;
             public InputAction action => m_Action;
-            public InputActionPhase phase => m_Phase;
             public bool started => m_Phase == InputActionPhase.Started;
-            public bool performed => m_Phase == InputActionPhase.Performed;
-            public bool canceled => m_Phase == InputActionPhase.Canceled;
-            public InputControl control => m_Action?.activeControl;
-            public TValue ReadValue<TValue>() where TValue : struct => m_Action != null ? m_Action.ReadValue<TValue>() : default;
         }
 
         internal InputActionMap m_ActionMap;
@@ -45,10 +40,8 @@ namespace UnityEngine.InputSystem
         public InputActionType type { get; }
         public Guid id { get; } = Guid.NewGuid();
         public string expectedControlType { get; set; }
-        public InputActionMap actionMap => m_ActionMap;
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
         public InputControl activeControl => m_ActiveControl;
-        public bool enabled => m_Enabled;
         public InputActionPhase phase => m_Phase;
         public bool triggered => m_Enabled && m_PerformedFrame == Time.frameCount;
 
@@ -93,35 +86,6 @@ namespace UnityEngine.InputSystem
         public bool WasPressedThisFrame() => m_Enabled && m_PressedFrame == Time.frameCount;
         public bool WasReleasedThisFrame() => m_Enabled && m_ReleasedFrame == Time.frameCount;
 
-        bool IsDeviceUsable(InputDevice device)
-        {
-            var devices = m_ActionMap?.asset?.devices;
-            return device == null || devices == null || devices.Value.Contains(device);
-        }
-
-        // Stand-in: input arriving for this action (from control, if given). Ignored while the action is disabled or the control's
-        // device is excluded; otherwise the value is held, presses are stamped with the frame and the phase steps like Unity's default interaction.
-        public void SetValue(object value, InputControl control = null)
-        {
-            if (!m_Enabled || (control != null && !IsDeviceUsable(control.device))) return;
-            m_Value = value;
-            if (control != null) m_ActiveControl = control;
-            float magnitude = Magnitude(value);
-            bool wasPressed = m_Pressed;
-            m_Pressed = magnitude >= InputSystem.settings.defaultButtonPressPoint;
-            if (m_Pressed && !wasPressed) m_PressedFrame = Time.frameCount;
-            else if (!m_Pressed && wasPressed) m_ReleasedFrame = Time.frameCount;
-
-            if (type == InputActionType.PassThrough) { SetPhase(InputActionPhase.Performed); return; }
-            if (magnitude <= 0f)
-            {
-                if (IsInProgress()) SetPhase(InputActionPhase.Canceled);
-                return;
-            }
-            if (m_Phase == InputActionPhase.Waiting) SetPhase(InputActionPhase.Started);
-            if (type == InputActionType.Value || (m_Pressed && !wasPressed)) SetPhase(InputActionPhase.Performed);
-        }
-
         // Stand-in: moves the action to phase and raises its callback (Canceled returns it to Waiting afterwards).
         public void SetPhase(InputActionPhase phase)
         {
@@ -133,17 +97,6 @@ namespace UnityEngine.InputSystem
             if (phase == InputActionPhase.Canceled) { m_Phase = InputActionPhase.Waiting; m_Value = null; }
             else if (phase == InputActionPhase.Performed && type != InputActionType.Value && !m_Pressed) m_Phase = InputActionPhase.Waiting;
         }
-
-        static float Magnitude(object value) => value switch
-        {
-            null => 0f,
-            bool b => b ? 1f : 0f,
-            float f => Mathf.Abs(f),
-            Vector2 v => v.magnitude,
-            Vector3 v => v.magnitude,
-            IConvertible c => Mathf.Abs(Convert.ToSingle(c)),
-            _ => 1f
-        };
 
         public override string ToString() => m_ActionMap != null ? $"{m_ActionMap.name}/{name}" : name;
     }
@@ -241,20 +194,6 @@ namespace UnityEngine.InputSystem
 
     public static class InputActionSetupExtensions
     {
-        public static InputActionMap AddActionMap(this InputActionAsset asset, string name)
-        {
-            var map = new InputActionMap(name) { m_Asset = asset };
-            asset.m_ActionMaps.Add(map);
-            return map;
-        }
-
-        public static InputAction AddAction(this InputActionMap map, string name, InputActionType type = default, string binding = null)
-        {
-            var action = new InputAction(name, type, binding) { m_ActionMap = map };
-            map.m_Actions.Add(action);
-            return action;
-        }
-
         public static void AddBinding(this InputAction action, string path, string groups = null)
             => action.m_Bindings.Add(new InputBinding(path, action.name, groups) { id = Guid.NewGuid() });
     }
@@ -272,29 +211,6 @@ namespace UnityEngine.InputSystem
         {
             for (int i = 0; i < action.m_Bindings.Count; i++) if (bindingMask.Matches(action.m_Bindings[i])) return i;
             return -1;
-        }
-
-        public static string GetBindingDisplayString(this InputAction action, int bindingIndex, InputBinding.DisplayStringOptions options = default)
-        {
-            var binding = action.m_Bindings[bindingIndex];
-            if (!binding.isComposite) return binding.ToDisplayString(options);
-            var parts = new List<string>();
-            for (int i = bindingIndex + 1; i < action.m_Bindings.Count && action.m_Bindings[i].isPartOfComposite; i++) parts.Add(action.m_Bindings[i].ToDisplayString(options));
-            return string.Join("/", parts);
-        }
-
-        public static string GetBindingDisplayString(this InputAction action, InputBinding.DisplayStringOptions options = default, string group = null)
-        {
-            var mask = group != null ? InputBinding.MaskByGroup(group) : default;
-            var parts = new List<string>();
-            for (int i = 0; i < action.m_Bindings.Count; i++)
-            {
-                var b = action.m_Bindings[i];
-                if (b.isPartOfComposite || (group != null && !mask.Matches(b))) continue;
-                var s = action.GetBindingDisplayString(i, options);
-                if (s.Length > 0) parts.Add(s);
-            }
-            return string.Join(" | ", parts);
         }
 
         // Stand-in for the interactive rebind: while started it takes the next button a caller presses (InputSystem.NotifyButtonPress)

@@ -23,9 +23,7 @@ namespace UnityEngine.InputSystem
         public InputDevice device => m_Device;
         public string path => (m_Parent == null ? "" : m_Parent.path) + "/" + m_Name;
         public ReadOnlyArray<string> usages => new ReadOnlyArray<string>(m_Usages.ToArray());
-        public float magnitude => EvaluateMagnitude();
 
-        public virtual float EvaluateMagnitude() => -1f;
         public override string ToString() => $"{layout}:{path}";
 
         internal T Add<T>(T child, string name, string displayName = null, string shortDisplayName = null, string layout = null, string usage = null) where T : InputControl
@@ -184,7 +182,6 @@ namespace UnityEngine.InputSystem.Controls
         public enum Clamp { None, BeforeNormalize, AfterNormalize, ToConstantBeforeNormalize }
         public AxisControl() { m_Layout = "Axis"; }
         public Clamp clamp;
-        public override float EvaluateMagnitude() => Mathf.Abs(value);
     }
 
     public class ButtonControl : AxisControl
@@ -221,7 +218,6 @@ namespace UnityEngine.InputSystem.Controls
         }
         public AxisControl x { get; }
         public AxisControl y { get; }
-        public override float EvaluateMagnitude() => value.magnitude;
         public override void SetValue(Vector2 value) { base.SetValue(value); x.SetValue(value.x); y.SetValue(value.y); }
     }
 }

@@ -64,7 +64,6 @@ namespace UnityEngine.InputSystem
             if (name == null) { name = typeof(T).Name; if (name.EndsWith("Processor")) name = name.Substring(0, name.Length - "Processor".Length); }
             s_Processors[name] = typeof(T);
         }
-        public static Type TryGetProcessor(string name) => s_Processors.TryGetValue(name, out var type) ? type : null;
 
         public static string GetNameOfBaseLayout(string layoutName) => s_Layouts.TryGetValue(layoutName, out var l) ? l.baseLayout : null;
 
@@ -213,10 +212,8 @@ namespace UnityEngine.InputSystem.Utilities
 
         public int Count => m_Length;
         public TValue this[int index] => index >= 0 && index < m_Length ? m_Array[m_StartIndex + index] : throw new ArgumentOutOfRangeException(nameof(index));
-        public TValue[] ToArray() { var result = new TValue[m_Length]; if (m_Length > 0) Array.Copy(m_Array, m_StartIndex, result, 0, m_Length); return result; }
         public IEnumerator<TValue> GetEnumerator() { for (int i = 0; i < m_Length; i++) yield return m_Array[m_StartIndex + i]; }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public static implicit operator ReadOnlyArray<TValue>(TValue[] array) => new ReadOnlyArray<TValue>(array);
     }
 
     public static class Observable
@@ -254,6 +251,5 @@ namespace UnityEngine.InputSystem.UI
     {
         public InputActionReference move { get; set; }
         public InputActionReference submit { get; set; }
-        public override void Process() { }
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine.LowLevel
         public Type type;
         public PlayerLoopSystem[] subSystemList;
         public UpdateFunction updateDelegate;
-        public IntPtr updateFunction;
-        public IntPtr loopConditionFunction;
         public override string ToString() => type?.Name;
     }
 

@@ -7,10 +7,6 @@ namespace Unity.Mathematics
     {
         public float x, y;
         public float2(float x, float y) { this.x = x; this.y = y; }
-        public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
-        public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
-        public static float2 operator *(float2 a, float b) => new float2(a.x * b, a.y * b);
-        public static float2 operator *(float a, float2 b) => b * a;
         public static implicit operator float2(Vector2 v) => new float2(v.x, v.y);
         public static implicit operator Vector2(float2 v) => new Vector2(v.x, v.y);
     }
@@ -24,11 +20,9 @@ namespace Unity.Mathematics
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
-        public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float3 operator *(float3 a, float b) => new float3(a.x * b, a.y * b, a.z * b);
         public static float3 operator *(float a, float3 b) => b * a;
         public static float3 operator /(float3 a, float b) => new float3(a.x / b, a.y / b, a.z / b);
-        public static implicit operator float3(float v) => new float3(v);
         public static implicit operator float3(Vector3 v) => new float3(v.x, v.y, v.z);
         public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);
     }
@@ -102,7 +96,6 @@ namespace Unity.Mathematics
     {
         public quaternion rot;
         public float3 pos;
-        public static readonly RigidTransform identity = new RigidTransform(quaternion.identity, float3.zero);
         public RigidTransform(quaternion rotation, float3 translation) { rot = rotation; pos = translation; }
         public RigidTransform(float4x4 transform) { rot = new quaternion(transform); pos = transform.c3.xyz; }
     }

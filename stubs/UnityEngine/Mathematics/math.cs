@@ -19,7 +19,6 @@ namespace Unity.Mathematics
         public static float abs(float x) => Math.Abs(x);
         public static float radians(float x) => x * 0.0174532925f;
 
-        public static float dot(float2 a, float2 b) => a.x * b.x + a.y * b.y;
         public static float dot(float3 a, float3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static float3 cross(float3 a, float3 b) => new float3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float lengthsq(float3 x) => dot(x, x);

@@ -18,9 +18,7 @@ namespace UnityEngine.Networking
         public bool isLocalPlayer => netIdentity.isLocalPlayer;
         public bool hasAuthority => netIdentity.hasAuthority;
         public bool localPlayerAuthority => netIdentity.localPlayerAuthority;
-        public short playerControllerId => netIdentity.playerControllerId;
         public NetworkConnection connectionToClient => netIdentity.connectionToClient;
-        public NetworkConnection connectionToServer => netIdentity.connectionToServer;
 
         // Guard of server-only calls (the game's HLAPI): false, with a warning naming the caller, when not on the server.
         public bool IsServer([System.Runtime.CompilerServices.CallerMemberName] string inMethodName = "",

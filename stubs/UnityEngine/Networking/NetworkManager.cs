@@ -16,7 +16,6 @@ namespace UnityEngine.Networking
 
         public GameObject playerPrefab { get => m_PlayerPrefab; set => m_PlayerPrefab = value; }
         public bool autoCreatePlayer { get => m_AutoCreatePlayer; set => m_AutoCreatePlayer = value; }
-        public int networkPort { get => m_NetworkPort; set => m_NetworkPort = value; }
         [System.NonSerialized] public NetworkClient client;
         [System.NonSerialized] public bool isNetworkActive;
         [System.NonSerialized] public bool clientLoadedScene;

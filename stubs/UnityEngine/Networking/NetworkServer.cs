@@ -49,20 +49,13 @@ namespace UnityEngine.Networking
     {
         public const short ObjectDestroy = 1;
         public const short Rpc = 2;
-        public const short ObjectSpawn = 3;
         public const short Owner = 4;
         public const short Command = 5;
         public const short UpdateVars = 8;
-        public const short ObjectSpawnScene = 10;
         public const short ObjectHide = 13;
-        public const short LocalClientAuthority = 15;
-        public const short Connect = 32;
-        public const short Disconnect = 33;
         public const short Error = 34;
         public const short Ready = 35;
-        public const short NotReady = 36;
         public const short AddPlayer = 37;
-        public const short RemovePlayer = 38;
         public const short Scene = 39;
         public const short Highest = 47;
 
@@ -177,8 +170,6 @@ namespace UnityEngine.Networking
             identity.ClearObservers(true);
             identity.Reset();
         }
-
-        public static void Destroy(GameObject obj) => Destroy(GetIdentity(obj, nameof(Destroy)));
 
         public static void Destroy(NetworkIdentity identity)
         {

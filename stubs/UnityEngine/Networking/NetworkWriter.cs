@@ -75,7 +75,6 @@ namespace UnityEngine.Networking
         public void WriteVector3(Vector3 value) { WriteFloat(value.x); WriteFloat(value.y); WriteFloat(value.z); }
         public void WriteQuaternion(Quaternion value) { WriteFloat(value.x); WriteFloat(value.y); WriteFloat(value.z); WriteFloat(value.w); }
 
-        public void Write(bool value) => WriteBool(value);
         public void Write(Vector3 value) => WriteVector3(value);
         public void Write(GameObject value) => this.WriteNetworkIdentity(value != null ? value.GetComponent<NetworkIdentity>() : null);
     }
@@ -88,7 +87,6 @@ namespace UnityEngine.Networking
         uint m_Position;
 
         public NetworkReader(byte[] buffer) : this(buffer, 0, buffer.Length) { }
-        public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
         internal NetworkReader(byte[] buffer, int offset, int length) { m_Buffer = buffer; m_Offset = offset; m_Length = length; }
 
         public uint Position { get => m_Position; set => m_Position = value; }
@@ -114,7 +112,6 @@ namespace UnityEngine.Networking
         public byte ReadByte() => Take(1)[0];
         public sbyte ReadSByte() => (sbyte)Take(1)[0];
         public bool ReadBool() => Take(1)[0] != 0;
-        public bool ReadBoolean() => ReadBool();
         public short ReadInt16() => (short)ReadBits(2);
         public ushort ReadUInt16() => (ushort)ReadBits(2);
         public int ReadInt32() => (int)ReadBits(4);

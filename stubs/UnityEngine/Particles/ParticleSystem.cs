@@ -17,7 +17,6 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         public bool isPlaying { get; private set; }
         public bool isEmitting { get; private set; }
-        public bool isStopped => !isPlaying;
         public float time { get; set; }
 
         public void Play(bool withChildren = true)

@@ -8,7 +8,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 linearVelocity { get; set; }
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float linearDamping { get; set; }
@@ -132,9 +131,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public struct ContactPoint
@@ -147,9 +143,7 @@ namespace UnityEngine
     {
         internal readonly List<ContactPoint> m_contacts = new List<ContactPoint>();
         public Collider collider { get; internal set; }
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public Transform transform => collider != null ? collider.transform : null;
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
         public int contactCount => m_contacts.Count;
         public ContactPoint GetContact(int index) => m_contacts[index];
     }

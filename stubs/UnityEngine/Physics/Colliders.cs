@@ -117,6 +117,5 @@ namespace UnityEngine
     public class PhysicsMaterial : Object
     {
         public PhysicsMaterial() { }
-        public PhysicsMaterial(string name) => this.name = name;
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine.Playables
 {
     public abstract class PlayableAsset : ScriptableObject
     {
-        public abstract Playable CreatePlayable(PlayableGraph graph, GameObject owner);
         public virtual double duration => 0;
     }
 
@@ -20,7 +19,6 @@ namespace UnityEngine.Playables
         [field: System.NonSerialized] public PlayState state { get; private set; }
 
         public void Play() => state = PlayState.Playing;
-        public void Pause() => state = PlayState.Paused;
 
         public void Stop()
         {
@@ -44,13 +42,11 @@ namespace UnityEngine.Timeline
         }
 
         public EditorSettings editorSettings { get; } = new EditorSettings();
-        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => Playable.Create(graph);
     }
 
     public class AnimationPlayableAsset : PlayableAsset
     {
         public AnimationClip clip { get; set; }
         public override double duration => clip != null ? clip.length : 0;
-        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => AnimationClipPlayable.Create(graph, clip);
     }
 }

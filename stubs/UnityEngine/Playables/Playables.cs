@@ -90,8 +90,6 @@ namespace UnityEngine.Playables
         public bool Equals(PlayableHandle other) => m_Node == other.m_Node;
         public override bool Equals(object obj) => obj is PlayableHandle other && Equals(other);
         public override int GetHashCode() => m_Node?.GetHashCode() ?? 0;
-        public static bool operator ==(PlayableHandle x, PlayableHandle y) => x.m_Node == y.m_Node;
-        public static bool operator !=(PlayableHandle x, PlayableHandle y) => x.m_Node != y.m_Node;
     }
 
     public interface IPlayable { PlayableHandle GetHandle(); }
@@ -101,8 +99,6 @@ namespace UnityEngine.Playables
         readonly PlayableHandle m_Handle;
         internal Playable(PlayableHandle handle) { m_Handle = handle; }
         internal Playable(PlayableNode node) { m_Handle = new PlayableHandle(node); }
-
-        public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable(new PlayableNode(graph.m_Data, inputCount));
 
         public PlayableHandle GetHandle() => m_Handle;
     }
@@ -131,8 +127,6 @@ namespace UnityEngine.Playables
 
         public static bool IsValid<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().IsValid();
         public static PlayableGraph GetGraph<U>(this U playable) where U : struct, IPlayable => new PlayableGraph(Node(playable).Graph);
-
-        public static void Destroy<U>(this U playable) where U : struct, IPlayable => Node(playable).Graph.Playables.Remove(Node(playable));
 
         public static double GetTime<U>(this U playable) where U : struct, IPlayable => Node(playable).Time;
         public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).SetTime(value);

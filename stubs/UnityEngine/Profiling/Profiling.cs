@@ -26,8 +26,6 @@ namespace UnityEngine.Profiling
 {
     public static class Profiler
     {
-        public static void BeginSample(string name) { }
-        public static void EndSample() { }
         public static long GetAllocatedMemoryForGraphicsDriver() => 0;
     }
 }

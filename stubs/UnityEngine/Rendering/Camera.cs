@@ -88,7 +88,6 @@ namespace UnityEngine
         public int index { get; internal set; }
         public int currentDistance { get; internal set; }
         public int previousDistance { get; internal set; }
-        public bool isVisible { get; internal set; }
     }
 
     public class CullingGroup : IDisposable

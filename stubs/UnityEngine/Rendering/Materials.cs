@@ -14,12 +14,10 @@ namespace UnityEngine
         internal void Set(int id, object value) => m_values[id] = value;
         internal T Get<T>(int id) => m_values.TryGetValue(id, out var v) && v is T t ? t : default;
         public bool HasProperty(int nameID) => m_values.ContainsKey(nameID);
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
         public void SetFloat(int nameID, float value) => Set(nameID, value);
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetInt(int nameID, int value) => Set(nameID, value);
-        public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
         public void SetInteger(int nameID, int value) => Set(nameID, value);
         public void SetInteger(string name, int value) => SetInteger(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => Set(nameID, value);
@@ -31,27 +29,18 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) => Set(nameID, value);
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetVectorArray(int nameID, Vector4[] values) => Set(nameID, (Vector4[])values.Clone());
-        public void SetVectorArray(int nameID, List<Vector4> values) => Set(nameID, values.ToArray());
         public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
-        public void SetVectorArray(string name, List<Vector4> values) => SetVectorArray(Shader.PropertyToID(name), values);
         public void SetMatrixArray(int nameID, Matrix4x4[] values) => Set(nameID, (Matrix4x4[])values.Clone());
-        public void SetMatrixArray(int nameID, List<Matrix4x4> values) => Set(nameID, values.ToArray());
-        public void SetMatrixArray(string name, Matrix4x4[] values) => SetMatrixArray(Shader.PropertyToID(name), values);
 
         public float GetFloat(int nameID) => m_values.TryGetValue(nameID, out var v) && v is int i ? i : Get<float>(nameID);
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public int GetInt(int nameID) => m_values.TryGetValue(nameID, out var v) && v is float f ? (int)f : Get<int>(nameID);
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
         public int GetInteger(int nameID) => GetInt(nameID);
         public Color GetColor(int nameID) => m_values.TryGetValue(nameID, out var v) && v is Vector4 c ? new Color(c.x, c.y, c.z, c.w) : Get<Color>(nameID);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Vector4 GetVector(int nameID) => m_values.TryGetValue(nameID, out var v) && v is Color c ? new Vector4(c.r, c.g, c.b, c.a) : Get<Vector4>(nameID);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
         public Matrix4x4 GetMatrix(int nameID) => Get<Matrix4x4>(nameID);
         public Texture GetTexture(int nameID) => Get<Texture>(nameID);
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Vector4[] GetVectorArray(int nameID) => Get<Vector4[]>(nameID);
-        public Matrix4x4[] GetMatrixArray(int nameID) => Get<Matrix4x4[]>(nameID);
         public bool isEmpty => m_values.Count == 0;
         public void Clear() => m_values.Clear();
         internal void CopyTo(MaterialPropertyBlock dest)
@@ -89,7 +78,6 @@ namespace UnityEngine
         private Vector4 ST(int nameID) => m_properties.m_values.TryGetValue(-nameID, out var v) ? (Vector4)v : new Vector4(1f, 1f, 0f, 0f);
         private void SetTextureScale(int nameID, Vector2 value) => m_properties.Set(-nameID, new Vector4(value.x, value.y, ST(nameID).z, ST(nameID).w));
         public void SetTextureOffset(int nameID, Vector2 value) => m_properties.Set(-nameID, new Vector4(ST(nameID).x, ST(nameID).y, value.x, value.y));
-        public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
         public int FindPass(string passName) => -1;
 
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
@@ -97,38 +85,25 @@ namespace UnityEngine
         public bool SetPass(int pass) => true;
 
         public bool HasProperty(int nameID) => m_properties.HasProperty(nameID);
-        public bool HasProperty(string name) => m_properties.HasProperty(name);
         public void SetFloat(int nameID, float value) => m_properties.SetFloat(nameID, value);
         public void SetFloat(string name, float value) => m_properties.SetFloat(name, value);
         public void SetInt(int nameID, int value) => m_properties.SetInt(nameID, value);
-        public void SetInt(string name, int value) => m_properties.SetInt(name, value);
-        public void SetInteger(int nameID, int value) => m_properties.SetInteger(nameID, value);
         public void SetColor(int nameID, Color value) => m_properties.SetColor(nameID, value);
         public void SetColor(string name, Color value) => m_properties.SetColor(name, value);
         public void SetVector(int nameID, Vector4 value) => m_properties.SetVector(nameID, value);
-        public void SetVector(string name, Vector4 value) => m_properties.SetVector(name, value);
         public void SetMatrix(int nameID, Matrix4x4 value) => m_properties.SetMatrix(nameID, value);
-        public void SetMatrix(string name, Matrix4x4 value) => m_properties.SetMatrix(name, value);
         public void SetTexture(int nameID, Texture value) => m_properties.SetTexture(nameID, value);
-        public void SetTexture(string name, Texture value) => m_properties.SetTexture(name, value);
         public void SetVectorArray(int nameID, Vector4[] values) => m_properties.SetVectorArray(nameID, values);
-        public void SetVectorArray(int nameID, List<Vector4> values) => m_properties.SetVectorArray(nameID, values);
-        public void SetVectorArray(string name, Vector4[] values) => m_properties.SetVectorArray(name, values);
         public void SetMatrixArray(int nameID, Matrix4x4[] values) => m_properties.SetMatrixArray(nameID, values);
-        public void SetMatrixArray(int nameID, List<Matrix4x4> values) => m_properties.SetMatrixArray(nameID, values);
         public float GetFloat(int nameID) => m_properties.GetFloat(nameID);
-        public float GetFloat(string name) => m_properties.GetFloat(name);
         public int GetInt(int nameID) => m_properties.GetInt(nameID);
         public int GetInteger(int nameID) => m_properties.GetInt(nameID);
         public Color GetColor(int nameID) => m_properties.GetColor(nameID);
         public Color GetColor(string name) => m_properties.GetColor(name);
         public Vector4 GetVector(int nameID) => m_properties.GetVector(nameID);
-        public Vector4 GetVector(string name) => m_properties.GetVector(name);
         public Matrix4x4 GetMatrix(int nameID) => m_properties.GetMatrix(nameID);
         public Texture GetTexture(int nameID) => m_properties.GetTexture(nameID);
-        public Texture GetTexture(string name) => m_properties.GetTexture(name);
         public Vector4[] GetVectorArray(int nameID) => m_properties.GetVectorArray(nameID);
-        public Matrix4x4[] GetMatrixArray(int nameID) => m_properties.GetMatrixArray(nameID);
     }
 
     public sealed class Shader : Object
@@ -153,11 +128,8 @@ namespace UnityEngine
             return shader;
         }
 
-        public static void SetGlobalFloat(int nameID, float value) => s_globals.SetFloat(nameID, value);
         public static void SetGlobalVector(int nameID, Vector4 value) => s_globals.SetVector(nameID, value);
-        public static void SetGlobalVector(string name, Vector4 value) => s_globals.SetVector(name, value);
         public static void SetGlobalColor(int nameID, Color value) => s_globals.SetColor(nameID, value);
-        public static void SetGlobalColor(string name, Color value) => s_globals.SetColor(name, value);
 
         public int GetPropertyCount() => m_properties.Count;
         public string GetPropertyName(int propertyIndex) => m_properties[propertyIndex].name;

@@ -26,20 +26,16 @@ namespace UnityEngine.Rendering
     public class CommandBuffer : IDisposable
     {
         internal readonly List<object> m_commands = new List<object>();
-        public string name { get; set; }
         public void Clear() => m_commands.Clear();
-        public void Release() => m_commands.Clear();
         public void Dispose() => m_commands.Clear();
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) => m_commands.Add((renderer, material, submeshIndex, shaderPass));
         public void EnableShaderKeyword(string keyword) => m_commands.Add(("+", keyword));
         public void SetGlobalFloat(int nameID, float value) => m_commands.Add((nameID, value));
-        public void SetGlobalFloat(string name, float value) => SetGlobalFloat(Shader.PropertyToID(name), value);
     }
 
     public static class CommandBufferPool
     {
         public static CommandBuffer Get() => new CommandBuffer();
-        public static CommandBuffer Get(string name) => new CommandBuffer { name = name };
         public static void Release(CommandBuffer buffer) => buffer.Clear();
     }
 
@@ -58,12 +54,10 @@ namespace UnityEngine.Rendering
     public class RTHandle
     {
         public string name { get; set; }
-        public RenderTexture rt { get; set; }
     }
 
     public static class Blitter
     {
-        public static void BlitTexture(CommandBuffer cmd, RTHandle source, Vector4 scaleBias, Material material, int pass) { }
         public static void BlitTexture(RenderGraphModule.RasterCommandBuffer cmd, RTHandle source, Vector4 scaleBias, Material material, int pass) { }
         public static void BlitCameraTexture(CommandBuffer cmd, RTHandle source, RTHandle destination, Material material, int pass) { }
     }
@@ -85,13 +79,6 @@ namespace UnityEngine.Rendering
             component = null;
             return false;
         }
-
-        public T Add<T>(bool overrides = false) where T : VolumeComponent
-        {
-            var c = CreateInstance<T>();
-            components.Add(c);
-            return c;
-        }
     }
 
     public class VolumeComponent : ScriptableObject
@@ -104,7 +91,6 @@ namespace UnityEngine.Rendering
         public VolumeParameter(T value = default, bool overrideState = false) { this.value = value; this.overrideState = overrideState; }
         public T value { get; set; }
         public bool overrideState { get; set; }
-        public static implicit operator T(VolumeParameter<T> prop) => prop.value;
     }
 
     public class BoolParameter : VolumeParameter<bool> { public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { } }

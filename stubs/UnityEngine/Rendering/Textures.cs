@@ -199,7 +199,6 @@ namespace UnityEngine
         {
             this.width = width; this.height = height; this.depth = depth; this.format = format;
         }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
         public RenderTexture(int width, int height, int depth, DefaultFormat format)
             : this(width, height, depth, format == DefaultFormat.HDR ? RenderTextureFormat.DefaultHDR : RenderTextureFormat.Default) { }
 
@@ -211,7 +210,6 @@ namespace UnityEngine
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
             => new RenderTexture(width, height, depthBuffer, format) { m_created = true };
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default, RenderTextureReadWrite.Default);
         public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) temp.Release(); }
     }
 

@@ -75,14 +75,6 @@ namespace TMPro
             onSubmit.Invoke(m_Text);
             DeactivateInputField();
         }
-
-        public virtual void OnCancel(BaseEventData eventData)
-        {
-            if (!m_Focused) return;
-            wasCanceled = true;
-            text = m_OriginalText;
-            DeactivateInputField();
-        }
     }
 
     public class TMP_Dropdown : Selectable
@@ -91,13 +83,9 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
             public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -107,7 +95,6 @@ namespace TMPro
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 

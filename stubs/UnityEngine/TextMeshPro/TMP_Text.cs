@@ -94,8 +94,6 @@ namespace TMPro
             set => m_text = value ?? string.Empty;
         }
         public ITextPreprocessor textPreprocessor { get; set; }
-        public float fontSize { get; set; } = 36f;
-        public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
 
         public TMP_TextInfo textInfo
         {

@@ -1,14 +1,11 @@
-// Stand-in for the Unity engine's UI core (Canvas, CanvasGroup, RectTransformUtility, Font, RenderMode, TextAnchor): state only, nothing drawn.
+// Stand-in for the Unity engine's UI core (Canvas, CanvasGroup, RectTransformUtility, Font, TextAnchor): state only, nothing drawn.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1f;
         public bool overrideSorting { get; set; }
         public int targetDisplay { get; set; }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity UI graphics (Graphic, MaskableGraphic, Image, RawImage, Text, Mask): they hold their state, nothing is drawn.
+// Stand-in for Unity UI graphics (Graphic, MaskableGraphic, Image, RawImage, Text): they hold their state, nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -7,11 +7,7 @@ namespace UnityEngine.UI
 
     public interface ICanvasElement
     {
-        void Rebuild(CanvasUpdate executing);
         Transform transform { get; }
-        void LayoutComplete();
-        void GraphicUpdateComplete();
-        bool IsDestroyed();
     }
 
     public abstract class Graphic : UIBehaviour
@@ -22,7 +18,6 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual Material material { get => m_Material; set => m_Material = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
     }
 
     public abstract class MaskableGraphic : Graphic { }
@@ -52,10 +47,5 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected string m_Text = string.Empty;
         public virtual string text { get => m_Text; set => m_Text = value ?? string.Empty; }
-        public Font font { get; set; }
-        public int fontSize { get; set; } = 14;
-        public TextAnchor alignment { get; set; }
     }
-
-    public class Mask : UIBehaviour { }
 }

@@ -22,11 +22,9 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         [SerializeField] bool m_Interactable = true;
-        [SerializeField] Graphic m_TargetGraphic;
         bool m_PointerDown;
 
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
         public bool interactable
         {
             get => m_Interactable;
@@ -51,8 +49,6 @@ namespace UnityEngine.UI
             }
             return true;
         }
-
-        protected bool IsPressed() => IsActive() && IsInteractable() && m_PointerDown;
 
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
         // The visual state is held; no color, sprite or animation transition is shown here.
@@ -210,8 +206,6 @@ namespace UnityEngine.UI
 
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
         public float value { get => m_Value; set => Set(value); }
-        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool sendCallback = true)
         {
@@ -230,7 +224,6 @@ namespace UnityEngine.UI
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public Vector2 normalizedPosition
         {

@@ -11,7 +11,6 @@ namespace UnityEngine.Rendering.RenderGraphModule
     public struct TextureHandle
     {
         internal RTHandle m_handle;
-        public bool IsValid() => m_handle != null;
         public static implicit operator RTHandle(TextureHandle texture) => texture.m_handle;
     }
 
@@ -32,7 +31,6 @@ namespace UnityEngine.Rendering.RenderGraphModule
         private readonly Dictionary<Type, ContextItem> m_items = new Dictionary<Type, ContextItem>();
         public T Get<T>() where T : ContextItem, new() => m_items.TryGetValue(typeof(T), out var item) ? (T)item : Create<T>();
         public T Create<T>() where T : ContextItem, new() { var item = new T(); m_items[typeof(T)] = item; return item; }
-        public bool Contains<T>() where T : ContextItem, new() => m_items.ContainsKey(typeof(T));
     }
 
     public interface IRasterRenderGraphBuilder : IDisposable

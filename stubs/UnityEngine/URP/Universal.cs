@@ -43,7 +43,6 @@ namespace UnityEngine.Rendering.Universal
 
     public struct CameraData
     {
-        public Camera camera;
         public ScriptableRenderer renderer;
     }
 

@@ -9,7 +9,6 @@ namespace UnityEngine.Video
     public sealed class VideoPlayer : Behaviour
     {
         public VideoClip clip { get; set; }
-        public string url { get; set; }
         public bool isLooping { get; set; }
         public RenderTexture targetTexture { get; set; }
         [field: System.NonSerialized] public double time { get; set; }
