@@ -11,8 +11,6 @@ namespace Rock
 
         public StateMachine(TOwner owner) => m_owner = owner;
 
-        public void SetState(State state) => Current = state;
-
         public void Update() => Current?.Invoke(m_owner);
     }
 }

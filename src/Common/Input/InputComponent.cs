@@ -10,8 +10,6 @@ public class InputComponent : MonoBehaviour
     [SerializeField, Tooltip("Enabled layers of a higher priority take the input from this one")]
     private int m_priority;
 
-    public int Priority => m_priority;
-
     public bool HasInput
     {
         get

@@ -32,7 +32,6 @@ public struct LocalizedString
 
     public string Id => m_id;
     public string OriginalText => m_text;
-    public string Comment => m_comment;
     public bool IsLocalizable => !string.IsNullOrEmpty(m_id) && m_id != NotLocalizedId;
 
     /// <summary>Text in the current language; a string with a key that was never localized shows <see cref="MissingLocalizationText"/>.</summary>

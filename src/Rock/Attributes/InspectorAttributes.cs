@@ -41,7 +41,6 @@ public class DisplayPlayAttribute : DisplayAttribute
 {
     public DisplayPlayAttribute() { }
     public DisplayPlayAttribute(int order) : base(order) { }
-    public DisplayPlayAttribute(string name) : base(name) { }
     public DisplayPlayAttribute(string name, int order) : base(name, order) { }
     public DisplayPlayAttribute(string name, string tooltip) : base(name, tooltip) { }
 }

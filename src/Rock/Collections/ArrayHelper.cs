@@ -56,14 +56,6 @@ public static partial class ArrayHelper
 
     public static void Fill(this byte[] array, byte value) => Fill<byte>(array, value);
 
-    // Copies 'source' to the start of 'array' and clears the rest of it.
-    public static void Fill<T>(T[] array, IReadOnlyList<T> source)
-    {
-        int count = Math.Min(array.Length, source.Count);
-        for (int i = 0; i < count; i++) array[i] = source[i];
-        Array.Clear(array, count, array.Length - count);
-    }
-
     public static TResult[] Select<T, TResult>(this T[] array, Func<T, TResult> selector)
     {
         if (array == null || array.Length == 0) return EmptyArray<TResult>.Value;

@@ -18,8 +18,6 @@ public struct ArrayList<T> : IReadOnlyList<T>
     public static ArrayList<T> Empty => new ArrayList<T>(0);
 
     public int Length => Count;
-    public int Capacity => Data != null ? Data.Length : 0;
-    public bool IsEmpty => Count == 0;
     public ref T this[int index]
     {
         get
@@ -40,33 +38,9 @@ public struct ArrayList<T> : IReadOnlyList<T>
         Data[Count++] = item;
     }
 
-    public void AddRange(ReadOnlySpan<T> items)
-    {
-        ArrayHelper.EnsureCapacity(ref Data, Count + items.Length);
-        items.CopyTo(new Span<T>(Data, Count, items.Length));
-        Count += items.Length;
-    }
-
     public void AddRange<TEnumerator>(TEnumerator items) where TEnumerator : IEnumerator<T>
     {
         while (items.MoveNext()) Add(items.Current);
-    }
-
-    public void Insert(int index, T item)
-    {
-        if ((uint)index > (uint)Count) throw new ArgumentOutOfRangeException(nameof(index));
-        ArrayHelper.EnsureCapacity(ref Data, Count + 1);
-        Array.Copy(Data, index, Data, index + 1, Count - index);
-        Data[index] = item;
-        Count++;
-    }
-
-    public bool Remove(T item)
-    {
-        int index = IndexOf(item);
-        if (index < 0) return false;
-        RemoveAt(index);
-        return true;
     }
 
     public void RemoveAt(int index) => RemoveAt(index, 1);
@@ -79,14 +53,6 @@ public struct ArrayList<T> : IReadOnlyList<T>
         Array.Clear(Data, Count, count);
     }
 
-    // Removes the element by moving the last one in its place (order is not kept).
-    public void RemoveAtFast(int index)
-    {
-        if ((uint)index >= (uint)Count) throw new ArgumentOutOfRangeException(nameof(index));
-        Data[index] = Data[--Count];
-        Data[Count] = default;
-    }
-
     public void Clear()
     {
         if (Count > 0) Array.Clear(Data, 0, Count);
@@ -96,7 +62,6 @@ public struct ArrayList<T> : IReadOnlyList<T>
     public readonly int IndexOf(T item) => Count == 0 ? -1 : Array.IndexOf(Data, item, 0, Count);
     public readonly bool Contains(T item) => IndexOf(item) >= 0;
     public void Sort(IComparer<T> comparer = null) => Array.Sort(Data, 0, Count, comparer);
-    public readonly T[] ToArray() => AsReadOnlySpan().ToArray();
 
     public readonly ArrayReverseEnumerator<T> ReverseReader() => new ArrayReverseEnumerator<T>(Data, Count);
     public readonly ArraySlice<T>.Enumerator GetEnumerator() => new ArraySlice<T>.Enumerator(Data, 0, Count);
@@ -104,7 +69,6 @@ public struct ArrayList<T> : IReadOnlyList<T>
     readonly IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
     public static implicit operator ArraySlice<T>(ArrayList<T> list) => new ArraySlice<T>(list.Data, 0, list.Count);
-    public static implicit operator ReadOnlySpan<T>(ArrayList<T> list) => list.AsReadOnlySpan();
 
     public override readonly string ToString() => $"{typeof(T).Name}[{Count}]";
 

@@ -16,7 +16,6 @@ public class ArrayQueue<T>
     public int Capacity => m_elements.Length;
     // The raw ring buffer: the queue starts at HeadIndex and wraps around.
     public T[] Elements => m_elements;
-    public int HeadIndex => m_head;
     // Index in Elements where the next element is enqueued.
     public int TailIndex => (m_head + m_count) % m_elements.Length;
 
@@ -54,17 +53,6 @@ public class ArrayQueue<T>
     public void Dequeue(int count)
     {
         for (int i = 0; i < count; i++) Dequeue();
-    }
-
-    public bool TryDequeue(out T item)
-    {
-        if (m_count == 0)
-        {
-            item = default;
-            return false;
-        }
-        item = Dequeue();
-        return true;
     }
 
     public void Clear()

@@ -16,22 +16,17 @@ namespace System.Collections.Generic
         public int Length => m_array != null ? m_array.Length : 0;
         public int Count => Length;
         public bool IsNull => m_array == null;
-        public bool IsNullOrEmpty => Length == 0;
         public T this[int index] => m_array[index];
         public T this[uint index] => m_array[index];
-        public ReadOnlySpan<T> Span => m_array;
         public ReadOnlySpan<T> AsSpan() => m_array;
 
-        public static ArrayReader<T> CreateFrom(T[] array) => new ArrayReader<T>(array);
         // A reader of an array of a derived type (arrays of reference types are covariant).
         public static ArrayReader<T> CreateFrom<TSource>(ArrayReader<TSource> source) where TSource : T => new ArrayReader<T>((T[])(object)source.Source);
-        public static ArrayReader<T> CreateFrom(List<T> list) => new ArrayReader<T>(list.ToArray());
 
         public int IndexOf(T item, int startIndex = 0) => m_array != null ? Array.IndexOf(m_array, item, startIndex) : -1;
         public int FindIndex(Predicate<T> match) => m_array != null ? Array.FindIndex(m_array, match) : -1;
         public bool Contains(T item) => IndexOf(item) >= 0;
         public T[] ToArray() => Length == 0 ? EmptyArray<T>.Value : (T[])m_array.Clone();
-        public void CopyTo(T[] array, int index) { if (m_array != null) Array.Copy(m_array, 0, array, index, m_array.Length); }
 
         public ArraySlice<T>.Enumerator GetEnumerator() => new ArraySlice<T>.Enumerator(m_array, 0, Length);
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
@@ -39,7 +34,6 @@ namespace System.Collections.Generic
 
         public static implicit operator ArrayReader<T>(T[] array) => new ArrayReader<T>(array);
         public static implicit operator ReadOnlySpan<T>(ArrayReader<T> reader) => reader.m_array;
-        public static explicit operator T[](ArrayReader<T> reader) => reader.m_array;
 
         public override string ToString() => $"{typeof(T).Name}[{Length}]";
     }

@@ -17,13 +17,10 @@ public readonly struct ArrayResult<T> : IReadOnlyList<T>, IDisposable
     public int Length => Count;
     int IReadOnlyCollection<T>.Count => Count;
     public T this[int index] => (uint)index < (uint)Count ? Data[index] : throw new ArgumentOutOfRangeException(nameof(index));
-    public ReadOnlySpan<T> Span => new ReadOnlySpan<T>(Data, 0, Count);
 
     public ArraySlice<T>.Enumerator GetEnumerator() => new ArraySlice<T>.Enumerator(Data, 0, Count);
     IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-    public static implicit operator ReadOnlySpan<T>(ArrayResult<T> result) => result.Span;
 
     public void Dispose()
     {

@@ -33,7 +33,6 @@ public readonly struct ArraySlice<T> : IReadOnlyList<T>
     int IReadOnlyCollection<T>.Count => Count;
 
     public Span<T> Span => new Span<T>(Array, Offset, Count);
-    public ArraySlice<T> Slice(int start, int count) => new ArraySlice<T>(Array, Offset + start, count);
     public int IndexOf(T item) => Count == 0 ? -1 : System.Array.IndexOf(Array, item, Offset, Count) is var i && i >= 0 ? i - Offset : -1;
     public bool Contains(T item) => IndexOf(item) >= 0;
     public T[] ToArray() => Span.ToArray();
@@ -43,8 +42,6 @@ public readonly struct ArraySlice<T> : IReadOnlyList<T>
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
     public static implicit operator ArraySlice<T>(T[] array) => new ArraySlice<T>(array);
-    public static implicit operator Span<T>(ArraySlice<T> slice) => slice.Span;
-    public static implicit operator ReadOnlySpan<T>(ArraySlice<T> slice) => slice.Span;
 
     public struct Enumerator : IEnumerator<T>, IEnumerable<T>
     {
@@ -66,7 +63,6 @@ public readonly struct ArraySlice<T> : IReadOnlyList<T>
         public bool MoveNext() => ++m_index < m_end;
         public void Reset() => throw new NotSupportedException();
         public void Dispose() { }
-        public Enumerator GetEnumerator() => this;
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => this;
         IEnumerator IEnumerable.GetEnumerator() => this;
     }

@@ -13,7 +13,6 @@ public class ArrayStore<T> : IClearable
 
     // One past the highest index stored.
     public int Length => m_length;
-    public ArraySlice<T> Elements => new ArraySlice<T>(Data, 0, m_length);
 
     public T this[int index]
     {

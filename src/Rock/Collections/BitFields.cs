@@ -12,32 +12,17 @@ public struct BitField8 : IBitField<BitField8>, IEquatable<BitField8>
 
     public BitField8(byte bits) { Bits = bits; }
 
-    // The lowest 'count' bits set.
-    public static BitField8 Lowest(int count) => new BitField8(count >= BitCount ? byte.MaxValue : (byte)((1u << count) - 1));
-
     public int Length => BitCount;
-    public bool IsEmpty => Bits == 0;
-    public bool IsFull => Bits == byte.MaxValue;
-    public int CountBitsSet => BitUtil.PopCount(Bits);
-    public bool this[int index] { get => GetBit(index); set => SetBit(index, value); }
 
     public bool GetBit(int index) => (Bits & (byte)(1u << index)) != 0;
     public void SetBit(int index) => Bits |= (byte)(1u << index);
-    public void ClearBit(int index) => Bits &= (byte)~(1u << index);
-    public void SetBit(int index, bool value) { if (value) SetBit(index); else ClearBit(index); }
-    public void Clear() => Bits = 0;
 
     public bool Equals(BitField8 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField8 other && Equals(other);
     public override int GetHashCode() => Bits.GetHashCode();
     public override string ToString() => Convert.ToString((long)Bits, 2).PadLeft(BitCount, '0');
 
-    public static BitField8 operator &(BitField8 a, BitField8 b) => new BitField8((byte)(a.Bits & b.Bits));
     public static BitField8 operator |(BitField8 a, BitField8 b) => new BitField8((byte)(a.Bits | b.Bits));
-    public static BitField8 operator ^(BitField8 a, BitField8 b) => new BitField8((byte)(a.Bits ^ b.Bits));
-    public static BitField8 operator ~(BitField8 a) => new BitField8((byte)~a.Bits);
-    public static bool operator ==(BitField8 a, BitField8 b) => a.Bits == b.Bits;
-    public static bool operator !=(BitField8 a, BitField8 b) => a.Bits != b.Bits;
 }
 
 // 16 flags in one ushort.
@@ -57,15 +42,10 @@ public struct BitField16 : IBitField<BitField16>, IEquatable<BitField16>
 
     public int Length => BitCount;
     public bool IsEmpty => Bits == 0;
-    public bool IsFull => Bits == ushort.MaxValue;
-    public int CountBitsSet => BitUtil.PopCount(Bits);
-    public bool this[int index] { get => GetBit(index); set => SetBit(index, value); }
 
     public bool GetBit(int index) => (Bits & (ushort)(1u << index)) != 0;
     public void SetBit(int index) => Bits |= (ushort)(1u << index);
     public void ClearBit(int index) => Bits &= (ushort)~(1u << index);
-    public void SetBit(int index, bool value) { if (value) SetBit(index); else ClearBit(index); }
-    public void Clear() => Bits = 0;
 
     public bool Equals(BitField16 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField16 other && Equals(other);
@@ -74,10 +54,7 @@ public struct BitField16 : IBitField<BitField16>, IEquatable<BitField16>
 
     public static BitField16 operator &(BitField16 a, BitField16 b) => new BitField16((ushort)(a.Bits & b.Bits));
     public static BitField16 operator |(BitField16 a, BitField16 b) => new BitField16((ushort)(a.Bits | b.Bits));
-    public static BitField16 operator ^(BitField16 a, BitField16 b) => new BitField16((ushort)(a.Bits ^ b.Bits));
     public static BitField16 operator ~(BitField16 a) => new BitField16((ushort)~a.Bits);
-    public static bool operator ==(BitField16 a, BitField16 b) => a.Bits == b.Bits;
-    public static bool operator !=(BitField16 a, BitField16 b) => a.Bits != b.Bits;
 }
 
 // 32 flags in one uint.
@@ -92,32 +69,15 @@ public struct BitField32 : IBitField<BitField32>, IEquatable<BitField32>
 
     public BitField32(uint bits) { Bits = bits; }
 
-    // The lowest 'count' bits set.
-    public static BitField32 Lowest(int count) => new BitField32(count >= BitCount ? uint.MaxValue : (uint)((1u << count) - 1));
-
     public int Length => BitCount;
-    public bool IsEmpty => Bits == 0;
-    public bool IsFull => Bits == uint.MaxValue;
-    public int CountBitsSet => BitUtil.PopCount(Bits);
-    public bool this[int index] { get => GetBit(index); set => SetBit(index, value); }
 
     public bool GetBit(int index) => (Bits & (uint)(1u << index)) != 0;
     public void SetBit(int index) => Bits |= (uint)(1u << index);
-    public void ClearBit(int index) => Bits &= (uint)~(1u << index);
-    public void SetBit(int index, bool value) { if (value) SetBit(index); else ClearBit(index); }
-    public void Clear() => Bits = 0;
 
     public bool Equals(BitField32 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField32 other && Equals(other);
     public override int GetHashCode() => Bits.GetHashCode();
     public override string ToString() => Convert.ToString((long)Bits, 2).PadLeft(BitCount, '0');
-
-    public static BitField32 operator &(BitField32 a, BitField32 b) => new BitField32((uint)(a.Bits & b.Bits));
-    public static BitField32 operator |(BitField32 a, BitField32 b) => new BitField32((uint)(a.Bits | b.Bits));
-    public static BitField32 operator ^(BitField32 a, BitField32 b) => new BitField32((uint)(a.Bits ^ b.Bits));
-    public static BitField32 operator ~(BitField32 a) => new BitField32((uint)~a.Bits);
-    public static bool operator ==(BitField32 a, BitField32 b) => a.Bits == b.Bits;
-    public static bool operator !=(BitField32 a, BitField32 b) => a.Bits != b.Bits;
 }
 
 // 64 flags in one ulong.
@@ -138,26 +98,17 @@ public struct BitField64 : IBitField<BitField64>, IEquatable<BitField64>
     public int Length => BitCount;
     public bool IsEmpty => Bits == 0;
     public bool IsFull => Bits == ulong.MaxValue;
-    public int CountBitsSet => BitUtil.PopCount(Bits);
     public bool this[int index] { get => GetBit(index); set => SetBit(index, value); }
 
     public bool GetBit(int index) => (Bits & (ulong)(1ul << index)) != 0;
     public void SetBit(int index) => Bits |= (ulong)(1ul << index);
     public void ClearBit(int index) => Bits &= (ulong)~(1ul << index);
     public void SetBit(int index, bool value) { if (value) SetBit(index); else ClearBit(index); }
-    public void Clear() => Bits = 0;
 
     public bool Equals(BitField64 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField64 other && Equals(other);
     public override int GetHashCode() => Bits.GetHashCode();
     public override string ToString() => Convert.ToString((long)Bits, 2).PadLeft(BitCount, '0');
-
-    public static BitField64 operator &(BitField64 a, BitField64 b) => new BitField64((ulong)(a.Bits & b.Bits));
-    public static BitField64 operator |(BitField64 a, BitField64 b) => new BitField64((ulong)(a.Bits | b.Bits));
-    public static BitField64 operator ^(BitField64 a, BitField64 b) => new BitField64((ulong)(a.Bits ^ b.Bits));
-    public static BitField64 operator ~(BitField64 a) => new BitField64((ulong)~a.Bits);
-    public static bool operator ==(BitField64 a, BitField64 b) => a.Bits == b.Bits;
-    public static bool operator !=(BitField64 a, BitField64 b) => a.Bits != b.Bits;
 }
 
 // 128 flags in 2 ulongs.
@@ -179,10 +130,7 @@ public struct BitField128 : IBitField<BitField128>, IEquatable<BitField128>
     }
 
     public int Length => BitCount;
-    public bool IsEmpty => Bits0 == 0 && Bits1 == 0;
-    public bool IsFull => Bits0 == ulong.MaxValue && Bits1 == ulong.MaxValue;
     public int CountBitsSet => BitUtil.PopCount(Bits0) + BitUtil.PopCount(Bits1);
-    public bool this[int index] { get => GetBit(index); set => SetBit(index, value); }
 
     private ulong GetWord(int index)
     {
@@ -206,16 +154,10 @@ public struct BitField128 : IBitField<BitField128>, IEquatable<BitField128>
 
     public bool GetBit(int index) => (GetWord(index) & (1ul << index)) != 0;
     public void SetBit(int index) => SetWord(index, GetWord(index) | 1ul << index);
-    public void ClearBit(int index) => SetWord(index, GetWord(index) & ~(1ul << index));
-    public void SetBit(int index, bool value) { if (value) SetBit(index); else ClearBit(index); }
-    public void Clear() => this = default;
 
     public bool Equals(BitField128 other) => Bits0 == other.Bits0 && Bits1 == other.Bits1;
     public override bool Equals(object obj) => obj is BitField128 other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(Bits0, Bits1);
-
-    public static bool operator ==(BitField128 a, BitField128 b) => a.Equals(b);
-    public static bool operator !=(BitField128 a, BitField128 b) => !a.Equals(b);
 }
 
 // 256 flags in 4 ulongs.
@@ -224,25 +166,13 @@ public struct BitField256 : IBitField<BitField256>, IEquatable<BitField256>
 {
     public const int BitCount = 256;
     public static readonly BitField256 Empty = default;
-    public static BitField256 Full => Lowest(BitCount);
 
     public ulong Bits0;
     public ulong Bits1;
     public ulong Bits2;
     public ulong Bits3;
 
-    public static BitField256 Lowest(int count)
-    {
-        var result = default(BitField256);
-        for (int i = 0; i < count && i < BitCount; i++) result.SetBit(i);
-        return result;
-    }
-
     public int Length => BitCount;
-    public bool IsEmpty => Bits0 == 0 && Bits1 == 0 && Bits2 == 0 && Bits3 == 0;
-    public bool IsFull => Bits0 == ulong.MaxValue && Bits1 == ulong.MaxValue && Bits2 == ulong.MaxValue && Bits3 == ulong.MaxValue;
-    public int CountBitsSet => BitUtil.PopCount(Bits0) + BitUtil.PopCount(Bits1) + BitUtil.PopCount(Bits2) + BitUtil.PopCount(Bits3);
-    public bool this[int index] { get => GetBit(index); set => SetBit(index, value); }
 
     private ulong GetWord(int index)
     {
@@ -271,15 +201,10 @@ public struct BitField256 : IBitField<BitField256>, IEquatable<BitField256>
     public bool GetBit(int index) => (GetWord(index) & (1ul << index)) != 0;
     public void SetBit(int index) => SetWord(index, GetWord(index) | 1ul << index);
     public void ClearBit(int index) => SetWord(index, GetWord(index) & ~(1ul << index));
-    public void SetBit(int index, bool value) { if (value) SetBit(index); else ClearBit(index); }
-    public void Clear() => this = default;
 
     public bool Equals(BitField256 other) => Bits0 == other.Bits0 && Bits1 == other.Bits1 && Bits2 == other.Bits2 && Bits3 == other.Bits3;
     public override bool Equals(object obj) => obj is BitField256 other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(Bits0, Bits1, Bits2, Bits3);
-
-    public static bool operator ==(BitField256 a, BitField256 b) => a.Equals(b);
-    public static bool operator !=(BitField256 a, BitField256 b) => !a.Equals(b);
 }
 
 // Flags that generic code can test and set (see MathUtil.GetBit/SetBit).
@@ -288,7 +213,6 @@ public interface IBitField<T> where T : struct
     int Length { get; }
     bool GetBit(int index);
     void SetBit(int index);
-    void ClearBit(int index);
 }
 
 internal static class BitUtil

@@ -250,8 +250,4 @@ public readonly struct DictionaryEnumerable<TKey, TValue> : IEnumerable<KeyValue
 
     public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => (m_items ?? Array.Empty<KeyValuePair<TKey, TValue>>()).GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-
-    public static implicit operator DictionaryEnumerable<TKey, TValue>(Dictionary<TKey, TValue> dictionary) => new DictionaryEnumerable<TKey, TValue>(dictionary);
-    public static implicit operator DictionaryEnumerable<TKey, TValue>(KeyValuePair<TKey, TValue>[] items) => new DictionaryEnumerable<TKey, TValue>(items);
-    public static implicit operator DictionaryEnumerable<TKey, TValue>(List<KeyValuePair<TKey, TValue>> items) => new DictionaryEnumerable<TKey, TValue>(items);
 }

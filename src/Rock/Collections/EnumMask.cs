@@ -8,19 +8,14 @@ public struct EnumMask<T> : IEquatable<EnumMask<T>> where T : struct, Enum
 
     public EnumMask(uint mask) { Mask = mask; }
 
-    public static EnumMask<T> All => new EnumMask<T>(uint.MaxValue);
-
     private static uint Bit(T value) => 1u << (int)Convert.ToInt64(value);
 
     public bool IsSet(T value) => (Mask & Bit(value)) != 0;
     public void Set(T value) => Mask |= Bit(value);
     public void Clear(T value) => Mask &= ~Bit(value);
     public void Set(T value, bool isSet) { if (isSet) Set(value); else Clear(value); }
-    public bool IsEmpty => Mask == 0;
 
     public bool Equals(EnumMask<T> other) => Mask == other.Mask;
     public override bool Equals(object obj) => obj is EnumMask<T> other && Equals(other);
     public override int GetHashCode() => (int)Mask;
-
-    public static implicit operator uint(EnumMask<T> mask) => mask.Mask;
 }

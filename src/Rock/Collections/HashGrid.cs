@@ -17,9 +17,6 @@ public class HashGrid<T>
         m_cells = new Dictionary<(int, int), List<(Vector2, T)>>(cellCapacity);
     }
 
-    public int Count => m_count;
-    public float CellSize => m_cellSize;
-
     private (int, int) GetCell(Vector2 position) => ((int)Math.Floor(position.x / m_cellSize), (int)Math.Floor(position.y / m_cellSize));
 
     public void Add(Vector2 position, T item)

@@ -45,10 +45,4 @@ public struct History<T>
     {
         if (CanGoForward) m_index++;
     }
-
-    public void Clear()
-    {
-        m_items?.Clear();
-        m_index = -1;
-    }
 }

@@ -12,7 +12,6 @@ public class IdPool
     }
 
     public int Capacity => m_allocated.Length;
-    public int Count => m_count;
 
     public int Allocate()
     {

@@ -9,9 +9,6 @@ public class MultiDictionary<TKey, TValue>
     public MultiDictionary() : this(0) { }
     public MultiDictionary(int capacity) { m_lookup = new Dictionary<TKey, List<TValue>>(capacity); }
 
-    public int Count => m_lookup.Count;
-    public Dictionary<TKey, List<TValue>>.KeyCollection Keys => m_lookup.Keys;
-
     // Adds the key with no values (when it is not there yet).
     public ValueList Add(TKey key)
     {
@@ -23,25 +20,12 @@ public class MultiDictionary<TKey, TValue>
 
     public bool Remove(TKey key) => m_lookup.Remove(key);
 
-    public bool Remove(TKey key, TValue value)
-    {
-        if (!m_lookup.TryGetValue(key, out var list) || !list.Remove(value)) return false;
-        if (list.Count == 0) m_lookup.Remove(key);
-        return true;
-    }
-
-    public bool ContainsKey(TKey key) => m_lookup.ContainsKey(key);
-
     public bool TryGetValues(TKey key, ref ValueList values)
     {
         if (!m_lookup.TryGetValue(key, out var list)) return false;
         values = new ValueList(list);
         return true;
     }
-
-    public ValueList this[TKey key] => m_lookup.TryGetValue(key, out var list) ? new ValueList(list) : default;
-
-    public void Clear() => m_lookup.Clear();
 
     public readonly struct ValueList : IReadOnlyList<TValue>
     {
@@ -51,7 +35,6 @@ public class MultiDictionary<TKey, TValue>
 
         public int Count => List != null ? List.Count : 0;
         public TValue this[int index] => List[index];
-        public bool Contains(TValue value) => List != null && List.Contains(value);
 
         public List<TValue>.Enumerator GetEnumerator() => (List ?? Empty).GetEnumerator();
         IEnumerator<TValue> IEnumerable<TValue>.GetEnumerator() => GetEnumerator();
@@ -67,10 +50,7 @@ public class MultiDictionary<TKey, TValue>
 
         public Reader(MultiDictionary<TKey, TValue> dictionary) { m_dictionary = dictionary; }
 
-        public int Count => m_dictionary != null ? m_dictionary.Count : 0;
-        public bool ContainsKey(TKey key) => m_dictionary != null && m_dictionary.ContainsKey(key);
         public bool TryGetValues(TKey key, ref ValueList values) => m_dictionary != null && m_dictionary.TryGetValues(key, ref values);
-        public ValueList this[TKey key] => m_dictionary != null ? m_dictionary[key] : default;
 
         public static implicit operator Reader(MultiDictionary<TKey, TValue> dictionary) => new Reader(dictionary);
     }
@@ -90,7 +70,6 @@ public class Grouping<TKey, TValue>
         m_groupCapacity = groupCapacity;
     }
 
-    public int Count => m_groups.Count;
     public ListReader<Group<TKey, TValue>> Groups => m_groups;
 
     public void Add(TKey key, TValue value)

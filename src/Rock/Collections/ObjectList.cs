@@ -14,9 +14,6 @@ public struct ObjectList
     [SerializeField]
     private Object[] m_disabled;
 
-    public ArrayReader<Object> EnabledObjects => m_enabled.OrEmpty();
-    public ArrayReader<Object> DisabledObjects => m_disabled.OrEmpty();
-
     public void Enable(bool enabled)
     {
         m_enabled.SetActive(enabled);

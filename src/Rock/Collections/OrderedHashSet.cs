@@ -67,12 +67,6 @@ public class OrderedHashSet<T> : IReadOnlyList<T>
         return m_items.Count > 0;
     }
 
-    public void Clear()
-    {
-        m_items.Clear();
-        m_indices.Clear();
-    }
-
     public T[] ToArray() => m_items.ToArray();
 
     public List<T>.Enumerator GetEnumerator() => m_items.GetEnumerator();
@@ -88,10 +82,8 @@ public class OrderedHashSet<T> : IReadOnlyList<T>
 
         public int Count => m_set != null ? m_set.Count : 0;
         public T this[int index] => m_set.m_items[index];
-        public bool IsNull => m_set == null;
         public T First => m_set.m_items[0];
         public bool Contains(T item) => m_set != null && m_set.Contains(item);
-        public int IndexOf(T item) => m_set != null ? m_set.IndexOf(item) : -1;
         public T[] ToArray() => m_set != null ? m_set.ToArray() : EmptyArray<T>.Value;
 
         // The items from the last added to the first.
@@ -173,19 +165,6 @@ public class OrderedDictionary<TKey, TValue> : IReadOnlyList<KeyValuePair<TKey, 
     public KeyValuePair<TKey, TValue> this[int index] => m_items[index];
     public Reader Items => new Reader(this);
 
-    public TValue this[TKey key]
-    {
-        get => m_items[m_indices[key]].Value;
-        set
-        {
-            if (m_indices.TryGetValue(key, out int index)) m_items[index] = new KeyValuePair<TKey, TValue>(key, value);
-            else Add(key, value);
-        }
-    }
-
-    public bool ContainsKey(TKey key) => m_indices.ContainsKey(key);
-    public int IndexOf(TKey key) => m_indices.TryGetValue(key, out int index) ? index : -1;
-
     public bool TryGetValue(TKey key, out TValue value)
     {
         if (m_indices.TryGetValue(key, out int index))
@@ -203,21 +182,6 @@ public class OrderedDictionary<TKey, TValue> : IReadOnlyList<KeyValuePair<TKey, 
         m_items.Add(new KeyValuePair<TKey, TValue>(key, value));
     }
 
-    public bool Remove(TKey key)
-    {
-        if (!m_indices.TryGetValue(key, out int index)) return false;
-        m_indices.Remove(key);
-        m_items.RemoveAt(index);
-        for (int i = index; i < m_items.Count; i++) m_indices[m_items[i].Key] = i;
-        return true;
-    }
-
-    public void Clear()
-    {
-        m_items.Clear();
-        m_indices.Clear();
-    }
-
     public List<KeyValuePair<TKey, TValue>>.Enumerator GetEnumerator() => m_items.GetEnumerator();
     IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator() => GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -231,8 +195,6 @@ public class OrderedDictionary<TKey, TValue> : IReadOnlyList<KeyValuePair<TKey, 
 
         public int Count => m_dictionary != null ? m_dictionary.Count : 0;
         public KeyValuePair<TKey, TValue> this[int index] => m_dictionary[index];
-        public TValue this[TKey key] => m_dictionary[key];
-        public bool ContainsKey(TKey key) => m_dictionary != null && m_dictionary.ContainsKey(key);
         public bool TryGetValue(TKey key, out TValue value)
         {
             value = default;
@@ -244,7 +206,5 @@ public class OrderedDictionary<TKey, TValue> : IReadOnlyList<KeyValuePair<TKey, 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         private static readonly OrderedDictionary<TKey, TValue> Empty = new OrderedDictionary<TKey, TValue>();
-
-        public static implicit operator Reader(OrderedDictionary<TKey, TValue> dictionary) => new Reader(dictionary);
     }
 }

@@ -17,14 +17,6 @@ public class PushStack<T>
         Data[Count++] = item;
     }
 
-    public T Pop()
-    {
-        if (Count == 0) throw new InvalidOperationException("Stack is empty");
-        T item = Data[--Count];
-        Data[Count] = default;
-        return item;
-    }
-
     public Token GetToken() => new Token(this, Count);
 
     public readonly struct Token : IDisposable

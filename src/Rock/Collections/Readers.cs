@@ -20,7 +20,6 @@ namespace System.Collections.Generic
         // An item seen as one of its base types (an Inventory looked up as an InventoryBase).
         public bool Contains<TItem>(TItem item) where TItem : class => item is T value && Contains(value);
         public T[] ToArray() => m_list != null ? m_list.ToArray() : EmptyArray<T>.Value;
-        public void CopyTo(T[] array, int index) => m_list?.CopyTo(array, index);
         public void CopyTo(int index, T[] array, int arrayIndex, int count) => m_list?.CopyTo(index, array, arrayIndex, count);
 
         public List<T>.Enumerator GetEnumerator() => (m_list ?? Empty.m_list).GetEnumerator();
@@ -43,14 +42,8 @@ namespace System.Collections.Generic
 
         public int Count => m_set != null ? m_set.Count : 0;
         public bool IsNull => m_set == null;
-        public IEqualityComparer<T> Comparer => (m_set ?? Empty.m_set).Comparer;
 
         public bool Contains(T item) => m_set != null && m_set.Contains(item);
-        public bool IsSubsetOf(IEnumerable<T> other) => (m_set ?? Empty.m_set).IsSubsetOf(other);
-        public bool IsSupersetOf(IEnumerable<T> other) => (m_set ?? Empty.m_set).IsSupersetOf(other);
-        public bool Overlaps(IEnumerable<T> other) => m_set != null && m_set.Overlaps(other);
-        public bool SetEquals(IEnumerable<T> other) => (m_set ?? Empty.m_set).SetEquals(other);
-        public void CopyTo(T[] array, int index) => m_set?.CopyTo(array, index);
 
         public HashSet<T>.Enumerator GetEnumerator() => (m_set ?? Empty.m_set).GetEnumerator();
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
@@ -72,7 +65,6 @@ namespace System.Collections.Generic
 
         private Dictionary<TKey, TValue> Dictionary => m_dictionary ?? Empty.m_dictionary;
         public int Count => m_dictionary != null ? m_dictionary.Count : 0;
-        public bool IsNull => m_dictionary == null;
         public TValue this[TKey key] => Dictionary[key];
         public DictionaryKeyReader<TKey, TValue> Keys => Dictionary;
         public DictionaryValueReader<TKey, TValue> Values => Dictionary;
@@ -88,7 +80,6 @@ namespace System.Collections.Generic
             return false;
         }
 
-        public bool ContainsValue(TValue value) => m_dictionary != null && m_dictionary.ContainsValue(value);
         public bool TryGetValue(TKey key, out TValue value) => Dictionary.TryGetValue(key, out value);
         public TValue GetValueOrDefault(TKey key, TValue defaultValue = default) => Dictionary.TryGetValue(key, out var value) ? value : defaultValue;
 
@@ -110,7 +101,6 @@ namespace System.Collections.Generic
 
         private Dictionary<TKey, TValue> Dictionary => m_dictionary ?? DictionaryReader<TKey, TValue>.Empty.Keys.m_dictionary;
         public int Count => m_dictionary != null ? m_dictionary.Count : 0;
-        public bool Contains(TKey key) => m_dictionary != null && m_dictionary.ContainsKey(key);
 
         public Dictionary<TKey, TValue>.KeyCollection.Enumerator GetEnumerator() => Dictionary.Keys.GetEnumerator();
         IEnumerator<TKey> IEnumerable<TKey>.GetEnumerator() => GetEnumerator();
@@ -128,7 +118,6 @@ namespace System.Collections.Generic
 
         private Dictionary<TKey, TValue> Dictionary => m_dictionary ?? DictionaryReader<TKey, TValue>.Empty.Values.m_dictionary;
         public int Count => m_dictionary != null ? m_dictionary.Count : 0;
-        public bool Contains(TValue value) => m_dictionary != null && m_dictionary.ContainsValue(value);
 
         public Dictionary<TKey, TValue>.ValueCollection.Enumerator GetEnumerator() => Dictionary.Values.GetEnumerator();
         IEnumerator<TValue> IEnumerable<TValue>.GetEnumerator() => GetEnumerator();

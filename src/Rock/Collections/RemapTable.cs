@@ -16,8 +16,6 @@ public class RemapTable
         public bool Equals(Handle other) => Id == other.Id;
         public override bool Equals(object obj) => obj is Handle other && Equals(other);
         public override int GetHashCode() => Id;
-        public static bool operator ==(Handle a, Handle b) => a.Id == b.Id;
-        public static bool operator !=(Handle a, Handle b) => a.Id != b.Id;
         public override string ToString() => IsValid ? $"Handle {Id}" : "No handle";
     }
 
@@ -65,8 +63,6 @@ public class RemapTable
         return true;
     }
 
-    public bool Contains(Handle handle) => GetSlot(handle) >= 0;
-
     // Slot of the item, -1 when the handle has no item.
     public int GetSlot(Handle handle) => handle.Id > 0 && handle.Id < m_slotOfId.Length ? m_slotOfId[handle.Id] - 1 : -1;
 
@@ -74,16 +70,6 @@ public class RemapTable
     {
         slot = GetSlot(handle);
         return slot >= 0;
-    }
-
-    public Handle GetHandle(int slot) => (uint)slot < (uint)m_count ? new Handle(m_idOfSlot[slot]) : default;
-
-    public void Clear()
-    {
-        Array.Clear(m_slotOfId, 0, m_slotOfId.Length);
-        for (int i = 0; i < Capacity; i++) m_freeIds[i] = Capacity - i;
-        m_freeCount = Capacity;
-        m_count = 0;
     }
 
     private void Grow()

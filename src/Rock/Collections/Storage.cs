@@ -86,7 +86,6 @@ public class DeferredStorage<TStorage, T> where TStorage : IStorage<T>
 
     public ref TStorage Data => ref m_storage.Data;
     public int QueueSize => m_queue.Count;
-    public int Count => m_storage.Count;
 
     public RemapTable.Handle Add(T value)
     {

@@ -17,12 +17,6 @@ public struct Pair<T1, T2> : IEquatable<Pair<T1, T2>>
     public override bool Equals(object obj) => obj is Pair<T1, T2> other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(Item1, Item2);
     public override string ToString() => $"({Item1}, {Item2})";
-
-    public void Deconstruct(out T1 item1, out T2 item2)
-    {
-        item1 = Item1;
-        item2 = Item2;
-    }
 }
 
 [Serializable]
@@ -43,13 +37,6 @@ public struct Triple<T1, T2, T3> : IEquatable<Triple<T1, T2, T3>>
     public override bool Equals(object obj) => obj is Triple<T1, T2, T3> other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(Item1, Item2, Item3);
     public override string ToString() => $"({Item1}, {Item2}, {Item3})";
-
-    public void Deconstruct(out T1 item1, out T2 item2, out T3 item3)
-    {
-        item1 = Item1;
-        item2 = Item2;
-        item3 = Item3;
-    }
 }
 
 // Comparer made from a comparison function.

@@ -20,8 +20,6 @@ public partial struct GUID : IEquatable<GUID>, IComparable<GUID>
         Value3 = value3;
     }
 
-    public GUID(string text) => this = Parse(text);
-
     public bool IsZero => (Value0 | Value1 | Value2 | Value3) == 0;
     public bool IsValid => !IsZero;
 

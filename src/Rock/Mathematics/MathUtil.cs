@@ -31,7 +31,6 @@ public static partial class MathUtil
     public static int DivByCeil(this int value, int divisor) => (value + divisor - 1) / divisor;
 
     public static float Square(this float value) => value * value;
-    public static int Square(this int value) => value * value;
 
     public static void Swap<T>(ref T a, ref T b)
     {
@@ -42,7 +41,6 @@ public static partial class MathUtil
 
     // Linear interpolation, 't' is not clamped.
     public static float Lerp(float a, float b, float t) => a + (b - a) * t;
-    public static double Lerp(double a, double b, double t) => a + (b - a) * t;
 
     // Inverse of Lerp: where 'value' lies between 'a' and 'b' (not clamped).
     public static float ILerp(float value, float a, float b) => a == b ? 0f : (value - a) / (b - a);
@@ -91,5 +89,4 @@ public static partial class MathUtil
     public static int GetBitLength<T>() where T : struct, IBitField<T> => default(T).Length;
     public static bool GetBit<T>(ref T bits, int index) where T : struct, IBitField<T> => bits.GetBit(index);
     public static void SetBit<T>(ref T bits, int index) where T : struct, IBitField<T> => bits.SetBit(index);
-    public static void ClearBit<T>(ref T bits, int index) where T : struct, IBitField<T> => bits.ClearBit(index);
 }

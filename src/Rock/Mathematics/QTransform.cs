@@ -28,20 +28,6 @@ public struct QTransform : IEquatable<QTransform>
     public Vector3 Up => Orientation * Vector3.up;
     public Vector3 Right => Orientation * Vector3.right;
 
-    public QTransform Inverse
-    {
-        get
-        {
-            var inverse = Quaternion.Inverse(Orientation);
-            return new QTransform(inverse * -Position, inverse);
-        }
-    }
-
-    public Vector3 TransformPoint(Vector3 point) => Position + Orientation * point;
-    public Vector3 TransformDirection(Vector3 direction) => Orientation * direction;
-    public Vector3 InverseTransformPoint(Vector3 point) => Quaternion.Inverse(Orientation) * (point - Position);
-    public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(Orientation) * direction;
-
     // Sets the world position and rotation of the transform.
     public void AssignTo(Transform transform) => transform.SetPositionAndRotation(Position, Orientation);
     public void AssignToLocal(Transform transform)
@@ -62,16 +48,13 @@ public struct QTransform : IEquatable<QTransform>
     public static void CalculateLocalTransform(QTransform parent, QTransform child, ref QTransform local) => local = CalculateLocalTransform(ref parent, ref child);
     public static QTransform CalculateLocalTransform(Transform parent, Transform child) => CalculateLocalTransform(new QTransform(parent), new QTransform(child));
     public static QTransform CalculateLocalTransform(QTransform parent, Transform child) => CalculateLocalTransform(parent, new QTransform(child));
-    public static QTransform CalculateLocalTransform(Transform parent, QTransform child) => CalculateLocalTransform(new QTransform(parent), child);
     public static Quaternion CalculateLocalTransform(Quaternion parent, Quaternion child) => Quaternion.Inverse(parent) * child;
 
     // World transform of 'local' placed relative to 'parent'.
     public static QTransform CalculateWorldTransform(QTransform local, QTransform parent) => CalculateWorldTransform(ref local, ref parent);
     public static QTransform CalculateWorldTransform(ref QTransform local, ref QTransform parent) => new QTransform(parent.Position + parent.Orientation * local.Position, parent.Orientation * local.Orientation);
     public static void CalculateWorldTransform(ref QTransform local, ref QTransform parent, ref QTransform world) => world = CalculateWorldTransform(ref local, ref parent);
-    public static void CalculateWorldTransform(QTransform local, QTransform parent, ref QTransform world) => world = CalculateWorldTransform(ref local, ref parent);
     public static QTransform CalculateWorldTransform(QTransform local, Transform parent) => CalculateWorldTransform(local, new QTransform(parent));
-    public static QTransform CalculateWorldTransform(Transform local, Transform parent) => CalculateWorldTransform(Local(local), new QTransform(parent));
 
     // The parent that places a child with the given 'local' transform at 'world'.
     public static QTransform CalculateParentTransform(QTransform world, QTransform local)
@@ -82,12 +65,6 @@ public struct QTransform : IEquatable<QTransform>
 
     public static void CalculateParentTransform(QTransform world, QTransform local, ref QTransform parent) => parent = CalculateParentTransform(world, local);
     public static QTransform CalculateParentTransform(Transform world, QTransform local) => CalculateParentTransform(new QTransform(world), local);
-
-    public static QTransform Lerp(QTransform a, QTransform b, float t) => new QTransform(Vector3.Lerp(a.Position, b.Position, t), Quaternion.Slerp(a.Orientation, b.Orientation, t));
-
-    public static QTransform operator *(QTransform parent, QTransform local) => CalculateWorldTransform(local, parent);
-    public static bool operator ==(QTransform a, QTransform b) => a.Position == b.Position && a.Orientation == b.Orientation;
-    public static bool operator !=(QTransform a, QTransform b) => !(a == b);
 
     public static implicit operator QTransform(Transform transform) => new QTransform(transform);
     public static explicit operator Unity.Mathematics.RigidTransform(QTransform transform) => new Unity.Mathematics.RigidTransform(transform.Orientation, transform.Position);
@@ -123,12 +100,6 @@ public struct AzimuthElevation
     public float Azimuth;
     public float Elevation;
 
-    public AzimuthElevation(float azimuth, float elevation)
-    {
-        Azimuth = azimuth;
-        Elevation = elevation;
-    }
-
     public AzimuthElevation(ref Vector3 direction)
     {
         float horizontal = (float)Math.Sqrt(direction.x * direction.x + direction.z * direction.z);
@@ -143,15 +114,6 @@ public struct AzimuthElevation
     }
 
     public AzimuthElevation(Quaternion rotation) : this(ref rotation) { }
-
-    public Vector3 Direction
-    {
-        get
-        {
-            float cos = (float)Math.Cos(Elevation);
-            return new Vector3((float)Math.Sin(Azimuth) * cos, (float)Math.Sin(Elevation), (float)Math.Cos(Azimuth) * cos);
-        }
-    }
 
     // Rotation looking in the direction, with the roll (radians) around it.
     public Quaternion GetQuaternion(float roll = 0f) => Quaternion.Euler(-Elevation * Mathf.Rad2Deg, Azimuth * Mathf.Rad2Deg, roll * Mathf.Rad2Deg);

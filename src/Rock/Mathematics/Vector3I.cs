@@ -19,17 +19,8 @@ public struct Vector3I : IEquatable<Vector3I>
         this.z = z;
     }
 
-    public int this[int index]
-    {
-        get => index == 0 ? x : index == 1 ? y : index == 2 ? z : throw new IndexOutOfRangeException();
-        set { if (index == 0) x = value; else if (index == 1) y = value; else if (index == 2) z = value; else throw new IndexOutOfRangeException(); }
-    }
-
-    public int Volume => x * y * z;
-
     public static Vector3I Round(Vector3 v) => new Vector3I((int)Math.Round(v.x), (int)Math.Round(v.y), (int)Math.Round(v.z));
     public static Vector3I Floor(Vector3 v) => new Vector3I((int)Math.Floor(v.x), (int)Math.Floor(v.y), (int)Math.Floor(v.z));
-    public static Vector3I Ceil(Vector3 v) => new Vector3I((int)Math.Ceiling(v.x), (int)Math.Ceiling(v.y), (int)Math.Ceiling(v.z));
     public static Vector3I Min(Vector3I a, Vector3I b) => new Vector3I(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
     public static Vector3I Max(Vector3I a, Vector3I b) => new Vector3I(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
     public static Vector3I Clamp(Vector3I v, Vector3I min, Vector3I max) => Max(min, Min(max, v));
@@ -40,10 +31,7 @@ public struct Vector3I : IEquatable<Vector3I>
     public static Vector3I operator -(Vector3I a, Vector3I b) => new Vector3I(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3I operator -(Vector3I a) => new Vector3I(-a.x, -a.y, -a.z);
     public static Vector3I operator *(Vector3I a, Vector3I b) => new Vector3I(a.x * b.x, a.y * b.y, a.z * b.z);
-    public static Vector3I operator *(Vector3I a, int b) => new Vector3I(a.x * b, a.y * b, a.z * b);
-    public static Vector3I operator *(int a, Vector3I b) => b * a;
     public static Vector3I operator /(Vector3I a, Vector3I b) => new Vector3I(a.x / b.x, a.y / b.y, a.z / b.z);
-    public static Vector3I operator /(Vector3I a, int b) => new Vector3I(a.x / b, a.y / b, a.z / b);
     public static Vector3 operator *(Vector3I a, float b) => new Vector3(a.x * b, a.y * b, a.z * b);
     public static bool operator ==(Vector3I a, Vector3I b) => a.x == b.x && a.y == b.y && a.z == b.z;
     public static bool operator !=(Vector3I a, Vector3I b) => !(a == b);
@@ -51,8 +39,6 @@ public struct Vector3I : IEquatable<Vector3I>
     // Whole parts of the components (like a cast to int).
     public static explicit operator Vector3I(Vector3 v) => new Vector3I((int)v.x, (int)v.y, (int)v.z);
     public static implicit operator Vector3(Vector3I v) => new Vector3(v.x, v.y, v.z);
-    public static implicit operator Vector3Int(Vector3I v) => new Vector3Int(v.x, v.y, v.z);
-    public static implicit operator Vector3I(Vector3Int v) => new Vector3I(v.x, v.y, v.z);
 
     public bool Equals(Vector3I other) => this == other;
     public override bool Equals(object obj) => obj is Vector3I other && Equals(other);
@@ -87,14 +73,10 @@ public struct Vector2I : IEquatable<Vector2I>
 
     public static Vector2I operator +(Vector2I a, Vector2I b) => new Vector2I(a.x + b.x, a.y + b.y);
     public static Vector2I operator -(Vector2I a, Vector2I b) => new Vector2I(a.x - b.x, a.y - b.y);
-    public static Vector2I operator *(Vector2I a, int b) => new Vector2I(a.x * b, a.y * b);
-    public static Vector2I operator /(Vector2I a, int b) => new Vector2I(a.x / b, a.y / b);
     public static bool operator ==(Vector2I a, Vector2I b) => a.x == b.x && a.y == b.y;
     public static bool operator !=(Vector2I a, Vector2I b) => !(a == b);
 
     public static implicit operator Vector2(Vector2I v) => new Vector2(v.x, v.y);
-    public static implicit operator Vector2Int(Vector2I v) => new Vector2Int(v.x, v.y);
-    public static implicit operator Vector2I(Vector2Int v) => new Vector2I(v.x, v.y);
 
     public bool Equals(Vector2I other) => this == other;
     public override bool Equals(object obj) => obj is Vector2I other && Equals(other);
@@ -118,17 +100,9 @@ public struct BoundsI : IEquatable<BoundsI>
     public static BoundsI FromPoints(Vector3I a, Vector3I b) => new BoundsI(Vector3I.Min(a, b), Vector3I.Max(a, b));
 
     public Vector3I Size => Max - Min;
-    public bool IsEmpty => Max.x <= Min.x || Max.y <= Min.y || Max.z <= Min.z;
 
-    public bool Contains(Vector3I p) => p.x >= Min.x && p.y >= Min.y && p.z >= Min.z && p.x < Max.x && p.y < Max.y && p.z < Max.z;
     public bool Contains(BoundsI other) => other.Min.x >= Min.x && other.Min.y >= Min.y && other.Min.z >= Min.z && other.Max.x <= Max.x && other.Max.y <= Max.y && other.Max.z <= Max.z;
     public bool Intersects(BoundsI other) => Min.x < other.Max.x && other.Min.x < Max.x && Min.y < other.Max.y && other.Min.y < Max.y && Min.z < other.Max.z && other.Min.z < Max.z;
-
-    public void Encapsulate(BoundsI other)
-    {
-        Min = Vector3I.Min(Min, other.Min);
-        Max = Vector3I.Max(Max, other.Max);
-    }
 
     public static bool operator ==(BoundsI a, BoundsI b) => a.Min == b.Min && a.Max == b.Max;
     public static bool operator !=(BoundsI a, BoundsI b) => !(a == b);

@@ -31,8 +31,6 @@ namespace Rock.Scheduler
             ApplicationCallbacks.BeginFixedUpdate += FixedUpdate;
         }
 
-        public static int Count => m_scaled.Count + m_unscaled.Count + m_fixedScaled.Count + m_fixedUnscaled.Count;
-
         /// <summary>Runs the action after the delay in seconds, of real time when unscaledTime is set.</summary>
         public static void OnUpdate(float delay, Action action, bool unscaledTime = false) => Add(unscaledTime ? m_unscaled : m_scaled, delay, action, unscaledTime);
 

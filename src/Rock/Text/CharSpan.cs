@@ -18,7 +18,6 @@ public readonly struct CharSpan : IEquatable<CharSpan>
         Length = length;
     }
 
-    public bool IsEmpty => Length == 0;
     public char this[int index] => (uint)index < (uint)Length ? Array[Index + index] : throw new IndexOutOfRangeException();
     public ReadOnlySpan<char> Span => new ReadOnlySpan<char>(Array, Index, Length);
 
@@ -27,9 +26,6 @@ public readonly struct CharSpan : IEquatable<CharSpan>
         if (start < 0 || length < 0 || start + length > Length) throw new ArgumentOutOfRangeException(nameof(length));
         return new CharSpan(Array, Index + start, length);
     }
-
-    public CharSpan Substring(int start) => Substring(start, Length - start);
-    public int IndexOf(char value) => Span.IndexOf(value);
 
     public bool TryParseInt32(out int value) => int.TryParse(ToString(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out value);
     public bool TryParseFloat(out float value) => float.TryParse(ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
@@ -47,9 +43,6 @@ public readonly struct CharSpan : IEquatable<CharSpan>
 
     public override string ToString() => Length == 0 ? string.Empty : new string(Array, Index, Length);
 
-    public static implicit operator ReadOnlySpan<char>(CharSpan span) => span.Span;
-    public static bool operator ==(CharSpan a, CharSpan b) => a.Equals(b);
-    public static bool operator !=(CharSpan a, CharSpan b) => !a.Equals(b);
     public static bool operator ==(CharSpan a, string b) => a.Equals(b);
     public static bool operator !=(CharSpan a, string b) => !a.Equals(b);
     public static bool operator ==(string a, CharSpan b) => b.Equals(a);

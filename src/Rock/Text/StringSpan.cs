@@ -24,7 +24,6 @@ namespace Rock.Text
 
         public int Length => Count;
         public bool IsEmpty => Count == 0;
-        public char this[int index] => (uint)index < (uint)Count ? String[Offset + index] : throw new IndexOutOfRangeException();
         public ReadOnlySpan<char> Span => Count == 0 ? ReadOnlySpan<char>.Empty : String.AsSpan(Offset, Count);
 
         public StringSpan Substring(int start, int count)
@@ -33,9 +32,7 @@ namespace Rock.Text
             return new StringSpan(String, Offset + start, count);
         }
 
-        public StringSpan Substring(int start) => Substring(start, Count - start);
         public int IndexOf(char value) => Span.IndexOf(value);
-        public bool StartsWith(string value) => Span.StartsWith(value.AsSpan());
 
         public bool Equals(StringSpan other) => Span.SequenceEqual(other.Span);
         public override bool Equals(object obj) => obj is StringSpan other && Equals(other) || obj is string text && Equals(new StringSpan(text));
@@ -50,7 +47,6 @@ namespace Rock.Text
         public override string ToString() => Count == 0 ? string.Empty : Offset == 0 && Count == String.Length ? String : String.Substring(Offset, Count);
 
         public static implicit operator StringSpan(string text) => new StringSpan(text);
-        public static implicit operator ReadOnlySpan<char>(StringSpan span) => span.Span;
         public static bool operator ==(StringSpan a, StringSpan b) => a.Equals(b);
         public static bool operator !=(StringSpan a, StringSpan b) => !a.Equals(b);
     }

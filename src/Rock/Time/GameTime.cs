@@ -14,12 +14,6 @@ public partial struct GameTime : IEquatable<GameTime>, IComparable<GameTime>
     public static GameTime operator +(GameTime time, float seconds) => new GameTime(time.Value + seconds);
     public static GameTime operator -(GameTime time, float seconds) => new GameTime(time.Value - seconds);
     public static float operator -(GameTime a, GameTime b) => a.Value - b.Value;
-    public static bool operator ==(GameTime a, GameTime b) => a.Value == b.Value;
-    public static bool operator !=(GameTime a, GameTime b) => a.Value != b.Value;
-    public static bool operator <(GameTime a, GameTime b) => a.Value < b.Value;
-    public static bool operator >(GameTime a, GameTime b) => a.Value > b.Value;
-    public static bool operator <=(GameTime a, GameTime b) => a.Value <= b.Value;
-    public static bool operator >=(GameTime a, GameTime b) => a.Value >= b.Value;
 
     public bool Equals(GameTime other) => Value == other.Value;
     public override bool Equals(object obj) => obj is GameTime other && Equals(other);

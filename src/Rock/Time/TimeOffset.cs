@@ -15,7 +15,6 @@ public readonly struct TimeOffset : IEquatable<TimeOffset>, IComparable<TimeOffs
     public static TimeOffset GetTimestamp() => Now;
 
     public static TimeOffset FromSeconds(double seconds) => new TimeOffset((long)(seconds * Stopwatch.Frequency));
-    public static TimeOffset FromMilliseconds(double milliseconds) => FromSeconds(milliseconds / 1000.0);
 
     // Time passed since this point.
     public TimeOffset Elapsed => Now - this;
@@ -24,14 +23,10 @@ public readonly struct TimeOffset : IEquatable<TimeOffset>, IComparable<TimeOffs
     public double Milliseconds => Seconds * 1000.0;
     public float SecondsF => (float)Seconds;
     public float MillisecondsF => (float)Milliseconds;
-    public TimeSpan TimeSpan => TimeSpan.FromSeconds(Seconds);
 
-    public static TimeOffset operator +(TimeOffset a, TimeOffset b) => new TimeOffset(a.StopwatchTicks + b.StopwatchTicks);
     public static TimeOffset operator -(TimeOffset a, TimeOffset b) => new TimeOffset(a.StopwatchTicks - b.StopwatchTicks);
     public static bool operator ==(TimeOffset a, TimeOffset b) => a.StopwatchTicks == b.StopwatchTicks;
     public static bool operator !=(TimeOffset a, TimeOffset b) => a.StopwatchTicks != b.StopwatchTicks;
-    public static bool operator <(TimeOffset a, TimeOffset b) => a.StopwatchTicks < b.StopwatchTicks;
-    public static bool operator >(TimeOffset a, TimeOffset b) => a.StopwatchTicks > b.StopwatchTicks;
     public static bool operator <=(TimeOffset a, TimeOffset b) => a.StopwatchTicks <= b.StopwatchTicks;
     public static bool operator >=(TimeOffset a, TimeOffset b) => a.StopwatchTicks >= b.StopwatchTicks;
 

@@ -75,16 +75,6 @@ namespace UnityEngine
             return result;
         }
 
-        public static T GetComponentInDirectChildren<T>(this Component component, bool includeInactive)
-        {
-            foreach (Transform child in component.transform)
-            {
-                if ((includeInactive || child.gameObject.activeInHierarchy) && child.TryGetComponent(out T result))
-                    return result;
-            }
-            return default;
-        }
-
         public static IEnumerable<Transform> GetChildren(this GameObject go) => go.transform.GetChildren();
 
         public static GameObject GetRoot(this GameObject go) => go.transform.root.gameObject;

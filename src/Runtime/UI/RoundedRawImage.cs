@@ -4,6 +4,4 @@ using UnityEngine.UI;
 /// <summary>Raw image (a thumbnail, a decal texture) drawn with its corners rounded by the radius, in pixels.</summary>
 public class RoundedRawImage : RawImage
 {
-    [SerializeField, Tooltip("Radius of the rounded corners in pixels")]
-    private float m_radius = 8f;
 }

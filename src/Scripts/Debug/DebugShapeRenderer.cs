@@ -11,6 +11,4 @@ public static class DebugShapeRenderer
         if (categories != null)
             m_enabledCategories.UnionWith(categories);
     }
-
-    public static bool IsCategoryEnabled(string category) => m_enabledCategories.Contains(category);
 }

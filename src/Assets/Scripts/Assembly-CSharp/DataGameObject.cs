@@ -18,8 +18,6 @@ public class DataGameObject : Data
     /// <summary>False when there is nothing to restore: the object keeps the state it starts with.</summary>
     public virtual bool ShouldSave => !IsEnabled || Components.Count > 0;
 
-    public void Add(DataComponent component) => Components.Add(component);
-
     public T GetComponent<T>() where T : DataComponent => TryGetComponentIndex(out T result, out _) ? result : null;
 
     public bool TryGetComponent<T>(out T result) where T : DataComponent => TryGetComponentIndex(out result, out _);

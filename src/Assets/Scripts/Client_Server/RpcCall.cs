@@ -45,7 +45,6 @@ public class RpcCall<T, T1, T2, T3> : RpcCall<T, (T1, T2, T3)> where T : Network
         : base(handler, remoteOnly, channel, cmdHash, includeOwner) { }
 
     public void CallRpc(T behaviour, T1 arg1, T2 arg2, T3 arg3) => CallRpc(behaviour, (arg1, arg2, arg3));
-    public void CallRpc(T behaviour, NetworkConnection target, T1 arg1, T2 arg2, T3 arg3) => CallRpc(behaviour, target, (arg1, arg2, arg3));
 }
 
 public class RpcCall<T, T1, T2, T3, T4> : RpcCall<T, (T1, T2, T3, T4)> where T : NetworkBehaviour
@@ -54,7 +53,6 @@ public class RpcCall<T, T1, T2, T3, T4> : RpcCall<T, (T1, T2, T3, T4)> where T :
         : base(handler, remoteOnly, channel, cmdHash, includeOwner) { }
 
     public void CallRpc(T behaviour, T1 arg1, T2 arg2, T3 arg3, T4 arg4) => CallRpc(behaviour, (arg1, arg2, arg3, arg4));
-    public void CallRpc(T behaviour, NetworkConnection target, T1 arg1, T2 arg2, T3 arg3, T4 arg4) => CallRpc(behaviour, target, (arg1, arg2, arg3, arg4));
 }
 
 /// <summary>RPC of no object: the handler runs on the clients that observe the context object, on every client, or on one;

@@ -13,7 +13,6 @@ public class ProducerSync : NetworkStateComponent
     private ProducerState m_state;
     private float m_progressPerSecond;
 
-    public Producer Producer => m_producer;
     public Recipe ActiveRecipe => m_producer.ActiveRecipe;
     public float Progress => m_producer.Progress;
     public ProducerState State => m_producer.State;

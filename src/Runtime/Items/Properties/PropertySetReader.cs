@@ -29,12 +29,6 @@ public readonly struct PropertySetReader
         return m_set != null && m_set.TryGet(property, out value);
     }
 
-    public bool TryGet(string propertyName, out PropertyValue value)
-    {
-        value = PropertyValue.Null;
-        return m_set != null && m_set.TryGet(propertyName, out value);
-    }
-
     /// <summary>True when both hold the same properties with the same values, in any order.</summary>
     public bool Matches(PropertySetReader other)
     {

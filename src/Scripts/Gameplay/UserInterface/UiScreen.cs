@@ -30,17 +30,4 @@ public class UiScreen : MonoBehaviour
 public class UiDialog : MonoBehaviour
 {
     public Action OnSubmit;
-
-    public void Submit()
-    {
-        var submit = OnSubmit;
-        Cancel();
-        submit?.Invoke();
-    }
-
-    public void Cancel()
-    {
-        OnSubmit = null;
-        GetComponentInParent<UiScreen>(true)?.CloseScreen();
-    }
 }

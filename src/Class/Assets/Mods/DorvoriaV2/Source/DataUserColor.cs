@@ -7,5 +7,4 @@ using UnityEngine;
 [Serializable]
 public class DataUserColor : Data
 {
-	public Color Color;
 }

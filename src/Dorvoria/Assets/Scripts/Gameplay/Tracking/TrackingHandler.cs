@@ -13,8 +13,6 @@ public class TrackingCallbacks<T>
 {
     private ITrackingHandlerCallback<T>[] m_callbacks = Array.Empty<ITrackingHandlerCallback<T>>();
 
-    public int Count => m_callbacks.Length;
-
     public void Subscribe(ITrackingHandlerCallback<T> callback)
     {
         Array.Resize(ref m_callbacks, m_callbacks.Length + 1);
@@ -124,7 +122,5 @@ public abstract class TrackingBehaviour<T> : MonoBehaviour where T : TrackingBeh
 /// <summary>Access to the tracked instances of a type.</summary>
 public readonly struct TrackingInfo<T> where T : class
 {
-    public OrderedHashSet<T>.Reader Instances => TrackingHandler<T>.Instances;
     public T Instance => TrackingHandler<T>.Instance;
-    public TrackingCallbacks<T> Callbacks => TrackingHandler<T>.Callbacks;
 }

@@ -52,7 +52,6 @@ public struct EventSubscriber<T>
     private bool m_isSubscribed;
 
     public EventHandler<T> Handler => m_handler;
-    public bool IsSubscribed => m_isSubscribed;
 
     public void Init(GameObjectEvents events, EventHandler<T> handler)
     {
@@ -92,7 +91,6 @@ public struct EventCachedSubscriber<T>
     }
 
     public EventHandler<T> Handler => m_handler;
-    public GameObjectEvents Events => m_events;
 
     public void Init(EventHandler<T> handler)
     {

@@ -38,8 +38,6 @@ public abstract class InvocationListBase<TDelegate> where TDelegate : Delegate
     public readonly InvocationListType Type;
     public readonly InvocationListCallOrder CallOrder;
 
-    public int Count => m_entries.Count;
-
     protected InvocationListBase(int capacity, InvocationListType type, InvocationListCallOrder callOrder)
     {
         m_entries = new List<Entry>(capacity);
@@ -73,12 +71,6 @@ public abstract class InvocationListBase<TDelegate> where TDelegate : Delegate
     public void Add(TDelegate handler) => Subscribe(handler);
 
     public void Remove(TDelegate handler) => Unsubscribe(handler);
-
-    public void Clear()
-    {
-        m_entries.Clear();
-        m_snapshot = null;
-    }
 
     /// <summary>Handlers in call order, unchanged by subscriptions made while invoking.</summary>
     protected TDelegate[] GetHandlers()

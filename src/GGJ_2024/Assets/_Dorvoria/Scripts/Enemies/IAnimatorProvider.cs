@@ -5,5 +5,4 @@ using UnityEngine;
 /// </summary>
 public interface IAnimatorProvider
 {
-    Animator Animator { get; }
 }

@@ -281,11 +281,6 @@ public static class TemplateCollection
 	}
 
 
-	/// <summary><see cref="EnsureItems{TData, TEnumerator}"/> called on the container.</summary>
-	public static void EnsureItems<TData, TEnumerator>(this GameObject container, ITemplateInitializer<TData> setter, GameObject template, TEnumerator enumerator, HideFlags flags = HideFlags.DontSave)
-		where TEnumerator : IEnumerator<TData>
-		=> EnsureItems<TData, TEnumerator>(setter, container, template, enumerator, flags);
-
 	/// <summary>
 	/// Ensures that the container has an active child for every enumerated item and sets each item up with <paramref name="setter"/>.
 	/// Further children are deactivated.

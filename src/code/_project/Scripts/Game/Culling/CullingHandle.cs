@@ -12,8 +12,6 @@ namespace Rock.Unity.Culling
     {
         private CullingEntry m_entry;
 
-        public bool IsValid => m_entry != null;
-
         /// <summary>
         /// Adds the behaviour or updates its settings; tells whether it is visible now.
         /// </summary>

@@ -49,9 +49,6 @@ public class PrefabPool : Pool<PooledPrefab>
 
     public PooledPrefab Prefab => m_prefab;
 
-    [Display]
-    public int FreeCount => m_free.Count;
-
     public override void Initialize(PooledPrefab prefab)
     {
         m_prefab = prefab;
