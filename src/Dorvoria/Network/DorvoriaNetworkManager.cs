@@ -44,7 +44,6 @@ public class DorvoriaNetworkManager : NetworkManager
     /// <summary>Ends the game (loading the main menu ends the network) and shows the reason there.</summary>
     public void ReturnToMainMenu(DisconnectReason reason, int endReason, string desc)
     {
-        Debug.Log($"Returning to main menu: {reason}, end reason {endReason} {desc}");
         Time.timeScale = 1.0f;
         SceneManager.LoadSceneAsync(GameConstants.EffectiveMenuScenePath).completed += _ =>
         {

@@ -94,7 +94,7 @@ public class ValidateAttribute : Attribute
         return value is ValidationErrors result ? result : ValidationErrors.None;
     }
 
-    protected static bool IsNull(object value) => value == null || value is UnityEngine.Object obj && obj == null;
+    protected static bool IsNull(object value) => value.IsNull();
 }
 
 /// <summary>The component requires components of these types on its game object.</summary>

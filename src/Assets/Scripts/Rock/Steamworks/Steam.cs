@@ -32,10 +32,6 @@ public static class Steam
 				ApplicationCallbacks.Updated += SteamAPI.RunCallbacks;
 				ApplicationCallbacks.Destroyed += Shutdown;
 			}
-			else
-			{
-				Debug.Log("Steam is not running, Steam features are not available");
-			}
 		}
 	}
 
