@@ -103,7 +103,6 @@ public static partial class ArrayHelper
     public static void Insert<T>(ref T[] array, int index, T item)
     {
         int length = array != null ? array.Length : 0;
-        if ((uint)index > (uint)length) throw new ArgumentOutOfRangeException(nameof(index));
         var result = new T[length + 1];
         if (index > 0) Array.Copy(array, result, index);
         result[index] = item;
@@ -125,7 +124,6 @@ public static partial class ArrayHelper
     // New array without the element at 'index'.
     public static T[] Except<T>(this T[] array, int index)
     {
-        if ((uint)index >= (uint)array.Length) throw new ArgumentOutOfRangeException(nameof(index));
         if (array.Length == 1) return EmptyArray<T>.Value;
         var result = new T[array.Length - 1];
         Array.Copy(array, result, index);

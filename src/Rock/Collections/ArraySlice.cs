@@ -13,7 +13,6 @@ public readonly struct ArraySlice<T> : IReadOnlyList<T>
 
     public ArraySlice(T[] array, int offset, int count)
     {
-        if (array == null && count != 0 || offset < 0 || count < 0 || array != null && offset + count > array.Length) throw new ArgumentOutOfRangeException(nameof(count));
         Array = array;
         Offset = offset;
         Count = count;

@@ -24,7 +24,6 @@ public class ArrayStore<T> : IClearable
 
     public ref T GetOrAdd(int index)
     {
-        if (index < 0) throw new ArgumentOutOfRangeException(nameof(index));
         if (index >= m_length)
         {
             ArrayHelper.EnsureCapacity(ref Data, index + 1);

@@ -12,7 +12,6 @@ public readonly struct CharSpan : IEquatable<CharSpan>
 
     public CharSpan(char[] array, int index, int length)
     {
-        if (length < 0 || index < 0 || length > 0 && (array == null || index + length > array.Length)) throw new ArgumentOutOfRangeException(nameof(length));
         Array = array;
         Index = index;
         Length = length;

@@ -16,7 +16,6 @@ namespace Rock.Text
 
         public StringSpan(string text, int offset, int count)
         {
-            if (offset < 0 || count < 0 || count > 0 && (text == null || offset + count > text.Length)) throw new ArgumentOutOfRangeException(nameof(count));
             String = text;
             Offset = offset;
             Count = count;
