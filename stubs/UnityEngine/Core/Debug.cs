@@ -18,9 +18,9 @@ namespace UnityEngine
             lock (s_Lock)
             {
                 var prefix = type switch { LogType.Log => "", LogType.Warning => "Warning: ", LogType.Assert => "Assertion failed: ", LogType.Exception => "Exception: ", _ => "Error: " };
-                Console.Out.WriteLine(prefix + message);
-                if (type == LogType.Exception && stackTrace.Length > 0) Console.Out.WriteLine(stackTrace);
-                Console.Out.Flush();
+                System.Console.Out.WriteLine(prefix + message);
+                if (type == LogType.Exception && stackTrace.Length > 0) System.Console.Out.WriteLine(stackTrace);
+                System.Console.Out.Flush();
             }
             Application.RaiseLog(message, stackTrace, type);
         }
