@@ -27,7 +27,6 @@ namespace Steamworks
 
     public struct HSteamNetPollGroup
     {
-        public uint Handle { get; }
     }
 
     public struct SteamNetworkingIdentity

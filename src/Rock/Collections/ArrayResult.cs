@@ -14,7 +14,6 @@ public readonly struct ArrayResult<T> : IReadOnlyList<T>, IDisposable
         Count = Math.Min(count, array != null ? array.Length : 0);
     }
 
-    public int Length => Count;
     int IReadOnlyCollection<T>.Count => Count;
     public T this[int index] => (uint)index < (uint)Count ? Data[index] : throw new ArgumentOutOfRangeException(nameof(index));
 

@@ -18,7 +18,6 @@ public readonly struct ArraySlice<T> : IReadOnlyList<T>
         Count = count;
     }
 
-    public static ArraySlice<T> Empty => new ArraySlice<T>(EmptyArray<T>.Value, 0, 0);
     public int Length => Count;
     public ref T this[int index]
     {

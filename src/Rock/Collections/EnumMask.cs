@@ -11,9 +11,6 @@ public struct EnumMask<T> : IEquatable<EnumMask<T>> where T : struct, Enum
     private static uint Bit(T value) => 1u << (int)Convert.ToInt64(value);
 
     public bool IsSet(T value) => (Mask & Bit(value)) != 0;
-    public void Set(T value) => Mask |= Bit(value);
-    public void Clear(T value) => Mask &= ~Bit(value);
-    public void Set(T value, bool isSet) { if (isSet) Set(value); else Clear(value); }
 
     public bool Equals(EnumMask<T> other) => Mask == other.Mask;
     public override bool Equals(object obj) => obj is EnumMask<T> other && Equals(other);

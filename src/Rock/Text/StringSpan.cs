@@ -21,7 +21,6 @@ namespace Rock.Text
             Count = count;
         }
 
-        public int Length => Count;
         public bool IsEmpty => Count == 0;
         public ReadOnlySpan<char> Span => Count == 0 ? ReadOnlySpan<char>.Empty : String.AsSpan(Offset, Count);
 

@@ -42,7 +42,6 @@ public class GenericItemCollection<T>
 
     public Action<GenericItemElement, T> UpdateHandler;
 
-    public GenericItemElement Template => m_template;
     public ItemCollectionStorage<GenericItemElement> Storage => m_storage ??= new ItemCollectionStorage<GenericItemElement>();
 
     public ItemCollectionStorage.Token Clear() => Storage.Restart();

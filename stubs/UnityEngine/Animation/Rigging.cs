@@ -16,7 +16,6 @@ namespace UnityEngine.Animations.Rigging
 
     public interface IAnimatableProperty<T>
     {
-        void Set(AnimationStream stream, T value);
     }
 
     public interface IWeightedAnimationJob : IAnimationJob
@@ -61,7 +60,6 @@ namespace UnityEngine.Animations.Rigging
             new FloatProperty { value = animator.BindStreamProperty(component.transform, component.GetType(), name) };
 
         public float Get(AnimationStream stream) => value.GetFloat(stream);
-        public void Set(AnimationStream stream, float v) => value.SetFloat(stream, v);
     }
 
     public struct Vector3Property : IAnimatableProperty<Vector3>
@@ -80,13 +78,6 @@ namespace UnityEngine.Animations.Rigging
         }
 
         public Vector3 Get(AnimationStream stream) => new Vector3(x.GetFloat(stream), y.GetFloat(stream), z.GetFloat(stream));
-
-        public void Set(AnimationStream stream, Vector3 value)
-        {
-            x.SetFloat(stream, value.x);
-            y.SetFloat(stream, value.y);
-            z.SetFloat(stream, value.z);
-        }
     }
 
     public abstract class AnimationJobBinder<TJob, TData> where TJob : struct, IWeightedAnimationJob where TData : struct, IAnimationJobData

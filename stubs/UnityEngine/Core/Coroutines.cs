@@ -94,7 +94,6 @@ namespace UnityEngine
     {
         internal Object m_Asset;
         internal ResourceRequest(Object asset) : base(null, false) { m_Asset = asset; }
-        public Object asset => m_Asset;
     }
 
     public class AssetBundleCreateRequest : AsyncOperation

@@ -10,7 +10,6 @@ namespace UnityEngine
         public float x, y, z, w;
         public const float kEpsilon = 1E-06f;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
         public static Quaternion operator *(Quaternion l, Quaternion r) => new Quaternion(

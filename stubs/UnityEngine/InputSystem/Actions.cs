@@ -17,8 +17,6 @@ namespace UnityEngine.InputSystem
         {
             internal InputAction m_Action;
             internal InputActionPhase m_Phase;
-            public InputAction action => m_Action;
-            public bool started => m_Phase == InputActionPhase.Started;
         }
 
         internal InputActionMap m_ActionMap;
@@ -103,15 +101,11 @@ namespace UnityEngine.InputSystem
 
     public sealed class InputActionMap
     {
-        internal InputActionAsset m_Asset;
         internal readonly List<InputAction> m_Actions = new List<InputAction>();
 
         public InputActionMap(string name = null) { this.name = name; }
         public string name { get; }
-        public InputActionAsset asset => m_Asset;
         public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions.ToArray());
-        public void Enable() { foreach (var a in m_Actions) a.Enable(); }
-        public void Disable() { foreach (var a in m_Actions) a.Disable(); }
     }
 
     public class InputActionAsset : ScriptableObject
@@ -120,8 +114,6 @@ namespace UnityEngine.InputSystem
 
         public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_ActionMaps.ToArray());
         public ReadOnlyArray<InputDevice>? devices { get; set; }
-        public void Enable() { foreach (var m in m_ActionMaps) m.Enable(); }
-        public void Disable() { foreach (var m in m_ActionMaps) m.Disable(); }
     }
 
     public class InputActionReference : ScriptableObject

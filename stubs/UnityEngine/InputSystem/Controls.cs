@@ -19,7 +19,6 @@ namespace UnityEngine.InputSystem
         public string displayName => m_DisplayName ?? m_Name;
         public string shortDisplayName => m_ShortDisplayName;
         public string layout => m_Layout;
-        public InputControl parent => m_Parent;
         public InputDevice device => m_Device;
         public string path => (m_Parent == null ? "" : m_Parent.path) + "/" + m_Name;
         public ReadOnlyArray<string> usages => new ReadOnlyArray<string>(m_Usages.ToArray());

@@ -41,8 +41,6 @@ namespace UnityEngine
         {
             this.layerMask = layerMask; this.hitMultipleFaces = hitMultipleFaces; this.hitTriggers = hitTriggers; this.hitBackfaces = hitBackfaces;
         }
-
-        public static QueryParameters Default => new QueryParameters(Physics.DefaultRaycastLayers);
     }
 
     public static class Physics

@@ -85,7 +85,6 @@ namespace UnityEngine
 
     public struct CullingGroupEvent
     {
-        public int index { get; internal set; }
         public int currentDistance { get; internal set; }
         public int previousDistance { get; internal set; }
     }

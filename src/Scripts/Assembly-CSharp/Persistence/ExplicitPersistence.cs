@@ -16,8 +16,6 @@ public class ExplicitPersistence : MonoBehaviour, IPersistentBehaviour<DataExpli
     [SerializeField]
     private Entry[] m_objects = EmptyArray<Entry>.Value;
 
-    public ArrayReader<Entry> Objects => m_objects;
-
     public bool TryGetIndex(GameObject obj, out int index)
     {
         index = Array.FindIndex(m_objects, s => s.Value == obj);

@@ -12,8 +12,6 @@ public class CursorData : ScriptableObject
 
     private static CursorData s_current;
 
-    public static CursorData Current => s_current;
-
     public Texture2D Texture { get => m_texture; set => Set(ref m_texture, value); }
     public Vector2 Hotspot { get => m_hotspot; set => Set(ref m_hotspot, value); }
     public bool Visible { get => m_visible; set => Set(ref m_visible, value); }

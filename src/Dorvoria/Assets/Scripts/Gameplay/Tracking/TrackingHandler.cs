@@ -122,5 +122,4 @@ public abstract class TrackingBehaviour<T> : MonoBehaviour where T : TrackingBeh
 /// <summary>Access to the tracked instances of a type.</summary>
 public readonly struct TrackingInfo<T> where T : class
 {
-    public T Instance => TrackingHandler<T>.Instance;
 }
