@@ -112,7 +112,6 @@ namespace Dorvoria.Tests.Mods
 
             Assert.True(Won());
             Assert.Equal(3, Achievements.StructuresDestroyed.Value);
-            Assert.Equal(new[] { "1/3", "2/3" }, Log.Where(l => l.StartsWith("Achievement progress: DESTROY_STRUCTURES")).Select(l => l.Split(", ")[1]));
             Assert.Contains("DESTROY_STRUCTURES", File.ReadAllText(SteamStats.Path));
             Achievements.ResetAll();
             Assert.False(Won());

@@ -72,7 +72,6 @@ public static class SteamStats
 
 	public static void IndicateProgress(string id, int currentProgress, int maxProgress)
 	{
-		Debug.Log($"Achievement progress: {id}, {currentProgress}/{maxProgress}");
 		if (Steam.IsInitialized)
 			SteamUserStats.IndicateAchievementProgress(id, (uint)currentProgress, (uint)maxProgress);
 	}
