@@ -3,7 +3,6 @@ using System;
 /// <summary>Icon and color of an inspector help box.</summary>
 public enum HelpBoxMessageType
 {
-    None,
     Info,
     Warning,
     Error,

@@ -28,7 +28,7 @@ public static partial class ArrayHelper
     public static T At<T>(this T[] array, int index, T defaultValue = default) => array != null && (uint)index < (uint)array.Length ? array[index] : defaultValue;
     public static T At<T>(this ArrayReader<T> array, int index, T defaultValue = default) => (uint)index < (uint)array.Length ? array[index] : defaultValue;
     public static T At<T>(this ArraySlice<T> slice, int index, T defaultValue = default) => (uint)index < (uint)slice.Count ? slice[index] : defaultValue;
-    public static T At<T>(this ListReader<T> list, int index, T defaultValue = default) => (uint)index < (uint)list.Count ? list[index] : defaultValue;
+    public static T At<T>(this ListReader<T> list, int index) => (uint)index < (uint)list.Count ? list[index] : default;
     public static T At<T>(this List<T> list, int index, T defaultValue = default) => list != null && (uint)index < (uint)list.Count ? list[index] : defaultValue;
     public static T Last<T>(this T[] array) => array[array.Length - 1];
 

@@ -20,7 +20,7 @@ public class ArrayStore<T> : IClearable
         set => GetOrAdd(index) = value;
     }
 
-    public T GetValueOrDefault(int index, T defaultValue = default) => (uint)index < (uint)m_length ? Data[index] : defaultValue;
+    public T GetValueOrDefault(int index) => (uint)index < (uint)m_length ? Data[index] : default;
 
     public ref T GetOrAdd(int index)
     {

@@ -5,7 +5,6 @@ using System;
 public struct BitField8 : IBitField<BitField8>, IEquatable<BitField8>
 {
     public const int BitCount = 8;
-    public static readonly BitField8 Empty = default;
     public static readonly BitField8 Full = new BitField8(byte.MaxValue);
 
     public byte Bits;
@@ -62,7 +61,6 @@ public struct BitField16 : IBitField<BitField16>, IEquatable<BitField16>
 public struct BitField32 : IBitField<BitField32>, IEquatable<BitField32>
 {
     public const int BitCount = 32;
-    public static readonly BitField32 Empty = default;
     public static readonly BitField32 Full = new BitField32(uint.MaxValue);
 
     public uint Bits;
@@ -116,7 +114,6 @@ public struct BitField64 : IBitField<BitField64>, IEquatable<BitField64>
 public struct BitField128 : IBitField<BitField128>, IEquatable<BitField128>
 {
     public const int BitCount = 128;
-    public static readonly BitField128 Empty = default;
     public static BitField128 Full => Lowest(BitCount);
 
     public ulong Bits0;
@@ -165,7 +162,6 @@ public struct BitField128 : IBitField<BitField128>, IEquatable<BitField128>
 public struct BitField256 : IBitField<BitField256>, IEquatable<BitField256>
 {
     public const int BitCount = 256;
-    public static readonly BitField256 Empty = default;
 
     public ulong Bits0;
     public ulong Bits1;

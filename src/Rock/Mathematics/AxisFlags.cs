@@ -18,10 +18,6 @@ public enum AxisFlags
     Up = Y,
     Back = Z,
     Right = AltX,
-    Bottom = AltY,
-    Down = AltY,
-    Front = AltZ,
-    Forward = AltZ,
 
     All = X | Y | Z | AltX | AltY | AltZ,
 }

@@ -8,10 +8,10 @@ public static class StringBuilderExtensions
     public static StringBuilder Concat(this StringBuilder text, int value, uint decimalPlaces = 0, uint padding = 0) => text.Concat((long)value, decimalPlaces, padding);
     // The integer right-aligned in 'padding' characters, filled on the left with 'fillChar'.
     public static StringBuilder Concat(this StringBuilder text, int value, uint padding, char fillChar) => WriteNumber(text, value.ToString(CultureInfo.InvariantCulture), 0, padding, fillChar);
-    public static StringBuilder Concat(this StringBuilder text, ulong value, uint decimalPlaces = 0, uint padding = 0) => WriteNumber(text, value.ToString(CultureInfo.InvariantCulture), decimalPlaces, padding);
+    public static StringBuilder Concat(this StringBuilder text, ulong value) => WriteNumber(text, value.ToString(CultureInfo.InvariantCulture), 0, 0);
     public static StringBuilder Concat(this StringBuilder text, long value, uint decimalPlaces = 0, uint padding = 0) => WriteNumber(text, value.ToString(CultureInfo.InvariantCulture), decimalPlaces, padding);
-    public static StringBuilder Concat(this StringBuilder text, float value, uint decimalPlaces, uint padding = 0) => text.Concat((double)value, decimalPlaces, padding);
-    public static StringBuilder Concat(this StringBuilder text, double value, uint decimalPlaces, uint padding = 0) => WriteNumber(text, value.ToString("F" + decimalPlaces, CultureInfo.InvariantCulture), 0, padding);
+    public static StringBuilder Concat(this StringBuilder text, float value, uint decimalPlaces) => text.Concat((double)value, decimalPlaces);
+    public static StringBuilder Concat(this StringBuilder text, double value, uint decimalPlaces) => WriteNumber(text, value.ToString("F" + decimalPlaces, CultureInfo.InvariantCulture), 0, 0);
 
     // Padding is the minimal width of the integer part.
     private static StringBuilder WriteNumber(StringBuilder text, string digits, uint decimalPlaces, uint padding, char padChar = '0', string separator = null)

@@ -3,9 +3,9 @@ using UnityEngine;
 // Gizmo shapes that Gizmos lacks, drawn in lines with the current Gizmos color and matrix.
 public static class GizmoExtension
 {
-    public static void DrawCircle(Vector3 center, Vector3 normal, float radius, int segments = 32)
+    public static void DrawCircle(Vector3 center, Vector3 normal, float radius)
     {
-        DrawArc(center, normal.Perpendicular().normalized * radius, normal, 0f, 360f, segments);
+        DrawArc(center, normal.Perpendicular().normalized * radius, normal, 0f, 360f, 32);
     }
 
     // The arc of 'from' (a radius) turned about the normal from minAngle to maxAngle degrees, closed to the center.
