@@ -115,7 +115,6 @@ public static partial class ArrayHelper
     // Removes from an array used with a separate count of used elements (order is kept).
     public static void RemoveAt<T>(T[] array, ref int count, int index)
     {
-        if ((uint)index >= (uint)count) throw new ArgumentOutOfRangeException(nameof(index));
         count--;
         Array.Copy(array, index + 1, array, index, count - index);
         array[count] = default;

@@ -47,7 +47,6 @@ public struct ArrayList<T> : IReadOnlyList<T>
 
     public void RemoveAt(int index, int count)
     {
-        if (index < 0 || count < 0 || index + count > Count) throw new ArgumentOutOfRangeException(nameof(index));
         Array.Copy(Data, index + count, Data, index, Count - index - count);
         Count -= count;
         Array.Clear(Data, Count, count);

@@ -11,7 +11,7 @@ public readonly struct ArrayResult<T> : IReadOnlyList<T>, IDisposable
     public ArrayResult(T[] array, int count)
     {
         Data = array;
-        Count = Math.Min(count, array != null ? array.Length : 0);
+        Count = count;
     }
 
     int IReadOnlyCollection<T>.Count => Count;

@@ -5,8 +5,8 @@ using Rng = UnityEngine.Random;
 // Random choices from arrays, spans and lists (with the engine's random generator, so RandomUtil.PushState applies).
 public static partial class ArrayHelper
 {
-    public static T RandomItem<T>(this T[] array) => array.Length > 0 ? array[Rng.Range(0, array.Length)] : throw new InvalidOperationException("Array is empty");
-    public static T RandomItem<T>(this ReadOnlySpan<T> span) => span.Length > 0 ? span[Rng.Range(0, span.Length)] : throw new InvalidOperationException("Span is empty");
+    public static T RandomItem<T>(this T[] array) => array[Rng.Range(0, array.Length)];
+    public static T RandomItem<T>(this ReadOnlySpan<T> span) => span[Rng.Range(0, span.Length)];
 
     // A random item among those whose bit is still set in 'remaining'; clears that bit (draws without repeats).
     public static T RandomItem<T>(this ArrayReader<T> reader, ref BitField64 remaining)
@@ -14,7 +14,6 @@ public static partial class ArrayHelper
         int found = 0, index = -1;
         for (int i = 0; i < reader.Length && i < BitField64.BitCount; i++)
             if (remaining.GetBit(i) && Rng.Range(0, ++found) == 0) index = i;
-        if (index < 0) throw new InvalidOperationException("No item remaining");
         remaining.ClearBit(index);
         return reader[index];
     }

@@ -19,7 +19,6 @@ public struct SmallBitFieldBuffer
 
     public void Write(uint value, int bitCount)
     {
-        if (bitCount < 0 || m_position + bitCount > BitField64.BitCount) throw new ArgumentOutOfRangeException(nameof(bitCount), "Buffer holds only 64 bits");
         ulong mask = bitCount == 64 ? ulong.MaxValue : (1ul << bitCount) - 1;
         BitField.Bits = BitField.Bits & ~(mask << m_position) | ((ulong)value & mask) << m_position;
         m_position += bitCount;
@@ -43,7 +42,6 @@ public struct SmallBitFieldBuffer
 
     public int Read(int bitCount)
     {
-        if (bitCount < 0 || m_position + bitCount > BitField64.BitCount) throw new ArgumentOutOfRangeException(nameof(bitCount), "Buffer holds only 64 bits");
         ulong mask = bitCount == 64 ? ulong.MaxValue : (1ul << bitCount) - 1;
         int value = unchecked((int)((BitField.Bits >> m_position) & mask));
         m_position += bitCount;
