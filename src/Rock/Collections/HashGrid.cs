@@ -8,7 +8,6 @@ public class HashGrid<T>
     private readonly float m_cellSize;
     private readonly Dictionary<(int x, int y), List<(Vector2 position, T item)>> m_cells;
     private readonly IEqualityComparer<T> m_comparer = EqualityComparer<T>.Default;
-    private int m_count;
 
     // 'cellCapacity' cells and 'capacity' items are expected.
     public HashGrid(float cellSize, int cellCapacity, int capacity)
@@ -24,7 +23,6 @@ public class HashGrid<T>
         var cell = GetCell(position);
         if (!m_cells.TryGetValue(cell, out var list)) m_cells.Add(cell, list = new List<(Vector2, T)>(4));
         list.Add((position, item));
-        m_count++;
     }
 
     public bool Remove(Vector2 position, T item)
@@ -34,7 +32,6 @@ public class HashGrid<T>
         {
             if (!m_comparer.Equals(list[i].item, item)) continue;
             list.RemoveAt(i);
-            m_count--;
             return true;
         }
         return false;
@@ -57,6 +54,5 @@ public class HashGrid<T>
     public void Clear()
     {
         m_cells.Clear();
-        m_count = 0;
     }
 }

@@ -4,7 +4,6 @@ using System;
 public class IdPool
 {
     private bool[] m_allocated;
-    private int m_count;
 
     public IdPool(int capacity)
     {
@@ -22,7 +21,6 @@ public class IdPool
             Array.Resize(ref m_allocated, m_allocated.Length * 2);
         }
         m_allocated[id] = true;
-        m_count++;
         return id;
     }
 
@@ -32,7 +30,6 @@ public class IdPool
     {
         if (!IsAllocated(id)) return false;
         m_allocated[id] = false;
-        m_count--;
         return true;
     }
 }

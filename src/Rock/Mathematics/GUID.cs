@@ -29,9 +29,7 @@ public partial struct GUID : IEquatable<GUID>, IComparable<GUID>
     {
         guid = default;
         if (text == null) return false;
-        var span = text.AsSpan().Trim();
-        if (span.Length == 36 && span[8] == '-' && span[13] == '-' && span[18] == '-' && span[23] == '-')
-            span = string.Concat(span.Slice(0, 8).ToString(), span.Slice(9, 4).ToString(), span.Slice(14, 4).ToString(), span.Slice(19, 4).ToString(), span.Slice(24).ToString()).AsSpan();
+        var span = text.AsSpan();
         return span.Length == 32
             && uint.TryParse(span.Slice(0, 8).ToString(), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out guid.Value0)
             && uint.TryParse(span.Slice(8, 8).ToString(), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out guid.Value1)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Rock.Scheduling { }
 
@@ -15,7 +14,6 @@ namespace Rock.Scheduler
         private struct Entry
         {
             public double Time;
-            public long Order;
             public Action Action;
         }
 
@@ -23,7 +21,6 @@ namespace Rock.Scheduler
         private static readonly List<Entry> m_unscaled = new List<Entry>(16);
         private static readonly List<Entry> m_fixedScaled = new List<Entry>(16);
         private static readonly List<Entry> m_fixedUnscaled = new List<Entry>(4);
-        private static long m_order;
 
         static SchedulerHelper()
         {
@@ -42,7 +39,6 @@ namespace Rock.Scheduler
             var entry = new Entry
             {
                 Time = (unscaledTime ? UnityEngine.Time.unscaledTimeAsDouble : UnityEngine.Time.timeAsDouble) + Math.Max(delay, 0f),
-                Order = m_order++,
                 Action = action,
             };
             int index = list.Count;
@@ -76,14 +72,7 @@ namespace Rock.Scheduler
             {
                 var action = list[0].Action;
                 list.RemoveAt(0);
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                action();
             }
         }
     }
