@@ -42,8 +42,6 @@ public readonly struct ValidationErrors
     }
 
     public static implicit operator ValidationErrors(string message) => message == null ? None : Create(message);
-
-    public override string ToString() => HasErrors ? Message ?? "Invalid" : string.Empty;
 }
 
 /// <summary>The object being validated and how.</summary>

@@ -19,7 +19,6 @@ public struct BitField8 : IBitField<BitField8>, IEquatable<BitField8>
     public bool Equals(BitField8 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField8 other && Equals(other);
     public override int GetHashCode() => Bits.GetHashCode();
-    public override string ToString() => Convert.ToString((long)Bits, 2).PadLeft(BitCount, '0');
 
     public static BitField8 operator |(BitField8 a, BitField8 b) => new BitField8((byte)(a.Bits | b.Bits));
 }
@@ -49,7 +48,6 @@ public struct BitField16 : IBitField<BitField16>, IEquatable<BitField16>
     public bool Equals(BitField16 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField16 other && Equals(other);
     public override int GetHashCode() => Bits.GetHashCode();
-    public override string ToString() => Convert.ToString((long)Bits, 2).PadLeft(BitCount, '0');
 
     public static BitField16 operator &(BitField16 a, BitField16 b) => new BitField16((ushort)(a.Bits & b.Bits));
     public static BitField16 operator |(BitField16 a, BitField16 b) => new BitField16((ushort)(a.Bits | b.Bits));
@@ -75,7 +73,6 @@ public struct BitField32 : IBitField<BitField32>, IEquatable<BitField32>
     public bool Equals(BitField32 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField32 other && Equals(other);
     public override int GetHashCode() => Bits.GetHashCode();
-    public override string ToString() => Convert.ToString((long)Bits, 2).PadLeft(BitCount, '0');
 }
 
 // 64 flags in one ulong.
@@ -106,7 +103,6 @@ public struct BitField64 : IBitField<BitField64>, IEquatable<BitField64>
     public bool Equals(BitField64 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField64 other && Equals(other);
     public override int GetHashCode() => Bits.GetHashCode();
-    public override string ToString() => Convert.ToString((long)Bits, 2).PadLeft(BitCount, '0');
 }
 
 // 128 flags in 2 ulongs.

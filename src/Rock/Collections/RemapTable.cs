@@ -16,7 +16,6 @@ public class RemapTable
         public bool Equals(Handle other) => Id == other.Id;
         public override bool Equals(object obj) => obj is Handle other && Equals(other);
         public override int GetHashCode() => Id;
-        public override string ToString() => IsValid ? $"Handle {Id}" : "No handle";
     }
 
     private int[] m_slotOfId;   // by handle id: slot + 1, 0 when the id is free

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 [Serializable]
-public struct Pair<T1, T2> : IEquatable<Pair<T1, T2>>
+public struct Pair<T1, T2>
 {
     public T1 Item1;
     public T2 Item2;
@@ -12,15 +12,10 @@ public struct Pair<T1, T2> : IEquatable<Pair<T1, T2>>
         Item1 = item1;
         Item2 = item2;
     }
-
-    public bool Equals(Pair<T1, T2> other) => EqualityComparer<T1>.Default.Equals(Item1, other.Item1) && EqualityComparer<T2>.Default.Equals(Item2, other.Item2);
-    public override bool Equals(object obj) => obj is Pair<T1, T2> other && Equals(other);
-    public override int GetHashCode() => HashCode.Combine(Item1, Item2);
-    public override string ToString() => $"({Item1}, {Item2})";
 }
 
 [Serializable]
-public struct Triple<T1, T2, T3> : IEquatable<Triple<T1, T2, T3>>
+public struct Triple<T1, T2, T3>
 {
     public T1 Item1;
     public T2 Item2;
@@ -32,11 +27,6 @@ public struct Triple<T1, T2, T3> : IEquatable<Triple<T1, T2, T3>>
         Item2 = item2;
         Item3 = item3;
     }
-
-    public bool Equals(Triple<T1, T2, T3> other) => EqualityComparer<T1>.Default.Equals(Item1, other.Item1) && EqualityComparer<T2>.Default.Equals(Item2, other.Item2) && EqualityComparer<T3>.Default.Equals(Item3, other.Item3);
-    public override bool Equals(object obj) => obj is Triple<T1, T2, T3> other && Equals(other);
-    public override int GetHashCode() => HashCode.Combine(Item1, Item2, Item3);
-    public override string ToString() => $"({Item1}, {Item2}, {Item3})";
 }
 
 // Comparer made from a comparison function.

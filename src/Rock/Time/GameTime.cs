@@ -19,5 +19,4 @@ public partial struct GameTime : IEquatable<GameTime>, IComparable<GameTime>
     public override bool Equals(object obj) => obj is GameTime other && Equals(other);
     public override int GetHashCode() => Value.GetHashCode();
     public int CompareTo(GameTime other) => Value.CompareTo(other.Value);
-    public override string ToString() => Value.ToString("0.00");
 }

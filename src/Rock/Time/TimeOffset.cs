@@ -34,5 +34,4 @@ public readonly struct TimeOffset : IEquatable<TimeOffset>, IComparable<TimeOffs
     public override bool Equals(object obj) => obj is TimeOffset other && Equals(other);
     public override int GetHashCode() => StopwatchTicks.GetHashCode();
     public int CompareTo(TimeOffset other) => StopwatchTicks.CompareTo(other.StopwatchTicks);
-    public override string ToString() => $"{Milliseconds:0.000} ms";
 }
