@@ -12,11 +12,7 @@ public enum ButtonSpacing
     After,
 }
 
-/// <summary>
-/// Inspector button calling the method, available in the modes of <see cref="Flags"/> (in any mode when none is set).
-/// The scripts of the several versions pass the mode, label, tooltip and order in different forms; the order is the
-/// source line of the method where the compiler filled it in.
-/// </summary>
+/// <summary>Inspector button calling the method, available in the modes of <see cref="Flags"/> (in any mode when none is set).</summary>
 [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property)]
 public class ButtonAttribute : Attribute
 {

@@ -1,7 +1,6 @@
 using System;
 
-/// <summary>When an inspector button (or editable field) is available and how it is drawn. The scripts of the several
-/// versions of the game name the same modes differently: those names stand here as aliases.</summary>
+/// <summary>When an inspector button (or editable field) is available and how it is drawn; other versions' names are aliases.</summary>
 [Flags]
 public enum ButtonFlags
 {

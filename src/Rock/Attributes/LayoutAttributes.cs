@@ -8,10 +8,7 @@ public enum HelpBoxMessageType
     Error,
 }
 
-/// <summary>
-/// Help box in the inspector: the fixed message, or the value of the string property it marks (no box while it is
-/// empty). The order is the source line where the compiler filled it in.
-/// </summary>
+/// <summary>Help box in the inspector: the fixed message, or the value of the string property it marks (none while empty).</summary>
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method, AllowMultiple = true)]
 public class HelpBoxAttribute : Attribute
 {

@@ -67,10 +67,7 @@ public class ValidationAttributeContext
     public bool ApplyFix;
 }
 
-/// <summary>
-/// Validation of a member: a bool property or method (false is an error) or one returning <see cref="ValidationErrors"/>;
-/// derived attributes validate the value of a field.
-/// </summary>
+/// <summary>Validation of a member returning a bool (false is an error) or ValidationErrors; derived attributes check a field.</summary>
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Method | AttributeTargets.Field, AllowMultiple = true)]
 public class ValidateAttribute : Attribute
 {

@@ -58,10 +58,7 @@ public class Storage<TStorage, T> where TStorage : IStorage<T>
     public bool TryGetSlot(RemapTable.Handle handle, out int slot) => m_table.TryGetSlot(handle, out slot);
 }
 
-/// <summary>
-/// A storage whose changes are queued and applied together by <see cref="Apply"/> (when no job reads the data).
-/// Handles are given at once; their slot is known after the apply.
-/// </summary>
+/// <summary>A storage whose changes are queued and applied together by <see cref="Apply"/> (when no job reads the data).</summary>
 public class DeferredStorage<TStorage, T> where TStorage : IStorage<T>
 {
     private enum Operation { Add, Remove, Update }

@@ -1,10 +1,7 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// Frame callbacks for code which is not a behaviour: raised by two hidden behaviours created before the first scene loads,
-/// one running before all other behaviours and one after them.
-/// </summary>
+/// <summary>Frame callbacks for code which is not a behaviour, raised by two hidden behaviours running first and last.</summary>
 public static class ApplicationCallbacks
 {
     public static event Action BeginUpdate;

@@ -1,10 +1,7 @@
 using System;
 using UnityEngine.LowLevel;
 
-/// <summary>
-/// Adds the game's systems (static updates of culling, detection, alerts...) to a phase of the engine's player loop.
-/// A negative order runs the system before the phase's scripts, zero or more after them; equal orders run as registered.
-/// </summary>
+/// <summary>Adds the game's systems to a phase of the player loop, by order (negative: before the phase's scripts).</summary>
 public static class PlayerLoopRegistry
 {
     private static readonly Dictionary<Type, int> m_orders = new Dictionary<Type, int>();

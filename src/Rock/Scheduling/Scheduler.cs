@@ -5,10 +5,7 @@ namespace Rock.Scheduling { }
 
 namespace Rock.Scheduler
 {
-    /// <summary>
-    /// Calls scheduled after a delay in game time (or real time), run at the end of the frame in which they are due,
-    /// in the order of their time and, for equal times, of scheduling.
-    /// </summary>
+    /// <summary>Calls run at the end of the frame once their delay in game (or real) time passed, in order of time.</summary>
     public static class SchedulerHelper
     {
         private struct Entry
@@ -114,10 +111,7 @@ public static class SchedulingExtensions
         }, unscaledTime);
     }
 
-    /// <summary>
-    /// Calls the action after the delay unless the version read by the getter changed: scheduling increments the version,
-    /// so scheduling again (or incrementing the version) cancels the calls scheduled before.
-    /// </summary>
+    /// <summary>Calls the action after the delay unless the version changed meanwhile (scheduling increments it).</summary>
     public static void OnUpdate<T>(this T obj, float delay, Action<T> action, VersionGetter<T> version, bool unscaledTime = false) where T : class
     {
         long scheduled = ++version(obj);

@@ -20,9 +20,7 @@ namespace System.Text
         }
     }
 
-    // The format of one item of a format string: "{index[,alignment][:format]}". The format is written like .NET
-    // custom numeric formats: zeros before the point give the minimal width, zeros or # after it the decimal places,
-    // a comma asks for thousands separators, P or % for a percentage ("000.0", "#,0", "0.", "P0").
+    // The format of one item "{index[,alignment][:format]}", written like .NET custom numeric formats ("000.0", "#,0", "P0").
     public struct FormatArgs
     {
         public string Raw;

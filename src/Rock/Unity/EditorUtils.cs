@@ -3,9 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
-// Editor services that scripts call on objects they change in edit mode (undo records, dirty marks, delayed calls,
-// progress bars, prefab-linked instances). In a player build there is no editor: the bookkeeping does nothing and the
-// object and scene operations are the plain runtime ones.
+// Editor services for objects changed in edit mode (undo, dirty marks, delayed calls...); plain runtime operations in a player.
 public static partial class EditorUtils
 {
     // Raised after edit-mode changes settle (from the editor's delayed call); never in a player build.
