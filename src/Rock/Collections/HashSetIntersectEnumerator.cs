@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 // Enumerates the items of a set that are also in a second one (all of them when the second set is not given).
-public struct HashSetIntersectEnumerator<T> : IEnumerator<T>, IEnumerable<T>
+public struct HashSetIntersectEnumerator<T> : IEnumerator<T>
 {
     private HashSet<T>.Enumerator m_enumerator;
     private readonly HashSetReader<T> m_filter;
@@ -27,8 +27,6 @@ public struct HashSetIntersectEnumerator<T> : IEnumerator<T>, IEnumerable<T>
     public void Dispose() => m_enumerator.Dispose();
 
     public HashSetIntersectEnumerator<T> GetEnumerator() => this;
-    IEnumerator<T> IEnumerable<T>.GetEnumerator() => this;
-    IEnumerator IEnumerable.GetEnumerator() => this;
 }
 
 public static partial class CollectionExtensions

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 
 // Dictionary holding a list of values per key.
@@ -27,18 +26,13 @@ public class MultiDictionary<TKey, TValue>
         return true;
     }
 
-    public readonly struct ValueList : IReadOnlyList<TValue>
+    public readonly struct ValueList
     {
         internal readonly List<TValue> List;
 
         public ValueList(List<TValue> list) { List = list; }
 
-        public int Count => List != null ? List.Count : 0;
-        public TValue this[int index] => List[index];
-
         public List<TValue>.Enumerator GetEnumerator() => (List ?? Empty).GetEnumerator();
-        IEnumerator<TValue> IEnumerable<TValue>.GetEnumerator() => GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         private static readonly List<TValue> Empty = new List<TValue>(0);
     }
@@ -90,7 +84,7 @@ public class Grouping<TKey, TValue>
 }
 
 // A key with its values (see Grouping).
-public readonly struct Group<TKey, TValue> : IReadOnlyList<TValue>
+public readonly struct Group<TKey, TValue>
 {
     public readonly TKey Key;
     internal readonly List<TValue> Values;
@@ -103,8 +97,4 @@ public readonly struct Group<TKey, TValue> : IReadOnlyList<TValue>
 
     public int Count => Values != null ? Values.Count : 0;
     public TValue this[int index] => Values[index];
-
-    public List<TValue>.Enumerator GetEnumerator() => Values.GetEnumerator();
-    IEnumerator<TValue> IEnumerable<TValue>.GetEnumerator() => GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }

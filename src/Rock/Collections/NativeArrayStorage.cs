@@ -2,7 +2,7 @@ using System;
 using Unity.Collections;
 
 // Storage (see Storage<,>) of plain values in one native array, for jobs to read.
-public struct NativeArrayStorage<T> : IStorage<T>, IDisposable where T : struct
+public struct NativeArrayStorage<T> : IStorage<T> where T : struct
 {
     public NativeArray<T> Data;
 

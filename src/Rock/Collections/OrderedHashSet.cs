@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 // Set that keeps its items in the order they were added (removing keeps the order of the others).
-public class OrderedHashSet<T> : IReadOnlyList<T>
+public class OrderedHashSet<T>
 {
     private readonly List<T> m_items;
     private readonly Dictionary<T, int> m_indices;
@@ -70,8 +70,6 @@ public class OrderedHashSet<T> : IReadOnlyList<T>
     public T[] ToArray() => m_items.ToArray();
 
     public List<T>.Enumerator GetEnumerator() => m_items.GetEnumerator();
-    IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
     // Read-only view of a live set.
     public readonly struct Reader : IReadOnlyList<T>
@@ -101,7 +99,7 @@ public class OrderedHashSet<T> : IReadOnlyList<T>
     }
 
     // The items of a live set from a start index, forwards (step 1) or backwards (step -1).
-    public readonly struct View : IEnumerable<T>
+    public readonly struct View
     {
         private readonly OrderedHashSet<T> m_set;
         private readonly int m_start;
@@ -121,8 +119,6 @@ public class OrderedHashSet<T> : IReadOnlyList<T>
         }
 
         public Enumerator GetEnumerator() => new Enumerator(m_set, m_start, m_step);
-        IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public struct Enumerator : IEnumerator<T>
@@ -152,7 +148,6 @@ public class OrderedDictionary<TKey, TValue> : IReadOnlyList<KeyValuePair<TKey, 
     private readonly List<KeyValuePair<TKey, TValue>> m_items;
     private readonly Dictionary<TKey, int> m_indices;
 
-    public OrderedDictionary() : this(0) { }
     public OrderedDictionary(int capacity) : this(capacity, null) { }
 
     public OrderedDictionary(int capacity, IEqualityComparer<TKey> comparer)
@@ -187,24 +182,16 @@ public class OrderedDictionary<TKey, TValue> : IReadOnlyList<KeyValuePair<TKey, 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
     // Read-only view of a live dictionary.
-    public readonly struct Reader : IReadOnlyList<KeyValuePair<TKey, TValue>>
+    public readonly struct Reader
     {
         private readonly OrderedDictionary<TKey, TValue> m_dictionary;
 
         public Reader(OrderedDictionary<TKey, TValue> dictionary) { m_dictionary = dictionary; }
 
-        public int Count => m_dictionary != null ? m_dictionary.Count : 0;
-        public KeyValuePair<TKey, TValue> this[int index] => m_dictionary[index];
         public bool TryGetValue(TKey key, out TValue value)
         {
             value = default;
             return m_dictionary != null && m_dictionary.TryGetValue(key, out value);
         }
-
-        public List<KeyValuePair<TKey, TValue>>.Enumerator GetEnumerator() => (m_dictionary ?? Empty).GetEnumerator();
-        IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator() => GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        private static readonly OrderedDictionary<TKey, TValue> Empty = new OrderedDictionary<TKey, TValue>();
     }
 }
