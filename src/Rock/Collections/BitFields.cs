@@ -2,19 +2,15 @@ using System;
 
 // 8 flags in one byte.
 [Serializable]
-public struct BitField8 : IBitField<BitField8>, IEquatable<BitField8>
+public struct BitField8 : IEquatable<BitField8>
 {
-    public const int BitCount = 8;
     public static readonly BitField8 Full = new BitField8(byte.MaxValue);
 
     public byte Bits;
 
     public BitField8(byte bits) { Bits = bits; }
 
-    public int Length => BitCount;
-
     public bool GetBit(int index) => (Bits & (byte)(1u << index)) != 0;
-    public void SetBit(int index) => Bits |= (byte)(1u << index);
 
     public bool Equals(BitField8 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField8 other && Equals(other);
@@ -25,7 +21,7 @@ public struct BitField8 : IBitField<BitField8>, IEquatable<BitField8>
 
 // 16 flags in one ushort.
 [Serializable]
-public struct BitField16 : IBitField<BitField16>, IEquatable<BitField16>
+public struct BitField16 : IEquatable<BitField16>
 {
     public const int BitCount = 16;
     public static readonly BitField16 Empty = default;
@@ -38,7 +34,6 @@ public struct BitField16 : IBitField<BitField16>, IEquatable<BitField16>
     // The lowest 'count' bits set.
     public static BitField16 Lowest(int count) => new BitField16(count >= BitCount ? ushort.MaxValue : (ushort)((1u << count) - 1));
 
-    public int Length => BitCount;
     public bool IsEmpty => Bits == 0;
 
     public bool GetBit(int index) => (Bits & (ushort)(1u << index)) != 0;
@@ -56,19 +51,15 @@ public struct BitField16 : IBitField<BitField16>, IEquatable<BitField16>
 
 // 32 flags in one uint.
 [Serializable]
-public struct BitField32 : IBitField<BitField32>, IEquatable<BitField32>
+public struct BitField32 : IEquatable<BitField32>
 {
-    public const int BitCount = 32;
     public static readonly BitField32 Full = new BitField32(uint.MaxValue);
 
     public uint Bits;
 
     public BitField32(uint bits) { Bits = bits; }
 
-    public int Length => BitCount;
-
     public bool GetBit(int index) => (Bits & (uint)(1u << index)) != 0;
-    public void SetBit(int index) => Bits |= (uint)(1u << index);
 
     public bool Equals(BitField32 other) => Bits == other.Bits;
     public override bool Equals(object obj) => obj is BitField32 other && Equals(other);
@@ -77,7 +68,7 @@ public struct BitField32 : IBitField<BitField32>, IEquatable<BitField32>
 
 // 64 flags in one ulong.
 [Serializable]
-public struct BitField64 : IBitField<BitField64>, IEquatable<BitField64>
+public struct BitField64 : IEquatable<BitField64>
 {
     public const int BitCount = 64;
     public static readonly BitField64 Empty = default;
@@ -90,7 +81,6 @@ public struct BitField64 : IBitField<BitField64>, IEquatable<BitField64>
     // The lowest 'count' bits set.
     public static BitField64 Lowest(int count) => new BitField64(count >= BitCount ? ulong.MaxValue : (ulong)((1ul << count) - 1));
 
-    public int Length => BitCount;
     public bool IsEmpty => Bits == 0;
     public bool IsFull => Bits == ulong.MaxValue;
     public bool this[int index] { get => GetBit(index); set => SetBit(index, value); }
@@ -155,16 +145,12 @@ public struct BitField128 : IBitField<BitField128>, IEquatable<BitField128>
 
 // 256 flags in 4 ulongs.
 [Serializable]
-public struct BitField256 : IBitField<BitField256>, IEquatable<BitField256>
+public struct BitField256 : IEquatable<BitField256>
 {
-    public const int BitCount = 256;
-
     public ulong Bits0;
     public ulong Bits1;
     public ulong Bits2;
     public ulong Bits3;
-
-    public int Length => BitCount;
 
     private ulong GetWord(int index)
     {
