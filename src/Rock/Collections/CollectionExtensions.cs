@@ -114,7 +114,13 @@ public static partial class CollectionExtensions
         list.Insert(low, item);
     }
 
-    public static Span<T> AsSpan<T>(this List<T> list) => list.ToArray();
+    // The list's own storage: writes through the span change the list.
+    public static Span<T> AsSpan<T>(this List<T> list) => new Span<T>((T[])ListItems<T>.Field.GetValue(list), 0, list.Count);
+
+    private static class ListItems<T>
+    {
+        public static readonly System.Reflection.FieldInfo Field = typeof(List<T>).GetField("_items", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+    }
 
     public static ArrayReverseEnumerator<T> ReverseReader<T>(this List<T> list) => new ArrayReverseEnumerator<T>(list);
 
