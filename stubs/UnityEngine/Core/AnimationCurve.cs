@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+    public enum WrapMode { Loop = 2, PingPong = 4, Clamp = 1 }
 
     [Serializable]
     public struct Keyframe

@@ -14,7 +14,7 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -142,12 +142,10 @@ namespace UnityEngine
             (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
         }
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            var o = JsonConvert.DeserializeObject(json, type, s_Settings);
+            if (string.IsNullOrEmpty(json)) return default;
+            var o = JsonConvert.DeserializeObject<T>(json, s_Settings);
             (o as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return o;
         }

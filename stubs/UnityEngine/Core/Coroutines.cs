@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (YieldInstruction, Coroutine, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame,
-// WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction, AsyncOperation, ResourceRequest, AssetBundle and its
-// requests): what a coroutine can wait on; the frame loop (PlayerLoopRunner) resumes them.
+// WaitForFixedUpdate, CustomYieldInstruction, AsyncOperation, AssetBundle and its requests): what a coroutine can wait on; the frame loop (PlayerLoopRunner) resumes them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,7 +34,7 @@ namespace UnityEngine
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
+        public void Reset() { }
     }
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
@@ -53,7 +52,6 @@ namespace UnityEngine
                 return wait;
             }
         }
-        public override void Reset() => m_WaitUntil = -1;
     }
 
     public class AsyncOperation : YieldInstruction
@@ -71,7 +69,6 @@ namespace UnityEngine
             remove => m_Completed -= value;
         }
 
-        internal AsyncOperation() { }
         internal AsyncOperation(Action onComplete, bool waitsForActivation)
         {
             m_OnComplete = onComplete; m_WaitsForActivation = waitsForActivation;
@@ -90,21 +87,15 @@ namespace UnityEngine
         }
     }
 
-    public class ResourceRequest : AsyncOperation
-    {
-        internal Object m_Asset;
-        internal ResourceRequest(Object asset) : base(null, false) { m_Asset = asset; }
-    }
-
     public class AssetBundleCreateRequest : AsyncOperation
     {
         internal AssetBundleCreateRequest(AssetBundle bundle) : base(null, false) { assetBundle = bundle; }
         public AssetBundle assetBundle { get; }
     }
 
-    public class AssetBundleRequest : ResourceRequest
+    public class AssetBundleRequest : AsyncOperation
     {
-        internal AssetBundleRequest(Object[] assets) : base(assets.Length > 0 ? assets[0] : null) { allAssets = assets; }
+        internal AssetBundleRequest(Object[] assets) : base(null, false) { allAssets = assets; }
         public Object[] allAssets { get; }
     }
 

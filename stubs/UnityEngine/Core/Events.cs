@@ -13,7 +13,7 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [NonSerialized] private readonly List<Delegate> m_Calls = new List<Delegate>();
-        protected void AddCall(Delegate call) { if (call != null) m_Calls.Add(call); }
+        protected void AddCall(Delegate call) => m_Calls.Add(call);
         protected void RemoveCall(Delegate call) => m_Calls.RemoveAll(c => c.Equals(call));
         protected IEnumerable<T> Calls<T>() where T : Delegate { foreach (var c in m_Calls.ToArray()) yield return (T)c; }
         public void RemoveAllListeners() => m_Calls.Clear();

@@ -16,7 +16,6 @@ namespace UnityEngine
         [SerializeField] private string m_TagString = "Untagged";
         [SerializeField] private int m_Layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)))
         {

@@ -138,7 +138,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Hash128 : IComparable<Hash128>, IEquatable<Hash128>
+    public struct Hash128 : IEquatable<Hash128>
     {
         private ulong u64_0, u64_1;
         public Hash128(ulong u64_0, ulong u64_1) { this.u64_0 = u64_0; this.u64_1 = u64_1; }
@@ -152,7 +152,6 @@ namespace UnityEngine
             for (int i = 0; i < 8; i++) sb.Append(((u64_1 >> (i * 8)) & 0xFF).ToString("x2"));
             return sb.ToString();
         }
-        public int CompareTo(Hash128 o) => u64_0 != o.u64_0 ? u64_0.CompareTo(o.u64_0) : u64_1.CompareTo(o.u64_1);
         public bool Equals(Hash128 o) => u64_0 == o.u64_0 && u64_1 == o.u64_1;
         public override bool Equals(object o) => o is Hash128 h && Equals(h);
         public override int GetHashCode() => u64_0.GetHashCode() ^ u64_1.GetHashCode();

@@ -11,9 +11,9 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, DontSaveInEditor = 4, DontSaveInBuild = 16, DontSave = 52, HideAndDontSave = 61 }
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -325,8 +325,8 @@ namespace UnityEngine
             }
             return PlayerLoopRunner.StartCoroutine(this, routine);
         }
-        public void StopCoroutine(Coroutine routine) => PlayerLoopRunner.StopCoroutine(this, routine, null);
-        public void StopAllCoroutines() => PlayerLoopRunner.StopCoroutine(this, null, null);
+        public void StopCoroutine(Coroutine routine) => PlayerLoopRunner.StopCoroutine(this, routine);
+        public void StopAllCoroutines() => PlayerLoopRunner.StopCoroutine(this, null);
     }
 
     public class ScriptableObject : Object

@@ -23,8 +23,8 @@ namespace UnityEngine
         internal static bool s_QuitRequested;
         private static bool s_ShutDown;
 
-        /// <summary>Runs the game's [RuntimeInitializeOnLoadMethod]s of one load type, as the player does at start-up.</summary>
-        public static void RunInitializeMethods(Assembly assembly, RuntimeInitializeLoadType loadType)
+        // The game's [RuntimeInitializeOnLoadMethod]s of one load type, as the player runs them at start-up.
+        private static void RunInitializeMethods(Assembly assembly, RuntimeInitializeLoadType loadType)
         {
             Type[] types;
             try { types = assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
@@ -37,8 +37,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Starts the player: the initialize methods before the first scene, the first scene (empty, named by its
-        /// path) with the objects that <paramref name="createSceneObjects"/> makes in it, sceneLoaded, then AfterSceneLoad.</summary>
+        // Starts the player: the first scene (empty, named by its path) with the objects createSceneObjects makes in it.
         public static void Boot(Assembly gameAssembly, string firstScenePath, Action createSceneObjects)
         {
             RunInitializeMethods(gameAssembly, RuntimeInitializeLoadType.SubsystemRegistration);
@@ -51,8 +50,7 @@ namespace UnityEngine
             RunInitializeMethods(gameAssembly, RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
-        /// <summary>Runs frames until Application.Quit or <paramref name="maxFrames"/> (negative: no limit), then shuts the
-        /// player down (OnApplicationQuit, Application.quitting, every object destroyed). Returns the frames run.</summary>
+        // Runs frames until Application.Quit or maxFrames (negative: no limit), then shuts the player down; returns the frames run.
         public static int Run(int maxFrames)
         {
             int n = 0;
@@ -63,7 +61,6 @@ namespace UnityEngine
 
         public static bool QuitRequested => s_QuitRequested;
 
-        /// <summary>Runs one frame of the player loop.</summary>
         public static void RunFrame()
         {
             Time.BeginFrame();
@@ -170,10 +167,10 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine, IEnumerator enumerator)
+        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine)
         {
             foreach (var co in s_Coroutines.ToArray())
-                if (co.m_Owner == owner && (routine == null && enumerator == null || co == routine || co.m_Stack.Contains(enumerator))) Finish(co);
+                if (co.m_Owner == owner && (routine == null || co == routine)) Finish(co);
         }
 
         private static void Finish(Coroutine co) { co.m_Done = true; s_Coroutines.Remove(co); }

@@ -164,7 +164,6 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero => default;
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
         public Vector4 GetColumn(int i) => new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
         public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
@@ -205,24 +204,19 @@ namespace UnityEngine
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
             return m;
         }
-        public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
-        public Matrix4x4 inverse => Invert(this, out _);
-
-        private static Matrix4x4 Invert(Matrix4x4 src, out float det)
+        public static Matrix4x4 Inverse(Matrix4x4 src)
         {
             var a = new double[4, 8];
             for (int i = 0; i < 4; i++) { for (int j = 0; j < 4; j++) a[i, j] = src[i, j]; a[i, i + 4] = 1; }
-            double d = 1;
             for (int c = 0; c < 4; c++)
             {
                 int p = c; for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[p, c])) p = r;
-                if (Math.Abs(a[p, c]) < 1e-12) { det = 0; return zero; }
-                if (p != c) { d = -d; for (int k = 0; k < 8; k++) { var t = a[c, k]; a[c, k] = a[p, k]; a[p, k] = t; } }
-                double pv = a[c, c]; d *= pv;
+                if (Math.Abs(a[p, c]) < 1e-12) return default;
+                if (p != c) for (int k = 0; k < 8; k++) { var t = a[c, k]; a[c, k] = a[p, k]; a[p, k] = t; }
+                double pv = a[c, c];
                 for (int k = 0; k < 8; k++) a[c, k] /= pv;
                 for (int r = 0; r < 4; r++) if (r != c) { double f = a[r, c]; if (f != 0) for (int k = 0; k < 8; k++) a[r, k] -= f * a[c, k]; }
             }
-            det = (float)d;
             var res = new Matrix4x4();
             for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) res[i, j] = (float)a[i, j + 4];
             return res;

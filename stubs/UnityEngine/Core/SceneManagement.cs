@@ -11,14 +11,12 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
 
     [Serializable]
     public struct LoadSceneParameters
     {
         public LoadSceneMode loadSceneMode;
-        public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
+        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; }
     }
 
     [Serializable]
@@ -101,7 +99,7 @@ namespace UnityEngine.SceneManagement
             d.loaded = true;
             if (mode == LoadSceneMode.Single)
                 foreach (var other in s_Scenes.Where(s => s != d).ToArray()) Unload(other);
-            if (mode == LoadSceneMode.Single) { SetActiveScene(scene); Time.LevelLoaded(); }
+            if (mode == LoadSceneMode.Single) SetActiveScene(scene);
             sceneLoaded?.Invoke(scene, mode);
         }
 

@@ -5,9 +5,8 @@ namespace UnityEngine
     public static class Time
     {
         internal const double kFrame = 1.0 / 60.0;
-        private static double s_Time, s_UnscaledTime, s_FixedTime, s_DeltaTime, s_UnscaledDeltaTime, s_LevelLoadTime;
+        private static double s_Time, s_UnscaledTime, s_FixedTime, s_DeltaTime, s_UnscaledDeltaTime;
         private static bool s_InFixedStep;
-        private static float s_TimeScale = 1f;
 
         public static float time => (float)timeAsDouble;
         public static double timeAsDouble => s_InFixedStep ? s_FixedTime : s_Time;
@@ -18,8 +17,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime => (float)s_UnscaledDeltaTime;
         public static double fixedTimeAsDouble => s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0 ? 0 : value; }
+        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)s_UnscaledTime;
         public static double realtimeSinceStartupAsDouble => s_UnscaledTime;
@@ -29,7 +27,7 @@ namespace UnityEngine
             frameCount++;
             s_UnscaledDeltaTime = kFrame;
             s_UnscaledTime += kFrame;
-            s_DeltaTime = System.Math.Min(kFrame, maximumDeltaTime) * s_TimeScale;
+            s_DeltaTime = kFrame * timeScale;
             s_Time += s_DeltaTime;
         }
 
@@ -42,6 +40,5 @@ namespace UnityEngine
         }
 
         internal static void EndFixedStep() => s_InFixedStep = false;
-        internal static void LevelLoaded() => s_LevelLoadTime = s_Time;
     }
 }
