@@ -29,7 +29,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => s_Held.Contains(KeyCode.Mouse0 + button);
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
 
     public struct RefreshRate
     {
@@ -57,7 +57,7 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { s_Resolution = new Resolution { width = width, height = height, refreshRateRatio = s_Rate }; fullScreenMode = fullscreenMode; }
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static class Cursor
     {

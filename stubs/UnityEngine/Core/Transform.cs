@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Transform, RectTransform, Space): the scene hierarchy with local and world
+// Stand-in for the Unity engine (UnityEngine.Transform, RectTransform): the scene hierarchy with local and world
 // position, rotation and scale (world values computed through the parents), and RectTransform's anchors held as state.
 using System;
 using System.Collections;
@@ -7,8 +7,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         [NonSerialized] internal Transform m_Parent;
@@ -19,7 +17,6 @@ namespace UnityEngine
 
         protected internal Transform() { }
 
-        public bool hasChanged { get; set; } = true;
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
@@ -29,9 +26,9 @@ namespace UnityEngine
         internal virtual Vector3 GetLocalPosition() => m_LocalPosition;
         internal virtual void SetLocalPosition(Vector3 v) => m_LocalPosition = v;
 
-        public Vector3 localPosition { get => GetLocalPosition(); set { SetLocalPosition(value); hasChanged = true; } }
-        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value.normalized; hasChanged = true; } }
-        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get => GetLocalPosition(); set => SetLocalPosition(value); }
+        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value.normalized; }
+        public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
@@ -76,14 +73,8 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
         private static Vector3 Inv(Vector3 s) => new Vector3(s.x == 0 ? 0 : 1 / s.x, s.y == 0 ? 0 : 1 / s.y, s.z == 0 ? 0 : 1 / s.z);
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
-        }
+        public void Translate(Vector3 translation) => position += TransformDirection(translation);
+        public void Rotate(Vector3 eulers) => localRotation = m_LocalRotation * Quaternion.Euler(eulers);
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -99,7 +90,6 @@ namespace UnityEngine
                 position = pos; rotation = rot;
                 localScale = p is null ? scale : Vector3.Scale(scale, Inv(p.lossyScale));
             }
-            hasChanged = true;
             old?.ChildrenChanged(); p?.ChildrenChanged();
             GameObject.RefreshActivation(m_GameObject, was);
         }

@@ -2,9 +2,9 @@
 // nothing is drawn, buttons are never clicked, fields return what they were given. Event.current is null outside an OnGUI call.
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Ignore = 11, Used = 12 }
+    public enum EventType { KeyDown = 4, KeyUp = 5, Repaint = 7, Ignore = 11, Used = 12 }
     public enum TextClipping { Overflow, Clip }
-    public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
+    public enum ImagePosition { ImageLeft, ImageAbove }
 
     public sealed class Event
     {
@@ -34,7 +34,6 @@ namespace UnityEngine
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
-            if (other == null) return;
             font = other.font; fontSize = other.fontSize; alignment = other.alignment; wordWrap = other.wordWrap; clipping = other.clipping;
             imagePosition = other.imagePosition; padding = other.padding; margin = other.margin; fixedWidth = other.fixedWidth;
             normal = other.normal; active = other.active; onNormal = other.onNormal; onActive = other.onActive;
@@ -65,9 +64,7 @@ namespace UnityEngine
 
     public sealed class GUILayoutOption
     {
-        internal GUILayoutOption(string type, float value) { this.type = type; this.value = value; }
-        internal readonly string type;
-        internal readonly float value;
+        internal GUILayoutOption() { }
     }
 
     public static class GUIUtility
@@ -126,10 +123,10 @@ namespace UnityEngine
         public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style) => scrollPosition;
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) => scrollPosition;
         public static void EndScrollView() { }
-        public static GUILayoutOption Width(float width) => new GUILayoutOption(nameof(Width), width);
-        public static GUILayoutOption Height(float height) => new GUILayoutOption(nameof(Height), height);
-        public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption(nameof(MaxHeight), maxHeight);
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(nameof(ExpandWidth), expand ? 1 : 0);
-        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption(nameof(ExpandHeight), expand ? 1 : 0);
+        public static GUILayoutOption Width(float width) => new GUILayoutOption();
+        public static GUILayoutOption Height(float height) => new GUILayoutOption();
+        public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption();
+        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
+        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption();
     }
 }

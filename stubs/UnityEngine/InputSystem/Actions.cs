@@ -8,18 +8,13 @@ using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
     public sealed class InputAction : IDisposable
     {
-        public struct CallbackContext
-        {
-            internal InputAction m_Action;
-            internal InputActionPhase m_Phase;
-        }
+        public struct CallbackContext { }
 
-        internal InputActionMap m_ActionMap;
         internal readonly List<InputBinding> m_Bindings = new List<InputBinding>();
         object m_Value;
         InputControl m_ActiveControl;
@@ -90,21 +85,15 @@ namespace UnityEngine.InputSystem
             if (!m_Enabled) return;
             if (phase == InputActionPhase.Performed) m_PerformedFrame = Time.frameCount;
             m_Phase = phase;
-            var context = new CallbackContext { m_Action = this, m_Phase = phase };
-            (phase == InputActionPhase.Started ? started : phase == InputActionPhase.Performed ? performed : phase == InputActionPhase.Canceled ? canceled : null)?.Invoke(context);
+            (phase == InputActionPhase.Started ? started : phase == InputActionPhase.Performed ? performed : phase == InputActionPhase.Canceled ? canceled : null)?.Invoke(default);
             if (phase == InputActionPhase.Canceled) { m_Phase = InputActionPhase.Waiting; m_Value = null; }
             else if (phase == InputActionPhase.Performed && type != InputActionType.Value && !m_Pressed) m_Phase = InputActionPhase.Waiting;
         }
-
-        public override string ToString() => m_ActionMap != null ? $"{m_ActionMap.name}/{name}" : name;
     }
 
     public sealed class InputActionMap
     {
         internal readonly List<InputAction> m_Actions = new List<InputAction>();
-
-        public InputActionMap(string name = null) { this.name = name; }
-        public string name { get; }
         public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions.ToArray());
     }
 
@@ -120,7 +109,7 @@ namespace UnityEngine.InputSystem
     {
         InputAction m_Action;
         public InputAction action => m_Action;
-        public void Set(InputAction action) { m_Action = action; name = action?.ToString(); }
+        public void Set(InputAction action) { m_Action = action; name = action?.name; }
         public static InputActionReference Create(InputAction action) { var reference = CreateInstance<InputActionReference>(); reference.Set(action); return reference; }
         public static implicit operator InputAction(InputActionReference reference) => reference?.action;
     }
@@ -129,7 +118,7 @@ namespace UnityEngine.InputSystem
     public struct InputBinding : IEquatable<InputBinding>
     {
         [Flags]
-        public enum DisplayStringOptions { DontUseShortDisplayNames = 1, DontOmitDevice = 2, DontIncludeInteractions = 4, IgnoreBindingOverrides = 8 }
+        public enum DisplayStringOptions { DontUseShortDisplayNames = 1, DontOmitDevice = 2, IgnoreBindingOverrides = 8 }
         [Flags] internal enum Flags { None = 0, Composite = 1, PartOfComposite = 2 }
 
         public const char Separator = ';';
@@ -236,7 +225,6 @@ namespace UnityEngine.InputSystem
 
             public RebindingOperation Start()
             {
-                if (action == null) throw new InvalidOperationException("Must set action to rebind");
                 started = true;
                 if (!s_Active.Contains(this)) s_Active.Add(this);
                 return this;

@@ -88,11 +88,11 @@ namespace UnityEngine.InputSystem
                 string n = key.ToString();
                 string display = n.StartsWith("Digit") ? n.Substring(5) : n.Length == 1 ? n : System.Text.RegularExpressions.Regex.Replace(n, "(?<=[a-z0-9])(?=[A-Z])", " ");
                 string controlName = n.StartsWith("Digit") ? n.Substring(5) : char.ToLowerInvariant(n[0]) + n.Substring(1);
-                m_Keys[(int)key - 1] = Add(new KeyControl { keyCode = key }, controlName, display);
+                m_Keys[(int)key - 1] = Add(new KeyControl(), controlName, display);
             }
         }
 
-        public KeyControl this[Key key] => key > Key.None && key <= Key.OEM5 ? m_Keys[(int)key - 1] : throw new ArgumentOutOfRangeException(nameof(key));
+        public KeyControl this[Key key] => m_Keys[(int)key - 1];
         public KeyControl enterKey => this[Key.Enter];
         public KeyControl escapeKey => this[Key.Escape];
         public KeyControl hKey => this[Key.H];
@@ -109,12 +109,10 @@ namespace UnityEngine.InputSystem
         public Pointer()
         {
             position = Add(new Vector2Control(), "position", "Position");
-            delta = Add(new Vector2Control(), "delta", "Delta");
-            press = Add(new ButtonControl(), "press", "Press");
+            Add(new Vector2Control(), "delta", "Delta");
+            Add(new ButtonControl(), "press", "Press");
         }
         public Vector2Control position { get; }
-        public Vector2Control delta { get; }
-        public ButtonControl press { get; }
         public override void MakeCurrent() => current = this;
     }
 
@@ -124,14 +122,13 @@ namespace UnityEngine.InputSystem
         public static new Mouse current { get { InputSystem.Init(); return s_Current; } private set => s_Current = value; }
         public Mouse()
         {
-            scroll = Add(new Vector2Control(), "scroll", "Scroll");
+            Add(new Vector2Control(), "scroll", "Scroll");
             Add(new ButtonControl(), "leftButton", "Left Button", "LMB");
             Add(new ButtonControl(), "rightButton", "Right Button", "RMB");
             Add(new ButtonControl(), "middleButton", "Middle Button", "MMB");
             Add(new ButtonControl(), "forwardButton", "Forward");
             Add(new ButtonControl(), "backButton", "Back");
         }
-        public Vector2Control scroll { get; }
         public void WarpCursorPosition(Vector2 position) => this.position.SetValue(position);
         public override void MakeCurrent() { base.MakeCurrent(); current = this; }
     }
@@ -178,7 +175,7 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class AxisControl : InputControl<float>
     {
-        public enum Clamp { None, BeforeNormalize, AfterNormalize, ToConstantBeforeNormalize }
+        public enum Clamp { None, BeforeNormalize }
         public AxisControl() { m_Layout = "Axis"; }
         public Clamp clamp;
     }
@@ -204,7 +201,6 @@ namespace UnityEngine.InputSystem.Controls
     public class KeyControl : ButtonControl
     {
         public KeyControl() { m_Layout = "Key"; }
-        public Key keyCode { get; set; }
     }
 
     public class Vector2Control : InputControl<Vector2>

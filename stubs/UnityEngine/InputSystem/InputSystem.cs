@@ -1,5 +1,5 @@
 // Stand-in for the Input System's entry points (InputSystem, InputSettings, InputProcessor, InputControlPath, layouts, ReadOnlyArray,
-// InputSystemUIInputModule): a Keyboard, a Mouse and a Gamepad are present from the start; processors and layouts are registered by name.
+// InputSystemUIInputModule): a Keyboard, a Mouse and a Gamepad are present from the start; layouts are known by name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,7 +28,6 @@ namespace UnityEngine.InputSystem
     public static class InputSystem
     {
         internal static readonly List<InputDevice> s_Devices = new List<InputDevice>();
-        static readonly Dictionary<string, Type> s_Processors = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, (Func<InputControl> create, string baseLayout)> s_Layouts = new Dictionary<string, (Func<InputControl>, string)>(StringComparer.OrdinalIgnoreCase)
         {
             ["Keyboard"] = (() => new Keyboard(), null), ["Pointer"] = (() => new Pointer(), null), ["Mouse"] = (() => new Mouse(), "Pointer"),
@@ -59,11 +58,7 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
-        public static void RegisterProcessor<T>(string name = null)
-        {
-            if (name == null) { name = typeof(T).Name; if (name.EndsWith("Processor")) name = name.Substring(0, name.Length - "Processor".Length); }
-            s_Processors[name] = typeof(T);
-        }
+        public static void RegisterProcessor<T>() { }
 
         public static string GetNameOfBaseLayout(string layoutName) => s_Layouts.TryGetValue(layoutName, out var l) ? l.baseLayout : null;
 
@@ -211,7 +206,7 @@ namespace UnityEngine.InputSystem.Utilities
         public ReadOnlyArray(TValue[] array, int index, int length) { m_Array = array; m_StartIndex = index; m_Length = length; }
 
         public int Count => m_Length;
-        public TValue this[int index] => index >= 0 && index < m_Length ? m_Array[m_StartIndex + index] : throw new ArgumentOutOfRangeException(nameof(index));
+        public TValue this[int index] => m_Array[m_StartIndex + index];
         public IEnumerator<TValue> GetEnumerator() { for (int i = 0; i < m_Length; i++) yield return m_Array[m_StartIndex + i]; }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

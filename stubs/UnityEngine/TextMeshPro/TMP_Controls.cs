@@ -1,5 +1,5 @@
 // Stand-in for TextMeshPro controls (TMP_InputField, TMP_Dropdown): they hold their text, options and value and raise their events;
-// an input field is edited between its activation (select) and deactivation (deselect, submit, or cancel which restores the text).
+// an input field is edited between its activation (select) and deactivation (deselect).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,10 +9,10 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, ISubmitHandler, ICancelHandler
+    public class TMP_InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum ContentType { Standard, IntegerNumber = 2, DecimalNumber = 3, EmailAddress = 6, Password = 7 }
+        public enum LineType { SingleLine }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
@@ -20,7 +20,6 @@ namespace TMPro
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] protected TMP_Text m_TextComponent;
         bool m_Focused;
-        string m_OriginalText;
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
@@ -33,7 +32,7 @@ namespace TMPro
         public bool multiLine => lineType != LineType.SingleLine;
         public int characterLimit { get; set; }
         public bool isFocused => m_Focused;
-        public bool wasCanceled { get; private set; }
+        public bool wasCanceled => false;
         public int caretPosition { get; set; }
 
         public string text { get => m_Text; set => SetText(value); }
@@ -54,8 +53,6 @@ namespace TMPro
         {
             if (m_Focused || !IsInteractable()) return;
             m_Focused = true;
-            wasCanceled = false;
-            m_OriginalText = m_Text;
         }
 
         public void DeactivateInputField(bool clearSelection = false)
@@ -67,14 +64,6 @@ namespace TMPro
 
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            if (!m_Focused) { ActivateInputField(); return; }
-            onSubmit.Invoke(m_Text);
-            DeactivateInputField();
-        }
     }
 
     public class TMP_Dropdown : Selectable
@@ -84,7 +73,6 @@ namespace TMPro
         {
             [SerializeField] string m_Text;
             public string text { get => m_Text; set => m_Text = value; }
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 

@@ -19,8 +19,7 @@ namespace UnityEngine
 
     public sealed class Font : Object
     {
-        public int fontSize { get; private set; }
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font { name = fontnames.Length > 0 ? fontnames[0] : null, fontSize = size };
+        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font { name = fontnames[0] };
     }
 
     // Screen points are projected onto the rectangle's plane (through cam, or straight along z for overlay canvases).

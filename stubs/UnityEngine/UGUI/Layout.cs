@@ -93,15 +93,12 @@ namespace UnityEngine.UI
         {
             if ((currentValue == null && newValue == null) || (currentValue != null && currentValue.Equals(newValue))) return;
             currentValue = newValue;
-            SetDirty();
         }
-
-        protected void SetDirty() { }
     }
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public enum Constraint { Flexible, FixedColumnCount }
 
         [SerializeField] protected Constraint m_Constraint;
         [SerializeField] protected int m_ConstraintCount = 2;
@@ -120,13 +117,13 @@ namespace UnityEngine.UI
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
-        public virtual float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
-        public virtual float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
+        public virtual float minWidth => m_MinWidth;
+        public virtual float minHeight => m_MinHeight;
         public virtual float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
         public virtual float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
-        public virtual float flexibleWidth { get => m_FlexibleWidth; set => m_FlexibleWidth = value; }
-        public virtual float flexibleHeight { get => m_FlexibleHeight; set => m_FlexibleHeight = value; }
-        public virtual int layoutPriority { get => m_LayoutPriority; set => m_LayoutPriority = value; }
+        public virtual float flexibleWidth => m_FlexibleWidth;
+        public virtual float flexibleHeight => m_FlexibleHeight;
+        public virtual int layoutPriority => m_LayoutPriority;
     }
 
     public static class LayoutUtility
@@ -185,6 +182,6 @@ namespace UnityEngine.UI
     public class GraphicRaycaster : BaseRaycaster
     {
         public override Camera eventCamera => null;
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+        public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
 }

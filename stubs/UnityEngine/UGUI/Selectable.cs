@@ -1,5 +1,5 @@
 // Stand-in for Unity UI controls (Selectable, Button, Toggle, ToggleGroup, Slider, Scrollbar, ScrollRect): they hold their values,
-// take the EventSystem's pointer/submit/select events and raise their own events.
+// take the EventSystem's pointer-down/submit/select events and raise their own events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ namespace UnityEngine.UI
     [Serializable]
     public struct Navigation
     {
-        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        [Flags] public enum Mode { None = 0, Horizontal = 1, Automatic = 3, Explicit = 4 }
         public Mode mode { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
@@ -19,10 +19,9 @@ namespace UnityEngine.UI
         public Selectable selectOnRight { get; set; }
     }
 
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         [SerializeField] bool m_Interactable = true;
-        bool m_PointerDown;
 
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
         public bool interactable
@@ -36,8 +35,6 @@ namespace UnityEngine.UI
             }
         }
 
-        protected override void OnDisable() => m_PointerDown = false;
-
         // Interactable unless switched off here or by an enclosing CanvasGroup.
         public virtual bool IsInteractable()
         {
@@ -50,10 +47,9 @@ namespace UnityEngine.UI
             return true;
         }
 
-        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
-        // The visual state is held; no color, sprite or animation transition is shown here.
-        protected SelectionState currentSelectionState { get; private set; }
-        protected virtual void DoStateTransition(SelectionState state, bool instant) => currentSelectionState = state;
+        protected enum SelectionState { Normal, Highlighted }
+        // No color, sprite or animation transition is shown here.
+        protected virtual void DoStateTransition(SelectionState state, bool instant) { }
 
         // Explicit navigation gives its target; automatic navigation has no layout to search here and finds none.
         public virtual Selectable FindSelectableOnLeft() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnLeft : null;
@@ -76,9 +72,7 @@ namespace UnityEngine.UI
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
             if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            m_PointerDown = true;
         }
-        public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) m_PointerDown = false; }
         public virtual void OnPointerEnter(PointerEventData eventData) { }
         public virtual void OnPointerExit(PointerEventData eventData) { }
         public virtual void OnSelect(BaseEventData eventData) { }
@@ -91,18 +85,17 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, ISubmitHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
 
         void Press() { if (IsActive() && IsInteractable()) m_OnClick.Invoke(); }
-        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Press(); }
         public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, ISubmitHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
@@ -140,7 +133,6 @@ namespace UnityEngine.UI
         }
 
         void InternalToggle() { if (IsActive() && IsInteractable()) isOn = !isOn; }
-        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) InternalToggle(); }
         public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 
@@ -215,7 +207,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
@@ -236,10 +228,5 @@ namespace UnityEngine.UI
                 m_OnValueChanged.Invoke(v);
             }
         }
-
-        public virtual void OnBeginDrag(PointerEventData eventData) { }
-        public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnEndDrag(PointerEventData eventData) { }
-        public virtual void OnScroll(PointerEventData data) { }
     }
 }
