@@ -43,7 +43,7 @@ namespace UnityEngine
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static string persistentDataPath => Folder("PersistentData", true);
 
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+        public static void OpenURL(string url) { }
         public static void Quit() => PlayerLoopRunner.RequestQuit();
 
         internal static bool AllowQuit() => wantsToQuit == null || wantsToQuit.GetInvocationList().Cast<Func<bool>>().All(f => f());

@@ -108,12 +108,12 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, false, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, false, (position, rotation));
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, (position, rotation));
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, (position, rotation));
 
-        private static Object Clone(Object original, Transform parent, bool worldStays, (Vector3 pos, Quaternion rot)? pose)
+        private static Object Clone(Object original, Transform parent, (Vector3 pos, Quaternion rot)? pose)
         {
             if (original is null || original.m_Destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<int, Object>();
@@ -133,7 +133,7 @@ namespace UnityEngine
             var t = root.transform; var st = srcRoot.transform;
             if (parent != null) t.SetParentSilently(parent);
             if (pose.HasValue) { t.position = pose.Value.pos; t.rotation = pose.Value.rot; }
-            else if (parent == null || worldStays) { t.position = st.position; t.rotation = st.rotation; }
+            else if (parent == null) { t.position = st.position; t.rotation = st.rotation; }
             GameObject.RefreshActivation(root, false);
             return map[original.m_InstanceID];
         }
@@ -317,7 +317,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
             if (m_GameObject is null || !m_GameObject.activeInHierarchy)
             {
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!", this);
