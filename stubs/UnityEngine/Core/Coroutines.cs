@@ -99,8 +99,7 @@ namespace UnityEngine
         public Object[] allAssets { get; }
     }
 
-    // Asset bundles are Unity's own archive format, which the stand-in cannot read: opening one fails as Unity does
-    // when the archive cannot be opened (an error logged, null returned).
+    // Asset bundles are Unity's own archive format, which the stand-in cannot read: opening one logs an error and returns null.
     public class AssetBundle : Object
     {
         private AssetBundle() { }

@@ -17,7 +17,7 @@ namespace UnityEngine
         {
             lock (s_Lock)
             {
-                var prefix = type switch { LogType.Log => "", LogType.Warning => "Warning: ", LogType.Assert => "Assertion failed: ", LogType.Exception => "Exception: ", _ => "Error: " };
+                var prefix = type switch { LogType.Log => "", LogType.Warning => "Warning: ", LogType.Exception => "Exception: ", _ => "Error: " };
                 System.Console.Out.WriteLine(prefix + message);
                 if (type == LogType.Exception && stackTrace.Length > 0) System.Console.Out.WriteLine(stackTrace);
                 System.Console.Out.Flush();
@@ -41,7 +41,6 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args), Trace());
         public static void LogException(Exception exception) => LogException(exception, null);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace ?? "");
-        public static void LogAssertion(object message) => Write(LogType.Assert, Text(message), Trace());
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0, bool depthTest = true) { }
@@ -50,23 +49,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Assertions
 {
-    public class AssertionException : Exception
-    {
-        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : userMessage + "\n" + message) { }
-    }
-
-    // Unity's assertions are compiled only with UNITY_ASSERTIONS (editor and development builds), as here.
+    // Unity's assertions are compiled only with UNITY_ASSERTIONS (editor and development builds), which the game's build does not define.
     public static class Assert
     {
-        public static bool raiseExceptions = false;
-
-        private static void Fail(string message, string userMessage)
-        {
-            if (raiseExceptions) throw new AssertionException(message, userMessage);
-            Debug.LogAssertion(userMessage == null ? message : userMessage + "\n" + message);
-        }
-
         [Conditional("UNITY_ASSERTIONS")]
-        public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && !o) Fail("Value was Null", message); }
+        public static void IsNotNull(object value, string message = null) { }
     }
 }

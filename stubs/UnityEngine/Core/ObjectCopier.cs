@@ -60,9 +60,7 @@ namespace UnityEngine
             }
         }
 
-        // As Unity's serializer leaves a new object: the game's serialized fields left null hold an empty string, array
-        // or list, or a new instance of their serializable class (recursively, to Unity's depth); [SerializeReference]
-        // fields and object references stay null.
+        // As Unity's serializer leaves a new object: null serialized fields get "", an empty array or list or a new instance; references stay null.
         internal static void InitSerializedFields(object target, int depth = 0)
         {
             if (depth > 7) return;

@@ -194,8 +194,7 @@ namespace UnityEngine.InputSystem
             return -1;
         }
 
-        // Stand-in for the interactive rebind: while started it takes the next button a caller presses (InputSystem.NotifyButtonPress)
-        // as the candidate, runs the filters and callbacks, and on completion writes the candidate's path as the binding's override.
+        // The interactive rebind: the next button pressed (InputSystem.NotifyButtonPress) that passes the filters becomes the binding's override.
         public sealed class RebindingOperation : IDisposable
         {
             internal static readonly List<RebindingOperation> s_Active = new List<RebindingOperation>();
