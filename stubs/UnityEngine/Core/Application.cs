@@ -21,9 +21,6 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
@@ -46,20 +43,12 @@ namespace UnityEngine
         public static void OpenURL(string url) { }
         public static void Quit() => PlayerLoopRunner.RequestQuit();
 
-        internal static bool AllowQuit() => wantsToQuit == null || wantsToQuit.GetInvocationList().Cast<Func<bool>>().All(f => f());
-
-        internal static void RaiseQuitting()
-        {
-            try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
-            PlayerPrefs.Save();
-        }
-
         [ThreadStatic] private static bool t_InLog;
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             if (t_InLog) return;
             t_InLog = true;
-            try { logMessageReceived?.Invoke(condition, stackTrace, type); logMessageReceivedThreaded?.Invoke(condition, stackTrace, type); }
+            try { logMessageReceived?.Invoke(condition, stackTrace, type); }
             catch (Exception) { }
             finally { t_InLog = false; }
         }

@@ -219,17 +219,14 @@ namespace UnityEngine
         }
 
         // --- quitting ---
-        internal static void RequestQuit()
-        {
-            if (Application.AllowQuit()) s_QuitRequested = true;
-        }
+        internal static void RequestQuit() => s_QuitRequested = true;
 
         private static void Shutdown()
         {
             if (s_ShutDown) return;
             s_ShutDown = true;
             foreach (var b in Object.FindAll(typeof(MonoBehaviour), false).Cast<MonoBehaviour>().ToArray()) b.SendMessageInternal("OnApplicationQuit");
-            Application.RaiseQuitting();
+            PlayerPrefs.Save();
             foreach (var go in Object.FindAll(typeof(GameObject), true).Cast<GameObject>().Where(g => g.transform.parent is null).ToArray()) Object.DestroyNow(go);
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.SceneManagement): scenes are loaded by name or path into an empty scene
 // (no scene data exists here), single loads unload the other scenes (objects not marked DontDestroyOnLoad are destroyed),
-// loads complete on the next frame and raise sceneLoaded / sceneUnloaded / activeSceneChanged. Build indices are given
+// loads complete on the next frame and raise sceneLoaded / sceneUnloaded. Build indices are given
 // in the order in which scenes are first named.
 using System;
 using System.Collections.Generic;
@@ -51,7 +51,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => s_Scenes.Count;
         public static int sceneCountInBuildSettings => s_BuildPaths.Count;
@@ -107,13 +106,7 @@ namespace UnityEngine.SceneManagement
         {
             foreach (var go in Roots(d.handle).ToArray()) Object.DestroyNow(go);
             s_Scenes.Remove(d);
-            if (s_Active == d.handle)
-            {
-                var next = s_Scenes.FirstOrDefault(s => s.loaded);
-                var old = new Scene(d.handle);
-                s_Active = next?.handle ?? 0;
-                if (next != null) activeSceneChanged?.Invoke(old, new Scene(next.handle));
-            }
+            if (s_Active == d.handle) s_Active = s_Scenes.FirstOrDefault(s => s.loaded)?.handle ?? 0;
             if (d.loaded) sceneUnloaded?.Invoke(new Scene(d.handle));
             d.loaded = false;
         }
@@ -123,10 +116,7 @@ namespace UnityEngine.SceneManagement
         {
             var d = scene.Data;
             if (d == null || !d.loaded || d == s_DontDestroy) return false;
-            var old = new Scene(s_Active);
-            if (s_Active == d.handle) return true;
             s_Active = d.handle;
-            activeSceneChanged?.Invoke(old, scene);
             return true;
         }
         public static Scene GetSceneAt(int index) => new Scene(s_Scenes[index].handle);

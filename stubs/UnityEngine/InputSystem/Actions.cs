@@ -1,6 +1,6 @@
 // Stand-in for the Input System's actions (InputAction, InputActionMap, InputActionAsset, InputActionReference, InputBinding):
 // bindings, paths and overrides are held as data; a caller sets an action's phase with SetPhase, which stamps the frame and
-// raises started/performed/canceled.
+// raises started/performed/canceled; no device drives an action's value.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,11 +16,9 @@ namespace UnityEngine.InputSystem
         public struct CallbackContext { }
 
         internal readonly List<InputBinding> m_Bindings = new List<InputBinding>();
-        object m_Value;
-        InputControl m_ActiveControl;
-        bool m_Enabled, m_Pressed;
+        bool m_Enabled;
         InputActionPhase m_Phase = InputActionPhase.Disabled;
-        int m_PerformedFrame = -1, m_PressedFrame = -1, m_ReleasedFrame = -1;
+        int m_PerformedFrame = -1;
 
         public InputAction(string name = null, InputActionType type = default, string binding = null)
         {
@@ -34,7 +32,8 @@ namespace UnityEngine.InputSystem
         public Guid id { get; } = Guid.NewGuid();
         public string expectedControlType { get; set; }
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
-        public InputControl activeControl => m_ActiveControl;
+        // No device drives an action: it holds no value or control and is never pressed.
+        public InputControl activeControl => null;
         public InputActionPhase phase => m_Phase;
         public bool triggered => m_Enabled && m_PerformedFrame == Time.frameCount;
 
@@ -55,29 +54,16 @@ namespace UnityEngine.InputSystem
             if (IsInProgress()) SetPhase(InputActionPhase.Canceled);
             m_Enabled = false;
             m_Phase = InputActionPhase.Disabled;
-            m_Value = null;
-            m_ActiveControl = null;
-            m_Pressed = false;
         }
 
         public void Dispose() => Disable();
 
-        public TValue ReadValue<TValue>() where TValue : struct
-        {
-            switch (m_Enabled ? m_Value : null)
-            {
-                case null: return default;
-                case TValue v: return v;
-                case bool b when typeof(TValue) == typeof(float): return (TValue)(object)(b ? 1f : 0f);
-                case IConvertible c when typeof(TValue).IsPrimitive: return (TValue)Convert.ChangeType(c, typeof(TValue));
-                default: throw new InvalidOperationException($"Cannot read value of type '{typeof(TValue).Name}' from action '{name}' holding a '{m_Value.GetType().Name}'");
-            }
-        }
+        public TValue ReadValue<TValue>() where TValue : struct => default;
 
-        public bool IsPressed() => m_Enabled && m_Pressed;
+        public bool IsPressed() => false;
         public bool IsInProgress() => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
-        public bool WasPressedThisFrame() => m_Enabled && m_PressedFrame == Time.frameCount;
-        public bool WasReleasedThisFrame() => m_Enabled && m_ReleasedFrame == Time.frameCount;
+        public bool WasPressedThisFrame() => false;
+        public bool WasReleasedThisFrame() => false;
 
         // Stand-in: moves the action to phase and raises its callback (Canceled returns it to Waiting afterwards).
         public void SetPhase(InputActionPhase phase)
@@ -86,8 +72,7 @@ namespace UnityEngine.InputSystem
             if (phase == InputActionPhase.Performed) m_PerformedFrame = Time.frameCount;
             m_Phase = phase;
             (phase == InputActionPhase.Started ? started : phase == InputActionPhase.Performed ? performed : phase == InputActionPhase.Canceled ? canceled : null)?.Invoke(default);
-            if (phase == InputActionPhase.Canceled) { m_Phase = InputActionPhase.Waiting; m_Value = null; }
-            else if (phase == InputActionPhase.Performed && type != InputActionType.Value && !m_Pressed) m_Phase = InputActionPhase.Waiting;
+            if (phase == InputActionPhase.Canceled || phase == InputActionPhase.Performed && type != InputActionType.Value) m_Phase = InputActionPhase.Waiting;
         }
     }
 
