@@ -40,13 +40,13 @@ namespace UnityEngine
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         private double m_WaitUntil = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        private readonly float m_WaitTime;
+        public WaitForSecondsRealtime(float time) { m_WaitTime = time; }
         public override bool keepWaiting
         {
             get
             {
-                if (m_WaitUntil < 0) m_WaitUntil = Time.realtimeSinceStartupAsDouble + waitTime;
+                if (m_WaitUntil < 0) m_WaitUntil = Time.realtimeSinceStartupAsDouble + m_WaitTime;
                 bool wait = Time.realtimeSinceStartupAsDouble < m_WaitUntil;
                 if (!wait) m_WaitUntil = -1;
                 return wait;
@@ -58,10 +58,8 @@ namespace UnityEngine
     {
         private Action<AsyncOperation> m_Completed;
         internal Action m_OnComplete;
-        internal bool m_WaitsForActivation;
         public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : m_WaitsForActivation && !allowSceneActivation ? 0.9f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
+        public float progress => isDone ? 1f : 0f;
 
         public event Action<AsyncOperation> completed
         {
@@ -69,16 +67,15 @@ namespace UnityEngine
             remove => m_Completed -= value;
         }
 
-        internal AsyncOperation(Action onComplete, bool waitsForActivation)
+        internal AsyncOperation(Action onComplete)
         {
-            m_OnComplete = onComplete; m_WaitsForActivation = waitsForActivation;
+            m_OnComplete = onComplete;
             PlayerLoopRunner.QueueOperation(this);
         }
 
         internal bool TryComplete()
         {
             if (isDone) return true;
-            if (m_WaitsForActivation && !allowSceneActivation) return false;
             m_OnComplete?.Invoke();
             isDone = true;
             var c = m_Completed; m_Completed = null;
@@ -89,13 +86,13 @@ namespace UnityEngine
 
     public class AssetBundleCreateRequest : AsyncOperation
     {
-        internal AssetBundleCreateRequest(AssetBundle bundle) : base(null, false) { assetBundle = bundle; }
+        internal AssetBundleCreateRequest(AssetBundle bundle) : base(null) { assetBundle = bundle; }
         public AssetBundle assetBundle { get; }
     }
 
     public class AssetBundleRequest : AsyncOperation
     {
-        internal AssetBundleRequest(Object[] assets) : base(null, false) { allAssets = assets; }
+        internal AssetBundleRequest(Object[] assets) : base(null) { allAssets = assets; }
         public Object[] allAssets { get; }
     }
 

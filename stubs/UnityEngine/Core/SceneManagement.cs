@@ -141,7 +141,7 @@ namespace UnityEngine.SceneManagement
         private static Scene Begin(Data d, LoadSceneMode mode, out AsyncOperation op)
         {
             var scene = new Scene(d.handle);
-            op = new AsyncOperation(() => FinishLoad(scene, mode), true);
+            op = new AsyncOperation(() => FinishLoad(scene, mode));
             return scene;
         }
     }

@@ -37,7 +37,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) : base(request.FailToConnect, false) { webRequest = request; }
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request) : base(request.FailToConnect) { webRequest = request; }
         public UnityWebRequest webRequest { get; }
     }
 
