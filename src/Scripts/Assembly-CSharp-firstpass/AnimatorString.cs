@@ -10,11 +10,6 @@ public struct AnimatorString
     [SerializeField]
     private string m_value;
 
-    public AnimatorString(string value)
-    {
-        m_value = value;
-    }
-
     public string Value => m_value ?? string.Empty;
     public int Hash => Animator.StringToHash(Value);
 

@@ -7,7 +7,6 @@ using System;
 [Flags]
 public enum UseConditionMode
 {
-    None = 0,
     Enable = 1,
     Access = 2,
     Server = 4,
