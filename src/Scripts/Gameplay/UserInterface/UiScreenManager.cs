@@ -110,9 +110,7 @@ public abstract class UiScreenManager : MonoBehaviour
         if (screen.gameObject.activeSelf == shown)
             return;
         screen.gameObject.SetActive(shown);
-        if (shown)
-            OnShow(screen);
-        else
+        if (!shown)
             OnHide(screen);
     }
 
@@ -127,7 +125,6 @@ public abstract class UiScreenManager : MonoBehaviour
 
     protected virtual void OnOpen(UiScreen screen) { }
     protected virtual void OnClosed(UiScreen screen) { }
-    protected virtual void OnShow(UiScreen screen) { }
     protected virtual void OnHide(UiScreen screen) { }
 }
 
