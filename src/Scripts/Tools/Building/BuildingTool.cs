@@ -34,11 +34,7 @@ public class BuildingTool : Tool
         internal set => m_removalProgress = value;
     }
 
-    public ItemVariant SelectedItem
-    {
-        get => m_selectedItem;
-        set => m_selectedItem = value;
-    }
+    public ItemVariant SelectedItem => m_selectedItem;
 
     public ArrayReader<BuildingSubtoolGridModule> Subtools => m_subtools ??= GetComponentsInChildren<BuildingSubtoolGridModule>(true);
 
