@@ -319,10 +319,6 @@ public class PersistentContext
             handler.Load = Bind(nameof(LoadData), handler.DataType);
             handler.LateLoad = Bind(nameof(LateLoadData), handler.DataType);
         }
-        else
-        {
-            handler.Save = handler.Load = handler.LateLoad = (target, data) => throw new InvalidOperationException($"{type.Name} saves no data");
-        }
         m_handlers.Add(type, handler);
         return handler;
     }
