@@ -194,14 +194,7 @@ public class PersistentContext
                 continue;
             }
 
-            try
-            {
-                LoadComponent(target, componentData);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e, obj);
-            }
+            LoadComponent(target, componentData);
         }
 
         foreach (var component in components)
@@ -231,14 +224,7 @@ public class PersistentContext
         for (int i = 0; i < m_lateLoads.Count; i++)
         {
             var pair = m_lateLoads[i];
-            try
-            {
-                GetHandler(pair.Key.GetType()).LateLoad(pair.Key, pair.Value);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e, pair.Key as UnityEngine.Object);
-            }
+            GetHandler(pair.Key.GetType()).LateLoad(pair.Key, pair.Value);
         }
         m_lateLoads.Clear();
     }
@@ -246,16 +232,7 @@ public class PersistentContext
     private void RunPostLoads()
     {
         for (int i = 0; i < m_postLoads.Count; i++)
-        {
-            try
-            {
-                m_postLoads[i].PostLoad();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e, m_postLoads[i] as UnityEngine.Object);
-            }
-        }
+            m_postLoads[i].PostLoad();
         m_postLoads.Clear();
 
         var postLoad = PostLoad;
