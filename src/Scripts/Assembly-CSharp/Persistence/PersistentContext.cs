@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
-/// <summary>
-/// One save or load pass. Saving writes the persistent components of each object into data components; loading reads them
-/// back into the components found in the same order, then runs the late loads and the post loads once every object is in place.
-/// Objects saved and loaded are tracked under reference ids, so that saved <see cref="ObjectReference"/> values resolve.
-/// </summary>
+/// <summary>One save or load pass: the persistent components' data, then the late and post loads; objects get reference ids for saved references.</summary>
 public class PersistentContext
 {
     /// <summary>How the components of one type are saved and loaded.</summary>

@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 
-/// <summary>
-/// Part of the <see cref="BuildingTool"/> which places grid modules of one kind into the grids of a drillship: shows a preview
-/// of the selected module, builds it through the server (taking the item from the user's inventory and replacing destroyed
-/// modules in the way) and removes modules back into the inventory.
-/// </summary>
+/// <summary>Part of the <see cref="BuildingTool"/> which previews, builds (through the server) and removes the grid modules of one kind.</summary>
 public abstract class BuildingSubtoolGridModule : NetworkBehaviour
 {
     private static readonly CommandCall<BuildingSubtoolGridModule, ItemVariant, GridContainer, GridPlacement> m_cmdBuild =

@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Launch directions (unit vectors) that take a body thrown at a speed under gravity (negative: downwards) from the
-/// origin to the target: the low and the high trajectory, with their flight times and apexes (relative to the origin).
-/// False when the target is out of reach at that speed.
-/// </summary>
+/// <summary>Launch directions taking a body thrown at a speed under gravity (negative: down) to the target, low and high; false when out of reach.</summary>
 public static class BallisticCurve
 {
     public static bool CalculateDirection(Vector3 origin, Vector3 target, float speed, float gravity, bool high, out Vector3 direction, out float duration)
