@@ -26,7 +26,7 @@ public class UiScreen : MonoBehaviour
     public virtual void OnClose() { }
 }
 
-/// <summary>Dialog screen: Submit runs the action that the opener gave, then closes the screen; Cancel only closes it.</summary>
+/// <summary>Dialog screen: holds the action its opener gives for the submit.</summary>
 public class UiDialog : MonoBehaviour
 {
     public Action OnSubmit;
