@@ -1,8 +1,6 @@
-/// <summary>How the Steam sockets transport listens: on an IP socket, through Steam's peer-to-peer relay, or both.</summary>
+/// <summary>How the Steam sockets transport listens: through Steam's peer-to-peer relay.</summary>
 [System.Flags]
 public enum SteamSocketsMode
 {
-    None = 0,
-    IP = 1,
     P2P = 2,
 }

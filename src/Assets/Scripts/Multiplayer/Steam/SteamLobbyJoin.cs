@@ -36,12 +36,6 @@ public static class SteamLobbyJoin
 
 	public static void JoinLobby(CSteamID lobbyId, bool canSwitchMods)
 	{
-		if (!Steam.IsInitialized)
-		{
-			Debug.LogError($"Cannot join lobby {lobbyId}: Steam is not available");
-			return;
-		}
-
 		m_lobbyId = lobbyId;
 		m_canSwitchMods = canSwitchMods;
 		m_lobbyDataUpdate ??= new Callback<LobbyDataUpdate_t>(OnLobbyDataUpdate);

@@ -1,3 +1,6 @@
+global using GridModuleDeathLootData = Dorvoria.GridModuleDeathLootData;
+namespace Dorvoria
+{
 using UnityEngine.UIElements;
 using UI = global::UI;
 
@@ -41,3 +44,4 @@ public class GridModuleDeathLootData : MonoBehaviour {
     }
 }
 
+}

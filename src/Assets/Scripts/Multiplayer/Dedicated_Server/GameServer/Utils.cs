@@ -35,8 +35,6 @@ public static partial class Utils
 	/// </summary>
 	public static unsafe TTo Cast<TFrom, TTo>(TFrom value) where TFrom : unmanaged where TTo : unmanaged
 	{
-		if (sizeof(TFrom) != sizeof(TTo))
-			throw new ArgumentException($"Cannot cast {typeof(TFrom).Name} to {typeof(TTo).Name}, sizes differ");
 		return *(TTo*)&value;
 	}
 }

@@ -4,7 +4,6 @@ using System;
 [Flags]
 public enum PaintDecalLayer : byte
 {
-    None = 0,
     Exterior = 1 << 0,
     Interior = 1 << 1,
     Guts = 1 << 2,
