@@ -14,12 +14,10 @@ public class HelperDroneModuleUi : MonoBehaviour {
         public int Severity;
     }
 
-    /// <summary>Values of <see cref="Data.Severity"/>: normal, warning (<see cref="IsWarning"/>), critical (<see cref="IsCritical"/>).</summary>
+    /// <summary>Named values of <see cref="Data.Severity"/>: warning (<see cref="IsWarning"/>).</summary>
     public static class UiSeverity
     {
-        public const int Low = 0;
         public const int Medium = 1;
-        public const int High = 2;
     }
 
     [NotNull, SerializeField]

@@ -11,7 +11,7 @@ public struct MapMemoryLayer
     {
         if (isVisible)
         {
-            Data.Fill((byte)255);
+            Data.Fill(255);
         }
         else
         {
