@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine.InputSystem;
 
-/// <summary>Bindings of input actions as text for the device of the hints: the first binding or all of them joined
-/// ("E, F or G"), with full or short key names (sprites where the layout has them), from the game's formatter.</summary>
+/// <summary>Bindings of input actions as text for the device of the hints, one or all of them, full or short.</summary>
 public class InputBindingTextPreprocessor
 {
     public const string KeyboardMouseSchema = "Keyboard&Mouse";

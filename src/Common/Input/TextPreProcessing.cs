@@ -5,9 +5,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Utilities;
 
-/// <summary>Texts made ready to show: an input tag &lt;input=ActionName&gt; becomes the bindings of that input action
-/// for the device of the hints. When the bindings or the hint device change, <see cref="Version"/> changes and the
-/// texts that asked for it are notified.</summary>
+/// <summary>Texts made ready to show: an input tag &lt;input=ActionName&gt; becomes the bindings of that action.</summary>
 public static class TextPreProcessing
 {
     public const string InputTagStart = "<input=";

@@ -4,9 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
 
-/// <summary>The game's languages: one JSON file of key/text pairs per language in StreamingAssets/Localization
-/// (en.json...), whose "language.name" and "language.localizedName" name the language. Keeps the localizable objects
-/// alive and localizes them again when the language changes.</summary>
+/// <summary>The game's languages (a JSON file of key/text pairs each, in StreamingAssets/Localization) and their localizable objects.</summary>
 public static class LocalizationManager
 {
     public const string DefaultLanguageCode = "en";

@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 
-/// <summary>Something whose texts follow the language: <see cref="LocalizationManager"/> hands it the processor of the
-/// current language when it is created and again whenever the language changes.</summary>
+/// <summary>Something whose texts follow the language, localized again whenever it changes.</summary>
 public interface ILocalizable
 {
     void Localize(LocalizationProcessor handler);
 }
 
-/// <summary>Resolves localized strings against the texts of one language: a string without a key keeps its original
-/// text, a key the language does not have shows the key itself.</summary>
+/// <summary>Resolves localized strings against the texts of one language.</summary>
 public class LocalizationProcessor
 {
     private readonly Dictionary<string, string> m_texts;

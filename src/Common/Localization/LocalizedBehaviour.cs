@@ -24,8 +24,7 @@ public abstract class LocalizedScriptableObject : ScriptableObject, ILocalizable
 
     void ILocalizable.Localize(LocalizationProcessor handler) => Localize(handler);
 
-    /// <summary>Gives each localized string field with a key format (<see cref="LocalizedStringFormatAttribute"/>) its
-    /// key and translator comment, {0} being the asset name; the original texts stay.</summary>
+    /// <summary>Gives each localized string field with a key format its key and comment ({0}: the asset name).</summary>
     protected void GenerateLocalizationInfo()
     {
         for (var type = GetType(); type != typeof(LocalizedScriptableObject); type = type.BaseType)

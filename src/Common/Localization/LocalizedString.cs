@@ -4,8 +4,7 @@ using UnityEngine;
 
 namespace Rock.Localization { }
 
-/// <summary>Text shown to the player: a key into the language data, the original text and a comment for translators.
-/// Without a key (or with the key ".") the original text is shown as it is.</summary>
+/// <summary>Text shown to the player: a key into the language data, the original text and a comment for translators.</summary>
 [Serializable]
 public struct LocalizedString
 {

@@ -7,8 +7,7 @@ public enum StringFormattingType
     Text,
 }
 
-/// <summary>Describes a localized string field: the key format ({0} is the asset name), the comment for translators,
-/// the lines of its text box in the inspector. <see cref="LocalizedScriptableObject.GenerateLocalizationInfo"/> uses it.</summary>
+/// <summary>Describes a localized string field: the key format ({0} is the asset name), the translators' comment, its lines.</summary>
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public class LocalizedStringFormatAttribute : Attribute
 {

@@ -1,7 +1,4 @@
-/// <summary>
-/// Kind of an event queued on an AiThread: the thread's own stop/restart, a user event for a node,
-/// or the end of a child thread reported to its owner node.
-/// </summary>
+/// <summary>Kind of an event queued on an AiThread.</summary>
 public enum AiEventKind
 {
     User,

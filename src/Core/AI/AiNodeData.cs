@@ -1,7 +1,4 @@
-/// <summary>
-/// One slot of the AiStack: the node, when it last ticked, whether it spawned child threads,
-/// and the slot version that keeps events from reaching a later node pushed into the same slot.
-/// </summary>
+/// <summary>One slot of the AiStack: the node, its last tick, whether it owns threads, and the slot version.</summary>
 public struct AiNodeData
 {
     public AiNode Node;

@@ -1,11 +1,7 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// The cog hunt: cogs hunt the players for a while (MissionAreaController runs the hunt mission directors instead of the
-/// work ones). It starts when the cog threat level is full or while a CogHuntForcedActivation forces it, lasts Duration
-/// seconds (unless forced) and is followed by a cooldown during which no new hunt starts.
-/// </summary>
+/// <summary>The cog hunt: started by a full threat level or forced, it lasts Duration seconds and is followed by a cooldown.</summary>
 public class CogHunt : MonoBehaviour
 {
 	[SerializeField, Tooltip("Hunt duration in seconds")]

@@ -33,10 +33,7 @@ public static class NavMeshAgentExtensions
         return agent.CalculateAngle(position);
     }
 
-    /// <summary>
-    /// Casts from the origin to the target position; the start is moved out by radiusScale of the cast radius (out of the agent's own body).
-    /// Returns what was hit first, null when nothing was.
-    /// </summary>
+    /// <summary>Casts from the origin (moved out of the agent's body) to the target position; what was hit first, else null.</summary>
     public static Transform LineOfSightCast(this NavMeshAgent agent, Vector3 targetPosition, int layerMask, float castRadius, float radiusScale, Vector3 origin)
     {
         var ray = targetPosition - origin;

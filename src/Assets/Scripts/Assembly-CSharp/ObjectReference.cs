@@ -1,10 +1,7 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// Saved reference to an object: a scene object by its scene object id, or an object created at runtime by the reference id
-/// it was saved under. The default value references nothing.
-/// </summary>
+/// <summary>Saved reference to a scene object (by its id) or an object created at runtime (by its reference id).</summary>
 [Serializable]
 public struct ObjectReference
 {

@@ -1,10 +1,7 @@
 using System;
 using UnityEngine.Networking;
 
-/// <summary>
-/// Command of a network behaviour: a client calls it, the handler runs on the same component on the server, in the
-/// <see cref="CommandContext"/> of the sender. Requires authority (the default): the behaviour's ValidateCommand decides.
-/// </summary>
+/// <summary>Command of a network behaviour: a client calls it, the handler runs on the same component on the server.</summary>
 public class CommandCall<T> : NetworkCall<T, EmptyNetworkData, NetworkDefaultSerializer<EmptyNetworkData>> where T : NetworkBehaviour
 {
     public CommandCall(Action<T, EmptyNetworkData> handler, bool requiresAuthority = true, int channel = 0, int cmdHash = 0)

@@ -33,11 +33,7 @@ namespace UnityEngine.Networking
     }
 }
 
-/// <summary>
-/// A command (client to server) or an RPC (server to clients), found on the other side by its hash. Commands go to the
-/// server through the client's ready connection, RPCs to the observers of an object or to one connection; in a host game
-/// both go through the local connection and run in-process.
-/// </summary>
+/// <summary>A command (client to server) or an RPC (server to clients), found on the other side by its hash.</summary>
 public abstract class NetworkCallSite
 {
     private static readonly Dictionary<int, NetworkCallSite> m_sites = new Dictionary<int, NetworkCallSite>();

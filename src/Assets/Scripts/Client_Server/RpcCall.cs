@@ -1,11 +1,7 @@
 using System;
 using UnityEngine.Networking;
 
-/// <summary>
-/// RPC of a network behaviour: the server calls it, the handler runs on the same component of the clients that observe
-/// the object (or of one client). Remote only (the default): the server has done it already, so the host's own client
-/// does not run it again.
-/// </summary>
+/// <summary>RPC of a network behaviour: the server calls it, the handler runs on the same component of the observing clients.</summary>
 public class RpcCall<T> : NetworkCall<T, EmptyNetworkData, NetworkDefaultSerializer<EmptyNetworkData>> where T : NetworkBehaviour
 {
     public RpcCall(Action<T, EmptyNetworkData> handler, bool remoteOnly = true, int channel = 0, int cmdHash = 0, bool includeOwner = true)
@@ -55,8 +51,7 @@ public class RpcCall<T, T1, T2, T3, T4> : RpcCall<T, (T1, T2, T3, T4)> where T :
     public void CallRpc(T behaviour, T1 arg1, T2 arg2, T3 arg3, T4 arg4) => CallRpc(behaviour, (arg1, arg2, arg3, arg4));
 }
 
-/// <summary>RPC of no object: the handler runs on the clients that observe the context object, on every client, or on one;
-/// the host's own client too unless it is remote only (static events such as MiningEvent are raised only through it).</summary>
+/// <summary>RPC of no object: the handler runs on the observers of the context object, on every client, or on one.</summary>
 public class StaticRpcCall<TData> : NetworkCallSite
 {
     private readonly Action<TData> m_handler;

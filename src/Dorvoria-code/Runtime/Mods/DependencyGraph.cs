@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-/// <summary>
-/// Items (by index, added in order) with the indices they depend on. Resolve orders them so that each item comes after
-/// its dependencies, keeping index order otherwise; a dependency that would close a cycle is dropped and the item
-/// that had it is reported as broken.
-/// </summary>
+/// <summary>Items with the indices they depend on, resolved so that each item comes after its dependencies.</summary>
 public class DependencyGraph
 {
 	private readonly List<int> m_itemStart;
@@ -39,10 +35,7 @@ public class DependencyGraph
 		}
 	}
 
-	/// <summary>
-	/// Returns the item indices in resolved order; the positions (in that order) of the items whose cyclic dependency
-	/// was dropped go to <paramref name="brokenItems"/>
-	/// </summary>
+	/// <summary>The item indices in resolved order; the positions of the items whose cyclic dependency was dropped go to brokenItems.</summary>
 	public int[] Resolve(List<int> brokenItems)
 	{
 		var result = new List<int>(Count);

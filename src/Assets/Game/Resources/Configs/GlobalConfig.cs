@@ -2,10 +2,7 @@ using System;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-/// <summary>
-/// The game's config assets, one per type, registered by the config bundles when they load (<see cref="BundleConfig"/>).
-/// A prefab registered as config serves the components on it.
-/// </summary>
+/// <summary>The game's config assets, one per type, registered by the config bundles (a prefab serves its components).</summary>
 public static class GlobalConfig
 {
     private static readonly Dictionary<Type, Object> m_configs = new Dictionary<Type, Object>();

@@ -41,10 +41,7 @@ public static class PhysicsExtensions
         }
     }
 
-    /// <summary>
-    /// Overlap of the collider's shape moved from where it stands relative to a source placement (given by its inverse)
-    /// to the same place relative to a destination placement; with <paramref name="scaled"/> the destination scale applies.
-    /// </summary>
+    /// <summary>Overlap of the collider's shape moved from its place relative to the source placement to the same place relative to the destination.</summary>
     public static int Overlap(this Collider collider, ref Matrix4x4 sourceInvWorld, ref Quaternion sourceInvWorldRot, ref Matrix4x4 destinationWorld,
         ref Quaternion destinationRot, Collider[] results, int layerMask, QueryTriggerInteraction queryTriggerInteraction, bool scaled)
     {
@@ -140,10 +137,7 @@ public static class PhysicsExtensions
         return TryReconstructOrigin(ref hit, target, 0f, ref origin, ref contactPoint);
     }
 
-    /// <summary>
-    /// Origin of the (sphere) cast toward the target that made this hit; <paramref name="contactPoint"/> is the centre
-    /// of the cast sphere where it touched.
-    /// </summary>
+    /// <summary>Origin of the (sphere) cast toward the target that made this hit, and the cast sphere's centre where it touched.</summary>
     public static bool TryReconstructOrigin(ref RaycastHit hit, Vector3 target, float radius, ref Vector3 origin, ref Vector3 contactPoint)
     {
         if (hit.collider == null)

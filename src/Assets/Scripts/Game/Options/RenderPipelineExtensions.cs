@@ -3,8 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 
-// The video options change pipeline settings that URP keeps internal (renderer features, shadow and TAA settings):
-// these helpers reach them by name; a setting the pipeline does not have is left alone.
+// The video options reach by name the pipeline settings URP keeps internal; a setting it does not have is left alone.
 internal static class RenderSettingsReflection
 {
     private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

@@ -2,11 +2,7 @@ using System.Linq;
 using Steamworks;
 using UnityEngine;
 
-/// <summary>
-/// Joins a Steam lobby: chosen in the join list, or given on the command line (+connect_lobby id: Steam's "Join game",
-/// or the restart after downloading the lobby's mods, which adds -mods_resolved so the mods are not switched again).
-/// The lobby's data names its game server, scene, password and mods; the game is then joined like any other.
-/// </summary>
+/// <summary>Joins a Steam lobby chosen in the join list or given on the command line (+connect_lobby id).</summary>
 public static class SteamLobbyJoin
 {
 	private const string ConnectLobbyArgument = "+connect_lobby";

@@ -1,9 +1,6 @@
 using Steamworks;
 
-/// <summary>
-/// The local player's rich presence on Steam: the status friends see and the lobby they can join (Steam's "Join game"
-/// starts the game with the connect command line); read back from a friend to find the lobby of their game.
-/// </summary>
+/// <summary>The local player's rich presence on Steam: the status friends see and the lobby they can join.</summary>
 public static class SteamRichPresence
 {
 	private const string StatusKey = "steam_display";

@@ -4,10 +4,7 @@ using Steamworks;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
-/// <summary>
-/// The game's connection to Steam. The Steam version starts it before the splash screen, ahead of the mod system (Steam
-/// mods need it); when Steam is not running, IsInitialized stays false and the Steam features are off.
-/// </summary>
+/// <summary>The game's connection to Steam; without a running Steam, IsInitialized stays false and the Steam features are off.</summary>
 public static class Steam
 {
 	private static bool m_initialized;

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
 
-/// <summary>
-/// Keeps the call results of Steam calls alive until they complete, then hands the result to the callback.
-/// A call Steam did not start (invalid handle: Steam not running or the call refused) completes at once as an IO failure.
-/// </summary>
+/// <summary>Keeps the call results of Steam calls alive until they complete; a call Steam did not start fails at once.</summary>
 public static class SteamCallStore<T>
 {
 	private static readonly List<CallResult<T>> m_pending = new List<CallResult<T>>();

@@ -1,7 +1,4 @@
-/// <summary>
-/// What to upload to Steam Workshop: a new item when ItemId is 0, otherwise an update of that item.
-/// Null values and a negative visibility are left as they are on the workshop.
-/// </summary>
+/// <summary>What to upload to Steam Workshop: a new item when ItemId is 0, otherwise an update of that item.</summary>
 public class WorkshopItemUpload
 {
 	public ulong ItemId;

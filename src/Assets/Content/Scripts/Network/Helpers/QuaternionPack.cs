@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// A rotation in 32 bits for the network: the index of its largest component (2 bits) and the other three (10 bits
-/// each, in ±1/√2), the largest one following from the unit length. Zero stands for no rotation (all components zero).
-/// </summary>
+/// <summary>A rotation in 32 bits for the network: the largest component's index and the other three in 10 bits each.</summary>
 public static class QuaternionPack
 {
     private const float m_range = 0.70710678f;
