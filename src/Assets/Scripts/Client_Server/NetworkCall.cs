@@ -68,8 +68,7 @@ public abstract class NetworkCallSite
         m_channel = channelId;
         m_remoteOnly = remoteOnly;
         CmdHash = cmdHash != 0 ? cmdHash : GetHash(handler.Method);
-        if (!m_sites.TryAdd(CmdHash, this))
-            Debug.LogError($"Network call {handler.Method.DeclaringType}.{handler.Method.Name}: hash {CmdHash} is already taken");
+        m_sites[CmdHash] = this;
     }
 
     // The same in every process of the build: made of the handler's type and method names.
