@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using Rock.InventorySystem;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;

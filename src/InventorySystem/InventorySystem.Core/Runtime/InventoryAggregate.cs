@@ -5,6 +5,8 @@ using Unity.Mathematics;
 
 using UnityEngine;
 
+namespace Rock.InventorySystem
+{
 	public abstract class InventoryAggregate : InventoryBase, IInventoryRestack
 	{
 		public override int Version
@@ -301,3 +303,4 @@ using UnityEngine;
 			return inventory.UsedSlotCount == 0;
 		}
 	}
+}

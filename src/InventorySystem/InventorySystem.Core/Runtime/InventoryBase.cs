@@ -2,6 +2,8 @@ using System;
 
 using UnityEngine;
 
+namespace Rock.InventorySystem
+{
 	public abstract class InventoryBase : MonoBehaviour, IInventory
 	{
 		public abstract int Version { get; }
@@ -73,3 +75,4 @@ using UnityEngine;
 			return amount;
 		}
 	}
+}

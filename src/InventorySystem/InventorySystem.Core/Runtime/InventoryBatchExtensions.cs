@@ -2,6 +2,8 @@ using System;
 
 using UnityEngine;
 
+namespace Rock.InventorySystem
+{
 	public static class InventoryBatchExtensions
 	{
 		private static InventoryItem[] m_tmpItems = new InventoryItem[128];
@@ -124,3 +126,4 @@ using UnityEngine;
 			return true;
 		}
 	}
+}

@@ -1,3 +1,6 @@
+// The inventory types stand in Dorvoria and Rock.InventorySystem; their callers use them without importing these.
+global using Dorvoria;
+global using Rock.InventorySystem;
 using System;
 using UnityEngine;
 

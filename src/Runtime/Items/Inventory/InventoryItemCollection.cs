@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.Profiling;
+namespace Dorvoria
+{
 	[Serializable]
 	public class InventoryItemCollection : ISerializationCallbackReceiver
 	{
@@ -350,3 +352,4 @@ using UnityEngine.Profiling;
 			RefreshSlotCounts();
 		}
 	}
+}

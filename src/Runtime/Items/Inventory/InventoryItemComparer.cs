@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+namespace Dorvoria
+{
 	public class InventoryItemComparer : IComparer<InventoryItem>
 	{
 		public static readonly InventoryItemComparer Instance = new InventoryItemComparer();
@@ -29,3 +31,4 @@ using System.Collections.Generic;
 			return x.Item.name.CompareTo(y.Item.name);
 		}
 	}
+}

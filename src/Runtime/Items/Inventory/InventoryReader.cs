@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 
+namespace Dorvoria
+{
 	public readonly struct InventoryReader : IEnumerable<InventoryItem>
 	{
 		public readonly ArrayReader<InventoryItem> Slots;
@@ -25,3 +27,4 @@ using System.Collections.Generic;
 			return GetEnumerator();
 		}
 	}
+}

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Dorvoria
+{
 	public abstract class InventorySlotsBase : InventoryBase, IInventoryRestack
 	{
 		private static PropertySet m_tmpStats = new PropertySet(8);
@@ -21,3 +23,4 @@ using UnityEngine;
 			}
 		}
 	}
+}

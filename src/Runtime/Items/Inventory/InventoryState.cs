@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Dorvoria
+{
 	public class InventoryState
 	{
 		public struct InventoryElement
@@ -80,3 +82,4 @@ using UnityEngine;
 			return statCount;
 		}
 	}
+}

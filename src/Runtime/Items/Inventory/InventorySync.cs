@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
+namespace Dorvoria
+{
 	public class InventorySync : NetworkStateComponentBits
 	{
 		private const float m_fullSyncThreshold = 0.75f;
@@ -120,3 +122,4 @@ using UnityEngine.Networking;
 			}
 		}
 	}
+}

@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
+namespace Dorvoria
+{
 	public class InventorySyncChangeList
 	{
 		private InventoryState m_state = new InventoryState();
@@ -65,3 +67,4 @@ using UnityEngine.Networking;
 			}
 		}
 	}
+}

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Dorvoria
+{
 	public class InventoryTrigger : MonoBehaviour
 	{
 		[NotNull]
@@ -55,3 +57,4 @@ using UnityEngine;
 			return false;
 		}
 	}
+}

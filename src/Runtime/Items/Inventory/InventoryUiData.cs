@@ -2,6 +2,8 @@ using Rock;
 using UnityEngine;
 using UnityEngine.Serialization;
 
+namespace Dorvoria
+{
 	public class InventoryUiData : MonoBehaviour, ILocalizable
 	{
 		[NotNull]
@@ -55,3 +57,4 @@ using UnityEngine.Serialization;
 			handler.Process(ref m_inventoryHold);
 		}
 	}
+}

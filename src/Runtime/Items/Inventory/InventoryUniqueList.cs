@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
+namespace Dorvoria
+{
 	public readonly struct InventoryUniqueList : IEnumerable<InventoryItem>
 	{
 		public readonly InventoryReader Items;
@@ -100,3 +102,4 @@ using System.Collections.Generic;
 			return new InventoryUniqueList(new InventoryReader(storage, source.Count - removedItems));
 		}
 	}
+}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using UnityEngine;
 
-using InventoryContext = System.ReadOnlySpan<InventoryBase>;
+using InventoryContext = System.ReadOnlySpan<Rock.InventorySystem.InventoryBase>;
 
 public static class ItemHelper
 {
