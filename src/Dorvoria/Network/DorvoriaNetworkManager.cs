@@ -15,8 +15,6 @@ public class DorvoriaNetworkManager : NetworkManager
     {
         if (connection.hostId != null)
             connection.hostId.Disconnect(connection.connectionId, reason, null);
-        else
-            Debug.LogWarning($"Local connection {connection} cannot be disconnected");
     }
 
     /// <summary>The server sets the scene to the saved game chosen to load (SavedGame.ApplySavedGame), if any.</summary>

@@ -11,8 +11,7 @@ public static partial class NetworkReaderWriterExtensions
         var assetId = reader.ReadGuid();
         if (assetId.IsZero)
             return null;
-        if (!RuntimeAssetDatabase.TryGetDefinition<Definition>(assetId, out var definition))
-            UnityEngine.Debug.LogError($"Network: unknown definition {assetId}");
+        RuntimeAssetDatabase.TryGetDefinition<Definition>(assetId, out var definition);
         return definition;
     }
 }

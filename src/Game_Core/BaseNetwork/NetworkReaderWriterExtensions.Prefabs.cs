@@ -12,8 +12,7 @@ public static partial class NetworkReaderWriterExtensions
         var assetId = reader.ReadGuid();
         if (assetId.IsZero)
             return null;
-        if (!RuntimeAssetDatabase.TryGetPrefab(assetId, out ExposedPrefab prefab))
-            Debug.LogError($"Network: unknown prefab {assetId}");
+        RuntimeAssetDatabase.TryGetPrefab(assetId, out ExposedPrefab prefab);
         return prefab;
     }
 

@@ -61,8 +61,6 @@ public abstract class NetworkSpawnerSimple : NetworkSpawner
             var gameObject = onSpawn(reader);
             if (gameObject != null && gameObject.TryGetComponent(out NetworkIdentity identity))
                 identity.ApplySpawnPayload(reader, netId);
-            else if (LogFilter.logError)
-                Debug.LogError($"Spawn message {msgType}: no object made for netId {netId}");
         });
     }
 

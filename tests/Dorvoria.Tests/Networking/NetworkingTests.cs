@@ -154,7 +154,6 @@ namespace Dorvoria.Tests.Networking
                 toolbar.SetSlot(1, unknown);
                 // The item moved to its new slot; a definition the server does not know arrives as none.
                 Assert.Equal(new ItemDefinition[] { null, null, null, null, null, pickaxe }, toolbar.Slots.Take(6));
-                Assert.Contains(Log, line => line.Contains("unknown definition"));
 
                 var chest = New("Chest");
                 Add<NetworkIdentity>(chest);

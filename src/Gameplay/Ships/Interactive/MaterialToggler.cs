@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -7,24 +6,15 @@ using UnityEngine;
 /// </summary>
 public abstract class MaterialToggler : MonoBehaviour
 {
-    [Serializable]
-    public struct Info
-    {
-        public Renderer Renderer;
-        public Material ActiveMaterial;
-        [Tooltip("When null, original material is used instead")]
-        public Material InactiveMaterial;
-    }
-
     [SerializeField]
-    private Info[] m_renderers = EmptyArray<Info>.Value;
+    private TrainStateMaterial.Info[] m_renderers = EmptyArray<TrainStateMaterial.Info>.Value;
 
     protected virtual void Awake()
     {
         for (int i = 0; i < m_renderers.Length; i++)
         {
             if (m_renderers[i].InactiveMaterial == null && m_renderers[i].Renderer != null)
-                m_renderers[i].InactiveMaterial = m_renderers[i].Renderer.sharedMaterial;
+                m_renderers[i].InactiveMaterial = m_renderers[i].Renderer.material;
         }
     }
 
@@ -35,9 +25,6 @@ public abstract class MaterialToggler : MonoBehaviour
     protected void ToggleMaterials(bool active)
     {
         foreach (var info in m_renderers)
-        {
-            if (info.Renderer != null)
-                info.Renderer.sharedMaterial = active ? info.ActiveMaterial : info.InactiveMaterial;
-        }
+            info.SetActive(active);
     }
 }

@@ -22,9 +22,6 @@ public class HandComputerConfig : NetworkBehaviour, IPersistentBehaviour<DataHan
 
     private void OnCmdSetSlot(int index, ComputerAppItem app)
     {
-        if (index < 0 || index >= m_slots.Length)
-            return;
-
         for (int i = 0; i < m_slots.Length; ++i)
         {
             if (app != null && m_slots[i] == app)

@@ -136,8 +136,6 @@ public static partial class WorldUpdateSystem
         var behaviours = identity.GetComponents<NetworkBehaviour>();
         if (payload.ComponentIndex < behaviours.Length && behaviours[payload.ComponentIndex] is NetworkStateComponent component)
             component.Read(new NetworkReader(payload.Payload));
-        else
-            Debug.LogError($"World update for {identity.name}: no state component at {payload.ComponentIndex}", identity);
         return true;
     }
 }

@@ -4,5 +4,4 @@
 public enum SpiderAnimationType
 {
     Normal,
-    Fast,
 }

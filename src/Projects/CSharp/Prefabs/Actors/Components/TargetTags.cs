@@ -7,9 +7,6 @@ using System;
 public enum TargetTags : uint
 {
     None = 0,
-    PriorityHigh = 1,
-    PriorityMedium = 2,
-    PriorityLow = 3,
     Player = 1 << 2,
     Military = 1 << 3,
     All = uint.MaxValue,

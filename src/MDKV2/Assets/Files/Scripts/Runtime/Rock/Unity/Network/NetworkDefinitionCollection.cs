@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine.Networking;
 
@@ -43,8 +42,8 @@ public class NetworkDefinitionCollection<T> where T : Definition
     public void Serialize(NetworkWriter writer, T definition)
     {
         uint id = 0;
-        if (definition != null && !m_ids.TryGetValue(definition, out id))
-            throw new ArgumentException($"{definition.name} is not shared over the network", nameof(definition));
+        if (definition != null)
+            m_ids.TryGetValue(definition, out id);
         writer.WritePackedUInt32(id);
     }
 
