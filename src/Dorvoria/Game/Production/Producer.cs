@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 
-/// <summary>
-/// A station producing recipes: the server takes the active recipe's inputs, advances the progress while running
-/// and creates the output when done, as many times as the queue says (-1 is endless). Clients see the state
-/// through <see cref="SetViewData"/>.
-/// </summary>
+/// <summary>A station producing the active recipe as many times as queued (-1 is endless); clients get its state through <see cref="SetViewData"/>.</summary>
 public abstract class Producer : NetworkBehaviour
 {
     /// <summary>Raised for every recipe produced by any producer.</summary>

@@ -2,9 +2,8 @@ using System;
 using UnityEngine;
 using UnityEngine.Networking;
 
-// The server sends each remote client, at the update rate, one unreliable message with the state components it has not
-// acknowledged, the highest priority first, as many as fit; the client applies them and acknowledges the tick. What is
-// not acknowledged in time is sent again. Payloads for objects the client does not have yet wait for them a few ticks.
+// Each update the server sends every remote client the state components it has not acknowledged, highest priority first,
+// as many as fit; the client applies them and acknowledges the tick.
 public static partial class WorldUpdateSystem
 {
     public static void MarkDirty(NetworkConnection client, NetworkStateComponent instance)

@@ -19,11 +19,7 @@ public enum InvocationListCallOrder
     Backward,
 }
 
-/// <summary>
-/// Ordered list of handlers. Handlers with priority (zero or more) run first, lower priority first;
-/// handlers without priority (minus one) run after them in the order of subscription.
-/// Handlers may subscribe and unsubscribe while the list is being invoked.
-/// </summary>
+/// <summary>Ordered handlers: those with a priority (0 or more) first, lowest first, then those without (-1) in subscription order.</summary>
 public abstract class InvocationListBase<TDelegate> where TDelegate : Delegate
 {
     private struct Entry

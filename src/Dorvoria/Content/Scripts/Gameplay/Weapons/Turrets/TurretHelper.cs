@@ -1,11 +1,7 @@
 using Unity.Mathematics;
 using UnityEngine;
 
-/// <summary>
-/// Aiming of turrets: the yaw and pitch, in degrees, that point a turret's barrel at a target. The barrel runs parallel
-/// to the pivot's forward axis, muzzleHeight above it along the turret's up axis, so it aims a little under the line
-/// from the pivot to the target.
-/// </summary>
+/// <summary>Aiming of turrets: the yaw and pitch, in degrees, that point a barrel lying muzzleHeight above the pivot at a target.</summary>
 public static class TurretHelper
 {
     public static float2 CalculateRotation(RigidTransform pivot, float3 target, float muzzleHeight)
