@@ -115,7 +115,7 @@ namespace Dorvoria.Tests.Quests
             return health;
         }
 
-        protected static void Damage(Health health, float damage) => health.Raise(new DamageEvent(damage, DamageType.Unknown, Vector3.zero, Vector3.down, null, null));
+        protected static void Damage(Health health, float damage) => health.gameObject.Raise(new DamageEvent(damage, DamageType.Unknown, Vector3.zero, Vector3.down, null, null));
 
         // The one action that the quest's tasks give the player now.
         protected TaskActionData Action(QuestRuntime quest)

@@ -26,7 +26,7 @@ public class GameObjectEvents : MonoBehaviour
             ((InvocationList<T>)list).Invoke(ref args);
     }
 
-    public void Subscribe<T>(EventHandler<T> handler, int priority = -1) => GetEvent<T>().Subscribe(handler, priority);
+    public void Subscribe<T>(EventHandler<T> handler) => GetEvent<T>().Subscribe(handler);
 
     public bool Unsubscribe<T>(EventHandler<T> handler) => GetEvent<T>().Unsubscribe(handler);
 }
@@ -40,8 +40,6 @@ public static class GameObjectEventsExtensions
         if (gameObject.TryGetComponent(out GameObjectEvents events))
             events.Raise(ref args);
     }
-
-    public static void Raise<T>(this Component component, T args) => component.gameObject.Raise(args);
 
     /// <summary>The event of the game object, a null instance when it has no events.</summary>
     public static EventInstance<T> GetEvent<T>(this GameObject gameObject)

@@ -116,8 +116,7 @@ public class InvocationList<T> : InvocationListBase<EventHandler<T>>
 /// <summary>List of parameterless handlers.</summary>
 public class InvocationActionList : InvocationListBase<Action>
 {
-    public InvocationActionList(int capacity = 4, InvocationListType type = InvocationListType.Private, InvocationListCallOrder callOrder = InvocationListCallOrder.Forward)
-        : base(capacity, type, callOrder) { }
+    public InvocationActionList(int capacity) : base(capacity, InvocationListType.Private, InvocationListCallOrder.Forward) { }
 
     public void Invoke()
     {
