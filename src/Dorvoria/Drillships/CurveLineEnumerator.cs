@@ -27,7 +27,7 @@ public struct CurveLineEnumerator
 
     public bool MoveNext()
     {
-        if (m_curve == null || m_step <= 0 || m_next >= m_curve.Length)
+        if (m_next >= m_curve.Length)
             return false;
         Distance = m_next;
         m_next = Mathf.Min(m_next + m_step, m_curve.Length);
