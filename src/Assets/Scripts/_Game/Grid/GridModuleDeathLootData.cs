@@ -1,3 +1,5 @@
+namespace Dorvoria
+{
 using UnityEngine.UIElements;
 using UI = global::UI;
 
@@ -41,3 +43,4 @@ public class GridModuleDeathLootData : MonoBehaviour {
     }
 }
 
+}
