@@ -1,4 +1,3 @@
-global using GridModuleDeathLootData = Dorvoria.GridModuleDeathLootData;
 namespace Dorvoria
 {
 using UnityEngine.UIElements;
