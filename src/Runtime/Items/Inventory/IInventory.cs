@@ -1,4 +1,4 @@
-// The inventory types stand in Dorvoria and Rock.InventorySystem; their callers use them without importing these.
+// The inventory types, the grid placement and iterator and the archive help stand in Dorvoria and Rock.InventorySystem; their callers use them without importing these.
 global using Dorvoria;
 global using Rock.InventorySystem;
 using System;
