@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine (the old UnityEngine.Input, KeyCode, Screen, Resolution, FullScreenMode, Cursor,
 // CursorLockMode, SystemInfo): state only; no device is attached, so no key or button is ever down.
-using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -21,12 +19,11 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
-        public static Vector3 mousePosition { get; internal set; }
+        public static Vector3 mousePosition => Vector3.zero;
         public static bool anyKeyDown => false;
-        public static bool GetKey(KeyCode key) => s_Held.Contains(key);
+        public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => s_Held.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButton(int button) => false;
     }
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
