@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (YieldInstruction, Coroutine, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame,
-// WaitForFixedUpdate, CustomYieldInstruction, AsyncOperation, AssetBundle and its requests): what a coroutine can wait on; the frame loop (PlayerLoopRunner) resumes them.
+// WaitForFixedUpdate, CustomYieldInstruction, AsyncOperation, AssetBundle and its requests): what a coroutine can wait
+// on; the frame loop (PlayerLoopRunner) resumes them.
 using System;
 using System.Collections;
 using System.Collections.Generic;

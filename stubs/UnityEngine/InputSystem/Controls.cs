@@ -158,16 +158,15 @@ namespace UnityEngine.InputSystem
         public override void MakeCurrent() => current = this;
     }
 
+    // No joystick is attached (the layout is known, for paths and rebinding filters).
     public class Joystick : InputDevice
     {
-        static Joystick s_Current;
-        public static Joystick current { get { InputSystem.Init(); return s_Current; } private set => s_Current = value; }
+        public static Joystick current => null;
         public Joystick()
         {
             Add(new ButtonControl(), "trigger", "Trigger");
             Add(new Vector2Control(), "stick", "Stick", null, "Stick");
         }
-        public override void MakeCurrent() => current = this;
     }
 }
 
