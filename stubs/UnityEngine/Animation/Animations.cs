@@ -19,7 +19,7 @@ namespace UnityEngine.Animations
         Playable BuildPreviewGraph(PlayableGraph graph, Playable inputPlayable);
     }
 
-    public enum CustomStreamPropertyType { Float = 5, Bool = 6, Int = 10 }
+    public enum CustomStreamPropertyType { Float = 5 }
 
     public struct AnimationStream
     {
@@ -126,16 +126,12 @@ namespace UnityEngine.Animations
         public static implicit operator Playable(AnimationScriptPlayable playable) => new Playable(playable.m_Handle);
     }
 
-    // The playable of an animator's controller; it forwards to the animator it plays on, if any.
+    // The playable of an animator's controller: no state machine runs here, so the one handed to state callbacks plays on nothing.
     public struct AnimatorControllerPlayable : IPlayable
     {
-        readonly PlayableHandle m_Handle;
-        internal AnimatorControllerPlayable(PlayableHandle handle) { m_Handle = handle; }
-        Animator Animator => m_Handle.m_Node?.Behaviour as Animator;
-
-        public PlayableHandle GetHandle() => m_Handle;
-        public void ResetTrigger(int id) => Animator?.ResetTrigger(id);
-        public void CrossFadeInFixedTime(int stateNameHash, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Animator?.Play(stateNameHash, layer);
+        public PlayableHandle GetHandle() => default;
+        public void ResetTrigger(int id) { }
+        public void CrossFadeInFixedTime(int stateNameHash, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) { }
     }
 
     public struct AnimationPlayableOutput : IPlayableOutput
@@ -185,7 +181,5 @@ namespace UnityEngine.Animations
     }
 }
 
-namespace UnityEngine.Experimental.Animations
-{
-    public enum AnimationStreamSource { DefaultValues = 0, PreviousInputs = 1 }
-}
+// UnityEngine.Experimental.Animations: imported by RagdollBlender, which takes nothing from it; an internal marker holds it.
+namespace UnityEngine.Experimental.Animations { internal static class NamespaceMarker { } }

@@ -22,21 +22,10 @@ namespace Unity.Burst
     }
 }
 
-namespace Unity.Burst.Intrinsics
-{
-    public static class Common
-    {
-        public static void Pause() { }
-    }
-}
-
-namespace Unity.Burst.CompilerServices
-{
-    public static class Hint
-    {
-        public static bool Likely(bool condition) => condition;
-    }
-}
+// Unity.Burst.Intrinsics and Unity.Burst.CompilerServices: imported by Turret, TargetTransform and DecalResourceExtensions,
+// which take nothing from them; internal markers hold them.
+namespace Unity.Burst.Intrinsics { internal static class NamespaceMarker { } }
+namespace Unity.Burst.CompilerServices { internal static class NamespaceMarker { } }
 
 namespace AOT
 {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.ScreenCapture and UnityEngine.U2D's sprite data access: nothing is drawn here, so a screenshot
-// is a texture of the screen's size and a sprite keeps no mesh data.
+// is a texture of the screen's size; a sprite keeps the texture coordinates set on it.
 using Unity.Collections;
 using UnityEngine.Rendering;
 
@@ -15,6 +15,9 @@ namespace UnityEngine.U2D
 {
     public static class SpriteDataAccessExtensions
     {
-        public static void SetVertexAttribute<T>(this Sprite sprite, VertexAttribute channel, NativeArray<T> src) where T : struct { }
+        public static void SetVertexAttribute<T>(this Sprite sprite, VertexAttribute channel, NativeArray<T> src) where T : struct
+        {
+            if (channel == VertexAttribute.TexCoord0) sprite.m_uv = src.Reinterpret<Vector2>().ToArray();
+        }
     }
 }

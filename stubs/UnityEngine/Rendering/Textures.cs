@@ -6,16 +6,15 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using Unity.Collections;
-using UnityEngine.Rendering;
 using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12, BGRA32 = 14, RGBAHalf = 17 }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum TextureWrapMode { Repeat }
+    public enum FilterMode { Point, Bilinear }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7, DefaultHDR = 9 }
+    public enum RenderTextureReadWrite { Default }
     public enum SpriteMeshType { FullRect, Tight }
 
     public class Texture : Object
@@ -224,11 +223,7 @@ namespace UnityEngine
         public Bounds bounds => new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f),
             new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0.2f));
 
-        private Vector2[] m_uv;
-        public void SetVertexAttribute<T>(VertexAttribute channel, NativeArray<T> src) where T : struct
-        {
-            if (channel == VertexAttribute.TexCoord0) m_uv = src.Reinterpret<Vector2>().ToArray();
-        }
+        internal Vector2[] m_uv;
 
         public Vector2[] uv
         {
