@@ -4,7 +4,7 @@ using System;
 
 namespace Discord
 {
-    public enum Result { Ok = 0, NotRunning = 27 }
+    public enum Result { NotRunning = 27 }
 
     public enum CreateFlags { Default = 0, NoRequireDiscord = 1 }
 

@@ -5,9 +5,9 @@ using UnityEngine;
 
 namespace GameAnalyticsSDK
 {
-    public enum GAProgressionStatus { Undefined = 0, Start = 1, Complete = 2, Fail = 3 }
+    public enum GAProgressionStatus { Start = 1, Complete = 2, Fail = 3 }
 
-    public enum GAErrorSeverity { Undefined = 0, Debug = 1, Info = 2, Warning = 3, Error = 4, Critical = 5 }
+    public enum GAErrorSeverity { Debug = 1, Info = 2, Warning = 3, Error = 4, Critical = 5 }
 
     public class GameAnalytics : MonoBehaviour
     {

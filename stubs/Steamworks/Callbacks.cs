@@ -27,15 +27,11 @@ namespace Steamworks
         private APIDispatchDelegate m_Func;
         private SteamAPICall_t m_hAPICall = SteamAPICall_t.Invalid;
 
-        public CallResult(APIDispatchDelegate func = null) { m_Func = func; }
+        public CallResult(APIDispatchDelegate func) { m_Func = func; }
 
-        public static CallResult<T> Create(APIDispatchDelegate func = null) => new CallResult<T>(func);
+        public static CallResult<T> Create(APIDispatchDelegate func) => new CallResult<T>(func);
 
-        public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null)
-        {
-            if (func != null) m_Func = func;
-            m_hAPICall = hAPICall;
-        }
+        public void Set(SteamAPICall_t hAPICall) => m_hAPICall = hAPICall;
 
         public bool IsActive() => m_hAPICall.m_SteamAPICall != SteamAPICall_t.Invalid.m_SteamAPICall;
 

@@ -2,7 +2,6 @@
 // SteamNetworkingLayer (the client's or the game server's interfaces). Steam is not running: no socket or connection
 // is ever opened (every handle is invalid), no message arrives, sends fail, and there is no ping data.
 using System;
-using System.Runtime.InteropServices;
 
 namespace Steamworks
 {
@@ -80,7 +79,6 @@ namespace Steamworks
         public ESteamNetworkingConnectionState m_eOldState;
     }
 
-    [StructLayout(LayoutKind.Sequential)]
     public struct SteamNetworkingMessage_t
     {
         public IntPtr m_pData;

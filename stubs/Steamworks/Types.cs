@@ -112,10 +112,7 @@ namespace Steamworks
 
     public struct UGCHandle_t : IEquatable<UGCHandle_t>
     {
-        public static readonly UGCHandle_t Invalid = new UGCHandle_t(0xFFFFFFFFFFFFFFFF);
         public ulong m_UGCHandle;
-
-        public UGCHandle_t(ulong value) { m_UGCHandle = value; }
 
         public bool Equals(UGCHandle_t other) => m_UGCHandle == other.m_UGCHandle;
         public override bool Equals(object obj) => obj is UGCHandle_t other && Equals(other);

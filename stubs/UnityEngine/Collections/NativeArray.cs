@@ -8,7 +8,7 @@ using Unity.Jobs;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4 }
+    public enum Allocator { None = 1, Temp = 2, TempJob = 3, Persistent = 4 }
 
     public enum NativeArrayOptions { UninitializedMemory = 0, ClearMemory = 1 }
 

@@ -94,7 +94,7 @@ namespace UnityEngine.Networking
     public enum DisconnectReason { Unknown, Shutdown, Kicked, Banned }
 
     // Connection states as a host reports them (GetConnectionInfo).
-    public enum NetworkConnectState { None, ConnectSent, ConnectReceived, ConnectInfo }
+    public enum NetworkConnectState { ConnectSent = 1, ConnectReceived, ConnectInfo }
 
     public readonly struct SendResult
     {

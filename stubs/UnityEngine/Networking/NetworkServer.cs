@@ -49,14 +49,11 @@ namespace UnityEngine.Networking
     {
         public const short ObjectDestroy = 1;
         public const short Rpc = 2;
-        public const short Owner = 4;
         public const short Command = 5;
         public const short UpdateVars = 8;
         public const short ObjectHide = 13;
-        public const short Error = 34;
         public const short Ready = 35;
         public const short AddPlayer = 37;
-        public const short Scene = 39;
         public const short Highest = 47;
 
         static Dictionary<short, string> s_Names;
@@ -70,7 +67,7 @@ namespace UnityEngine.Networking
 
     public static class LogFilter
     {
-        public enum FilterLevel { Developer = 0, Debug = 1, Info = 2, Warn = 3, Error = 4, Fatal = 5 }
+        public enum FilterLevel { Debug = 1, Info = 2, Warn = 3, Error = 4 }
 
         public static int currentLogLevel = (int)FilterLevel.Info;
         public static bool logDebug => currentLogLevel <= (int)FilterLevel.Debug;

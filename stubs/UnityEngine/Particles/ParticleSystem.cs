@@ -2,7 +2,7 @@
 // settings; it spawns no particles, so nothing stays alive once emission stops.
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    public enum ParticleSystemStopBehavior { StopEmitting = 1 }
 
     public sealed class ParticleSystem : Component
     {

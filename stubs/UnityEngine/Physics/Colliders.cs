@@ -114,8 +114,5 @@ namespace UnityEngine
         }
     }
 
-    public class PhysicsMaterial : Object
-    {
-        public PhysicsMaterial() { }
-    }
+    public class PhysicsMaterial : Object { }
 }

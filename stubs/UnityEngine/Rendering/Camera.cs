@@ -64,7 +64,7 @@ namespace UnityEngine
         }
     }
 
-    [Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+    [Flags] public enum DepthTextureMode { Depth = 1, MotionVectors = 4 }
 
     public class Light : Behaviour
     {

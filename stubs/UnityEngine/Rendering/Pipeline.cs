@@ -6,14 +6,14 @@ using System.Collections.Generic;
 namespace UnityEngine.Rendering
 {
     public enum ShaderPropertyType { Color, Vector, Float, Range, Texture, Int }
-    public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3, TexCoord4, TexCoord5, TexCoord6, TexCoord7, BlendWeight, BlendIndices }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
-    public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer }
+    public enum VertexAttribute { TexCoord0 = 4 }
+    public enum RenderQueue { Geometry = 2000, AlphaTest = 2450 }
+    public enum CameraEvent { AfterGBuffer = 5 }
 
     public static class RenderPipelineManager
     {
         public static event Action<ScriptableRenderContext, Camera> beginCameraRendering, endCameraRendering;
-        public static event Action<ScriptableRenderContext, List<Camera>> beginContextRendering, endContextRendering;
+        public static event Action<ScriptableRenderContext, List<Camera>> endContextRendering;
     }
 
     public abstract class RenderPipelineAsset : ScriptableObject { }
@@ -81,10 +81,7 @@ namespace UnityEngine.Rendering
         }
     }
 
-    public class VolumeComponent : ScriptableObject
-    {
-        public bool active = true;
-    }
+    public class VolumeComponent : ScriptableObject { }
 
     public class VolumeParameter<T>
     {
@@ -103,5 +100,5 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum DefaultFormat { LDR, HDR, DepthStencil, Shadow, Video }
+    public enum DefaultFormat { LDR, HDR }
 }

@@ -66,7 +66,7 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
     }
 
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public enum SpriteDrawMode { Simple }
 
     public sealed class SpriteRenderer : Renderer
     {

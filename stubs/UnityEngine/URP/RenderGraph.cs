@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering.RenderGraphModule
 {
-    public enum AccessFlags { None = 0, Read = 1, Write = 2, ReadWrite = 3, Discard = 4, WriteAll = 6 }
+    public enum AccessFlags { Read = 1, Write = 2 }
     public delegate void BaseRenderFunc<PassData, ContextType>(PassData data, ContextType renderGraphContext) where PassData : class, new();
 
     public struct TextureHandle
@@ -21,10 +21,7 @@ namespace UnityEngine.Rendering.RenderGraphModule
         public RasterCommandBuffer cmd { get; } = new RasterCommandBuffer();
     }
 
-    public abstract class ContextItem
-    {
-        public virtual void Reset() { }
-    }
+    public abstract class ContextItem { }
 
     public class ContextContainer
     {

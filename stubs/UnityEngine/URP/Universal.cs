@@ -9,9 +9,7 @@ namespace UnityEngine.Rendering.Universal
     public enum AntialiasingQuality { Low, Medium, High }
     public enum RenderPassEvent
     {
-        BeforeRendering = 0, BeforeRenderingShadows = 50, AfterRenderingShadows = 100, BeforeRenderingPrePasses = 150, AfterRenderingPrePasses = 200,
-        BeforeRenderingOpaques = 250, AfterRenderingOpaques = 300, BeforeRenderingSkybox = 350, AfterRenderingSkybox = 400,
-        BeforeRenderingTransparents = 450, AfterRenderingTransparents = 500, BeforeRenderingPostProcessing = 550, AfterRenderingPostProcessing = 600, AfterRendering = 1000
+        AfterRenderingOpaques = 300, AfterRenderingPostProcessing = 600
     }
 
     public class UniversalRenderPipelineAsset : RenderPipelineAsset
