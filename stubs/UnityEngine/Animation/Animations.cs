@@ -105,7 +105,7 @@ namespace UnityEngine.Animations
         readonly PlayableHandle m_Handle;
         AnimationMixerPlayable(PlayableHandle handle) { m_Handle = handle; }
 
-        public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount = 0) =>
+        public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount) =>
             new AnimationMixerPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, inputCount)));
 
         public PlayableHandle GetHandle() => m_Handle;
@@ -131,7 +131,7 @@ namespace UnityEngine.Animations
     {
         public PlayableHandle GetHandle() => default;
         public void ResetTrigger(int id) { }
-        public void CrossFadeInFixedTime(int stateNameHash, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) { }
+        public void CrossFadeInFixedTime(int stateNameHash, float fixedTransitionDuration, int layer, float fixedTimeOffset) { }
     }
 
     public struct AnimationPlayableOutput : IPlayableOutput

@@ -41,7 +41,7 @@ namespace UnityEngine
             timeSamples = 0;
         }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
 
     public sealed class AudioListener : Behaviour
@@ -75,7 +75,7 @@ namespace UnityEngine.Audio
         readonly PlayableHandle m_Handle;
         AudioMixerPlayable(PlayableHandle handle) { m_Handle = handle; }
 
-        public static AudioMixerPlayable Create(PlayableGraph graph, int inputCount = 0, bool normalizeInputVolumes = false) =>
+        public static AudioMixerPlayable Create(PlayableGraph graph, int inputCount, bool normalizeInputVolumes) =>
             new AudioMixerPlayable(new PlayableHandle(new PlayableNode(graph.m_Data, inputCount)));
 
         public PlayableHandle GetHandle() => m_Handle;

@@ -35,7 +35,7 @@ namespace Unity.Jobs
 
     public static class IJobParallelForExtensions
     {
-        public static JobHandle Schedule<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependsOn = default) where T : struct, IJobParallelFor
+        public static JobHandle Schedule<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependsOn) where T : struct, IJobParallelFor
         {
             for (int i = 0; i < arrayLength; i++) jobData.Execute(i);
             return JobHandle.Ran();

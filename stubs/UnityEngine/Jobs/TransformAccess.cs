@@ -41,7 +41,7 @@ namespace UnityEngine.Jobs
 
     public static class IJobParallelForTransformExtensions
     {
-        public static JobHandle Schedule<T>(this T jobData, TransformAccessArray transforms, JobHandle dependsOn = default) where T : struct, IJobParallelForTransform
+        public static JobHandle Schedule<T>(this T jobData, TransformAccessArray transforms, JobHandle dependsOn) where T : struct, IJobParallelForTransform
         {
             for (int i = 0; i < transforms.length; i++) jobData.Execute(i, new TransformAccess(transforms[i]));
             return JobHandle.Ran();

@@ -25,7 +25,7 @@ namespace UnityEngine
             if (withChildren) foreach (var child in Children()) if (child != this) child.Play(false);
         }
 
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             isPlaying = isEmitting = false;
             time = 0f;
@@ -33,7 +33,7 @@ namespace UnityEngine
         }
 
         public void Emit(int count) { }
-        public bool IsAlive(bool withChildren = true)
+        public bool IsAlive(bool withChildren)
         {
             if (isEmitting) return true;
             if (withChildren) foreach (var child in Children()) if (child != this && child.isEmitting) return true;

@@ -24,14 +24,14 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        public void AddForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic) return;
             linearVelocity += Change(force, mode);
         }
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(rotation * force, mode);
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) => AddForce(force, mode);
+        public void AddRelativeForce(Vector3 force, ForceMode mode) => AddForce(rotation * force, mode);
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode)
         {
             if (!isKinematic) angularVelocity += Change(rotation * torque, mode);
         }

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public struct RaycastCommand
     {
-        public RaycastCommand(Vector3 from, Vector3 direction, QueryParameters queryParameters, float distance = float.MaxValue)
+        public RaycastCommand(Vector3 from, Vector3 direction, QueryParameters queryParameters, float distance)
         {
             this.from = from; this.direction = direction; this.queryParameters = queryParameters; this.distance = distance;
         }
@@ -17,9 +17,9 @@ namespace UnityEngine
         public float distance { get; set; }
         public QueryParameters queryParameters;
 
-        public static JobHandle ScheduleBatch(NativeArray<RaycastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default)
+        public static JobHandle ScheduleBatch(NativeArray<RaycastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn)
             => ScheduleBatch(commands, results, minCommandsPerJob, 1, dependsOn);
-        public static JobHandle ScheduleBatch(NativeArray<RaycastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, int maxHits, JobHandle dependsOn = default)
+        public static JobHandle ScheduleBatch(NativeArray<RaycastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, int maxHits, JobHandle dependsOn)
         {
             for (int i = 0; i < commands.Length; i++)
                 SpherecastCommand.Write(results, i, maxHits, commands[i].from, commands[i].direction, 0f, commands[i].distance, commands[i].queryParameters);
@@ -29,7 +29,7 @@ namespace UnityEngine
 
     public struct SpherecastCommand
     {
-        public SpherecastCommand(Vector3 origin, float radius, Vector3 direction, QueryParameters queryParameters, float distance = float.MaxValue)
+        public SpherecastCommand(Vector3 origin, float radius, Vector3 direction, QueryParameters queryParameters, float distance)
         {
             this.origin = origin; this.radius = radius; this.direction = direction; this.queryParameters = queryParameters; this.distance = distance;
         }
@@ -39,9 +39,9 @@ namespace UnityEngine
         public float distance { get; set; }
         public QueryParameters queryParameters;
 
-        public static JobHandle ScheduleBatch(NativeArray<SpherecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn = default)
+        public static JobHandle ScheduleBatch(NativeArray<SpherecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, JobHandle dependsOn)
             => ScheduleBatch(commands, results, minCommandsPerJob, 1, dependsOn);
-        public static JobHandle ScheduleBatch(NativeArray<SpherecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, int maxHits, JobHandle dependsOn = default)
+        public static JobHandle ScheduleBatch(NativeArray<SpherecastCommand> commands, NativeArray<RaycastHit> results, int minCommandsPerJob, int maxHits, JobHandle dependsOn)
         {
             for (int i = 0; i < commands.Length; i++)
                 Write(results, i, maxHits, commands[i].origin, commands[i].direction, commands[i].radius, commands[i].distance, commands[i].queryParameters);

@@ -108,9 +108,9 @@ namespace UnityEngine.Playables
         readonly PlayableHandle m_Handle;
         internal ScriptPlayable(PlayableHandle handle) { m_Handle = handle; }
 
-        public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0) => Create(graph, new T(), inputCount);
+        public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount) => Create(graph, new T(), inputCount);
 
-        public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
+        public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount)
         {
             var node = new PlayableNode(graph.m_Data, inputCount) { Behaviour = template ?? new T() };
             return new ScriptPlayable<T>(new PlayableHandle(node));
@@ -152,7 +152,7 @@ namespace UnityEngine.Playables
             node.Weights[inputIndex] = weight;
         }
 
-        public static int AddInput<U, V>(this U playable, V sourcePlayable, int sourceOutputIndex, float weight = 0f)
+        public static int AddInput<U, V>(this U playable, V sourcePlayable, int sourceOutputIndex, float weight)
             where U : struct, IPlayable where V : struct, IPlayable
         {
             int index = Node(playable).Inputs.Count;

@@ -28,7 +28,7 @@ namespace UnityEngine.Rendering
         internal readonly List<object> m_commands = new List<object>();
         public void Clear() => m_commands.Clear();
         public void Dispose() => m_commands.Clear();
-        public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) => m_commands.Add((renderer, material, submeshIndex, shaderPass));
+        public void DrawRenderer(Renderer renderer, Material material, int submeshIndex, int shaderPass = -1) => m_commands.Add((renderer, material, submeshIndex, shaderPass));
         public void EnableShaderKeyword(string keyword) => m_commands.Add(("+", keyword));
         public void SetGlobalFloat(int nameID, float value) => m_commands.Add((nameID, value));
     }
@@ -85,7 +85,7 @@ namespace UnityEngine.Rendering
 
     public class VolumeParameter<T>
     {
-        public VolumeParameter(T value = default, bool overrideState = false) { this.value = value; this.overrideState = overrideState; }
+        public VolumeParameter(T value, bool overrideState) { this.value = value; this.overrideState = overrideState; }
         public T value { get; set; }
         public bool overrideState { get; set; }
     }
@@ -94,7 +94,7 @@ namespace UnityEngine.Rendering
     public class MinFloatParameter : VolumeParameter<float>
     {
         public float min;
-        public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) => this.min = min;
+        public MinFloatParameter(float value, float min, bool overrideState) : base(value, overrideState) => this.min = min;
     }
 }
 

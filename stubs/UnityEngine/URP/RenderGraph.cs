@@ -43,8 +43,8 @@ namespace UnityEngine.Rendering.RenderGraphModule
         {
             public readonly List<(TextureHandle, AccessFlags)> m_textures = new List<(TextureHandle, AccessFlags)>();
             public Delegate m_renderFunc;
-            public void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write) => m_textures.Add((tex, flags));
-            public void UseTexture(in TextureHandle input, AccessFlags flags = AccessFlags.Read) => m_textures.Add((input, flags));
+            public void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags) => m_textures.Add((tex, flags));
+            public void UseTexture(in TextureHandle input, AccessFlags flags) => m_textures.Add((input, flags));
             public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new() => m_renderFunc = renderFunc;
             public void Dispose() { }
         }
