@@ -37,7 +37,7 @@ namespace UnityEngine.Networking
         internal static void Record(short msgType, int size, int channelId, NetworkReader reader)
         {
             uint netId = 0;
-            if (msgType == MsgType.UpdateVars && reader != null)
+            if (msgType == MsgType.UpdateVars)
             {
                 uint position = reader.Position;
                 netId = reader.ReadPackedUInt32();
@@ -55,7 +55,7 @@ namespace UnityEngine.Networking
             {
                 int size = data[offset] | (data[offset + 1] << 8);
                 short msgType = (short)(data[offset + 2] | (data[offset + 3] << 8));
-                Record(msgType, size + 4, channelId, new NetworkReader(data, offset + 4, Math.Min(size, data.Length - offset - 4)));
+                Record(msgType, size + 4, channelId, new NetworkReader(data, offset + 4, size));
                 offset += size + 4;
             }
         }

@@ -47,14 +47,7 @@ namespace UnityEngine.Networking
                 m_LocalPeer.InvokeBytes(bytes.ToArray(), channelId);
                 return true;
             }
-            if (hostId == null)
-            {
-                if (LogFilter.logError) Debug.LogError($"SendBytes: connection {connectionId} is not connected");
-                return false;
-            }
-            var result = hostId.Send(connectionId, channelId, bytes);
-            if (!result.IsSuccess && LogFilter.logError) Debug.LogError($"SendBytes failed on connection {connectionId}: error {result.Error}");
-            return result.IsSuccess;
+            return hostId != null && hostId.Send(connectionId, channelId, bytes).IsSuccess;
         }
 
         // Hands each message of the bytes received on this connection to the client or server handlers.

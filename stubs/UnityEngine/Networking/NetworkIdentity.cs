@@ -148,16 +148,7 @@ namespace UnityEngine.Networking
 
         public bool AssignClientAuthority(NetworkConnection conn)
         {
-            if (!isServer || conn == null)
-            {
-                if (LogFilter.logError) Debug.LogError($"AssignClientAuthority can only be called on the server for spawned objects: {name}");
-                return false;
-            }
-            if (clientAuthorityOwner != null && clientAuthorityOwner != conn)
-            {
-                if (LogFilter.logError) Debug.LogError($"AssignClientAuthority for {name} already has an owner. Use RemoveClientAuthority() first.");
-                return false;
-            }
+            if (!isServer || conn == null || clientAuthorityOwner != null && clientAuthorityOwner != conn) return false;
             clientAuthorityOwner = conn;
             // On the host the server and the local client share the object: authority goes to whichever holds it.
             SetAuthority(conn.isLocal);

@@ -106,11 +106,7 @@ namespace UnityEngine.Networking
 
         public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
         {
-            if (m_PlayerPrefab == null)
-            {
-                if (LogFilter.logError) Debug.LogError("The PlayerPrefab is empty on the NetworkManager.");
-                return;
-            }
+            if (m_PlayerPrefab == null) return;
             var start = GetStartPosition();
             var player = start != null ? Instantiate(m_PlayerPrefab, start.position, start.rotation) : Instantiate(m_PlayerPrefab, Vector3.zero, Quaternion.identity);
             NetworkServer.AddPlayerForConnection(conn, player, playerControllerId);

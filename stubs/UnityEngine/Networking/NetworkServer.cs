@@ -67,10 +67,9 @@ namespace UnityEngine.Networking
 
     public static class LogFilter
     {
-        public enum FilterLevel { Debug = 1, Info = 2, Warn = 3, Error = 4 }
+        public enum FilterLevel { Info = 2, Warn = 3, Error = 4 }
 
         public static int currentLogLevel = (int)FilterLevel.Info;
-        public static bool logDebug => currentLogLevel <= (int)FilterLevel.Debug;
         public static bool logWarn => currentLogLevel <= (int)FilterLevel.Warn;
         public static bool logError => currentLogLevel <= (int)FilterLevel.Error;
     }
@@ -134,17 +133,11 @@ namespace UnityEngine.Networking
 
         public static NetworkIdentity FindLocalObject(NetworkInstanceId netId) => s_Objects.TryGetValue(netId, out var identity) ? identity : null;
 
-        public static void Spawn(GameObject obj) => Spawn(GetIdentity(obj, nameof(Spawn)));
+        public static void Spawn(GameObject obj) => Spawn(GetIdentity(obj));
 
         public static void Spawn(NetworkIdentity identity)
         {
-            if (identity == null) return;
-            if (!active)
-            {
-                if (LogFilter.logError) Debug.LogError($"SpawnObject for {identity.gameObject}, NetworkServer is not active. Cannot spawn objects without an active server.");
-                return;
-            }
-            if (identity.m_IsServer) return;
+            if (identity == null || !active || identity.m_IsServer) return;
             if (identity.m_NetId.IsEmpty) identity.m_NetId = new NetworkInstanceId(s_NextNetId++);
             s_Objects[identity.m_NetId] = identity;
             identity.m_IsServer = true;
@@ -157,7 +150,7 @@ namespace UnityEngine.Networking
             identity.RebuildObservers();
         }
 
-        public static void UnSpawn(GameObject obj) => UnSpawn(GetIdentity(obj, nameof(UnSpawn)));
+        public static void UnSpawn(GameObject obj) => UnSpawn(GetIdentity(obj));
 
         public static void UnSpawn(NetworkIdentity identity)
         {
@@ -175,12 +168,7 @@ namespace UnityEngine.Networking
             Object.Destroy(identity.gameObject);
         }
 
-        static NetworkIdentity GetIdentity(GameObject obj, string method)
-        {
-            var identity = obj != null ? obj.GetComponent<NetworkIdentity>() : null;
-            if (identity == null && LogFilter.logError) Debug.LogError($"{method}: {obj} has no NetworkIdentity");
-            return identity;
-        }
+        static NetworkIdentity GetIdentity(GameObject obj) => obj != null ? obj.GetComponent<NetworkIdentity>() : null;
 
         public static void SetClientReady(NetworkConnection conn)
         {
@@ -192,7 +180,7 @@ namespace UnityEngine.Networking
 
         public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
         {
-            var identity = GetIdentity(player, nameof(AddPlayerForConnection));
+            var identity = GetIdentity(player);
             if (identity == null) return false;
             conn.playerControllers.Add(new PlayerController(player, playerControllerId));
             identity.connectionToClient = conn;
@@ -215,7 +203,6 @@ namespace UnityEngine.Networking
         internal static void HandleMessage(NetworkMessage msg)
         {
             if (ServerMessageHandlers.s_Handlers.TryGetValue(msg.msgType, out var handler)) handler(msg);
-            else if (LogFilter.logError) Debug.LogError($"Unknown message ID {msg.msgType} connId:{msg.conn.connectionId}");
         }
 
         internal static void SendObjectMessage(NetworkConnection conn, short msgType, NetworkIdentity identity)
@@ -368,9 +355,6 @@ namespace UnityEngine.Networking
                     RemoveObject(removed);
                     if (removed.spawner != null) removed.spawner.Despawn(removed);
                     else Object.Destroy(removed.gameObject);
-                    break;
-                default:
-                    if (LogFilter.logError) Debug.LogError($"Unknown message ID {msg.msgType} connId:{msg.conn.connectionId}");
                     break;
             }
         }

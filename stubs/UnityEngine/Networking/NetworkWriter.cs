@@ -49,7 +49,6 @@ namespace UnityEngine.Networking
         public void FinishMessage()
         {
             int size = m_Position - 4;
-            if (size > ushort.MaxValue) Debug.LogError($"NetworkWriter: message too large ({size} bytes)");
             m_Data.m_Buffer[0] = (byte)size;
             m_Data.m_Buffer[1] = (byte)(size >> 8);
         }
@@ -158,8 +157,7 @@ namespace UnityEngine.Networking
         {
             var netId = reader.ReadNetworkId();
             if (netId.IsEmpty) return null;
-            if (!NetworkIdentity.TryFind(netId, out var identity) && LogFilter.logDebug)
-                Debug.Log($"ReadNetworkIdentity, object not found, netId:{netId}");
+            NetworkIdentity.TryFind(netId, out var identity);
             return identity;
         }
 

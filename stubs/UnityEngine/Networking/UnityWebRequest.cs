@@ -49,8 +49,7 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerBuffer)?.text
-            ?? throw new InvalidOperationException("The request's download handler is not a DownloadHandlerBuffer");
+        public static string GetContent(UnityWebRequest www) => www.downloadHandler.text;
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler
