@@ -62,14 +62,8 @@ namespace Unity.Collections
 
         public readonly T this[int index]
         {
-            get => m_Buffer.Items[m_Start + CheckIndex(index)];
-            set => m_Buffer.Items[m_Start + CheckIndex(index)] = value;
-        }
-
-        readonly int CheckIndex(int index)
-        {
-            if ((uint)index >= (uint)m_Length) throw new IndexOutOfRangeException($"Index {index} is out of range of '{m_Length}' Length.");
-            return index;
+            get => m_Buffer.Items[m_Start + index];
+            set => m_Buffer.Items[m_Start + index] = value;
         }
 
         public void Dispose()
@@ -86,11 +80,7 @@ namespace Unity.Collections
 
         public Span<T> AsSpan() => new Span<T>(m_Buffer.Items, m_Start, m_Length);
 
-        public NativeArray<T> GetSubArray(int start, int length)
-        {
-            if (start < 0 || length < 0 || start + length > m_Length) throw new ArgumentOutOfRangeException(nameof(start));
-            return new NativeArray<T>(m_Buffer, m_Start + start, length);
-        }
+        public NativeArray<T> GetSubArray(int start, int length) => new NativeArray<T>(m_Buffer, m_Start + start, length);
 
         // A copy: managed storage cannot alias two element types.
         public NativeArray<U> Reinterpret<U>() where U : struct

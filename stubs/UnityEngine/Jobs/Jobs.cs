@@ -15,7 +15,6 @@ namespace Unity.Jobs
         // The handle of a job that has run (distinct from default, which stands for no job).
         internal static JobHandle Ran() => new JobHandle { m_Id = ++s_LastId };
 
-        public override int GetHashCode() => m_Id.GetHashCode();
         public bool IsCompleted => true;
         public void Complete() { }
 
