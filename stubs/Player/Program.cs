@@ -1,8 +1,5 @@
-// Stand-in for the Unity player executable: starts the game assembly as the engine would. It runs the
-// [RuntimeInitializeOnLoadMethod]s, builds the main menu scene's objects from the game's own classes with their serialized
-// fields set as the scene sets them, and the console reader, then runs frames until Application.Quit or `--frames N`, and
-// exits 0. The game reads its other arguments (+load <save>, -newgame_screen, -skip-preload, -mods_resolved...) from the
-// process command line, as in a Unity player.
+// Stand-in for the Unity player executable: boots the game assembly with the main menu scene's objects, then runs frames
+// until Application.Quit or `--frames N`; the game reads its other arguments from the command line, as in a Unity player.
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
@@ -24,9 +21,7 @@ namespace UnityPlayer
             return 0;
         }
 
-        // The main menu scene: the screen manager with MenuUtils, the progress slider, the background scene loader, the
-        // new-game screen (its event opens that screen through MenuUtils), and MainMenuBehaviour with its serialized fields.
-        // Objects are activated once their fields are set. The console reader runs lines typed on the standard input.
+        // The main menu scene's objects, built from the game's classes and activated once their serialized fields are set.
         private static void CreateMainMenu()
         {
             var console = new GameObject("ConsoleReader", typeof(MainMenuBehaviour).Assembly.GetType("ConsoleReaderBehaviour"));

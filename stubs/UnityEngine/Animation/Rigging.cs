@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Animations.Rigging (Animation Rigging package): constraints hold their data and bind their jobs;
 // handles act on the bound Transforms directly. No rig is evaluated.
 using System;
-using UnityEngine.Animations;
 
 namespace UnityEngine.Animations.Rigging
 {

@@ -1,7 +1,5 @@
 // Stand-in for the Unity multiplayer HLAPI (UnityEngine.Networking.NetworkConnection, PlayerController and the transport
-// layer: Transport, INetworkTransport, NetworkHost, NetworkRawBuffer, SendResult, DisconnectReason, NetworkConnectState).
-// The host's server and local client talk through a pair of local connections in-process; there are no sockets: the
-// default transport's hosts reach nobody.
+// layer): the host's server and local client talk through a pair of local connections; the default transport reaches nobody.
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Playables.PlayableDirector, PlayableAsset and UnityEngine.Timeline: a director holds its asset,
 // time and play state; nothing is evaluated.
-using UnityEngine.Animations;
 using UnityEngine.Playables;
 
 namespace UnityEngine.Playables
