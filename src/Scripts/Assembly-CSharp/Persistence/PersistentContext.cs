@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
-/// <summary>
-/// One save or load pass. Saving writes the persistent components of each object into data components; loading reads them
-/// back into the components found in the same order, then runs the late loads and the post loads once every object is in place.
-/// Objects saved and loaded are tracked under reference ids, so that saved <see cref="ObjectReference"/> values resolve.
-/// </summary>
+/// <summary>One save or load pass: the persistent components' data, then the late and post loads; objects get reference ids for saved references.</summary>
 public class PersistentContext
 {
     /// <summary>How the components of one type are saved and loaded.</summary>
@@ -194,14 +190,7 @@ public class PersistentContext
                 continue;
             }
 
-            try
-            {
-                LoadComponent(target, componentData);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e, obj);
-            }
+            LoadComponent(target, componentData);
         }
 
         foreach (var component in components)
@@ -231,14 +220,7 @@ public class PersistentContext
         for (int i = 0; i < m_lateLoads.Count; i++)
         {
             var pair = m_lateLoads[i];
-            try
-            {
-                GetHandler(pair.Key.GetType()).LateLoad(pair.Key, pair.Value);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e, pair.Key as UnityEngine.Object);
-            }
+            GetHandler(pair.Key.GetType()).LateLoad(pair.Key, pair.Value);
         }
         m_lateLoads.Clear();
     }
@@ -246,16 +228,7 @@ public class PersistentContext
     private void RunPostLoads()
     {
         for (int i = 0; i < m_postLoads.Count; i++)
-        {
-            try
-            {
-                m_postLoads[i].PostLoad();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e, m_postLoads[i] as UnityEngine.Object);
-            }
-        }
+            m_postLoads[i].PostLoad();
         m_postLoads.Clear();
 
         var postLoad = PostLoad;
@@ -318,10 +291,6 @@ public class PersistentContext
             handler.Save = Bind(nameof(SaveData), handler.DataType);
             handler.Load = Bind(nameof(LoadData), handler.DataType);
             handler.LateLoad = Bind(nameof(LateLoadData), handler.DataType);
-        }
-        else
-        {
-            handler.Save = handler.Load = handler.LateLoad = (target, data) => throw new InvalidOperationException($"{type.Name} saves no data");
         }
         m_handlers.Add(type, handler);
         return handler;
