@@ -138,7 +138,7 @@ namespace UnityEngine
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             int index = Math.Max(layer, 0);
-            m_States[index] = new AnimatorStateInfo { m_Hash = stateNameHash, m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime };
+            m_States[index] = new AnimatorStateInfo { m_Hash = stateNameHash, m_NormalizedTime = normalizedTime };
         }
 
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
