@@ -112,7 +112,7 @@ namespace UnityEngine.Playables
 
         public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount)
         {
-            var node = new PlayableNode(graph.m_Data, inputCount) { Behaviour = template ?? new T() };
+            var node = new PlayableNode(graph.m_Data, inputCount) { Behaviour = template };
             return new ScriptPlayable<T>(new PlayableHandle(node));
         }
 
