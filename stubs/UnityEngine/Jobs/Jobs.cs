@@ -15,7 +15,6 @@ namespace Unity.Jobs
         // The handle of a job that has run (distinct from default, which stands for no job).
         internal static JobHandle Ran() => new JobHandle { m_Id = ++s_LastId };
 
-        public override int GetHashCode() => m_Id.GetHashCode();
         public bool IsCompleted => true;
         public void Complete() { }
 
@@ -35,7 +34,7 @@ namespace Unity.Jobs
 
     public static class IJobParallelForExtensions
     {
-        public static JobHandle Schedule<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependsOn = default) where T : struct, IJobParallelFor
+        public static JobHandle Schedule<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependsOn) where T : struct, IJobParallelFor
         {
             for (int i = 0; i < arrayLength; i++) jobData.Execute(i);
             return JobHandle.Ran();

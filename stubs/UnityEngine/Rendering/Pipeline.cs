@@ -6,14 +6,14 @@ using System.Collections.Generic;
 namespace UnityEngine.Rendering
 {
     public enum ShaderPropertyType { Color, Vector, Float, Range, Texture, Int }
-    public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3, TexCoord4, TexCoord5, TexCoord6, TexCoord7, BlendWeight, BlendIndices }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
-    public enum CameraEvent { BeforeDepthTexture, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer }
+    public enum VertexAttribute { TexCoord0 = 4 }
+    public enum RenderQueue { Geometry = 2000, AlphaTest = 2450 }
+    public enum CameraEvent { AfterGBuffer = 5 }
 
     public static class RenderPipelineManager
     {
         public static event Action<ScriptableRenderContext, Camera> beginCameraRendering, endCameraRendering;
-        public static event Action<ScriptableRenderContext, List<Camera>> beginContextRendering, endContextRendering;
+        public static event Action<ScriptableRenderContext, List<Camera>> endContextRendering;
     }
 
     public abstract class RenderPipelineAsset : ScriptableObject { }
@@ -28,7 +28,7 @@ namespace UnityEngine.Rendering
         internal readonly List<object> m_commands = new List<object>();
         public void Clear() => m_commands.Clear();
         public void Dispose() => m_commands.Clear();
-        public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) => m_commands.Add((renderer, material, submeshIndex, shaderPass));
+        public void DrawRenderer(Renderer renderer, Material material, int submeshIndex, int shaderPass = -1) => m_commands.Add((renderer, material, submeshIndex, shaderPass));
         public void EnableShaderKeyword(string keyword) => m_commands.Add(("+", keyword));
         public void SetGlobalFloat(int nameID, float value) => m_commands.Add((nameID, value));
     }
@@ -81,14 +81,11 @@ namespace UnityEngine.Rendering
         }
     }
 
-    public class VolumeComponent : ScriptableObject
-    {
-        public bool active = true;
-    }
+    public class VolumeComponent : ScriptableObject { }
 
     public class VolumeParameter<T>
     {
-        public VolumeParameter(T value = default, bool overrideState = false) { this.value = value; this.overrideState = overrideState; }
+        public VolumeParameter(T value, bool overrideState) { this.value = value; this.overrideState = overrideState; }
         public T value { get; set; }
         public bool overrideState { get; set; }
     }
@@ -97,11 +94,11 @@ namespace UnityEngine.Rendering
     public class MinFloatParameter : VolumeParameter<float>
     {
         public float min;
-        public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) => this.min = min;
+        public MinFloatParameter(float value, float min, bool overrideState) : base(value, overrideState) => this.min = min;
     }
 }
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum DefaultFormat { LDR, HDR, DepthStencil, Shadow, Video }
+    public enum DefaultFormat { LDR, HDR }
 }
