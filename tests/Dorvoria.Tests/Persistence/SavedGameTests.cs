@@ -39,7 +39,7 @@ namespace Dorvoria.Tests.Persistence
 
         private DecayBehaviour FindCrate() => Assert.Single(Object.FindObjectsByType<DecayBehaviour>(FindObjectsSortMode.None));
 
-        // Loading reloads the scene and reads the save as the game to load; nothing passes that on to SavedGame.Load yet.
+        // Loading reloads the scene and reads the save as the game to load, which the server loads when it starts.
         [Fact]
         public void AGameSavedInItsSlotIsLoadedBackIntoTheReloadedScene()
         {
