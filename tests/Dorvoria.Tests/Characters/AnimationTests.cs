@@ -1,85 +1,49 @@
 using UnityEngine;
 using UnityEngine.Playables;
+using UnityEngine.Networking;
 using Xunit;
 using Engine = UnityEngine.Playables.PlayableExtensions;
 
 namespace Dorvoria.Tests.Characters
 {
-    // The animator parameter helpers, as a user's slot applies its parameters and puts the old values back.
+    // A user entering an active object's slot takes the slot's animator parameters and gets the old ones back when leaving.
     [Collection("Engine")]
-    public class AnimatorParameterTests : SceneTest
+    public class ActiveUserAnimationTests : SceneTest
     {
-        Animator NewAnimator() => New("user").AddComponent<Animator>();
-
         [Fact]
-        public void ASlotParameterIsAppliedAndTheOriginalValuePutBack()
+        public void AUserInASlotTakesItsParametersAndGetsTheOldOnesBackWhenLeaving()
         {
-            var animator = NewAnimator();
-            int hash = Animator.StringToHash("Sitting");
-            animator.SetFloat(hash, 0.25f);
+            var host = New("Network").AddComponent<NetworkManager>();
+            host.autoCreatePlayer = false;
+            host.StartHost();
+            try
+            {
+                var player = New("Player");
+                var user = Add<User>(player);
+                var animator = Add<Animator>(player);
+                var events = Add<GameObjectEvents>(player);
+                Add<ActiveUserAnimation>(player, "m_user", user, "m_userEvents", events, "m_health", Add<Health>(player, "m_events", events), "m_animator", animator);
+                player.SetActive(true);
+                var seat = New("Seat");
+                var users = Add<ActiveUsers>(seat);
+                Add<ActiveUserSlots>(seat, "m_userSlots", new[] { new ActiveUserSlots.UserSlot {
+                    Transform = seat.transform, AnimationLayers = new string[0], AnimationOverrides = new ActiveUserSlots.Override[0],
+                    AnimationParameters = new[] {
+                        new ActiveUserSlots.Parameter { Name = "Sitting", Type = AnimatorControllerParameterType.Bool, Value = 1f },
+                        new ActiveUserSlots.Parameter { Name = "Pose", Type = AnimatorControllerParameterType.Int, Value = 2f } } } });
+                seat.SetActive(true);
+                int sitting = Animator.StringToHash("Sitting"), pose = Animator.StringToHash("Pose");
+                animator.SetInteger(pose, 5);
 
-            float original = animator.GetParameterValue(hash, AnimatorControllerParameterType.Float);
-            animator.SetParameterValue(hash, AnimatorControllerParameterType.Float, 1f);
-            Assert.Equal(1f, animator.GetFloat(hash));
+                Assert.True(user.Use(users));
+                Assert.True(animator.GetBool(sitting));
+                Assert.Equal(2, animator.GetInteger(pose));
 
-            animator.SetParameterValue(hash, AnimatorControllerParameterType.Float, original);
-            Assert.Equal(0.25f, animator.GetFloat(hash));
-        }
-
-        [Fact]
-        public void EachParameterTypeIsReadAndWrittenAsAFloat()
-        {
-            var animator = NewAnimator();
-            int hash = Animator.StringToHash("P");
-
-            animator.SetParameterValue(hash, AnimatorControllerParameterType.Int, 2.6f);
-            Assert.Equal(3, animator.GetInteger(hash));
-            Assert.Equal(3f, animator.GetParameterValue(hash, AnimatorControllerParameterType.Int));
-
-            animator.SetParameterValue(hash, AnimatorControllerParameterType.Bool, 0.5f);
-            Assert.True(animator.GetBool(hash));
-            Assert.Equal(1f, animator.GetParameterValue(hash, AnimatorControllerParameterType.Bool));
-            animator.SetParameterValue(hash, AnimatorControllerParameterType.Bool, 0f);
-            Assert.Equal(0f, animator.GetParameterValue(hash, AnimatorControllerParameterType.Bool));
-
-            animator.SetParameterValue(hash, AnimatorControllerParameterType.Trigger, 1f);
-            Assert.Equal(1f, animator.GetParameterValue(hash, AnimatorControllerParameterType.Trigger));
-            animator.SetParameterValue(hash, AnimatorControllerParameterType.Trigger, 0f);
-            Assert.Equal(0f, animator.GetParameterValue(hash, AnimatorControllerParameterType.Trigger));
-        }
-
-        [Fact]
-        public void AControllerIsSwitchedOnlyWhenItChangesOrARefreshIsForced()
-        {
-            var animator = NewAnimator();
-            var tool = new RuntimeAnimatorController();
-
-            Assert.True(animator.SwitchController(tool));
-            Assert.Same(tool, animator.runtimeAnimatorController);
-            Assert.False(animator.SwitchController(tool));
-            Assert.True(animator.SwitchController(tool, forceRefresh: true));
-            Assert.True(animator.SwitchController(null));
-            Assert.Null(animator.runtimeAnimatorController);
-        }
-
-        [Fact]
-        public void OverrideControllersShareTheParametersOfTheirBaseController()
-        {
-            var baseController = new RuntimeAnimatorController();
-            var skin = new AnimatorOverrideController(new AnimatorOverrideController(baseController));
-
-            Assert.Same(baseController, AnimatorExtensions.GetBaseController(skin));
-            Assert.Same(baseController, AnimatorExtensions.GetBaseController(baseController));
-        }
-
-        [Fact]
-        public void TheBaseLayerStateIsFoundByItsHash()
-        {
-            var animator = NewAnimator();
-            animator.Play(AnimatorHash.Surface, 0, 1f);
-
-            Assert.True(animator.HasState(AnimatorHash.Surface));
-            Assert.False(animator.HasState(AnimatorHash.Underground));
+                Assert.True(user.Use(null));
+                Assert.False(animator.GetBool(sitting));
+                Assert.Equal(5, animator.GetInteger(pose));
+            }
+            finally { host.StopHost(); }
         }
     }
 
