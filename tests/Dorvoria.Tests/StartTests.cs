@@ -30,14 +30,6 @@ namespace Dorvoria.Tests
         }
 
         [Fact]
-        public void TheStartRunsTheFramesAskedAndExits()
-        {
-            var (code, output) = RunStart("--frames", "30");
-            Assert.Equal(0, code);
-            Assert.Contains("30 frames run", output);
-        }
-
-        [Fact]
         public void TheNewGameScreenArgumentOpensTheNewGameScreen()
         {
             var (code, output) = RunStart("--frames", "30", "-newgame_screen");

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using Rock.Text;
 using System.Threading;
+using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
@@ -86,15 +87,23 @@ namespace Dorvoria.Tests.Rock1
         }
 
         [Fact]
-        public void CogHuntEndsAfterItsDurationThenCoolsDown()
+        public void TheCooldownHudShowsAfterAHuntUntilANewOneCanStart()
         {
             var hunt = Add<CogHunt>(New("Hunt"), "m_duration", 1f, "m_cooldownDuration", 1f);
+            var hud = New("Hud");
+            var message = New("Message", hud);
+            message.SetActive(false);
+            var timer = Add<TextMeshProUGUI>(New("Timer", hud));
+            Add<HudCogHuntCooldown>(hud, "m_cooldownMessage", message, "m_cooldownField", timer.gameObject, "m_cooldownTimer", timer);
             hunt.gameObject.SetActive(true);
+            hud.SetActive(true);
             Assert.True(hunt.TryStart()); // never started: its start time is GameTime.MinValue
             RunFrames(65);
-            Assert.False(CogHunt.IsActive);
+            Assert.True(message.activeSelf);
+            Assert.Equal("0:00", timer.text);
             Assert.False(hunt.TryStart());
             RunFrames(60);
+            Assert.False(message.activeSelf);
             Assert.True(hunt.TryStart());
         }
 

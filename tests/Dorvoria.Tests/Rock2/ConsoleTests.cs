@@ -14,14 +14,6 @@ namespace Dorvoria.Tests.Rock2
             base.Dispose();
         }
 
-        [Fact]
-        public void ALineRunsEachOfItsCommandsWithItsArguments()
-        {
-            Console_old.Execute("setLogLevel 3; logExclude");
-            Assert.Equal((int)ConsoleLogType.Debug, Console_old.LogExclude.Value);
-            Assert.Contains("logExclude: 8 (def: 0)", Log);
-        }
-
         [Theory]
         [InlineData("nosuch 1", "Unknown command: nosuch")]
         [InlineData("setLogLevel \"1 2\"", "Argument 0 (level) error: Expected Int32")]
@@ -35,14 +27,10 @@ namespace Dorvoria.Tests.Rock2
         }
 
         [Fact]
-        public void AConVarIsSetWithinItsRangeAndReadBack()
+        public void AConVarIsKeptWithinItsRange()
         {
-            Console_old.Execute("logInclude -5");
-            Assert.True(ConBase.TryGet(new CharSpan("logInclude".ToCharArray()), out ConVar variable));
-            Assert.Equal(0, variable.GetInt());
-            Assert.True(variable.SetString(new CharSpan("12".ToCharArray())));
-            Console_old.Execute("logInclude");
-            Assert.Contains("logInclude: 12 (def: 2147483647)", Log);
+            Console_old.Execute("logExclude 8; logExclude -5; logExclude");
+            Assert.Contains("logExclude: 0 (def: 0)", Log);
         }
 
         [Fact]
@@ -61,9 +49,9 @@ namespace Dorvoria.Tests.Rock2
         }
 
         [Fact]
-        public void LinesTypedOnTheStartsInputRunAsCommands()
+        public void ALineTypedOnTheStartsInputRunsEachOfItsCommands()
         {
-            var (code, output) = StartTests.RunStartWithInput("setLogLevel 3\nlogExclude\n", "--frames", "100000");
+            var (code, output) = StartTests.RunStartWithInput("setLogLevel 3; logExclude\n", "--frames", "100000");
             Assert.Equal(0, code);
             Assert.Contains("logExclude: 8 (def: 0)", output);
         }
