@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -17,14 +16,7 @@ namespace Dorvoria.Tests.Items
 
         protected T Asset<T>(params object[] fields) where T : ScriptableObject
         {
-            var asset = ScriptableObject.CreateInstance<T>();
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                FieldInfo field = null;
-                for (var type = typeof(T); field == null; type = type.BaseType)
-                    field = type.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                field.SetValue(asset, fields[i + 1]);
-            }
+            var asset = Set(ScriptableObject.CreateInstance<T>(), fields);
             m_assets.Add(asset);
             return asset;
         }

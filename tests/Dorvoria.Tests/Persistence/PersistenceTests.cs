@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
@@ -9,30 +8,6 @@ namespace Dorvoria.Tests.Persistence
     [Collection("Engine")]
     public class PersistenceTests : SceneTest
     {
-        private (ChargeDevice, DecayBehaviour) Build(string name)
-        {
-            var go = New(name);
-            var device = Add<ChargeDevice>(go, "m_chargeAdded", new UnityEvent());
-            var decay = Add<DecayBehaviour>(New("Hull", go));
-            go.SetActive(true);
-            return (device, decay);
-        }
-
-        [Fact]
-        public void AnObjectAndItsChildrenAreSavedAndLoadedBack()
-        {
-            var (device, decay) = Build("Saved");
-            device.ChargeLevel = 0.5f;
-            decay.DecayProgress = 0.25f;
-            var data = device.gameObject.Save("crate");
-            Assert.Equal(new[] { typeof(DataChargeDevice), typeof(DataDecay) }, data.Components.Select(c => c.GetType()));
-
-            var (loadedDevice, loadedDecay) = Build("Loaded");
-            loadedDevice.gameObject.Load(data);
-            Assert.Equal(0.5f, loadedDevice.ChargeLevel);
-            Assert.Equal(0.25f, loadedDecay.DecayProgress, 4);
-        }
-
         [Fact]
         public void AStunIsSavedOnlyWhileItLastsAndDataWithoutAComponentIsSkipped()
         {

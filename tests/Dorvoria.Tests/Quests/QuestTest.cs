@@ -65,18 +65,6 @@ namespace Dorvoria.Tests.Quests
 
         protected T Asset<T>(params object[] fields) where T : ScriptableObject => Set(Track(ScriptableObject.CreateInstance<T>()), fields);
 
-        protected static T Set<T>(T target, params object[] fields)
-        {
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                FieldInfo field = null;
-                for (var type = target.GetType(); field == null; type = type.BaseType)
-                    field = type.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                field.SetValue(target, fields[i + 1]);
-            }
-            return target;
-        }
-
         // The object of a quest, with its scene id and events; its task is added to it before the quest.
         protected GameObject QuestObject(string name)
         {

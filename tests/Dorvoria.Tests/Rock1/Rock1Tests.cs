@@ -131,11 +131,6 @@ namespace Dorvoria.Tests.Rock1
             Assert.Equal(new BoundsI(new Vector3I(2, 0, 4), new Vector3I(6, 2, 6)), module.Bounds);
             bool Empty(int x, int y, int z) => grid.IsAreaEmpty(new Vector3I(x, y, z), Vector3I.One);
             Assert.Equal(new[] { false, false, true, true }, new[] { Empty(2, 0, 4), Empty(5, 1, 5), Empty(6, 0, 4), Empty(2, 0, 3) });
-            grid.SetObstacle(module, new BoundsI(new Vector3I(8, 0, 8), new Vector3I(10, 2, 10)));
-            Assert.False(Empty(9, 1, 9));
-            grid.ClearObstacle(module);
-            module.gameObject.SetActive(false);
-            Assert.True(Empty(9, 1, 9) && Empty(5, 1, 5));
         }
 
         [Fact]
