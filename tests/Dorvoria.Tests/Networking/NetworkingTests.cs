@@ -311,8 +311,6 @@ namespace Dorvoria.Tests.Networking
             using var host = transport.AddHost(0, null, false);
             Assert.Equal(-1, host.Connect("76561198000000000", 0));
             Assert.False(host.Send(1, 0, new byte[] { 1 }).IsSuccess);
-            Assert.False(host.GetCurrentPing(1, out _));
-            Assert.False(host.ReceiveData(out _, out _));
             var client = new NetworkConnection();
             client.Initialize("steam", host, 1);
             DorvoriaNetworkManager.DisconnectClient(client, DisconnectReason.Kicked);

@@ -45,22 +45,27 @@ namespace Dorvoria.Tests.Rock2
         }
 
         [Fact]
-        public void StoppedPooledInstancesAreReused()
+        public void AModuleListItemReturnsItsModulesViewToThePoolAndTakesItBackForTheNextModule()
         {
-            var root = New("Root");
-            root.SetActive(true);
-            var prefab = Add<PooledPrefab>(New("Effect"));
+            var view = Add<DrillshipModuleViewUi>(New("Turret view", New("Prefabs")));
+            GridModule Turret()
+            {
+                var module = Add<GridModule>(New("Turret"));
+                Add<DrillshipModuleView>(module.gameObject, "m_overrideUiPrefab", view, "m_module", module);
+                return module;
+            }
+            var item = Add<DrillshipModuleWrapperUi>(New("Item"), "m_defaultUi", Add<DrillshipModuleViewUi>(New("Default")));
+            item.gameObject.SetActive(true);
             try
             {
-                var first = prefab.Instantiate(root.transform, Vector3.zero, Quaternion.identity);
-                first.Stop();
-                Assert.False(first.gameObject.activeSelf);
-                var again = prefab.Instantiate(root.transform, Vector3.one, Quaternion.identity);
-                Assert.Same(first, again);
-                Assert.True(again.gameObject.activeSelf);
-                Assert.Equal(Vector3.one, again.transform.position);
-                Assert.NotSame(again, prefab.Instantiate(root.transform, Vector3.zero, Quaternion.identity));
-                Assert.Same(prefab.Pool, PoolContainer.Instance.Pools[prefab]);
+                item.SetData(Turret());
+                var shown = Assert.Single(item.GetComponentsInChildren<DrillshipModuleViewUi>());
+                item.SetData(null);
+                Assert.False(shown.gameObject.activeSelf);
+                var next = Turret();
+                item.SetData(next);
+                Assert.Same(shown, Assert.Single(item.GetComponentsInChildren<DrillshipModuleViewUi>()));
+                Assert.Same(next, shown.Module.Module);
             }
             finally
             {
