@@ -60,8 +60,7 @@ namespace Dorvoria.Tests.Persistence
         [Theory]
         [InlineData(null)]
         [InlineData("{ not a saved game")]
-        [InlineData("{ \"Version\": \"1.18.9\", \"Scene\": \"Tests\" }")]
-        public void AMissingUnreadableOrTooOldSaveIsRefused(string contents)
+        public void AMissingOrUnreadableSaveIsRefused(string contents)
         {
             if (contents != null)
             {

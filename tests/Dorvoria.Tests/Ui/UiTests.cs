@@ -81,18 +81,26 @@ namespace Dorvoria.Tests.Ui
         }
 
         [Fact]
-        public void AScreenGivenAsAPrefabIsOpenedAsOneInstanceUnderTheManager()
+        public void AnIncompatibleLastSaveOpensTheErrorScreenAsOneInstanceUnderTheMenu()
         {
+            var save = new SavedGame("tests-incompatible");
+            Directory.CreateDirectory(SavedGame.Directory);
+            File.WriteAllText(save.Path, "{ \"Version\": \"1.18.9\", \"Scene\": \"Tests\" }");
             var root = New("MainMenu");
             var manager = Add<MainMenuManager>(root);
-            var prefab = Add<UiScreen>(New("Dialog", New("Prefabs")));
+            var error = Add<UiScreen>(New("Incompatible", New("Prefabs")));
+            var load = Add<LoadLastSave>(root, "m_button", Add<Button>(New("Continue", root)), "m_compatibilityError", error);
             root.SetActive(true);
-            var dialog = manager.Open(prefab);
-            Assert.Same(root.transform, dialog.transform.parent);
-            Assert.True(manager.IsOpened(prefab));
-            Assert.True(manager.Close(prefab));
-            Assert.False(dialog.gameObject.activeSelf);
-            Assert.Same(dialog, manager.Open(prefab));
+            try
+            {
+                load.Load();
+                var shown = manager.TopScreen;
+                Assert.Same(root.transform, shown.transform.parent);
+                Assert.True(manager.CloseTop());
+                load.Load();
+                Assert.Same(shown, manager.TopScreen);
+            }
+            finally { save.Delete(); }
         }
 
         [Fact]
