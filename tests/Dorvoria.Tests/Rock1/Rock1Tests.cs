@@ -89,7 +89,7 @@ namespace Dorvoria.Tests.Rock1
         [Fact]
         public void TheCooldownHudShowsAfterAHuntUntilANewOneCanStart()
         {
-            var hunt = Add<CogHunt>(New("Hunt"), "m_duration", 1f, "m_cooldownDuration", 1f);
+            var hunt = Add<CogHunt>(New("Hunt"), "m_duration", 1f, "m_cooldownDuration", 2f);
             var hud = New("Hud");
             var message = New("Message", hud);
             message.SetActive(false);
@@ -100,9 +100,9 @@ namespace Dorvoria.Tests.Rock1
             Assert.True(hunt.TryStart()); // never started: its start time is GameTime.MinValue
             RunFrames(65);
             Assert.True(message.activeSelf);
-            Assert.Equal("0:00", timer.text);
+            Assert.Equal("0:01", timer.text);
             Assert.False(hunt.TryStart());
-            RunFrames(60);
+            RunFrames(120);
             Assert.False(message.activeSelf);
             Assert.True(hunt.TryStart());
         }

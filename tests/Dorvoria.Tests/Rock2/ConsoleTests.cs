@@ -10,7 +10,7 @@ namespace Dorvoria.Tests.Rock2
     {
         public override void Dispose()
         {
-            Console_old.Execute("logInclude 2147483647; logExclude 0");
+            Console_old.Execute("logExclude 0");
             base.Dispose();
         }
 
