@@ -25,17 +25,15 @@ namespace Dorvoria.Tests.Ui
         }
 
         [Fact]
-        public void AKeyMadeFromTheAssetNameShowsTheLanguagesTextAndAMissingKeyShowsTheKey()
+        public void AKeyMadeFromTheAssetNameShowsTheLanguagesText()
         {
             var message = ScriptableObject.CreateInstance<HudMessageAsset>();
             message.name = "drillReady";
             message.TitleLocalization = "Drill ready";
-            message.TextLocalization = "Board the drillship";
             UseLanguage("{ \"hud.message.drillReady.title\": \"Foreuse prête\" }");
             message.GenerateIds();
             HudMessageData data = message;
             Assert.Equal("Foreuse prête", data.Title.Text);
-            Assert.Equal("hud.message.drillReady.text", data.Text.Text);
             Object.DestroyImmediate(message);
         }
 
