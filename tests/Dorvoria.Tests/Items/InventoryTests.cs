@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rock.InventorySystem;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
