@@ -102,6 +102,27 @@ namespace Dorvoria.Tests.Ui
         }
 
         [Fact]
+        public void ASaveIsDeletedWhenItsDeleteDialogIsSubmitted()
+        {
+            var save = new SavedGame("tests-delete");
+            Directory.CreateDirectory(SavedGame.Directory);
+            File.WriteAllText(save.Path, "{}");
+            var root = New("MainMenu");
+            var manager = Add<MainMenuManager>(root);
+            var dialog = Add<UiScreen>(New("DeleteSave", New("Prefabs")));
+            dialog.gameObject.AddComponent<UiDialog>();
+            TextMeshProUGUI Text(string name) => Add<TextMeshProUGUI>(New(name, root));
+            var slot = Add<SaveLoadButton>(New("Slot", New("Slots")), "m_save", save, "DeleteSaveScreen", dialog, "Button", Add<Button>(New("Button", root)),
+                "Name", Text("Name"), "Description", Text("Description"), "Version", Text("Version"), "Hover", Add<UiHover>(New("Hover", root)), "Thumbnail", Add<RawImage>(New("Thumbnail", root)));
+            root.SetActive(true);
+            slot.Delete();
+            Assert.True(save.Exists);
+            manager.TopScreen.GetComponent<UiDialog>().Submit();
+            Assert.False(save.Exists);
+            Assert.Null(manager.TopScreen);
+        }
+
+        [Fact]
         public void ATooltipShowsTheTextItWasGivenWhileThePointerIsOverItsElement()
         {
             var item = New("Category");

@@ -26,8 +26,14 @@ public class UiScreen : MonoBehaviour
     public virtual void OnClose() { }
 }
 
-/// <summary>Dialog screen: holds the action its opener gives for the submit.</summary>
+/// <summary>Dialog screen: its confirm button calls Submit, which runs the action its opener gave and closes the screen.</summary>
 public class UiDialog : MonoBehaviour
 {
     public Action OnSubmit;
+
+    public void Submit()
+    {
+        OnSubmit?.Invoke();
+        GetComponent<UiScreen>().CloseScreen();
+    }
 }
