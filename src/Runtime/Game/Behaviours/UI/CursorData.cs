@@ -29,5 +29,6 @@ public class CursorData : ScriptableObject
         s_current = cursor;
         Cursor.visible = cursor == null || cursor.m_visible;
         Cursor.lockState = cursor != null ? cursor.m_lock : CursorLockMode.None;
+        Cursor.SetCursor(cursor != null ? cursor.m_texture : null, cursor != null ? cursor.m_hotspot : Vector2.zero, CursorMode.Auto);
     }
 }
