@@ -1,6 +1,5 @@
 // Stand-in for the Input System's actions (InputAction, InputActionMap, InputActionAsset, InputActionReference, InputBinding):
-// bindings, paths and overrides are held as data; a caller sets an action's phase with SetPhase, which stamps the frame and
-// raises started/performed/canceled; no device drives an action's value.
+// bindings, paths and overrides are held as data; no device drives an action, so it is never started, performed or canceled.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,8 +16,6 @@ namespace UnityEngine.InputSystem
 
         internal readonly List<InputBinding> m_Bindings = new List<InputBinding>();
         bool m_Enabled;
-        InputActionPhase m_Phase = InputActionPhase.Disabled;
-        int m_PerformedFrame = -1;
 
         public InputAction(string name = null, InputActionType type = default, string binding = null)
         {
@@ -34,46 +31,25 @@ namespace UnityEngine.InputSystem
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
         // No device drives an action: it holds no value or control and is never pressed.
         public InputControl activeControl => null;
-        public InputActionPhase phase => m_Phase;
-        public bool triggered => m_Enabled && m_PerformedFrame == Time.frameCount;
+        public InputActionPhase phase => m_Enabled ? InputActionPhase.Waiting : InputActionPhase.Disabled;
+        public bool triggered => false;
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        public void Enable()
-        {
-            if (m_Enabled) return;
-            m_Enabled = true;
-            m_Phase = InputActionPhase.Waiting;
-        }
+        public void Enable() => m_Enabled = true;
 
-        public void Disable()
-        {
-            if (!m_Enabled) return;
-            if (IsInProgress()) SetPhase(InputActionPhase.Canceled);
-            m_Enabled = false;
-            m_Phase = InputActionPhase.Disabled;
-        }
+        public void Disable() => m_Enabled = false;
 
         public void Dispose() => Disable();
 
         public TValue ReadValue<TValue>() where TValue : struct => default;
 
         public bool IsPressed() => false;
-        public bool IsInProgress() => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
+        public bool IsInProgress() => false;
         public bool WasPressedThisFrame() => false;
         public bool WasReleasedThisFrame() => false;
-
-        // Stand-in: moves the action to phase and raises its callback (Canceled returns it to Waiting afterwards).
-        public void SetPhase(InputActionPhase phase)
-        {
-            if (!m_Enabled) return;
-            if (phase == InputActionPhase.Performed) m_PerformedFrame = Time.frameCount;
-            m_Phase = phase;
-            (phase == InputActionPhase.Started ? started : phase == InputActionPhase.Performed ? performed : phase == InputActionPhase.Canceled ? canceled : null)?.Invoke(default);
-            if (phase == InputActionPhase.Canceled || phase == InputActionPhase.Performed && type != InputActionType.Value) m_Phase = InputActionPhase.Waiting;
-        }
     }
 
     public sealed class InputActionMap
@@ -173,66 +149,37 @@ namespace UnityEngine.InputSystem
             action.m_Bindings[bindingIndex] = binding;
         }
 
-        internal static int GetBindingIndex(this InputAction action, InputBinding bindingMask)
-        {
-            for (int i = 0; i < action.m_Bindings.Count; i++) if (bindingMask.Matches(action.m_Bindings[i])) return i;
-            return -1;
-        }
-
-        // The interactive rebind: the next button pressed (InputSystem.NotifyButtonPress) that passes the filters becomes the binding's override.
+        // The interactive rebind: no device presses a button, so it ends only when completed or cancelled.
         public sealed class RebindingOperation : IDisposable
         {
-            internal static readonly List<RebindingOperation> s_Active = new List<RebindingOperation>();
-            readonly List<InputControl> m_Candidates = new List<InputControl>();
-            readonly List<string> m_Excluded = new List<string>();
-            string m_CancelPath, m_ExpectedControlType;
-            int m_TargetBinding = -1;
-            InputBinding? m_Mask;
-            Action<RebindingOperation> m_OnComplete, m_OnCancel, m_OnPotentialMatch;
+            Action<RebindingOperation> m_OnComplete, m_OnCancel;
 
             public InputAction action { get; private set; }
-            public ReadOnlyArray<InputControl> candidates => new ReadOnlyArray<InputControl>(m_Candidates.ToArray());
+            public ReadOnlyArray<InputControl> candidates => new ReadOnlyArray<InputControl>(Array.Empty<InputControl>());
             bool started;
 
-            public RebindingOperation WithAction(InputAction action) { this.action = action; m_ExpectedControlType ??= action.expectedControlType; return this; }
-            public RebindingOperation WithTargetBinding(int bindingIndex) { m_TargetBinding = bindingIndex; return this; }
-            public RebindingOperation WithExpectedControlType(string layoutName) { m_ExpectedControlType = layoutName; return this; }
-            public RebindingOperation WithControlsExcluding(string path) { m_Excluded.Add(path); return this; }
-            public RebindingOperation WithCancelingThrough(string binding) { m_CancelPath = binding; return this; }
-            public RebindingOperation WithBindingMask(InputBinding? bindingMask) { m_Mask = bindingMask; return this; }
+            public RebindingOperation WithAction(InputAction action) { this.action = action; return this; }
+            public RebindingOperation WithTargetBinding(int bindingIndex) => this;
+            public RebindingOperation WithExpectedControlType(string layoutName) => this;
+            public RebindingOperation WithControlsExcluding(string path) => this;
+            public RebindingOperation WithCancelingThrough(string binding) => this;
+            public RebindingOperation WithBindingMask(InputBinding? bindingMask) => this;
             public RebindingOperation WithMatchingEventsBeingSuppressed(bool value = true) => this;
             public RebindingOperation OnMatchWaitForAnother(float seconds) => this;
-            public RebindingOperation OnPotentialMatch(Action<RebindingOperation> callback) { m_OnPotentialMatch = callback; return this; }
+            public RebindingOperation OnPotentialMatch(Action<RebindingOperation> callback) => this;
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { m_OnComplete = callback; return this; }
             public RebindingOperation OnCancel(Action<RebindingOperation> callback) { m_OnCancel = callback; return this; }
-            public void RemoveCandidate(InputControl control) => m_Candidates.Remove(control);
+            public void RemoveCandidate(InputControl control) { }
 
             public RebindingOperation Start()
             {
                 started = true;
-                if (!s_Active.Contains(this)) s_Active.Add(this);
                 return this;
-            }
-
-            internal void OnControlPressed(InputControl control)
-            {
-                if (m_CancelPath != null && InputControlPath.Matches(m_CancelPath, control)) { Cancel(); return; }
-                if (m_Excluded.Any(p => InputControlPath.Matches(p, control))) return;
-                if (!string.IsNullOrEmpty(m_ExpectedControlType) && !InputSystem.IsLayoutOrBase(control.layout, m_ExpectedControlType)) return;
-                if (!m_Candidates.Contains(control)) m_Candidates.Add(control);
-                m_OnPotentialMatch?.Invoke(this);
-                if (started && m_Candidates.Count > 0) Complete();
             }
 
             public void Complete()
             {
                 if (!started) return;
-                var selected = m_Candidates.FirstOrDefault();
-                if (selected != null)
-                {
-                    int index = m_TargetBinding >= 0 ? m_TargetBinding : m_Mask.HasValue ? action.GetBindingIndex(m_Mask.Value) : 0;
-                    if (index >= 0 && index < action.m_Bindings.Count) action.ApplyBindingOverride(index, InputControlPath.ToBindingPath(selected));
-                }
                 Finish();
                 m_OnComplete?.Invoke(this);
             }
@@ -244,13 +191,12 @@ namespace UnityEngine.InputSystem
                 m_OnCancel?.Invoke(this);
             }
 
-            void Finish() { started = false; s_Active.Remove(this); }
+            void Finish() => started = false;
 
             public RebindingOperation Reset()
             {
                 Finish();
-                action = null; m_TargetBinding = -1; m_Mask = null; m_CancelPath = m_ExpectedControlType = null;
-                m_Candidates.Clear(); m_Excluded.Clear();
+                action = null;
                 return this;
             }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Input System's controls and devices (InputControl, ButtonControl, KeyControl, AxisControl, Vector2Control,
-// Keyboard, Mouse, Pointer, Gamepad, Joystick): each control holds a value that a caller sets with SetValue; presses are stamped with the frame.
+// Keyboard, Mouse, Pointer, Gamepad, Joystick): each control holds a value; no device presses a button.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -181,20 +181,9 @@ namespace UnityEngine.InputSystem.Controls
 
     public class ButtonControl : AxisControl
     {
-        int m_PressedFrame = -1;
         public ButtonControl() { m_Layout = "Button"; clamp = Clamp.BeforeNormalize; }
         public bool isPressed => value >= InputSystem.settings.defaultButtonPressPoint;
-        public bool wasPressedThisFrame => m_PressedFrame == Time.frameCount;
-
-        public override void SetValue(float value)
-        {
-            bool was = isPressed;
-            base.SetValue(value);
-            if (isPressed == was) return;
-            if (was) return;
-            m_PressedFrame = Time.frameCount;
-            InputSystem.NotifyButtonPress(this);
-        }
+        public bool wasPressedThisFrame => false;
     }
 
     public class KeyControl : ButtonControl

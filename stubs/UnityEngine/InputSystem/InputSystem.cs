@@ -73,21 +73,9 @@ namespace UnityEngine.InputSystem
         public static InputControlLayout LoadLayout<TControl>() where TControl : InputControl
             => LoadLayout(s_Layouts.FirstOrDefault(l => l.Value.create().GetType() == typeof(TControl)).Key ?? typeof(TControl).Name);
 
-        internal static void NotifyButtonPress(ButtonControl control)
-        {
-            foreach (var op in InputActionRebindingExtensions.RebindingOperation.s_Active.ToArray()) op.OnControlPressed(control);
-            if (control.device == null || control.device.added) s_AnyButton.Notify(control);
-        }
-
         sealed class AnyButtonObservable : IObservable<InputControl>
         {
-            readonly List<IObserver<InputControl>> m_Observers = new List<IObserver<InputControl>>();
-            public void Notify(InputControl control) { foreach (var o in m_Observers.ToArray()) o.OnNext(control); }
-            public IDisposable Subscribe(IObserver<InputControl> observer)
-            {
-                m_Observers.Add(observer);
-                return new Unsubscriber(() => m_Observers.Remove(observer));
-            }
+            public IDisposable Subscribe(IObserver<InputControl> observer) => new Unsubscriber(null);
         }
 
         sealed class Unsubscriber : IDisposable
@@ -124,21 +112,6 @@ namespace UnityEngine.InputSystem
             if (!DeviceMatches(head, device)) return null;
             return slash < 0 ? device : TryFindChild(device, path, slash + 1);
         }
-
-        public static bool Matches(string expected, InputControl control)
-        {
-            var device = control.device;
-            if (device == null) return false;
-            var found = TryFindControl(device, expected);
-            if (found == control) return true;
-            if (!expected.Contains('*')) return false;
-            var rel = control.path.Substring(device.path.Length + 1);
-            int slash = expected.IndexOf(Separator, 1);
-            return slash > 0 && DeviceMatches(expected.Substring(0, slash), device) && NameMatches(expected.Substring(slash + 1), rel);
-        }
-
-        internal static string ToBindingPath(InputControl control) => control.device == null ? control.path
-            : $"<{control.device.layout}>{control.path.Substring(control.device.path.Length)}";
 
         public static string ToHumanReadableString(string path, InputBinding.DisplayStringOptions options = default, InputControl control = null)
         {
