@@ -14,16 +14,13 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13 }
 
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
@@ -43,23 +40,15 @@ namespace UnityEngine
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static string persistentDataPath => Folder("PersistentData", true);
 
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+        public static void OpenURL(string url) { }
         public static void Quit() => PlayerLoopRunner.RequestQuit();
-
-        internal static bool AllowQuit() => wantsToQuit == null || wantsToQuit.GetInvocationList().Cast<Func<bool>>().All(f => f());
-
-        internal static void RaiseQuitting()
-        {
-            try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
-            PlayerPrefs.Save();
-        }
 
         [ThreadStatic] private static bool t_InLog;
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             if (t_InLog) return;
             t_InLog = true;
-            try { logMessageReceived?.Invoke(condition, stackTrace, type); logMessageReceivedThreaded?.Invoke(condition, stackTrace, type); }
+            try { logMessageReceived?.Invoke(condition, stackTrace, type); }
             catch (Exception) { }
             finally { t_InLog = false; }
         }
@@ -142,12 +131,10 @@ namespace UnityEngine
             (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
         }
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            var o = JsonConvert.DeserializeObject(json, type, s_Settings);
+            if (string.IsNullOrEmpty(json)) return default;
+            var o = JsonConvert.DeserializeObject<T>(json, s_Settings);
             (o as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return o;
         }

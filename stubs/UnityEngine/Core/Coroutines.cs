@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (YieldInstruction, Coroutine, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame,
-// WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction, AsyncOperation, ResourceRequest, AssetBundle and its
-// requests): what a coroutine can wait on; the frame loop (PlayerLoopRunner) resumes them.
+// WaitForFixedUpdate, CustomYieldInstruction, AsyncOperation, AssetBundle and its requests): what a coroutine can wait
+// on; the frame loop (PlayerLoopRunner) resumes them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,35 +35,32 @@ namespace UnityEngine
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
+        public void Reset() { }
     }
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         private double m_WaitUntil = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        private readonly float m_WaitTime;
+        public WaitForSecondsRealtime(float time) { m_WaitTime = time; }
         public override bool keepWaiting
         {
             get
             {
-                if (m_WaitUntil < 0) m_WaitUntil = Time.realtimeSinceStartupAsDouble + waitTime;
+                if (m_WaitUntil < 0) m_WaitUntil = Time.realtimeSinceStartupAsDouble + m_WaitTime;
                 bool wait = Time.realtimeSinceStartupAsDouble < m_WaitUntil;
                 if (!wait) m_WaitUntil = -1;
                 return wait;
             }
         }
-        public override void Reset() => m_WaitUntil = -1;
     }
 
     public class AsyncOperation : YieldInstruction
     {
         private Action<AsyncOperation> m_Completed;
         internal Action m_OnComplete;
-        internal bool m_WaitsForActivation;
         public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : m_WaitsForActivation && !allowSceneActivation ? 0.9f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
+        public float progress => isDone ? 1f : 0f;
 
         public event Action<AsyncOperation> completed
         {
@@ -71,17 +68,15 @@ namespace UnityEngine
             remove => m_Completed -= value;
         }
 
-        internal AsyncOperation() { }
-        internal AsyncOperation(Action onComplete, bool waitsForActivation)
+        internal AsyncOperation(Action onComplete)
         {
-            m_OnComplete = onComplete; m_WaitsForActivation = waitsForActivation;
+            m_OnComplete = onComplete;
             PlayerLoopRunner.QueueOperation(this);
         }
 
         internal bool TryComplete()
         {
             if (isDone) return true;
-            if (m_WaitsForActivation && !allowSceneActivation) return false;
             m_OnComplete?.Invoke();
             isDone = true;
             var c = m_Completed; m_Completed = null;
@@ -90,26 +85,19 @@ namespace UnityEngine
         }
     }
 
-    public class ResourceRequest : AsyncOperation
-    {
-        internal Object m_Asset;
-        internal ResourceRequest(Object asset) : base(null, false) { m_Asset = asset; }
-    }
-
     public class AssetBundleCreateRequest : AsyncOperation
     {
-        internal AssetBundleCreateRequest(AssetBundle bundle) : base(null, false) { assetBundle = bundle; }
+        internal AssetBundleCreateRequest(AssetBundle bundle) : base(null) { assetBundle = bundle; }
         public AssetBundle assetBundle { get; }
     }
 
-    public class AssetBundleRequest : ResourceRequest
+    public class AssetBundleRequest : AsyncOperation
     {
-        internal AssetBundleRequest(Object[] assets) : base(assets.Length > 0 ? assets[0] : null) { allAssets = assets; }
+        internal AssetBundleRequest(Object[] assets) : base(null) { allAssets = assets; }
         public Object[] allAssets { get; }
     }
 
-    // Asset bundles are Unity's own archive format, which the stand-in cannot read: opening one fails as Unity does
-    // when the archive cannot be opened (an error logged, null returned).
+    // Asset bundles are Unity's own archive format, which the stand-in cannot read: opening one logs an error and returns null.
     public class AssetBundle : Object
     {
         private AssetBundle() { }

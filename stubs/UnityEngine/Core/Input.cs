@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine (the old UnityEngine.Input, KeyCode, Screen, Resolution, FullScreenMode, Cursor,
 // CursorLockMode, SystemInfo): state only; no device is attached, so no key or button is ever down.
-using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -21,15 +19,14 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
-        public static Vector3 mousePosition { get; internal set; }
+        public static Vector3 mousePosition => Vector3.zero;
         public static bool anyKeyDown => false;
-        public static bool GetKey(KeyCode key) => s_Held.Contains(key);
+        public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => s_Held.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButton(int button) => false;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
 
     public struct RefreshRate
     {
@@ -57,13 +54,16 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { s_Resolution = new Resolution { width = width, height = height, refreshRateRatio = s_Rate }; fullScreenMode = fullscreenMode; }
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
+
+    public enum CursorMode { Auto }
 
     public static class SystemInfo
     {

@@ -1,6 +1,5 @@
 // Stand-in for the Input System's actions (InputAction, InputActionMap, InputActionAsset, InputActionReference, InputBinding):
-// bindings, paths and overrides are held as data; a caller sets an action's phase with SetPhase, which stamps the frame and
-// raises started/performed/canceled.
+// bindings, paths and overrides are held as data; no device drives an action, so it is never started, performed or canceled.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,24 +7,15 @@ using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
     public sealed class InputAction : IDisposable
     {
-        public struct CallbackContext
-        {
-            internal InputAction m_Action;
-            internal InputActionPhase m_Phase;
-        }
+        public struct CallbackContext { }
 
-        internal InputActionMap m_ActionMap;
         internal readonly List<InputBinding> m_Bindings = new List<InputBinding>();
-        object m_Value;
-        InputControl m_ActiveControl;
-        bool m_Enabled, m_Pressed;
-        InputActionPhase m_Phase = InputActionPhase.Disabled;
-        int m_PerformedFrame = -1, m_PressedFrame = -1, m_ReleasedFrame = -1;
+        bool m_Enabled;
 
         public InputAction(string name = null, InputActionType type = default, string binding = null)
         {
@@ -39,72 +29,32 @@ namespace UnityEngine.InputSystem
         public Guid id { get; } = Guid.NewGuid();
         public string expectedControlType { get; set; }
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
-        public InputControl activeControl => m_ActiveControl;
-        public InputActionPhase phase => m_Phase;
-        public bool triggered => m_Enabled && m_PerformedFrame == Time.frameCount;
+        // No device drives an action: it holds no value or control and is never pressed.
+        public InputControl activeControl => null;
+        public InputActionPhase phase => m_Enabled ? InputActionPhase.Waiting : InputActionPhase.Disabled;
+        public bool triggered => false;
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        public void Enable()
-        {
-            if (m_Enabled) return;
-            m_Enabled = true;
-            m_Phase = InputActionPhase.Waiting;
-        }
+        public void Enable() => m_Enabled = true;
 
-        public void Disable()
-        {
-            if (!m_Enabled) return;
-            if (IsInProgress()) SetPhase(InputActionPhase.Canceled);
-            m_Enabled = false;
-            m_Phase = InputActionPhase.Disabled;
-            m_Value = null;
-            m_ActiveControl = null;
-            m_Pressed = false;
-        }
+        public void Disable() => m_Enabled = false;
 
         public void Dispose() => Disable();
 
-        public TValue ReadValue<TValue>() where TValue : struct
-        {
-            switch (m_Enabled ? m_Value : null)
-            {
-                case null: return default;
-                case TValue v: return v;
-                case bool b when typeof(TValue) == typeof(float): return (TValue)(object)(b ? 1f : 0f);
-                case IConvertible c when typeof(TValue).IsPrimitive: return (TValue)Convert.ChangeType(c, typeof(TValue));
-                default: throw new InvalidOperationException($"Cannot read value of type '{typeof(TValue).Name}' from action '{name}' holding a '{m_Value.GetType().Name}'");
-            }
-        }
+        public TValue ReadValue<TValue>() where TValue : struct => default;
 
-        public bool IsPressed() => m_Enabled && m_Pressed;
-        public bool IsInProgress() => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
-        public bool WasPressedThisFrame() => m_Enabled && m_PressedFrame == Time.frameCount;
-        public bool WasReleasedThisFrame() => m_Enabled && m_ReleasedFrame == Time.frameCount;
-
-        // Stand-in: moves the action to phase and raises its callback (Canceled returns it to Waiting afterwards).
-        public void SetPhase(InputActionPhase phase)
-        {
-            if (!m_Enabled) return;
-            if (phase == InputActionPhase.Performed) m_PerformedFrame = Time.frameCount;
-            m_Phase = phase;
-            var context = new CallbackContext { m_Action = this, m_Phase = phase };
-            (phase == InputActionPhase.Started ? started : phase == InputActionPhase.Performed ? performed : phase == InputActionPhase.Canceled ? canceled : null)?.Invoke(context);
-            if (phase == InputActionPhase.Canceled) { m_Phase = InputActionPhase.Waiting; m_Value = null; }
-            else if (phase == InputActionPhase.Performed && type != InputActionType.Value && !m_Pressed) m_Phase = InputActionPhase.Waiting;
-        }
-
-        public override string ToString() => m_ActionMap != null ? $"{m_ActionMap.name}/{name}" : name;
+        public bool IsPressed() => false;
+        public bool IsInProgress() => false;
+        public bool WasPressedThisFrame() => false;
+        public bool WasReleasedThisFrame() => false;
     }
 
     public sealed class InputActionMap
     {
         internal readonly List<InputAction> m_Actions = new List<InputAction>();
-
-        public InputActionMap(string name = null) { this.name = name; }
-        public string name { get; }
         public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions.ToArray());
     }
 
@@ -120,7 +70,7 @@ namespace UnityEngine.InputSystem
     {
         InputAction m_Action;
         public InputAction action => m_Action;
-        public void Set(InputAction action) { m_Action = action; name = action?.ToString(); }
+        public void Set(InputAction action) { m_Action = action; name = action?.name; }
         public static InputActionReference Create(InputAction action) { var reference = CreateInstance<InputActionReference>(); reference.Set(action); return reference; }
         public static implicit operator InputAction(InputActionReference reference) => reference?.action;
     }
@@ -129,7 +79,7 @@ namespace UnityEngine.InputSystem
     public struct InputBinding : IEquatable<InputBinding>
     {
         [Flags]
-        public enum DisplayStringOptions { DontUseShortDisplayNames = 1, DontOmitDevice = 2, DontIncludeInteractions = 4, IgnoreBindingOverrides = 8 }
+        public enum DisplayStringOptions { DontUseShortDisplayNames = 1, DontOmitDevice = 2, IgnoreBindingOverrides = 8 }
         [Flags] internal enum Flags { None = 0, Composite = 1, PartOfComposite = 2 }
 
         public const char Separator = ';';
@@ -199,68 +149,37 @@ namespace UnityEngine.InputSystem
             action.m_Bindings[bindingIndex] = binding;
         }
 
-        internal static int GetBindingIndex(this InputAction action, InputBinding bindingMask)
-        {
-            for (int i = 0; i < action.m_Bindings.Count; i++) if (bindingMask.Matches(action.m_Bindings[i])) return i;
-            return -1;
-        }
-
-        // Stand-in for the interactive rebind: while started it takes the next button a caller presses (InputSystem.NotifyButtonPress)
-        // as the candidate, runs the filters and callbacks, and on completion writes the candidate's path as the binding's override.
+        // The interactive rebind: no device presses a button, so it ends only when completed or cancelled.
         public sealed class RebindingOperation : IDisposable
         {
-            internal static readonly List<RebindingOperation> s_Active = new List<RebindingOperation>();
-            readonly List<InputControl> m_Candidates = new List<InputControl>();
-            readonly List<string> m_Excluded = new List<string>();
-            string m_CancelPath, m_ExpectedControlType;
-            int m_TargetBinding = -1;
-            InputBinding? m_Mask;
-            Action<RebindingOperation> m_OnComplete, m_OnCancel, m_OnPotentialMatch;
+            Action<RebindingOperation> m_OnComplete, m_OnCancel;
 
             public InputAction action { get; private set; }
-            public ReadOnlyArray<InputControl> candidates => new ReadOnlyArray<InputControl>(m_Candidates.ToArray());
+            public ReadOnlyArray<InputControl> candidates => new ReadOnlyArray<InputControl>(Array.Empty<InputControl>());
             bool started;
 
-            public RebindingOperation WithAction(InputAction action) { this.action = action; m_ExpectedControlType ??= action.expectedControlType; return this; }
-            public RebindingOperation WithTargetBinding(int bindingIndex) { m_TargetBinding = bindingIndex; return this; }
-            public RebindingOperation WithExpectedControlType(string layoutName) { m_ExpectedControlType = layoutName; return this; }
-            public RebindingOperation WithControlsExcluding(string path) { m_Excluded.Add(path); return this; }
-            public RebindingOperation WithCancelingThrough(string binding) { m_CancelPath = binding; return this; }
-            public RebindingOperation WithBindingMask(InputBinding? bindingMask) { m_Mask = bindingMask; return this; }
+            public RebindingOperation WithAction(InputAction action) { this.action = action; return this; }
+            public RebindingOperation WithTargetBinding(int bindingIndex) => this;
+            public RebindingOperation WithExpectedControlType(string layoutName) => this;
+            public RebindingOperation WithControlsExcluding(string path) => this;
+            public RebindingOperation WithCancelingThrough(string binding) => this;
+            public RebindingOperation WithBindingMask(InputBinding? bindingMask) => this;
             public RebindingOperation WithMatchingEventsBeingSuppressed(bool value = true) => this;
             public RebindingOperation OnMatchWaitForAnother(float seconds) => this;
-            public RebindingOperation OnPotentialMatch(Action<RebindingOperation> callback) { m_OnPotentialMatch = callback; return this; }
+            public RebindingOperation OnPotentialMatch(Action<RebindingOperation> callback) => this;
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { m_OnComplete = callback; return this; }
             public RebindingOperation OnCancel(Action<RebindingOperation> callback) { m_OnCancel = callback; return this; }
-            public void RemoveCandidate(InputControl control) => m_Candidates.Remove(control);
+            public void RemoveCandidate(InputControl control) { }
 
             public RebindingOperation Start()
             {
-                if (action == null) throw new InvalidOperationException("Must set action to rebind");
                 started = true;
-                if (!s_Active.Contains(this)) s_Active.Add(this);
                 return this;
-            }
-
-            internal void OnControlPressed(InputControl control)
-            {
-                if (m_CancelPath != null && InputControlPath.Matches(m_CancelPath, control)) { Cancel(); return; }
-                if (m_Excluded.Any(p => InputControlPath.Matches(p, control))) return;
-                if (!string.IsNullOrEmpty(m_ExpectedControlType) && !InputSystem.IsLayoutOrBase(control.layout, m_ExpectedControlType)) return;
-                if (!m_Candidates.Contains(control)) m_Candidates.Add(control);
-                m_OnPotentialMatch?.Invoke(this);
-                if (started && m_Candidates.Count > 0) Complete();
             }
 
             public void Complete()
             {
                 if (!started) return;
-                var selected = m_Candidates.FirstOrDefault();
-                if (selected != null)
-                {
-                    int index = m_TargetBinding >= 0 ? m_TargetBinding : m_Mask.HasValue ? action.GetBindingIndex(m_Mask.Value) : 0;
-                    if (index >= 0 && index < action.m_Bindings.Count) action.ApplyBindingOverride(index, InputControlPath.ToBindingPath(selected));
-                }
                 Finish();
                 m_OnComplete?.Invoke(this);
             }
@@ -272,13 +191,12 @@ namespace UnityEngine.InputSystem
                 m_OnCancel?.Invoke(this);
             }
 
-            void Finish() { started = false; s_Active.Remove(this); }
+            void Finish() => started = false;
 
             public RebindingOperation Reset()
             {
                 Finish();
-                action = null; m_TargetBinding = -1; m_Mask = null; m_CancelPath = m_ExpectedControlType = null;
-                m_Candidates.Clear(); m_Excluded.Clear();
+                action = null;
                 return this;
             }
 

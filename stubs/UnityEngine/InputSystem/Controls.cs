@@ -1,5 +1,5 @@
 // Stand-in for the Input System's controls and devices (InputControl, ButtonControl, KeyControl, AxisControl, Vector2Control,
-// Keyboard, Mouse, Pointer, Gamepad, Joystick): each control holds a value that a caller sets with SetValue; presses are stamped with the frame.
+// Keyboard, Mouse, Pointer, Gamepad, Joystick): each control holds a value; no device presses a button.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -88,11 +88,11 @@ namespace UnityEngine.InputSystem
                 string n = key.ToString();
                 string display = n.StartsWith("Digit") ? n.Substring(5) : n.Length == 1 ? n : System.Text.RegularExpressions.Regex.Replace(n, "(?<=[a-z0-9])(?=[A-Z])", " ");
                 string controlName = n.StartsWith("Digit") ? n.Substring(5) : char.ToLowerInvariant(n[0]) + n.Substring(1);
-                m_Keys[(int)key - 1] = Add(new KeyControl { keyCode = key }, controlName, display);
+                m_Keys[(int)key - 1] = Add(new KeyControl(), controlName, display);
             }
         }
 
-        public KeyControl this[Key key] => key > Key.None && key <= Key.OEM5 ? m_Keys[(int)key - 1] : throw new ArgumentOutOfRangeException(nameof(key));
+        public KeyControl this[Key key] => m_Keys[(int)key - 1];
         public KeyControl enterKey => this[Key.Enter];
         public KeyControl escapeKey => this[Key.Escape];
         public KeyControl hKey => this[Key.H];
@@ -109,12 +109,10 @@ namespace UnityEngine.InputSystem
         public Pointer()
         {
             position = Add(new Vector2Control(), "position", "Position");
-            delta = Add(new Vector2Control(), "delta", "Delta");
-            press = Add(new ButtonControl(), "press", "Press");
+            Add(new Vector2Control(), "delta", "Delta");
+            Add(new ButtonControl(), "press", "Press");
         }
         public Vector2Control position { get; }
-        public Vector2Control delta { get; }
-        public ButtonControl press { get; }
         public override void MakeCurrent() => current = this;
     }
 
@@ -124,14 +122,13 @@ namespace UnityEngine.InputSystem
         public static new Mouse current { get { InputSystem.Init(); return s_Current; } private set => s_Current = value; }
         public Mouse()
         {
-            scroll = Add(new Vector2Control(), "scroll", "Scroll");
+            Add(new Vector2Control(), "scroll", "Scroll");
             Add(new ButtonControl(), "leftButton", "Left Button", "LMB");
             Add(new ButtonControl(), "rightButton", "Right Button", "RMB");
             Add(new ButtonControl(), "middleButton", "Middle Button", "MMB");
             Add(new ButtonControl(), "forwardButton", "Forward");
             Add(new ButtonControl(), "backButton", "Back");
         }
-        public Vector2Control scroll { get; }
         public void WarpCursorPosition(Vector2 position) => this.position.SetValue(position);
         public override void MakeCurrent() { base.MakeCurrent(); current = this; }
     }
@@ -161,16 +158,15 @@ namespace UnityEngine.InputSystem
         public override void MakeCurrent() => current = this;
     }
 
+    // No joystick is attached (the layout is known, for paths and rebinding filters).
     public class Joystick : InputDevice
     {
-        static Joystick s_Current;
-        public static Joystick current { get { InputSystem.Init(); return s_Current; } private set => s_Current = value; }
+        public static Joystick current => null;
         public Joystick()
         {
             Add(new ButtonControl(), "trigger", "Trigger");
             Add(new Vector2Control(), "stick", "Stick", null, "Stick");
         }
-        public override void MakeCurrent() => current = this;
     }
 }
 
@@ -178,33 +174,21 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class AxisControl : InputControl<float>
     {
-        public enum Clamp { None, BeforeNormalize, AfterNormalize, ToConstantBeforeNormalize }
+        public enum Clamp { None, BeforeNormalize }
         public AxisControl() { m_Layout = "Axis"; }
         public Clamp clamp;
     }
 
     public class ButtonControl : AxisControl
     {
-        int m_PressedFrame = -1;
         public ButtonControl() { m_Layout = "Button"; clamp = Clamp.BeforeNormalize; }
         public bool isPressed => value >= InputSystem.settings.defaultButtonPressPoint;
-        public bool wasPressedThisFrame => m_PressedFrame == Time.frameCount;
-
-        public override void SetValue(float value)
-        {
-            bool was = isPressed;
-            base.SetValue(value);
-            if (isPressed == was) return;
-            if (was) return;
-            m_PressedFrame = Time.frameCount;
-            InputSystem.NotifyButtonPress(this);
-        }
+        public bool wasPressedThisFrame => false;
     }
 
     public class KeyControl : ButtonControl
     {
         public KeyControl() { m_Layout = "Key"; }
-        public Key keyCode { get; set; }
     }
 
     public class Vector2Control : InputControl<Vector2>

@@ -1,5 +1,5 @@
 // Stand-in for the Input System's entry points (InputSystem, InputSettings, InputProcessor, InputControlPath, layouts, ReadOnlyArray,
-// InputSystemUIInputModule): a Keyboard, a Mouse and a Gamepad are present from the start; processors and layouts are registered by name.
+// InputSystemUIInputModule): a Keyboard, a Mouse and a Gamepad are present from the start; layouts are known by name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,7 +28,6 @@ namespace UnityEngine.InputSystem
     public static class InputSystem
     {
         internal static readonly List<InputDevice> s_Devices = new List<InputDevice>();
-        static readonly Dictionary<string, Type> s_Processors = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, (Func<InputControl> create, string baseLayout)> s_Layouts = new Dictionary<string, (Func<InputControl>, string)>(StringComparer.OrdinalIgnoreCase)
         {
             ["Keyboard"] = (() => new Keyboard(), null), ["Pointer"] = (() => new Pointer(), null), ["Mouse"] = (() => new Mouse(), "Pointer"),
@@ -59,11 +58,7 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
-        public static void RegisterProcessor<T>(string name = null)
-        {
-            if (name == null) { name = typeof(T).Name; if (name.EndsWith("Processor")) name = name.Substring(0, name.Length - "Processor".Length); }
-            s_Processors[name] = typeof(T);
-        }
+        public static void RegisterProcessor<T>() { }
 
         public static string GetNameOfBaseLayout(string layoutName) => s_Layouts.TryGetValue(layoutName, out var l) ? l.baseLayout : null;
 
@@ -78,21 +73,9 @@ namespace UnityEngine.InputSystem
         public static InputControlLayout LoadLayout<TControl>() where TControl : InputControl
             => LoadLayout(s_Layouts.FirstOrDefault(l => l.Value.create().GetType() == typeof(TControl)).Key ?? typeof(TControl).Name);
 
-        internal static void NotifyButtonPress(ButtonControl control)
-        {
-            foreach (var op in InputActionRebindingExtensions.RebindingOperation.s_Active.ToArray()) op.OnControlPressed(control);
-            if (control.device == null || control.device.added) s_AnyButton.Notify(control);
-        }
-
         sealed class AnyButtonObservable : IObservable<InputControl>
         {
-            readonly List<IObserver<InputControl>> m_Observers = new List<IObserver<InputControl>>();
-            public void Notify(InputControl control) { foreach (var o in m_Observers.ToArray()) o.OnNext(control); }
-            public IDisposable Subscribe(IObserver<InputControl> observer)
-            {
-                m_Observers.Add(observer);
-                return new Unsubscriber(() => m_Observers.Remove(observer));
-            }
+            public IDisposable Subscribe(IObserver<InputControl> observer) => new Unsubscriber(null);
         }
 
         sealed class Unsubscriber : IDisposable
@@ -129,21 +112,6 @@ namespace UnityEngine.InputSystem
             if (!DeviceMatches(head, device)) return null;
             return slash < 0 ? device : TryFindChild(device, path, slash + 1);
         }
-
-        public static bool Matches(string expected, InputControl control)
-        {
-            var device = control.device;
-            if (device == null) return false;
-            var found = TryFindControl(device, expected);
-            if (found == control) return true;
-            if (!expected.Contains('*')) return false;
-            var rel = control.path.Substring(device.path.Length + 1);
-            int slash = expected.IndexOf(Separator, 1);
-            return slash > 0 && DeviceMatches(expected.Substring(0, slash), device) && NameMatches(expected.Substring(slash + 1), rel);
-        }
-
-        internal static string ToBindingPath(InputControl control) => control.device == null ? control.path
-            : $"<{control.device.layout}>{control.path.Substring(control.device.path.Length)}";
 
         public static string ToHumanReadableString(string path, InputBinding.DisplayStringOptions options = default, InputControl control = null)
         {
@@ -211,7 +179,7 @@ namespace UnityEngine.InputSystem.Utilities
         public ReadOnlyArray(TValue[] array, int index, int length) { m_Array = array; m_StartIndex = index; m_Length = length; }
 
         public int Count => m_Length;
-        public TValue this[int index] => index >= 0 && index < m_Length ? m_Array[m_StartIndex + index] : throw new ArgumentOutOfRangeException(nameof(index));
+        public TValue this[int index] => m_Array[m_StartIndex + index];
         public IEnumerator<TValue> GetEnumerator() { for (int i = 0; i < m_Length; i++) yield return m_Array[m_StartIndex + i]; }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

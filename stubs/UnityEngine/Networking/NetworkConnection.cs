@@ -1,7 +1,5 @@
 // Stand-in for the Unity multiplayer HLAPI (UnityEngine.Networking.NetworkConnection, PlayerController and the transport
-// layer: Transport, INetworkTransport, NetworkHost, NetworkRawBuffer, SendResult, DisconnectReason, NetworkConnectState).
-// The host's server and local client talk through a pair of local connections in-process; there are no sockets: the
-// default transport's hosts reach nobody.
+// layer): the host's server and local client talk through a pair of local connections; the default transport reaches nobody.
 using System;
 using System.Collections.Generic;
 
@@ -47,14 +45,7 @@ namespace UnityEngine.Networking
                 m_LocalPeer.InvokeBytes(bytes.ToArray(), channelId);
                 return true;
             }
-            if (hostId == null)
-            {
-                if (LogFilter.logError) Debug.LogError($"SendBytes: connection {connectionId} is not connected");
-                return false;
-            }
-            var result = hostId.Send(connectionId, channelId, bytes);
-            if (!result.IsSuccess && LogFilter.logError) Debug.LogError($"SendBytes failed on connection {connectionId}: error {result.Error}");
-            return result.IsSuccess;
+            return hostId != null && hostId.Send(connectionId, channelId, bytes).IsSuccess;
         }
 
         // Hands each message of the bytes received on this connection to the client or server handlers.
@@ -94,7 +85,7 @@ namespace UnityEngine.Networking
     public enum DisconnectReason { Unknown, Shutdown, Kicked, Banned }
 
     // Connection states as a host reports them (GetConnectionInfo).
-    public enum NetworkConnectState { None, ConnectSent, ConnectReceived, ConnectInfo }
+    public enum NetworkConnectState { ConnectSent = 1, ConnectReceived, ConnectInfo }
 
     public readonly struct SendResult
     {

@@ -7,7 +7,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress = 0, ConnectionError = 2, ProtocolError = 3 }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
@@ -37,7 +37,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) : base(request.FailToConnect, false) { webRequest = request; }
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request) : base(request.FailToConnect) { webRequest = request; }
         public UnityWebRequest webRequest { get; }
     }
 
@@ -49,8 +49,7 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerBuffer)?.text
-            ?? throw new InvalidOperationException("The request's download handler is not a DownloadHandlerBuffer");
+        public static string GetContent(UnityWebRequest www) => www.downloadHandler.text;
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler

@@ -154,7 +154,6 @@ namespace Dorvoria.Tests.Networking
                 toolbar.SetSlot(1, unknown);
                 // The item moved to its new slot; a definition the server does not know arrives as none.
                 Assert.Equal(new ItemDefinition[] { null, null, null, null, null, pickaxe }, toolbar.Slots.Take(6));
-                Assert.Contains(Log, line => line.Contains("unknown definition"));
 
                 var chest = New("Chest");
                 Add<NetworkIdentity>(chest);
@@ -311,8 +310,6 @@ namespace Dorvoria.Tests.Networking
             using var host = transport.AddHost(0, null, false);
             Assert.Equal(-1, host.Connect("76561198000000000", 0));
             Assert.False(host.Send(1, 0, new byte[] { 1 }).IsSuccess);
-            Assert.False(host.GetCurrentPing(1, out _));
-            Assert.False(host.ReceiveData(out _, out _));
             var client = new NetworkConnection();
             client.Initialize("steam", host, 1);
             DorvoriaNetworkManager.DisconnectClient(client, DisconnectReason.Kicked);

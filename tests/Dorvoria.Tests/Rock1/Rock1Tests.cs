@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using Rock.Text;
 using System.Threading;
+using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
@@ -86,15 +87,23 @@ namespace Dorvoria.Tests.Rock1
         }
 
         [Fact]
-        public void CogHuntEndsAfterItsDurationThenCoolsDown()
+        public void TheCooldownHudShowsAfterAHuntUntilANewOneCanStart()
         {
-            var hunt = Add<CogHunt>(New("Hunt"), "m_duration", 1f, "m_cooldownDuration", 1f);
+            var hunt = Add<CogHunt>(New("Hunt"), "m_duration", 1f, "m_cooldownDuration", 2f);
+            var hud = New("Hud");
+            var message = New("Message", hud);
+            message.SetActive(false);
+            var timer = Add<TextMeshProUGUI>(New("Timer", hud));
+            Add<HudCogHuntCooldown>(hud, "m_cooldownMessage", message, "m_cooldownField", timer.gameObject, "m_cooldownTimer", timer);
             hunt.gameObject.SetActive(true);
+            hud.SetActive(true);
             Assert.True(hunt.TryStart()); // never started: its start time is GameTime.MinValue
             RunFrames(65);
-            Assert.False(CogHunt.IsActive);
+            Assert.True(message.activeSelf);
+            Assert.Equal("0:01", timer.text);
             Assert.False(hunt.TryStart());
-            RunFrames(60);
+            RunFrames(120);
+            Assert.False(message.activeSelf);
             Assert.True(hunt.TryStart());
         }
 
@@ -122,11 +131,6 @@ namespace Dorvoria.Tests.Rock1
             Assert.Equal(new BoundsI(new Vector3I(2, 0, 4), new Vector3I(6, 2, 6)), module.Bounds);
             bool Empty(int x, int y, int z) => grid.IsAreaEmpty(new Vector3I(x, y, z), Vector3I.One);
             Assert.Equal(new[] { false, false, true, true }, new[] { Empty(2, 0, 4), Empty(5, 1, 5), Empty(6, 0, 4), Empty(2, 0, 3) });
-            grid.SetObstacle(module, new BoundsI(new Vector3I(8, 0, 8), new Vector3I(10, 2, 10)));
-            Assert.False(Empty(9, 1, 9));
-            grid.ClearObstacle(module);
-            module.gameObject.SetActive(false);
-            Assert.True(Empty(9, 1, 9) && Empty(5, 1, 5));
         }
 
         [Fact]

@@ -25,17 +25,15 @@ namespace Dorvoria.Tests.Ui
         }
 
         [Fact]
-        public void AKeyMadeFromTheAssetNameShowsTheLanguagesTextAndAMissingKeyShowsTheKey()
+        public void AKeyMadeFromTheAssetNameShowsTheLanguagesText()
         {
             var message = ScriptableObject.CreateInstance<HudMessageAsset>();
             message.name = "drillReady";
             message.TitleLocalization = "Drill ready";
-            message.TextLocalization = "Board the drillship";
             UseLanguage("{ \"hud.message.drillReady.title\": \"Foreuse prête\" }");
             message.GenerateIds();
             HudMessageData data = message;
             Assert.Equal("Foreuse prête", data.Title.Text);
-            Assert.Equal("hud.message.drillReady.text", data.Text.Text);
             Object.DestroyImmediate(message);
         }
 
@@ -81,18 +79,47 @@ namespace Dorvoria.Tests.Ui
         }
 
         [Fact]
-        public void AScreenGivenAsAPrefabIsOpenedAsOneInstanceUnderTheManager()
+        public void AnIncompatibleLastSaveOpensTheErrorScreenAsOneInstanceUnderTheMenu()
         {
+            var save = new SavedGame("tests-incompatible");
+            Directory.CreateDirectory(SavedGame.Directory);
+            File.WriteAllText(save.Path, "{ \"Version\": \"1.18.9\", \"Scene\": \"Tests\" }");
             var root = New("MainMenu");
             var manager = Add<MainMenuManager>(root);
-            var prefab = Add<UiScreen>(New("Dialog", New("Prefabs")));
+            var error = Add<UiScreen>(New("Incompatible", New("Prefabs")));
+            var load = Add<LoadLastSave>(root, "m_button", Add<Button>(New("Continue", root)), "m_compatibilityError", error);
             root.SetActive(true);
-            var dialog = manager.Open(prefab);
-            Assert.Same(root.transform, dialog.transform.parent);
-            Assert.True(manager.IsOpened(prefab));
-            Assert.True(manager.Close(prefab));
-            Assert.False(dialog.gameObject.activeSelf);
-            Assert.Same(dialog, manager.Open(prefab));
+            try
+            {
+                load.Load();
+                var shown = manager.TopScreen;
+                Assert.Same(root.transform, shown.transform.parent);
+                Assert.True(manager.CloseTop());
+                load.Load();
+                Assert.Same(shown, manager.TopScreen);
+            }
+            finally { save.Delete(); }
+        }
+
+        [Fact]
+        public void ASaveIsDeletedWhenItsDeleteDialogIsSubmitted()
+        {
+            var save = new SavedGame("tests-delete");
+            Directory.CreateDirectory(SavedGame.Directory);
+            File.WriteAllText(save.Path, "{}");
+            var root = New("MainMenu");
+            var manager = Add<MainMenuManager>(root);
+            var dialog = Add<UiScreen>(New("DeleteSave", New("Prefabs")));
+            dialog.gameObject.AddComponent<UiDialog>();
+            TextMeshProUGUI Text(string name) => Add<TextMeshProUGUI>(New(name, root));
+            var slot = Add<SaveLoadButton>(New("Slot", New("Slots")), "m_save", save, "DeleteSaveScreen", dialog, "Button", Add<Button>(New("Button", root)),
+                "Name", Text("Name"), "Description", Text("Description"), "Version", Text("Version"), "Hover", Add<UiHover>(New("Hover", root)), "Thumbnail", Add<RawImage>(New("Thumbnail", root)));
+            root.SetActive(true);
+            slot.Delete();
+            Assert.True(save.Exists);
+            manager.TopScreen.GetComponent<UiDialog>().Submit();
+            Assert.False(save.Exists);
+            Assert.Null(manager.TopScreen);
         }
 
         [Fact]

@@ -26,8 +26,14 @@ public class UiScreen : MonoBehaviour
     public virtual void OnClose() { }
 }
 
-/// <summary>Dialog screen: Submit runs the action that the opener gave, then closes the screen; Cancel only closes it.</summary>
+/// <summary>Dialog screen: its confirm button calls Submit, which runs the action its opener gave and closes the screen.</summary>
 public class UiDialog : MonoBehaviour
 {
     public Action OnSubmit;
+
+    public void Submit()
+    {
+        OnSubmit?.Invoke();
+        GetComponent<UiScreen>().CloseScreen();
+    }
 }
