@@ -1,10 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 // List kept in a value: the array and the count of used elements (pass it by ref to change it).
-public struct ArrayList<T> : IReadOnlyList<T>
+public struct ArrayList<T> : IReadOnlyList<T>, IClearable
 {
     public T[] Data;
     public int Count;
@@ -70,19 +69,6 @@ public struct ArrayList<T> : IReadOnlyList<T>
     public static implicit operator ArraySlice<T>(ArrayList<T> list) => new ArraySlice<T>(list.Data, 0, list.Count);
 
     public override readonly string ToString() => $"{typeof(T).Name}[{Count}]";
-
-    // Clears the list it was taken from when disposed (see CollectionExtensions.Temporary).
-    public readonly ref struct ClearToken : IDisposable
-    {
-        private readonly Span<ArrayList<T>> m_list;
-
-        public ClearToken(Span<ArrayList<T>> list) { m_list = list; }
-
-        public void Dispose()
-        {
-            if (m_list.Length != 0) m_list[0].Clear();
-        }
-    }
 }
 
 // Enumerates a list backwards (last element first).

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 // Extension methods for lists, sets and dictionaries.
 public static partial class CollectionExtensions
@@ -30,7 +29,6 @@ public static partial class CollectionExtensions
     public static ClearToken<KeyValuePair<TKey, TValue>> Temporary<TKey, TValue>(this Dictionary<TKey, TValue> dictionary) => new ClearToken<KeyValuePair<TKey, TValue>>(dictionary);
     public static ClearToken<T> Temporary<T>(this T[] array) => new ClearToken<T>(array);
     public static ClearToken<T> Temporary<T>(this ArrayStore<T> store) => new ClearToken<T>(store);
-    public static ArrayList<T>.ClearToken Temporary<T>(this scoped ref ArrayList<T> list) => new ArrayList<T>.ClearToken(MemoryMarshal.CreateSpan(ref list, 1));
 
     // Removes the element by moving the last one in its place (order is not kept).
     public static void RemoveAtFast<T>(this List<T> list, int index)
