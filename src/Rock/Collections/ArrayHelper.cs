@@ -143,15 +143,6 @@ public static partial class ArrayHelper
     // True when both hold the same items (in any order).
     public static bool SetEquals<T>(this T[] array, IEnumerable<T> other) => new HashSet<T>(array.OrEmpty()).SetEquals(other ?? EmptyArray<T>.Value);
 
-    public static bool HasUniqueElements<T>(this T[] array)
-    {
-        if (array == null) return true;
-        var set = new HashSet<T>();
-        foreach (var item in array)
-            if (!set.Add(item)) return false;
-        return true;
-    }
-
     public static bool EqualsElements<T>(this T[] array, IEnumerable<T> other)
     {
         if (array == null || other == null) return (array == null || array.Length == 0) == (other == null || !other.GetEnumerator().MoveNext());
