@@ -96,7 +96,7 @@ namespace Dorvoria.Tests.Persistence
 
         public override void Dispose()
         {
-            m_slot.Delete();
+            if (m_slot.Exists) m_slot.Delete();
             StartMultiplayer.GameToLoad = null;
             foreach (var crate in Object.FindObjectsByType<PersistentDynamicObject>(FindObjectsSortMode.None)) Object.DestroyImmediate(crate.gameObject);
             if (NetworkManager.singleton != null) Object.DestroyImmediate(NetworkManager.singleton.gameObject);
