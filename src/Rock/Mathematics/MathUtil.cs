@@ -25,7 +25,7 @@ public static partial class MathUtil
 
     // Wraps a number into [0, max) or [min, max).
     public static float Wrap(float value, float max) => Wrap(value, 0f, max);
-    public static float Wrap(float value, float min, float max) => max <= min ? min : min + Mod(value - min, max - min);
+    public static float Wrap(float value, float min, float max) => max <= min ? min : value >= min && value < max ? value : min + Mod(value - min, max - min);
 
     // Division rounded up (of non-negative numbers).
     public static int DivByCeil(this int value, int divisor) => (value + divisor - 1) / divisor;

@@ -10,7 +10,7 @@ namespace Dorvoria.Tests.Rock2
     {
         public override void Dispose()
         {
-            Console_old.Execute("logExclude 0");
+            Console_old.Execute("logExclude 0; g.ts 1; fov 75");
             base.Dispose();
         }
 
@@ -31,6 +31,14 @@ namespace Dorvoria.Tests.Rock2
         {
             Console_old.Execute("logExclude 8; logExclude -5; logExclude");
             Assert.Contains("logExclude: 0 (def: 0)", Log);
+        }
+
+        [Fact]
+        public void IncrementVarAddsToAVariableAndWrapsItOnlyWithinGivenBounds()
+        {
+            Console_old.Execute("g.ts 2; incrementvar g.timeScale 1.5; g.timeScale; fov 100; incrementvar fov 20 60 110; fov");
+            Assert.Contains("g.timeScale: 3.5 (def: 1)", Log);
+            Assert.Contains("fov: 70 (def: 75)", Log);
         }
 
         [Fact]
