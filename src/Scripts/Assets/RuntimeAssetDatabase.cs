@@ -14,6 +14,9 @@ public static class RuntimeAssetDatabase
     private static readonly HashSet<GUID> m_excludedFromBuild = new HashSet<GUID>();
     private static readonly Dictionary<Type, Array> m_byType = new Dictionary<Type, Array>();
 
+    /// <summary>Changes whenever the definitions served change.</summary>
+    public static int Version { get; private set; }
+
     public static void Add(Object asset)
     {
         if (asset is GameObject gameObject)
@@ -26,6 +29,7 @@ public static class RuntimeAssetDatabase
             m_definitions[definition.AssetId] = definition;
             m_definitionList.Add(definition);
             m_byType.Clear();
+            Version++;
         }
         else if (asset is ExposedPrefab prefab)
         {
@@ -61,6 +65,9 @@ public static class RuntimeAssetDatabase
     public static void EnableInBuild(GUID assetId, bool enabled)
     {
         if (enabled ? m_excludedFromBuild.Remove(assetId) : m_excludedFromBuild.Add(assetId))
+        {
             m_byType.Clear();
+            Version++;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Rock.InventorySystem;
 using UnityEngine;
@@ -11,6 +12,8 @@ namespace Dorvoria.Tests.Items
     public abstract class ItemsTest : SceneTest
     {
         private readonly List<Object> m_assets = new List<Object>();
+        private readonly List<Definition> m_gameData = new List<Definition>();
+        private static uint m_lastAssetId;
         private NetworkManager m_host;
         private ItemCategory m_category;
         protected static readonly PropertySetReader NoStats = PropertySetReader.EmptySet;
@@ -29,6 +32,14 @@ namespace Dorvoria.Tests.Items
             return item;
         }
 
+        // Adds the definitions to the game data after the start, as the data bundles and mods add them (left out again after the test).
+        protected void AddToGameData(params Definition[] definitions)
+        {
+            foreach (var definition in definitions)
+                RuntimeAssetDatabase.Add(Set(definition, "m_assetId", new GUID(22, 0, 0, ++m_lastAssetId)));
+            m_gameData.AddRange(definitions);
+        }
+
         protected Inventory NewInventory(int capacity, GameObject parent = null) => Add<Inventory>(New("Inventory", parent), "m_capacity", capacity);
 
         protected void Host()
@@ -41,6 +52,7 @@ namespace Dorvoria.Tests.Items
         public override void Dispose()
         {
             m_host?.StopHost();
+            foreach (var definition in m_gameData) RuntimeAssetDatabase.EnableInBuild(definition.AssetId, false);
             base.Dispose();
             foreach (var asset in m_assets) Object.DestroyImmediate(asset);
         }
@@ -149,6 +161,33 @@ namespace Dorvoria.Tests.Items
             Assert.Equal(2, chest.UsedSlotCount);
             Assert.Equal((coal, 1), (chest.GetSlot(0).Item, chest.GetSlot(0).Amount));
             Assert.Equal((ore, 7), (chest.GetSlot(1).Item, chest.GetSlot(1).Amount));
+        }
+
+        [Fact]
+        public void ATransferCommandCarriesItemsAddedToTheGameDataAfterTheStart()
+        {
+            Host();
+            GC.KeepAlive(RuntimeAssetCache<NetworkResources>.Instance);
+            var ore = Item("Ore", 10);
+            var drill = Item("Drill", 1);
+            AddToGameData(ore, drill);
+            var player = New("Player");
+            player.AddComponent<NetworkIdentity>();
+            var backpack = Add<Inventory>(player, "m_capacity", 6);
+            player.SetActive(true);
+            NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], player, 0);
+            var box = NewInventory(2);
+            box.gameObject.AddComponent<NetworkIdentity>();
+            box.gameObject.SetActive(true);
+            NetworkServer.Spawn(box.gameObject);
+            backpack.Add(ore, NoStats, 25);
+            backpack.Add(drill, NoStats, 2);
+
+            InventoryControl.Transfer(backpack, 0, backpack, 5, new InventoryItem(ore, 4));
+            Assert.Equal((ore, 4), (backpack.GetSlot(5).Item, backpack.GetSlot(5).Amount));
+            InventoryControl.Transfer(backpack, 2, box, 0, new InventoryItem(ore, 5));
+            Assert.Equal(5, box.GetAmount(ore));
+            Assert.Equal(20, backpack.GetAmount(ore));
         }
 
         [Fact]

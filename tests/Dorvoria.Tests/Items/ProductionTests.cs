@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 namespace Dorvoria.Tests.Items
@@ -60,6 +61,17 @@ namespace Dorvoria.Tests.Items
             Assert.Equal(2, cargo.GetAmount(m_plate));
             Assert.True(hub.IsEmpty);
             Assert.Null(station.ActiveRecipe);
+        }
+
+        [Fact]
+        public void AStationOnTheHostMakesItsRecipeInItsProductionTime()
+        {
+            var recipe = Set(Recipe(m_category), "m_productionTime", 0.5f);
+            var (cargo, _, _) = Drillship(4, FactoryHubMode.Queue, new RecipeAmount { Recipe = recipe, Amount = 1 });
+            cargo.Add(m_ore, NoStats, 2);
+
+            RunFrames(36);
+            Assert.Equal(1, cargo.GetAmount(m_plate));
         }
 
         [Theory]
@@ -133,6 +145,40 @@ namespace Dorvoria.Tests.Items
             worktable.TakeItems(player);
             Assert.Equal(2, inventory.GetAmount(m_plate));
             Assert.Equal(0, worktable.StoredItemCount);
+        }
+
+        [Fact]
+        public void AWorktableHandsOutTheOutputsOfEachRecipeItsUserQueued()
+        {
+            var coal = Item("Coal", 10);
+            var gear = Item("Gear", 10);
+            var gears = Asset<Recipe>("m_output", new InventoryItem(gear, 1), "m_inputs", new[] { new InventoryItem(coal, 3) }, "m_productionTime", 0.1f, "m_categories", new[] { m_category });
+            AddToGameData(m_recipe, gears);
+            var player = New("Player");
+            player.AddComponent<NetworkIdentity>();
+            var inventory = Add<Inventory>(player, "m_capacity", 4);
+            var user = player.AddComponent<User>();
+            player.SetActive(true);
+            NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], player, 0);
+            var ship = New("Drillship");
+            Add<TrainUpgrades>(ship, "m_events", ship.AddComponent<GameObjectEvents>());
+            var table = New("Worktable", ship);
+            table.AddComponent<NetworkIdentity>();
+            var users = table.AddComponent<ActiveUsers>();
+            var worktable = Add<Worktable>(table, "m_activeUsers", users, "m_categories", new[] { m_category });
+            var sync = Add<ProducerSync>(table, "m_producer", worktable, "m_activeUsers", users);
+            ship.SetActive(true);
+            NetworkServer.Spawn(table);
+            inventory.Add(m_ore, NoStats, 4);
+            inventory.Add(coal, NoStats, 3);
+            Assert.True(user.Use(users));
+
+            sync.AddRecipeAmount(m_recipe, 2);
+            RunFrames(30);
+            sync.AddRecipeAmount(gears, 1);
+            RunFrames(30);
+            sync.TakeItems(player);
+            Assert.Equal((2, 1), (inventory.GetAmount(m_plate), inventory.GetAmount(gear)));
         }
 
         [Fact]

@@ -276,7 +276,6 @@ namespace Dorvoria.Tests.Networking
                 if (shared) RuntimeAssetDatabase.Add(item);
                 else RuntimeAssetDatabase.EnableInBuild(item.AssetId, false);
             }
-            typeof(RuntimeAssetCache<NetworkResources>).GetField("m_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         // The tick, then of the first component: its slot count and whether it is all of them, the first slot index.

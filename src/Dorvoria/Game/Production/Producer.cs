@@ -93,7 +93,8 @@ public abstract class Producer : NetworkBehaviour
             UpdateServer();
         else
             m_progress = Mathf.Min(1, m_progress + m_viewProgressPerSecond * Time.deltaTime);
-        UpdateClient();
+        if (!NetworkServer.active)
+            UpdateClient();
     }
 
     private void UpdateServer()

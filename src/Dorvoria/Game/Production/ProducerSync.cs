@@ -57,6 +57,9 @@ public class ProducerSync : NetworkStateComponent
             m_producer.QueueSize += amount;
         else
         {
+            m_producer.TakeItems(CommandContext.Player);
+            if (m_producer.StoredItemCount > 0)
+                return;
             m_producer.ActiveRecipe = recipe;
             m_producer.QueueSize = amount;
         }
