@@ -1,5 +1,5 @@
 /// <summary>Cycle of a helper drone: at its module (Ready, Deploying, Loading), then away (Traveling, GoingSurface,
-/// GoingUnderground, Working). Synced in 3 bits. The last states are those of other drone versions.</summary>
+/// GoingUnderground, Working). Synced in 3 bits. The last names are those of other drone versions for the same states.</summary>
 public enum HelperDroneState : byte
 {
     Ready,
@@ -9,11 +9,11 @@ public enum HelperDroneState : byte
     GoingSurface,
     GoingUnderground,
     Working,
-    Idle,
-    InBay,
-    InDepo,
-    Docking,
-    Delivery,
+    Idle = Ready,
+    InBay = Ready,
+    InDepo = Ready,
+    Docking = Ready,
+    Delivery = Ready,
 }
 
 public static class HelperDroneStateExtensions
@@ -22,7 +22,7 @@ public static class HelperDroneStateExtensions
     public static bool IsTransitional(this HelperDroneState state) => state switch
     {
         HelperDroneState.Deploying or HelperDroneState.Loading or HelperDroneState.Traveling or HelperDroneState.GoingSurface
-            or HelperDroneState.GoingUnderground or HelperDroneState.Docking => true,
+            or HelperDroneState.GoingUnderground => true,
         _ => false,
     };
 }
