@@ -27,6 +27,16 @@ public class DorvoriaNetworkManager : NetworkManager
             SavedGame.Load(game);
     }
 
+    /// <summary>A connection gets the saved player loaded under its id ("local" for the host's, else its Steam id, as Player names them); a new one when there is none.</summary>
+    public override void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
+    {
+        string id = conn.isLocal ? "local" : conn.hostId != null && conn.hostId.GetConnectionInfo(conn.connectionId, out string address, out _, out _) ? address.Replace("steamid:", "") : null;
+        if (id != null && Player.AllPlayers.TryGetValue(id, out var player) && player != null)
+            NetworkServer.AddPlayerForConnection(conn, player.gameObject, playerControllerId);
+        else
+            base.OnServerAddPlayer(conn, playerControllerId);
+    }
+
     protected override void LateUpdate()
     {
         var connection = client?.connection;

@@ -23,7 +23,7 @@ public partial struct GUID : IEquatable<GUID>, IComparable<GUID>
     public bool IsZero => (Value0 | Value1 | Value2 | Value3) == 0;
     public bool IsValid => !IsZero;
 
-    public static GUID Parse(string text) => TryParse(text, out var guid) ? guid : throw new FormatException($"'{text}' is not a GUID of 32 hexadecimal digits");
+    public static GUID Parse(string text) => string.IsNullOrEmpty(text) ? Empty : TryParse(text, out var guid) ? guid : throw new FormatException($"'{text}' is not a GUID of 32 hexadecimal digits");
 
     public static bool TryParse(string text, out GUID guid)
     {

@@ -1,6 +1,11 @@
 using System.IO;
+using System.Reflection;
+using Rock.InventorySystem;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Dorvoria.Tests.Persistence
@@ -55,6 +60,73 @@ namespace Dorvoria.Tests.Persistence
             OpenIsland();
             Assert.Equal(0.25f, FindCrate().DecayProgress);
             Assert.Equal(new Vector3(1, 2, 3), FindCrate().transform.position);
+        }
+
+        // The saved player is the host's player again: its connection gets the player loaded under "local", not a new one.
+        [Fact]
+        public void TheLocalPlayerIsLoadedBackWithItsHealthAndInventory()
+        {
+            var events = m_manager.playerPrefab.AddComponent<GameObjectEvents>();
+            Add<Health>(m_manager.playerPrefab, "m_events", events);
+            Add<Inventory>(m_manager.playerPrefab, "m_capacity", 4);
+            var ore = Set(Definition.Create<ItemDefinition>(new GUID(9, 9, 9, 9)), "m_maxStack", 10);
+            RuntimeAssetDatabase.Add(ore);
+            try
+            {
+                OpenIsland();
+                Player.Local.GetComponent<Health>().WriteHealthLevel(0.3f);
+                Player.Local.GetComponent<Inventory>().Add(ore, PropertySetReader.EmptySet, 5);
+                m_slot.Save();
+                Assert.True(m_slot.TryLoad(loadIncompatible: false, applyMods: false));
+                RunFrames(2);
+                OpenIsland();
+                var player = Assert.Single(Player.Players);
+                Assert.Equal(("local", player.gameObject), (player.Id, Player.Local));
+                Assert.Equal(0.3f, player.GetComponent<Health>().Level);
+                Assert.Equal(5, player.GetComponent<Inventory>().GetAmount(ore));
+            }
+            finally
+            {
+                RuntimeAssetDatabase.EnableInBuild(ore.AssetId, false);
+                Object.DestroyImmediate(ore);
+            }
+        }
+
+        // A new game with mods in multiplayer is saved and loaded as a saved game (MenuUtils.StartNewGame): the mod
+        // resolver's Continue loads it with the loading screen; a new game saves no background for it.
+        [Fact]
+        public void ANewGameWithModsGoesThroughTheModResolversContinueToTheIsland()
+        {
+            var configuration = typeof(ModManager).GetField("m_configuration", BindingFlags.Static | BindingFlags.NonPublic);
+            configuration.SetValue(null, ModConfig.Create(new[] { new ModConfig.Element(new ModId("/tests-mod", "Mod"), 0, "Mod", false) }));
+            MultiplayerSettings.Current.MaxPlayers = 4;
+            var slot = SavedGame.GetAutoSaveSlot();
+            var menu = New("MainMenu");
+            Add<MainMenuManager>(menu);
+            var start = Add<MenuUtils>(menu);
+            var loading = New("LoadingScreen", New("Prefabs"));
+            GlobalConfig<LoadingScreen>.Value = Add<LoadingScreen>(loading, "m_progressBar", Add<Slider>(loading), "m_progressText", Add<TextMeshProUGUI>(loading), "m_textFormat", new LocalizedString("{0}"));
+            var resolver = New("ModResolver", New("Prefabs"));
+            resolver.AddComponent<UiScreen>();
+            GlobalConfig<ModResolverUi>.Value = Add<ModResolverUi>(resolver, "m_resolveText", Add<TextMeshProUGUI>(resolver),
+                "m_resolveRestart", Add<Button>(New("Restart", resolver)), "m_continue", Add<Button>(New("Continue", resolver)));
+            try
+            {
+                menu.SetActive(true);
+                start.StartNewGame();
+                MainMenuManager.Instance.TopScreen.GetComponent<ModResolverUi>().Continue();
+                RunFrames(2);
+                Assert.Equal(Path.GetFileNameWithoutExtension(GameConstants.IslandScenePath), SceneManager.GetActiveScene().name);
+            }
+            finally
+            {
+                configuration.SetValue(null, ModConfig.Empty);
+                MultiplayerSettings.Current.MaxPlayers = 0;
+                GlobalConfig<LoadingScreen>.Value = null;
+                GlobalConfig<ModResolverUi>.Value = null;
+                slot.Delete();
+                foreach (var screen in Object.FindObjectsByType<LoadingScreen>(FindObjectsSortMode.None)) Object.DestroyImmediate(screen.gameObject);
+            }
         }
 
         [Theory]
