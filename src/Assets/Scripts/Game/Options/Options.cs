@@ -445,9 +445,9 @@ public class Options : ScriptableObject
 
     private void ApplyVolume()
     {
-        GlobalConfig<AudioConfig>.Value.MusicGroup.audioMixer.SetFloat("MusicVolume", MathUtil.LinearToDecibel(m_musicVolume));
-        GlobalConfig<AudioConfig>.Value.UiGroup.audioMixer.SetFloat("UiVolume", MathUtil.LinearToDecibel(m_uiVolume));
-        GlobalConfig<AudioConfig>.Value.NotificationGroup.audioMixer.SetFloat("NotificationVolume", MathUtil.LinearToDecibel(m_notificationVolume));
+        GlobalConfig<AudioConfig>.Value.MusicGroup?.audioMixer.SetFloat("MusicVolume", MathUtil.LinearToDecibel(m_musicVolume));
+        GlobalConfig<AudioConfig>.Value.UiGroup?.audioMixer.SetFloat("UiVolume", MathUtil.LinearToDecibel(m_uiVolume));
+        GlobalConfig<AudioConfig>.Value.NotificationGroup?.audioMixer.SetFloat("NotificationVolume", MathUtil.LinearToDecibel(m_notificationVolume));
 
         AudioListener.volume = m_audioVolume;
     }

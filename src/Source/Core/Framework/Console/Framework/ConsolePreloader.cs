@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Loads the console at startup: runs the static constructors of the types marked with <see cref="ConsolePreloadAttribute"/>,
-/// which create their console variables, and registers the [ConCommand] methods of every type (Console_old's too) as commands.
+/// which create their console variables, and registers the [ConCommand] methods of every type (Console_old's too) as commands,
+/// then runs the `+` commands of the command line.
 /// </summary>
 public static class ConsolePreloader
 {
@@ -21,5 +22,6 @@ public static class ConsolePreloader
                 RuntimeHelpers.RunClassConstructor(type.TypeHandle);
             CommandFactory.RegisterFromType(type);
         }
+        ConsoleHelper.ParseCommandLine();
     }
 }
