@@ -83,8 +83,10 @@ public class CogWorkMission : CogMission, IPersistentBehaviourLateLoad<CogWorkMi
 			return false;
 		}
 
-		if (MissionLocations.TryFindRandomMissionLocation(this, m_drillships.Length > 0, m_structures.Length > 0, true, m_tags, out m_location)
-			&& m_location.TryFindRandomUnoccupiedLandingSite(m_maxSiteOccupationTime, out LandingSite surfaceLocation))
+		LandingSite surfaceLocation = null;
+		bool locationFound = MissionLocations.TryFindRandomMissionLocation(this, m_drillships.Length > 0, m_structures.Length > 0, true, m_tags, out m_location)
+			&& m_location.TryFindRandomUnoccupiedLandingSite(m_maxSiteOccupationTime, out surfaceLocation);
+		if (locationFound)
 		{
 			if (surfaceLocation != null && m_drillships.Length > 0)
 			{
@@ -138,7 +140,7 @@ public class CogWorkMission : CogMission, IPersistentBehaviourLateLoad<CogWorkMi
 			}
 		}
 
-		bool hasWork = m_drillship != null || m_structure != null || m_standaloneCrewBrain != null;
+		bool hasWork = locationFound && (m_drillship != null || m_structure != null || m_standaloneCrewBrain != null);
 
 		if (hasWork)
 		{
@@ -328,13 +330,20 @@ public class CogWorkMission : CogMission, IPersistentBehaviourLateLoad<CogWorkMi
 	{
 		if (IsRunning)
 		{
-			if (m_drillship == null)
+			if (m_drillship == null && m_structure == null && m_standaloneCrewBrain == null)
 			{
 				EndMission();
 			}
 			else if (m_location == null) // If location or position is removed, then save will be corrupted, if position is missing, than we can't get locations
 			{
-				m_drillship.LeaveAndDespawn();
+				if (m_drillship != null)
+				{
+					m_drillship.LeaveAndDespawn();
+				}
+				else
+				{
+					EndMission();
+				}
 			}
 			else
 			{
