@@ -196,7 +196,7 @@ public class BuildingToolbarUi : ToolToolbarUi<BuildingTool>
             m_healthContainer.SetActive(true);
 
             m_healthBar.value = health.Level;
-            m_healthText.SetTextFormat(m_healthTextFormat, Mathf.FloorToInt(health.CurrentHP), health.MaxHP, Mathf.Floor(health.Level * 100));
+            m_healthText.SetTextFormat(m_healthTextFormat, Mathf.FloorToInt(health.CurrentHP), health.MaxHP, Mathf.Floor(health.Level * 100) / 100f);
         }
         else
         {
@@ -317,7 +317,7 @@ public class BuildingToolbarUi : ToolToolbarUi<BuildingTool>
 
     private GameObject GetHealthHudTarget()
     {
-        GameObject rayTarget = BuildingTool.Target ?? (BuildingTool.Raycast(out GameObject hit) ? hit : null);
+        GameObject rayTarget = BuildingTool == null ? null : BuildingTool.Target ?? (BuildingTool.Raycast(out GameObject hit) ? hit : null);
 
         if (rayTarget != null)
         {
