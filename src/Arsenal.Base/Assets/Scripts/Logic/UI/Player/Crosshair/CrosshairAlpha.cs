@@ -104,7 +104,7 @@ public class CrosshairAlpha : MonoBehaviour
                 return weapon.Trigger.Input.AltFiring ? m_aimAlpha : 1f;
 
             default:
-                return m_aimAlpha;
+                return 1f;
         }
     }
 
