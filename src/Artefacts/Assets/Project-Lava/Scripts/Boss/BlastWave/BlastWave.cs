@@ -135,6 +135,10 @@ public class BlastWave : TrackingBehaviour<BlastWave>, ITrackingHandlerCallback<
         // Unsubscribe to new behaviours
         BlastWaveBehaviour.Callbacks.Unsubscribe(this);
         m_objects.Clear();
+        if (OptionalTrigger != null && PostProcessVolumeUrp == null)
+        {
+            OptionalTrigger.enabled = false;
+        }
         m_isRunning = false;
     }
 
