@@ -234,7 +234,7 @@ public class CogHuntMission : CogMission, IPersistentBehaviourLateLoad<CogHuntMi
         if (m_standaloneCrewBrain != null)
         {
             m_standaloneCrewBrain.MissionReference.Mission = this;
-            SetStandaloneCrewLocation(drillship.Location);
+            SetStandaloneCrewLocation(playerSite);
             m_standaloneCrewBrain.enabled = true;
         }
         if (m_drillship != null)
