@@ -87,7 +87,7 @@ public class AiGraphAsset : ScriptableObject, ISerializationCallbackReceiver
 			if (definition.Name == id)
 			{
 				storage = Storage[i];
-				return true;
+				return storage != null;
 			}
 		}
 
