@@ -154,6 +154,8 @@ public class BrainComponent : AiBrain, IPersistentBehaviourLateLoad<DataBrain>
 	protected ValidationErrors ValidateParameters()
 	{
 		var result = ValidationErrors.None;
+		if (m_brain == null)
+			return result;
 		for (int i = 0; i < m_brain.Variables.Count; i++)
 		{
 			var variable = m_brain.Variables[i];
