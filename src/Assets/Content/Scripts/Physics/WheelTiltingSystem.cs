@@ -136,6 +136,7 @@ public static class WheelTiltingSystem
     {
         [ReadOnly] public NativeArray<WheelTiltingData.Settings> Settings;
         [ReadOnly] public NativeArray<RaycastHit> Hits;
+        [ReadOnly] public NativeArray<RaycastCommand> Commands;
         public float DeltaTime;
 
         public void Execute(int index, TransformAccess transform)
@@ -145,8 +146,8 @@ public static class WheelTiltingSystem
             for (int i = 0; i < 4; i++)
             {
                 var hit = Hits[index * 4 + i];
-                wheelPositions[i] = hit.point;
-                DebugExtension.DrawCube(hit.point, Vector3.one * 0.1f);
+                wheelPositions[i] = hit.colliderInstanceID != 0 ? (float3)hit.point : (float3)Commands[index * 4 + i].from - math.up() * settings.UpDistance;
+                DebugExtension.DrawCube(wheelPositions[i], Vector3.one * 0.1f);
             }
             float3 transformForward = transform.rotation.GetForward();
 
@@ -232,6 +233,7 @@ public static class WheelTiltingSystem
         {
             Settings = m_data.SettingData,
             Hits = m_data.Hits,
+            Commands = m_data.Commands,
             DeltaTime = Time.deltaTime,
         };
         m_handle = rotJob.Schedule(m_data.Transforms, hitJob);
