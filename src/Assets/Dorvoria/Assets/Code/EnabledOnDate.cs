@@ -54,7 +54,7 @@ public class EnabledOnDate : MonoBehaviour
     {
         if (startDay == 0)
         {
-            startDay = dateTime.Day;
+            startDay = Math.Min(dateTime.Day, DateTime.DaysInMonth(startYear == 0 ? dateTime.Year : startYear, startMonth == 0 ? dateTime.Month : startMonth));
         }
         if (startMonth == 0)
         {
@@ -67,7 +67,7 @@ public class EnabledOnDate : MonoBehaviour
 
         if (endDay == 0)
         {
-            endDay = dateTime.Day;
+            endDay = Math.Min(dateTime.Day, DateTime.DaysInMonth(endYear == 0 ? dateTime.Year : endYear, endMonth == 0 ? dateTime.Month : endMonth));
         }
         if (endMonth == 0)
         {
