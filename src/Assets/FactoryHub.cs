@@ -319,7 +319,8 @@ public class FactoryHub : MonoBehaviour, IPersistentBehaviour<DataFactoryHub>, I
                 {
                     if (--m_recipes[i].Amount <= 0)
                         DeleteSlot(i);
-                    AppendSlot(new RecipeAmount { Recipe = eventArgs.Recipe, Amount = 1 });
+                    if (!AppendSlot(new RecipeAmount { Recipe = eventArgs.Recipe, Amount = 1 }))
+                        m_recipes[i].Amount++;
                     return;
                 }
             }

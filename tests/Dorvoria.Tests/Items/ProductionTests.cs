@@ -105,6 +105,19 @@ namespace Dorvoria.Tests.Items
         }
 
         [Fact]
+        public void AFullLoopedQueueKeepsTheUnitItProduced()
+        {
+            var (other, last) = (Recipe(m_category), Recipe(m_category));
+            var (cargo, _, hub) = Drillship(4, FactoryHubMode.LoopedQueue, new RecipeAmount { Recipe = m_recipe, Amount = 2 },
+                new RecipeAmount { Recipe = other, Amount = 1 }, new RecipeAmount { Recipe = last, Amount = 1 });
+            cargo.Add(m_ore, NoStats, 2);
+
+            RunFrames(30);
+            Assert.Equal(1, cargo.GetAmount(m_plate));
+            Assert.Equal(2, hub[0].Amount);
+        }
+
+        [Fact]
         public void AThresholdHubKeepsTheCargoStockedUpToItsAmount()
         {
             var (cargo, _, _) = Drillship(4, FactoryHubMode.Threshold, new RecipeAmount { Recipe = m_recipe, Amount = 2 });
