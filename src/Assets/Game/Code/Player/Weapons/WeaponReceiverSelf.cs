@@ -22,7 +22,7 @@ public class WeaponReceiverSelf : WeaponReceiver
 
     public override bool Aim(in AmmoStats stats, Transform target, Vector3 targetOffset, out Vector3 direction)
     {
-        if (target == Weapon.User)
+        if (Weapon.User != null && target == Weapon.User.transform)
         {
             direction = target.forward;
             return true;
