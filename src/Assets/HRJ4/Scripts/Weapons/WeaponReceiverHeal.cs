@@ -38,7 +38,7 @@ public class WeaponReceiverHeal : WeaponReceiver
     /// </summary>
     public override bool Aim(in AmmoStats stats, Transform target, Vector3 targetOffset, out Vector3 direction)
     {
-        if (target == Weapon.User)
+        if (target == Weapon.User.transform)
         {
             direction = target.forward;
             return true;
