@@ -104,7 +104,7 @@ public class InventoryTabContainerUi : MonoBehaviour
 		{
 			return true;
 		}
-		if (!currentTab.gameObject.activeSelf && newTab.gameObject.activeSelf)
+		if (!currentTab.gameObject.activeSelf && newTab.gameObject.activeSelf && (currentTab.TabKind != preferredTab || newTab.TabKind == preferredTab))
 		{
 			return true;
 		}
