@@ -55,6 +55,11 @@ public class CharacterSlot : MonoBehaviour
 
     private void UpdateConstraint(Transform parent)
     {
+        if (m_constraint == null)
+        {
+            return;
+        }
+
         ((IConstraint) m_constraint).SetSource(0, new ConstraintSource
         {
             weight = 1.0f,
@@ -70,7 +75,7 @@ public class CharacterSlot : MonoBehaviour
             var translationOffset = parentConstraint.GetTranslationOffset(0);
             var rotationOffset = parentConstraint.GetRotationOffset(0);
             
-            parentConstraint.transform.SetPositionAndRotation(source.sourceTransform.position + translationOffset, source.sourceTransform.rotation * Quaternion.Euler(rotationOffset));
+            parentConstraint.transform.SetPositionAndRotation(source.sourceTransform.TransformPoint(translationOffset), source.sourceTransform.rotation * Quaternion.Euler(rotationOffset));
         } 
         else if (m_constraint is RotationConstraint rotationConstraint)
         {
