@@ -104,7 +104,7 @@ public class TaskAttackSource : Task, IQuestSkipCondition
             }
         }
 
-        desc = m_groups[selectedGroup].Description;
+        desc = selectedGroup >= 0 ? m_groups[selectedGroup].Description : null;
         result = selectedModule.Result;
         return result != null;
     }
