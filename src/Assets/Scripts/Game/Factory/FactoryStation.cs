@@ -70,7 +70,7 @@ public class FactoryStation : Producer, IPersistentBehaviour<DataFactoryModule>,
 	}
 	
 	public override bool IsVisible(Recipe recipe) {
-		return base.IsVisible(recipe) && ValidateUpgrade(recipe) && m_upgrades.IsVisible(recipe.Output.Item);
+		return base.IsVisible(recipe) && ValidateUpgrade(recipe) && (m_upgrades == null || m_upgrades.IsVisible(recipe.Output.Item));
 	}
 	
 	protected override ProducerState GetState() {
@@ -261,7 +261,7 @@ public class FactoryStation : Producer, IPersistentBehaviour<DataFactoryModule>,
 				info.AddCompatibleModule(module.ItemObject.Item, hasModule, hasActive);
 			}
 		}
-		foreach (var upgrade in recipe.RequiredUpgrades) {
+		foreach (var upgrade in recipe.RequiredUpgrades ?? EmptyArray<ItemDefinition>.Value) {
 			info.AddRequiredUpgrade(upgrade, m_upgrades != null && m_upgrades.Upgrades.Contains(upgrade));
 		}
 	}
