@@ -9,6 +9,7 @@ public static class WorkshopCategoryTags
 	{
         Mod,
 		PaintJob,
+		Decal,
 		Drillship
 	};
 }
