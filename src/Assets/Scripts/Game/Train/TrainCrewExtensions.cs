@@ -30,7 +30,7 @@ public static class TrainCrewExtensions
 		trainCrew.ClearCrew();
 		trainCrew.SetTeam(crewMember.Team);
 		trainCrew.AddCrew(player);
-		foreach (Player otherPlayer in Player.AllPlayers.Values.Where(_ => _ != null && _ != player))
+		foreach (Player otherPlayer in Player.AllPlayers.Values.Where(_ => _ != null && _.gameObject != player))
 		{
 			trainCrew.AddCrew(otherPlayer.gameObject);
 		}
