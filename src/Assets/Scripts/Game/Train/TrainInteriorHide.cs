@@ -43,7 +43,7 @@ public class TrainInteriorHide : MonoBehaviour
 			m_train.TrainStateChanged -= m_updateState;
 		}
 
-		UpdateState(m_train.gameObject.activeInHierarchy);
+		UpdateState(m_train == null || m_train.gameObject.activeInHierarchy);
 	}
 
 	private void UpdateState()
