@@ -111,7 +111,7 @@ public class QuestPlayerBinding : QuestPlayerContextData
         }
     }
 
-    public bool IsInsideDrillship => BoardedDrillship == Drillship;
+    public bool IsInsideDrillship => BoardedDrillship == m_drillship.Facility;
 
     private void Reset()
     {
