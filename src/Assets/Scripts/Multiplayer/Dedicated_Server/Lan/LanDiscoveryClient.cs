@@ -82,7 +82,8 @@ public class LanDiscoveryClient : MonoBehaviour
 								if (m_task != null)
 								{
 										// Handle the result
-										Receive(m_task.Result);
+										if (m_task.Status == TaskStatus.RanToCompletion)
+												Receive(m_task.Result);
 										m_task.Dispose();
 										m_task = null;
 								}
