@@ -51,6 +51,7 @@ public static class Lobby
 				if (bIOFailure || param.m_eResult != EResult.k_EResultOK)
 				{
 						UnityEngine.Debug.LogErrorFormat("Error creating lobby: {0}, IO fail: {1}", param.m_eResult, bIOFailure);
+						m_isActive = false;
 						return;
 				}
 
