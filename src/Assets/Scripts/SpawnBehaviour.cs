@@ -74,7 +74,7 @@ public class SpawnBehaviour : SpawnBehaviourBase {
                 var distance = delta.magnitude;
                 var remainingTime = m_spawnDuration - time;
                 var speed = distance / remainingTime;
-                m_agent.transform.position += delta / distance * (speed * Time.deltaTime);
+                m_agent.transform.position += delta.normalized * (speed * Time.deltaTime);
             }
 
             time += Time.deltaTime;

@@ -142,6 +142,20 @@ namespace Dorvoria.Tests.Characters
             Object.DestroyImmediate(graph);
         }
 
+        [Fact]
+        public void AnAgentSpawnedOnTheNavMeshStaysWhereItIs()
+        {
+            var go = New("cog");
+            go.transform.position = new Vector3(3, 1, 4);
+            var agent = Add<UnityEngine.AI.NavMeshAgent>(go);
+            var spawn = Add<SpawnBehaviour>(go, "m_health", Add<Health>(go, "m_maxHp", 10, "m_events", go.AddComponent<GameObjectEvents>()),
+                "m_agent", agent, "m_animators", new Animator[0], "m_active", new Behaviour[0]);
+            go.SetActive(true);
+            spawn.OnSpawned(null);
+            RunFrames(30);
+            Assert.Equal(new Vector3(3, 1, 4), go.transform.position);
+        }
+
         static AiNode Say(string message) => new AiNodeLog { Message = message };
         static AiNode Result(AiResultKind kind) => new AiNodeEmpty { Result = kind };
 
