@@ -25,7 +25,7 @@ public class MapLinkUi : MonoBehaviour, ITemplateInitializer<IslandLevelLink>
 			{
 				var p = link.TravelPosition;
 				if ((link.TopLevel == m_map.IslandLevel || link.BottomLevel == m_map.IslandLevel)
-					&& (m_memory.IsVisible(link.TopLevel, false, p) || m_memory.IsVisible(link.BottomLevel, false, p))
+					&& m_memory != null && (m_memory.IsVisible(link.TopLevel, false, p) || m_memory.IsVisible(link.BottomLevel, false, p))
 				)
 				{
 					m_links.Add(link);
