@@ -193,5 +193,27 @@ namespace Dorvoria.Tests.World
                 foreach (var asset in new Object[] { trees, layer, mask, terrain.terrainData }) Object.DestroyImmediate(asset);
             }
         }
+
+        [Fact]
+        public void AnIslandMadePeacefulCyclesItsNormalStateAloneWithNoEruptionAhead()
+        {
+            IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
+            var (normal, warning, eruption) = (State("Normal", 60), State("Warning", 20), State("Eruption", 10));
+            var go = New("Island");
+            var island = Add<Island>(go, "m_states", new[] { normal, warning, eruption }, "m_eruptionState", eruption, "m_normal", normal);
+            go.SetActive(true);
+            try
+            {
+                Assert.Same(warning, island.BeforeEruptionState);
+                IslandZalrotecStopEruptions.SetPeacefulIsland();
+                Assert.Equal(new[] { normal }, island.States.ToArray());
+                Assert.Equal(normal.LengthSeconds, island.CycleLength);
+                Assert.NotSame(island.State, island.BeforeEruptionState);
+            }
+            finally
+            {
+                foreach (var asset in new Object[] { normal, warning, eruption }) Object.DestroyImmediate(asset);
+            }
+        }
     }
 }

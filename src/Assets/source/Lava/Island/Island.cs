@@ -297,6 +297,18 @@ public class Island : NetworkBehaviour, IPersistentBehaviour<DataIsland>
     public void SetStates(ArrayReader<IslandState> states, int activeState, bool forceReactivate = true)
     {
         m_states = states.ToArray();
+        m_cycleLength = 0f;
+
+        foreach (var state in m_states)
+        {
+            m_cycleLength += state.LengthSeconds;
+        }
+
+        int eruptionIndex = Array.IndexOf(m_states, m_eruptionState);
+        if (eruptionIndex >= 0)
+        {
+            m_beforeEruption = m_states[(eruptionIndex - 1 + m_states.Length) % m_states.Length];
+        }
 
         if (forceReactivate)
         {
