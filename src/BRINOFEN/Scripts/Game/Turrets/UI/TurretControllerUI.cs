@@ -115,7 +115,7 @@ public class TurretControllerUI : MonoBehaviour, ICrosshairSourceProvider
 
     public void WriteAmmo(StringBuilder result)
     {
-        if (m_controller.ActiveTurret != null)
+        if (m_controller.ActiveTurret != null && m_controller.ActiveTurret.Weapon.Reloader != null)
             m_controller.ActiveTurret.Weapon.Reloader.GetAmmoDisplay(out _, result);
     }
 
