@@ -89,12 +89,13 @@ public class JumpNode : AiNode
                     m_jumpState = JumpState.Landing;
 
                     //Get position on ground to set onto NavMesh when done jumping 
-                    NavMesh.SamplePosition(Agent.transform.position, out var ground, 1f, Agent.areaMask);
-
-                    //Set up spider on Ground
-                    Agent.Warp(ground.position);
-                    Agent.SetDestination(ground.position);
-                    Agent.nextPosition = ground.position;
+                    if (NavMesh.SamplePosition(Agent.transform.position, out var ground, 1f, Agent.areaMask))
+                    {
+                        //Set up spider on Ground
+                        Agent.Warp(ground.position);
+                        Agent.SetDestination(ground.position);
+                        Agent.nextPosition = ground.position;
+                    }
                     
 
                     Animator.SetTrigger(AnimatorHash.JumpEnd);
