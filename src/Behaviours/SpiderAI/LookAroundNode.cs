@@ -28,7 +28,7 @@ public class LookAroundNode : AiNode
         // Increment the current time (Number of ticks since the start)
         m_currentTime = Mathf.Min(m_currentTime + Time.deltaTime * RotatingSpeed, Rotation.LastKeyTime());
 
-        RotatingObject.localRotation = Quaternion.Euler(new Vector3(RotatingObject.rotation.x, Rotation.Evaluate(m_currentTime), RotatingObject.rotation.z));
+        RotatingObject.localRotation = Quaternion.Euler(new Vector3(RotatingObject.localEulerAngles.x, Rotation.Evaluate(m_currentTime), RotatingObject.localEulerAngles.z));
 
         if (m_currentTime != Rotation.LastKeyTime())
         {
