@@ -253,8 +253,9 @@ public class JoinGameUi : MonoBehaviour
 
 	public void Refresh()
 	{
-		if (!m_isLoading)
+		if (!m_isLoading || m_loadFunc != LoadPublicLobbies)
 		{
+			m_matchListResult.Cancel();
 			m_isLoading = true;
 			m_loadFunc();
 		}
