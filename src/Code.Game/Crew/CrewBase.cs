@@ -81,7 +81,7 @@ public abstract class CrewBase : MonoBehaviour, ISerializationCallbackReceiver,
             groupList.RemoveDead();
             reinforcement.AgentCount = groupList.Count;
             reinforcement.GroupSize = m_definition.Groups[i].CalculateGroupSize(Context);
-            reinforcement.Reinforcement = reinforcement.GroupSize - reinforcement.AgentCount;
+            reinforcement.Reinforcement = Max(0, reinforcement.GroupSize - reinforcement.AgentCount);
             totalReinforcementCount += reinforcement.Reinforcement;
         }
         return Min(totalReinforcementCount, Agent.MaxCount - Agent.TotalCount);
