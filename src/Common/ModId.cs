@@ -83,7 +83,7 @@ public struct ModId : IEquatable<ModId>, IComparable<ModId>
         // Id + path
         if (ulong.TryParse(modIdString.Substring(0, indexOf), out var idNumber))
         {
-            return new ModId(idNumber, modIdString.Substring(indexOf));
+            return new ModId(idNumber, modIdString.Substring(indexOf), null);
         }
 
         return default;
