@@ -200,7 +200,7 @@ public class AiThread
     public void TickNodes()
     {
         // Tick children in reverse to prevent their removal from causing threads to skip a tick
-        for (var i = m_children.Count - 1; i >= 0; --i)
+        for (var i = m_children.Count - 1; i >= 0; i = Math.Min(i, m_children.Count) - 1)
         {
             m_children[i].TickNodes();
         }

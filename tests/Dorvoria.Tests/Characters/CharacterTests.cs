@@ -195,6 +195,16 @@ namespace Dorvoria.Tests.Characters
         }
 
         [Fact]
+        public void AForkWhoseLastThreadSucceedsFirstStopsTheOtherThreadsInTheSameTick()
+        {
+            var fork = Run(new AiNodeFork { OnThreadSuccess = AiResultKind.Success, ThreadRoots = new AiNode[] { new AiNodeWait { WaitTime = 5f }, new AiNodeWait { WaitTime = 0.2f } } });
+            Assert.Equal(2, fork.Children.Count);
+            for (int i = 0; i < 30; i++) { RunFrames(1); fork.TickNodes(); }
+            Assert.Equal(AiResultKind.Success, fork.Status);
+            Assert.Empty(fork.Children);
+        }
+
+        [Fact]
         public void ANodeThatRestartsItsChildForeverIsStopped()
         {
             var thread = Run(new AiNodeFork { OnChildFailure = AiResultKind.RestartChild, Child = Result(AiResultKind.Failure) });
