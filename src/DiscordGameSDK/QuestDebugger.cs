@@ -258,7 +258,7 @@ public static class QuestDebugger
             return m_null;
         }
         
-        if (arg is IEnumerable enumerable)
+        if (!(arg is string) && arg is IEnumerable enumerable)
         {
             m_tmpStringBuilderForArgs.Clear();
             bool first = true;
