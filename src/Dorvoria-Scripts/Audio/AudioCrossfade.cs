@@ -80,7 +80,9 @@ public struct AudioCrossfade
 			FadeSpeed(normalizedLevel, Mathf.Abs(normalizedLevel - Source.volume / MaxVolume) / fadeDuration);
 			return;
 		}
-		Source.volume = normalizedLevel * MaxVolume;
+		m_normalizedTargetLevel = Mathf.Clamp01(normalizedLevel);
+		m_normalizedFadeSpeed = 0f;
+		SetVolume(normalizedLevel * MaxVolume);
 	}
 
 	/// <summary>
