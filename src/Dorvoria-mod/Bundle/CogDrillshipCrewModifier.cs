@@ -29,6 +29,9 @@ public class CogDrillshipCrewModifier : BundleInitAsset {
     public override void Init() {
         foreach (var def in CrewDefinitions) {
             ContentPatch.PushValue(def.Groups.CloneArray(), v => def.Groups = v);
+            for (int i = 0; i < def.Groups.Length; i++) {
+                def.Groups[i].Prefabs = def.Groups[i].Prefabs.CloneArray();
+            }
 
             foreach (var weights in CrewWeights) {
                 for (int i = 0; i < def.Groups.Length; i++) {
