@@ -24,7 +24,7 @@ public class ControllerLookProcessor : InputProcessor<Vector2>
             return value;
 
         float magnitude = value.magnitude;
-        if (magnitude < deadZone.Min)
+        if (magnitude <= deadZone.Min || magnitude == 0f)
             return Vector2.zero;
         else
             return Mathf.Clamp01((magnitude - deadZone.Min) / (deadZone.Max - deadZone.Min)) / magnitude * value;
