@@ -13,7 +13,7 @@ public class AgentJumpBehaviour : AgentMovementBehaviour
         base.OnEnter(agent, animator);
         Vector3 endPosition = Agent.currentOffMeshLinkData.endPos + Vector3.up * Agent.baseOffset;
         m_startPosition = agent.transform.position;
-        m_velocityY = 0f;
+        m_velocityY = endPosition.y > m_startPosition.y ? Mathf.Sqrt(2f * (endPosition.y - m_startPosition.y) * Mathf.Abs(Physics.gravity.y)) : 0f;
         m_startTime = Time.time;
         float jumpDuration = CalculateJumpDuration(m_startPosition, endPosition);
         m_endTime = m_startTime + jumpDuration;
