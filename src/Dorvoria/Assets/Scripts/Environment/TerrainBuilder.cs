@@ -150,7 +150,7 @@ public class TerrainBuilder
 		}
 		else
 		{
-			Debug.LogErrorFormat( "Unknown or missing TerrainSetObject '{1}' in layer '{0}';", layer.name, layer.Object.name );
+			Debug.LogErrorFormat( "Unknown or missing TerrainSetObject '{1}' in layer '{0}';", layer.name, layer.Object != null ? layer.Object.name : "null" );
 			return;
 		}
 
@@ -390,7 +390,7 @@ public class TerrainBuilder
 				{
 					var obj = new GameObject("TempDetail");
 					obj.transform.SetParent( m_detailColliders );
-					obj.transform.localPosition = detailBox.center;
+					obj.transform.position = detailBox.center;
 					obj.transform.localScale = scale * collisionScale;
 
 					obj.AddComponent<BoxCollider>();
