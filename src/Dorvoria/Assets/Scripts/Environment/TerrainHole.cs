@@ -49,8 +49,9 @@ public abstract class TerrainHole : MonoBehaviour
 		int resolution              = terrain.terrainData.holesResolution;
 		Vector2 gridSize            = terrain.terrainData.size.GetXZ() / resolution;
 
-		min = new Vector2I( ( terrainSpaceBounds.min.GetXZ() / gridSize ).Floor() );
-		max = new Vector2I( ( terrainSpaceBounds.max.GetXZ() / gridSize ).Ceil() );
+		Vector2 limit               = Vector2.one * ( resolution - 1 );
+		min = new Vector2I( Vector2.Max( Vector2.zero, Vector2.Min( terrainSpaceBounds.min.GetXZ() / gridSize, limit ) ).Floor() );
+		max = new Vector2I( Vector2.Max( Vector2.zero, Vector2.Min( terrainSpaceBounds.max.GetXZ() / gridSize, limit ) ).Ceil() );
 
 		Vector2I dim                = max - min + Vector2I.One;
 
