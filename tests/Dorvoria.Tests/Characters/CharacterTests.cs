@@ -67,6 +67,31 @@ namespace Dorvoria.Tests.Characters
         }
 
         [Fact]
+        public void TheKillLogStillLogsKillsAfterItWasDisabledAndEnabledAgain()
+        {
+            var log = Add<EnemyKillLog>(New("kill log"), "m_logDurationSeconds", 0.1f);
+            log.gameObject.SetActive(true);
+            void Kill()
+            {
+                var cog = New("cog");
+                cog.AddComponent<Team>().SetTeam(TeamId.Cog);
+                Add<Health>(cog, "m_maxHp", 10, "m_events", cog.AddComponent<GameObjectEvents>(), "m_target", cog.AddComponent<Target>());
+                cog.SetActive(true);
+                cog.Raise(new DamageEvent(50, DamageType.Melee, Vector3.zero, Vector3.up, null));
+            }
+            Kill();
+            RunFrames(3);
+            Kill();
+            Kill();
+            RunFrames(4);
+            Kill(); // the first kill is outdated but still kept
+            log.enabled = false;
+            log.enabled = true;
+            Kill();
+            Assert.Equal(1, log.AsSpan(0, int.MaxValue).Length);
+        }
+
+        [Fact]
         public void ADamageTriggerKillsItsEnemiesButNotItsFriendsNorWhatItIgnores()
         {
             var trigger = Add<DamageTrigger>(New("lava"));

@@ -46,6 +46,7 @@ public class EnemyKillLog : TrackingBehaviour<EnemyKillLog>
         Health.KillEvent.Unsubscribe(OnKillEvent);
         base.OnDisable();
         m_recentlyKilled.Clear();
+        m_firstFreshIndex = 0;
     }
 
     public System.ReadOnlySpan<Entry> AsSpan(int fromFrame, int toFrame)
