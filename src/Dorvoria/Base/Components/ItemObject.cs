@@ -148,10 +148,13 @@ public struct ItemObjectIterator<T> : IEnumerator<T>, IEnumerable<T> where T : I
             comparer = EqualityComparer<T>.Default;
 
         var copy = this;
+        var index = 0;
         while (copy.MoveNext())
         {
             if (comparer.Equals(copy.m_current, value))
-                return copy.m_currentIndex;
+                return index;
+
+            index++;
         }
 
         return -1;
