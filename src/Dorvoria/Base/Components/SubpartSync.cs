@@ -41,6 +41,7 @@ public class SubpartSync : NetworkSpawnerSimple
         {
             // Subpart in persistent prefab (for example spaceship parts) those are not network object. Subparts in static scene objects are prefab instances, so those are ok
             Debug.LogError("Subpart spawn disabled for " + m_subpart.Item.name + ":" + m_subpart.VariantKey + ", SubpartSlot (parent) does not have NetworkParent " + gameObject.name, gameObject);
+            return false;
         }
         else
         {
