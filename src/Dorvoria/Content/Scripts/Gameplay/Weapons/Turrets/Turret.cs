@@ -571,7 +571,7 @@ public class Turret : ToolUser, IPersistentBehaviourLateLoad<DataTurret>
             Vector3 targetPos = target.GetAimPoint(out float targetRadius);
 
             // [Hack] Target any object using navmesh agent because they're usually slow moving enemies.
-            if (UsesTargetPrediction && target.TryCacheComponent(ref m_targetAgent))
+            if (UsesTargetPrediction && Weapon.Reloader != null && target.TryCacheComponent(ref m_targetAgent))
             {
                 float bulletVelocity = Weapon.Reloader.LoadedAmmo.MuzzleVelocity;
                 float travelTime = (Muzzle.position - targetPos).magnitude / bulletVelocity;
