@@ -151,7 +151,7 @@ public class TrainCoreAccess : UseTarget
 
     bool IsBetterCore(TrainCoreItemDefinition left, TrainCoreItemDefinition right)
     {
-        return right == null || (right.IsCoreOverride && !left.IsCoreOverride) || left.SlotCount < right.SlotCount;
+        return right == null || (right.IsCoreOverride && !left.IsCoreOverride) || (right.IsCoreOverride == left.IsCoreOverride && left.SlotCount < right.SlotCount);
     }
 
     void ClaimFailed(string notificationToDisplay)
