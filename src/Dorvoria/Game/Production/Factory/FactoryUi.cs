@@ -84,8 +84,8 @@ public class FactoryUi : UiContext, IFactoryUi
 	ArrayReader<RecipeCategory> IFactoryUi.Categories => m_producer != null ? m_producer.Categories : EmptyArray<RecipeCategory>.Value;
 	GameObject IFactoryUi.Factory => m_producer != null ? m_producer.gameObject : null;
 	IRecipeGrouping IFactoryUi.Grouping => m_producer.Grouping;
-	int IFactoryUi.QueueSize { get; set; }
-	Recipe IFactoryUi.Recipe { get; set; }
+	int IFactoryUi.QueueSize { get => QueueSize; set => QueueSize = value; }
+	Recipe IFactoryUi.Recipe { get => Recipe; set { } }
 
 	protected virtual void Update()
 	{
