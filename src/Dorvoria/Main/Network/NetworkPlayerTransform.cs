@@ -130,7 +130,7 @@ public abstract class NetworkPlayerTransform<TInput, TState> : NetworkInterpolat
 	}
 
 	protected override void ReadCommands(NetworkMessage netMsg) {
-		if (netMsg.conn == netIdentity.clientAuthorityOwner) {
+		if (netMsg.conn == (netIdentity.clientAuthorityOwner ?? netIdentity.connectionToClient)) {
 			byte frameIndex = netMsg.reader.ReadByte();
 			int count = netMsg.reader.ReadByte();
 
