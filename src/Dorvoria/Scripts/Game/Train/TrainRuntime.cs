@@ -248,8 +248,9 @@ public class TrainRuntime : NetworkStateComponent, IPersistentBehaviour<DataTrai
 
     void OnRpcDeath()
     {
-        // NOTE: will receive on all clients and server
-        gameObject.Raise(new DeathEvent(gameObject, DamageType.Explosive));
+        // NOTE: will receive on all clients and server; server already raised the event in Update
+        if (!NetworkServer.active)
+            gameObject.Raise(new DeathEvent(gameObject, DamageType.Explosive));
     }
 
     public void RegisterConsumer(EnergyConsumer consumer)
