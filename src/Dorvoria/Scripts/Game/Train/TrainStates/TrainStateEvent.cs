@@ -64,6 +64,8 @@ public class TrainStateEvent : MonoBehaviour
 
     void Start()
     {
+        if (m_train != null)
+            return;
         m_currentState = IsStateActive(m_train);
         (m_currentState ? m_activatedAwake : m_deactivatedAwake).Invoke();
     }
