@@ -56,7 +56,7 @@ public class GameSenseHandler : MonoBehaviour
 
 	private void Update()
 	{
-		if (Player.Local == gameObject)
+		if (Player.Local == m_player)
 		{
 			if (m_train != null)
 			{
