@@ -114,7 +114,8 @@ public class Structure : NetworkBehaviour, IPersistentBehaviour<DataStructure>
         if (m_standaloneCrewBrain != null)
         {
             // When deployed in the world the positions of the scrambling locations are correct
-            SetStandaloneCrewSpawnPoints();
+            if (m_location != null)
+                SetStandaloneCrewSpawnPoints();
             m_standaloneCrewBrain.enabled = true;
         }
     }
