@@ -32,7 +32,7 @@ public class StructureAnimation : NetworkBehaviour, IPersistentBehaviourLateLoad
 
     private void OnEnable()
     {
-        m_exitDuration = Random.Range(m_hidingTimeMultiplierRange.x, m_hidingTimeMultiplierRange.y) * m_runAnimations[0].ClipLength + m_closeAnimation.ClipLength;
+        m_exitDuration = Random.Range(m_hidingTimeMultiplierRange.x, m_hidingTimeMultiplierRange.y) * (m_runAnimations.Length > 0 ? m_runAnimations[0].ClipLength : 0) + m_closeAnimation.ClipLength;
     }
 
     private void Start()
