@@ -88,6 +88,7 @@ public class ToggleAnimationGraph : IDisposable, INotificationReceiver
             // create playables
             var clipPlayable = PlayableExtensions.CreatePlayable(clip, m_graph);
             m_result = PlayableFinishedCallback.Create(m_graph, clipPlayable, enableClip != null ? PlayableBehaviours.Open : PlayableBehaviours.Close);
+            m_result.SetPropagateSetTime(true);
             m_enableDuration = m_disableDuration = clip.length;
         }
 
