@@ -99,6 +99,7 @@ public class InventorySlotPanelUi : ItemElement<InventorySlotsBase>, IInventoryV
 			}
 			else
 			{
+				m_title.gameObject.SetActive(value: true);
 				m_title.text = title;
 			}
 		}
