@@ -63,7 +63,14 @@ public class DroneHologramSpawner : MonoBehaviour
         enabled = m_team.IsPlayer()
             && m_drone.CurrentState.IsTransitional();
 
-        UpdatePreview();
+        if (enabled)
+        {
+            UpdatePreview();
+        }
+        else
+        {
+            m_marker.enabled = false;
+        }
     }
 
     protected virtual VerticalPlacement? GetDestination()
