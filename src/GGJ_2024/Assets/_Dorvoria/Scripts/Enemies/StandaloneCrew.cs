@@ -150,7 +150,7 @@ public class StandaloneCrew : CrewBase, IPersistentBehaviourLateLoad<DataStandal
 			{
 				foreach (var agent in agentgroup)
 				{
-					Destroy(agent);
+					Destroy(agent.gameObject);
 				}
 				agentgroup.Clear();
 			}
