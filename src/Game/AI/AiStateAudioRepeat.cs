@@ -41,7 +41,7 @@ public class AiStateAudioRepeat : EventHandlerBehaviour<AiStateEvent>
         m_rng = new Random(m_forward.Rng.NextUInt());
         
         var index = GetIndex(args.State);
-        if (index >= 0 && index != m_index)
+        if (index != m_index)
         {
             m_index = index;
             m_playIn = m_index >= 0 ? m_elements[m_index].GetRandomPeriod(ref m_rng) : float.MaxValue;
