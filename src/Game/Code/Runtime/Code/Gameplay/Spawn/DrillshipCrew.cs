@@ -170,7 +170,7 @@ public class DrillshipCrew : CrewBase, IDataProvider<CrewLocationData>, IPersist
             spawnPointIndex = 0;
         }
 
-        var spawn = wagon.SpawnPoints.LocalTransforms[spawnPointIndex];
+        var spawn = wagon.SpawnPoints.LocalTransforms[spawnPointIndex++];
         Vector3 position = spawn.Position;
         if (wagon.SpawnPoints.transform != wagon.transform)
         {
