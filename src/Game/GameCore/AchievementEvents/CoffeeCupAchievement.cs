@@ -97,8 +97,7 @@ public class CoffeeCupAchievement
 
     void IPersistentBehaviourBase<DataCoffeeCupAchievement>.Save(DataCoffeeCupAchievement data)
     {
-        m_achievementCompletitionRemainingTime -= Mathf.Min(Time.time - m_lastDrinkTime, m_buffLenght);
-        data.CaffeinatedTimeRemaining = m_achievementCompletitionRemainingTime;
+        data.CaffeinatedTimeRemaining = m_achievementCompletitionRemainingTime - Mathf.Min(Time.time - m_lastDrinkTime, m_buffLenght);
     }
 
     void IPersistentBehaviour<DataCoffeeCupAchievement>.Load(DataCoffeeCupAchievement data)
