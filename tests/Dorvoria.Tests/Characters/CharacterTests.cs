@@ -67,6 +67,17 @@ namespace Dorvoria.Tests.Characters
         }
 
         [Fact]
+        public void AnAreaOfEffectHurtsABodyOfSeveralCollidersOnce()
+        {
+            var body = Body("body", new Vector3(1, 0, 0), 100);
+            New("arm", body.gameObject).AddComponent<BoxCollider>();
+            var handler = Add<AreaOfEffectHandler>(New("shell"), "m_areaDamage", 10f, "m_damageType", DamageType.Explosive);
+            var hit = new HitData { Position = Vector3.zero, Normal = Vector3.up };
+            handler.Handle(ref hit);
+            Assert.Equal(90, body.CurrentHP, 3);
+        }
+
+        [Fact]
         public void TheKillLogStillLogsKillsAfterItWasDisabledAndEnabledAgain()
         {
             var log = Add<EnemyKillLog>(New("kill log"), "m_logDurationSeconds", 0.1f);

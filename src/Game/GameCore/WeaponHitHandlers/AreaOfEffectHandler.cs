@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class AreaOfEffectHandler : WeaponHitHandler
@@ -12,9 +13,11 @@ public class AreaOfEffectHandler : WeaponHitHandler
     DamageType m_damageType;
 
     static Collider[] m_tmp = new Collider[16];
+    static HashSet<Component> m_hitTargets = new HashSet<Component>();
 
     public override bool Handle(ref HitData hitData)
     {
+        m_hitTargets.Clear();
         using var results = new ArrayResult<Collider>(m_tmp,
             Physics.OverlapSphereNonAlloc(hitData.Position, m_sphereCastRadius, m_tmp, Layers.MaskPhysicalObject,
                 QueryTriggerInteraction.Ignore));
@@ -23,7 +26,7 @@ public class AreaOfEffectHandler : WeaponHitHandler
         {
             if (c.IsConvex())
             {
-                if (c.GetComponentInParent<IHitTarget>() is Component comp)
+                if (c.GetComponentInParent<IHitTarget>() is Component comp && m_hitTargets.Add(comp))
                 {
                     comp.gameObject.Raise(new DamageEvent(m_areaDamage, m_damageType, hitData.Position,
                         hitData.Normal, hitData.Source.GetGameObject(), hitData.Weapon));
