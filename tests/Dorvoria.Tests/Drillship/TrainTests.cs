@@ -153,6 +153,27 @@ namespace Dorvoria.Tests.Drillship
         }
 
         [Fact]
+        public void ALoadedWagonCountRemovesOrAddsSeveralSegmentsAtOnce()
+        {
+            Wagons.Definition.MiddleWagonPrefab = Segment(New("Middle prefab"));
+            Wagons.Definition.LastWagonPrefab = Segment(New("Last prefab"));
+            Wagons.Definition.MiddleWagonPrefab.gameObject.SetActive(true);
+            Wagons.Definition.LastWagonPrefab.gameObject.SetActive(true);
+            Activate();
+            for (int i = 0; i < 3; i++) Wagons.AddWagon();
+            var saved = new DataTrainWagons();
+            ((IPersistentBehaviourBase<DataTrainWagons>)Wagons).Save(saved);
+            var load = (IPersistentBehaviour<DataTrainWagons>)Wagons;
+
+            load.Load(new DataTrainWagons { Wagons = { saved.Wagons[0] } });
+            RunFrames(5);
+            Assert.Equal(new[] { Grid }, Wagons.Wagons.Select(w => w.Wagon.Grid));
+
+            load.Load(saved);
+            Assert.Equal(new[] { "Segment", "Middle prefab(Clone)", "Middle prefab(Clone)", "Last prefab(Clone)" }, Wagons.Wagons.Select(w => w.Wagon.name));
+        }
+
+        [Fact]
         public void TheHullHeatsUpToItsEnvironmentAndBeyondTheRedlineTheExteriorTakesDamage()
         {
             Upgrades.Hull.TemperatureFlow = 6000f; // degrees a second, up to 400 from 20

@@ -384,6 +384,7 @@ public class TrainWagons : Drillship, IPersistentBehaviour<DataTrainWagons>, IPe
         // Always remove the one behind the last
         int wagonIndex = m_wagons.Count > 2 ? m_wagons.Count - 2 : m_wagons.Count - 1;
         m_wagons[wagonIndex].Wagon.gameObject.DestroyAuto();
+        m_wagons.RemoveAt(wagonIndex);
     }
 
     internal void SetWagons(int wagonCount)
@@ -404,6 +405,7 @@ public class TrainWagons : Drillship, IPersistentBehaviour<DataTrainWagons>, IPe
         for (; currentCount < targetCount; currentCount++)
         {
             SpawnWagon();
+            RefreshWagons();
         }
 
         for (; currentCount > targetCount; currentCount--)
