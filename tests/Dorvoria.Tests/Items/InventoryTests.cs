@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Rock.InventorySystem;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -203,6 +205,34 @@ namespace Dorvoria.Tests.Items
             ((IPersistentBehaviour<DataInventory>)loaded).Load(data);
             ((IPersistentBehaviourPostLoad)loaded).PostLoad();
             Assert.Equal(20, loaded.GetAmount(ore));
+        }
+
+        // The template of an inventory list's slots (what a slot shows is not looked at here).
+        private sealed class SlotElement : ItemElement<InventorySlotUiData>
+        {
+            public override void SetData(in InventorySlotUiData data) { }
+        }
+
+        [Fact]
+        public void TheAllItemsTabWithItsNoFilterButtonOnListsTheItemsOfEveryRecipe()
+        {
+            var ore = Item("Ore", 10);
+            var plate = Item("Plate", 10);
+            AddToGameData(ore, plate, Asset<Recipe>("m_output", new InventoryItem(plate, 1), "m_inputs", new[] { new InventoryItem(ore, 2) }));
+            var tab = New("All items");
+            var filter = Add<InventoryCategoryFilter>(New("Filter", tab), "m_filterButtons", new ItemCollection<ItemCategory>());
+            Set(filter, "m_noFilter", Add<InventoryCategoryFilterItemUi>(New("No filter", tab), "m_filter", filter,
+                "m_toggle", Add<Toggle>(New("Toggle", tab)), "m_icon", Add<Image>(New("Icon", tab))));
+            var slot = Add<SlotElement>(New("Slot", tab));
+            slot.gameObject.SetActive(false);
+            IInventoryView panel = Add<InventoryAllSlotPanelUi>(tab, "m_context", Add<UiContext>(tab), "m_filter", filter,
+                "m_items", Set(new ItemCollection<InventorySlotUiData>(), "m_template", slot));
+            tab.SetActive(true);
+
+            Assert.Null(filter.ActiveCategory);
+            Assert.Equal(2, panel.SlotCount);
+            var items = new[] { 0, 1 }.Select(i => panel.TryGetSlot(i, out var item) ? item.Item : null);
+            Assert.Equal(new[] { ore, plate }, items.OrderBy(item => item.name));
         }
     }
 }

@@ -91,7 +91,7 @@ public class InventoryAllSlotPanelUi : InventoryTabUi, IInventoryView, ILocaliza
 
         foreach (ItemDefinition itemDefinition in m_lookup)
         {
-            if (m_viewCategory == itemDefinition.Category)
+            if (m_viewCategory == null || m_viewCategory == itemDefinition.Category)
             {
                 if (m_itemFilter == null || m_itemFilter.Includes(itemDefinition))
                     m_cache.Add(itemDefinition);
