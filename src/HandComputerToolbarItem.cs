@@ -79,7 +79,7 @@ public class HandComputerToolbarItem : MonoBehaviour, IBeginDragHandler, IDragHa
             m_icon.color = interactable ? Color.white : m_disabledColor;
             m_toggle.interactable = interactable;
             m_toggle.isOn = toggleOn;
-            m_tooltip.SetText(app.FormatTooltip(m_styles));
+            m_tooltip.SetText(app != null ? app.FormatTooltip(m_styles) : string.Empty);
         }
     }
 
