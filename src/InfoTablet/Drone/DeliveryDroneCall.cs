@@ -22,7 +22,7 @@ public class DeliveryDroneCall : HelperDroneCall
         }
         else
         {
-            base.RequestDrone(target, false);
+            base.RequestDrone(target, alternativeCall);
         }
     }
 
