@@ -64,8 +64,11 @@ public class MapDamageUi : MonoBehaviour
         m_moduleDestroyedRoot.SetActive(false);
 
         m_train = m_context.Context != null ? m_context.Context.GetComponentInParent<TrainRuntime>() : null;
-        m_train.gameObject.Subscribe<HealthChangedEvent>(OnHealthChanged);
-        m_train.gameObject.Subscribe<ModuleDestroyedEvent>(OnModuleDestroyed);
+        if (m_train != null)
+        {
+            m_train.gameObject.Subscribe<HealthChangedEvent>(OnHealthChanged);
+            m_train.gameObject.Subscribe<ModuleDestroyedEvent>(OnModuleDestroyed);
+        }
     }
 
     private void OnDisable()
@@ -80,7 +83,7 @@ public class MapDamageUi : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (m_train.Hull == 0)
+        if (m_train != null && m_train.Hull == 0)
         {
             foreach (GameObject item in m_deathUi)
             {
