@@ -69,7 +69,7 @@ public class MapDepositCollectedUi : MonoBehaviour
     {
         m_instances.RemoveAll((RectTransform s) => s == null);
 
-        if (data.Item != null && data.Amount > 0 && data.Miner == m_train.netIdentity && !DevSettings.Instance.DisableMiningMarker)
+        if (data.Item != null && data.Amount > 0 && m_train != null && data.Miner == m_train.netIdentity && !DevSettings.Instance.DisableMiningMarker)
         {
             StartCoroutine(AnimateIndicator(data.Item, data.Amount));
         }
