@@ -78,6 +78,21 @@ namespace Dorvoria.Tests.Rock1
         }
 
         [Fact]
+        public void AMaterialFadesInFullyAfterItsDelayAndDuration()
+        {
+            var fading = New("Fading");
+            var renderer = Add<MeshRenderer>(fading);
+            var material = new Material((Shader)null) { color = new Color(1, 1, 1, 0) };
+            renderer.sharedMaterial = material;
+            Add<MaterialFadeIn>(fading, "m_renderers", new Renderer[] { renderer });
+            fading.SetActive(true);
+            RunFrames(18); // 0.3 s: past the delay of 0.1 s and the duration of 0.1 s
+            Assert.Equal(1f, renderer.material.color.a);
+            Object.DestroyImmediate(renderer.material);
+            Object.DestroyImmediate(material);
+        }
+
+        [Fact]
         public void PaintGradientRowsTakeTheirSlicesOfTheColors()
         {
             var gradient = new PaintGradient2d { Colors = new[] { Color.red, Color.blue, Color.green }, Widths = new[] { 2, 1 } };

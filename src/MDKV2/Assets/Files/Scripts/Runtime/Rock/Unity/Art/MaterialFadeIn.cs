@@ -22,7 +22,7 @@ public class MaterialFadeIn : MonoBehaviour
     }
     private void Update()
     {
-        if (m_time <= m_duration)
+        if (m_time <= m_delay + m_duration)
         {
             m_time += Time.deltaTime;
             foreach (var item in m_renderers)
