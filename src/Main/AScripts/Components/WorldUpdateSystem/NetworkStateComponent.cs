@@ -79,10 +79,17 @@ public abstract class NetworkStateComponentBits : NetworkStateComponent
 
     protected sealed override bool Serialize(int clientConnectionId, NetworkWriter writer, int availableSpace, ref ServerCustomData customData)
     {
+        ServerCustomData previous = customData;
+        int start = writer.Position;
         customData.Sent.Bits0 |= customData.Dirty.Bits0;
         customData.Sent.Bits1 |= customData.Dirty.Bits1;
         customData.Dirty = default;
         Serialize(clientConnectionId, writer, ref customData.Sent);
+        if (writer.Position - start > availableSpace)
+        {
+            customData = previous;
+            return false;
+        }
         return true;
     }
 
