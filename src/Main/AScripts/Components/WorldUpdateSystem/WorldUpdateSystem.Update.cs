@@ -116,7 +116,7 @@ public static partial class WorldUpdateSystem
         for (int i = m_pendingPayloads.Count; i > 0; i--)
         {
             var payload = m_pendingPayloads.Dequeue();
-            if (payload.Tick != tick && !TryApply(payload) && tick - payload.Tick <= m_missingPayloadMaxDelay)
+            if (payload.Tick == tick || (!TryApply(payload) && tick - payload.Tick <= m_missingPayloadMaxDelay))
                 m_pendingPayloads.Enqueue(payload);
         }
 
