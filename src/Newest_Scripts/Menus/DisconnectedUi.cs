@@ -193,8 +193,8 @@ public class DisconnectedUi : MonoBehaviour, ILocalizable
 			{
 				if (reasonElement.Reason == m_reason)
 				{
-					title = reasonElement.Title ?? m_defaultTitle;
-					text = reasonElement.Text ?? m_defaultText;
+					title = reasonElement.Title != null ? reasonElement.Title : m_defaultTitle;
+					text = reasonElement.Text != null ? reasonElement.Text : m_defaultText;
 					return;
 				}
 			}
@@ -205,8 +205,8 @@ public class DisconnectedUi : MonoBehaviour, ILocalizable
 			{
 				if (errorElement.Error == m_endReason)
 				{
-					title = errorElement.Title ?? m_defaultTitle;
-					text = errorElement.Text ?? m_defaultText;
+					title = errorElement.Title != null ? errorElement.Title : m_defaultTitle;
+					text = errorElement.Text != null ? errorElement.Text : m_defaultText;
 					return;
 				}
 			}
