@@ -95,10 +95,7 @@ public class DrillshipDownloader : MonoBehaviour
 
     private void OnDownloaded(DownloadItemResult_t param)
     {
-        if (param.m_eResult != EResult.k_EResultOK)
-            return;
-
-        m_dependencies.Clear();
+        bool succeeded = param.m_eResult == EResult.k_EResultOK;
 
         var id = (ModId)param.m_nPublishedFileId;
 
@@ -110,7 +107,7 @@ public class DrillshipDownloader : MonoBehaviour
 
             RefreshItem(ref item);
 
-            if (item.HasTag(DrillshipUploader.DrillshipTag) && item.Path != null)
+            if (succeeded && item.HasTag(DrillshipUploader.DrillshipTag) && item.Path != null)
             {
                 CopyToDrillshipsFolder(item);
             }
