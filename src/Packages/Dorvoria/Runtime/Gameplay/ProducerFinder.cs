@@ -108,7 +108,7 @@ public static class ProducerFinderDataExtensions
             {
                 continue;
             }
-            if (recipesInInventory.Contains(recipe))
+            if (recipesInInventory.Contains(recipe) && producer.IsQueueable(recipe))
             {
                 inInventory = true;
                 foundRecipe = recipe;
