@@ -29,6 +29,8 @@ public class PaintPatternRuntime : IDisposable
             UnityEngine.Object.DestroyImmediate(m_coatingTexture);
             m_coatingTexture = null;
         }
+        if (m_decalGradient == null)
+            return;
         foreach (var d in m_decalGradient)
         {
             if (d != null)
