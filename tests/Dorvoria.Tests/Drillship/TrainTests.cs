@@ -57,6 +57,18 @@ namespace Dorvoria.Tests.Drillship
             Assert.Equal((TrainState.Deploy, true), (Train.State, Train.HasFinished));
         }
 
+        [Fact]
+        public void ADrillshipWithoutALandingSiteInItsSceneStartsTravelling()
+        {
+            Site.transform.parent.gameObject.SetActive(false);
+            Set(Train, "m_location", null);
+            Activate();
+            RunFrames(5); // and goes on travelling
+            Assert.Equal((TrainState.Travel, true), (Train.State, Train.HasFinished));
+            Assert.Null(Train.Location);
+            Assert.DoesNotContain(Log, line => line.Contains("NullReferenceException"));
+        }
+
         private PackableModule Packable(int coreSlots)
         {
             var clip = new AnimationClip();

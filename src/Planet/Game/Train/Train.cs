@@ -310,7 +310,7 @@ public class Train : NetworkBehaviour, IPersistentBehaviourLateLoad<DataTrain>, 
         m_hasFinished = hasFinished;
 
         if (isServer && (stateChanged || forceSync))
-            m_rpcWriteState.CallRpc(this, m_location.SceneId, state, hasFinished, pathPosition);
+            m_rpcWriteState.CallRpc(this, m_location != null ? m_location.SceneId : GUID.Empty, state, hasFinished, pathPosition);
         
         if (state != TrainState.Travel)
         {
@@ -728,7 +728,7 @@ public class Train : NetworkBehaviour, IPersistentBehaviourLateLoad<DataTrain>, 
         ValidatePosition();
 
         if (Application.isPlaying && isServer)
-            m_rpcWriteState.CallRpc(this, m_location.SceneId, m_state, m_hasFinished, m_position);
+            m_rpcWriteState.CallRpc(this, m_location != null ? m_location.SceneId : GUID.Empty, m_state, m_hasFinished, m_position);
     }
 
     void ValidatePosition()
@@ -768,7 +768,8 @@ public class Train : NetworkBehaviour, IPersistentBehaviourLateLoad<DataTrain>, 
     void OnRpcWriteStateAndPosition(GUID site, TrainState state, bool finished, float pathPosition)
     {
         m_location = SceneObjectRuntimeIds.Get(site).TryGetComponentSafe<LandingSite>();
-        SetTrainTransform(state, finished);
+        if (m_location != null)
+            SetTrainTransform(state, finished);
         WriteStateAndPosition(state, finished, pathPosition);
     }
 
@@ -802,7 +803,7 @@ public class Train : NetworkBehaviour, IPersistentBehaviourLateLoad<DataTrain>, 
         {
             writer.WriteByte((byte)m_state);
             writer.WriteBool(m_hasFinished);
-            writer.WriteGuid(m_location.SceneId);
+            writer.WriteGuid(m_location != null ? m_location.SceneId : GUID.Empty);
             writer.WriteVector2(m_travelPosition);
             writer.WriteVector2(m_travelHeading);
             writer.WriteInt32(m_travelLevel);
