@@ -60,17 +60,17 @@ public class Weapon : Tool
         set => m_trigger.IsFiring = value;
     }
 
-    public float AiMinimumRange => Reloader.LoadedAmmo.AiMinimumRange;
+    public float AiMinimumRange => (m_reloader ? m_reloader.LoadedAmmo : AmmoStats.Default).AiMinimumRange;
 
     /// <summary>
     /// The ideal range of the weapon in meters.
     /// </summary>
-    public float EffectiveRange => Reloader.LoadedAmmo.EffectiveRange;
+    public float EffectiveRange => (m_reloader ? m_reloader.LoadedAmmo : AmmoStats.Default).EffectiveRange;
 
     /// <summary>
     /// The maximum range of the weapon in meters.
     /// </summary>
-    public float Range => Reloader.LoadedAmmo.Range;
+    public float Range => (m_reloader ? m_reloader.LoadedAmmo : AmmoStats.Default).Range;
 
     /// <summary>
     /// The reloader component that manages ammo, or null if weapon does not require ammo.
@@ -104,7 +104,7 @@ public class Weapon : Tool
         var receiver = Receiver;
 
         // Pass the loaded ammo to receiver
-        var ammo = Reloader.LoadedAmmo;
+        var ammo = m_reloader ? m_reloader.LoadedAmmo : AmmoStats.Default;
 
         if (receiver.HitTest(ammo, out var hit))
         {
