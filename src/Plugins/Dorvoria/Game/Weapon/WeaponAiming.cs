@@ -110,13 +110,13 @@ public class WeaponAiming : NetworkBehaviour
     private void OnChangingState(bool aiming)
     {
         // Prevent aiming while reloading
-        aiming = aiming && !m_weapon.Reloader.IsReloading;
+        aiming = aiming && (m_weapon.Reloader == null || !m_weapon.Reloader.IsReloading);
         
         if (m_aiming != aiming)
         {
             m_aiming = aiming;
             m_elapsedTime = 0;
-            m_weapon.NotifyAim(aiming, m_weapon.Reloader.LoadedAmmo);
+            m_weapon.NotifyAim(aiming, m_weapon.Reloader != null ? m_weapon.Reloader.LoadedAmmo : default);
             SetDirtyBit(0xFFFFFFFF);
         }
     }
