@@ -39,7 +39,7 @@ public class TrashSpawner : MonoBehaviour
             var rot = m_trashAngularVelocityMin + (Vector3.Scale(m_trashAngularVelocityMax - m_trashAngularVelocityMin, new Vector3(Random.value, Random.value, Random.value)));
 
             rb.AddRelativeForce(vel, ForceMode.VelocityChange);
-            rb.AddRelativeTorque(rot, ForceMode.VelocityChange);
+            rb.AddRelativeTorque(rot * Mathf.Deg2Rad, ForceMode.VelocityChange);
         }
 
         NetworkServer.Spawn(trash);
