@@ -117,7 +117,7 @@ public class Worktable : Producer, IPersistentBehaviour<DataWorkbench>, IRemoveC
     public override bool IsVisible(Recipe recipe) {
         return base.IsVisible(recipe)
             && ValidateUpgrade(recipe)
-            && m_upgrades.IsVisible(recipe.Output.Item);
+            && (m_upgrades == null || m_upgrades.IsVisible(recipe.Output.Item));
     }
 
     public bool ValidateUpgrade(Recipe recipe) {
