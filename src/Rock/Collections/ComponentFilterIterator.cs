@@ -31,7 +31,7 @@ public struct ComponentFilterIterator<T> : IEnumerator<T>, IEnumerable<T> where 
     private static bool TryGet(Object obj, out T component)
     {
         component = null;
-        return obj is GameObject gameObject ? gameObject.TryGetComponent(out component) : obj is Component owner && owner != null && owner.TryGetComponent(out component);
+        return obj is GameObject gameObject ? gameObject != null && gameObject.TryGetComponent(out component) : obj is Component owner && owner != null && owner.TryGetComponent(out component);
     }
 
     public void Reset()
