@@ -68,7 +68,7 @@ public static class StringBuilderExtensions
             case ushort us: text.ConcatNumber(us, true, format); break;
             case byte b: text.ConcatNumber(b, true, format); break;
             case sbyte sb: text.ConcatNumber(sb, true, format); break;
-            case float f: text.ConcatNumber(f, false, format); break;
+            case float f: text.ConcatNumber(format.HasDecimalPlaces ? f : double.Parse(f.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture), false, format); break;
             case double d: text.ConcatNumber(d, false, format); break;
             case decimal m: text.ConcatNumber((double)m, false, format); break;
             case IFormattable formattable: text.Append(formattable.ToString(format.Raw.Length > 0 ? format.Raw : null, CultureInfo.InvariantCulture)); break;

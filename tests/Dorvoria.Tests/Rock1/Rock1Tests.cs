@@ -63,6 +63,14 @@ namespace Dorvoria.Tests.Rock1
         }
 
         [Fact]
+        public void AFloatInAPlainFormatItemIsWrittenInItsShortForm()
+        {
+            var text = Add<TextMeshProUGUI>(New("Text"));
+            text.SetTextFormat("{0} / {1:0.00} t", 0.1f, 2.5f);
+            Assert.Equal("0.1 / 2.50 t", text.text);
+        }
+
+        [Fact]
         public void QTransformsPlaceLocalTransformsInTheirParentsSpace()
         {
             var root = New("Root");
