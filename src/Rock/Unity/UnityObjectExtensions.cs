@@ -195,7 +195,7 @@ namespace UnityEngine
             var bounds = BoundsExtensions.Empty;
             foreach (var collider in includeChildren ? go.GetComponentsInChildren<Collider>(includeInactive) : go.GetComponents<Collider>())
             {
-                if ((layerMask & (1 << collider.gameObject.layer)) != 0 && (includeTriggers || !collider.isTrigger) && collider.enabled)
+                if ((layerMask & (1 << collider.gameObject.layer)) != 0 && (includeTriggers || !collider.isTrigger) && collider.enabled && collider.gameObject.activeInHierarchy)
                     bounds.Encapsulate(collider.bounds);
             }
             return bounds.IsEmpty() ? new Bounds(go.transform.position, Vector3.zero) : bounds;
