@@ -334,7 +334,7 @@ public class CustomTexturePickerUI : MonoBehaviour
                     DecalPack localDecalPack = new DecalPack()
                     {
                         PackName = localPack.Name,
-                        Id = WorkshopUtils.ReadInfoFile(localPack.Path),
+                        Id = localPack.Id,
                         DirectoryPath = localPack.Path,
                         State = old.State,
                         Decals = localPack.LoadAllDecals()
@@ -471,6 +471,7 @@ public class CustomTexturePickerUI : MonoBehaviour
         {
             Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Decals", newName));
         }
+        GetAllDecalPacks();
         RefreshUi();
         SelectTab(newName);
     }
