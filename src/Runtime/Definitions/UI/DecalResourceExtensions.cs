@@ -25,7 +25,10 @@ public static class DecalResourceExtensions
                 decalTexture.Reinitialize(4, 4);
             }
         }
-        decal.Resource = errorTexture;
+        else
+        {
+            decal.Resource = errorTexture != null ? UnityEngine.Object.Instantiate(errorTexture) : null;
+        }
     }
 
     /// <summary>
