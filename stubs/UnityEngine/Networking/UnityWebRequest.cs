@@ -7,7 +7,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress = 0, ConnectionError = 2, ProtocolError = 3 }
+        public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3 }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 

@@ -240,6 +240,19 @@ namespace Dorvoria.Tests.Ui
             Object.DestroyImmediate(forward);
         }
 
+        [Fact]
+        public void ANewsImageThatCannotBeDownloadedShowsNothingAndIsNotCached()
+        {
+            var image = Add<Image>(New("News image"));
+            var web = Add<WebImage>(image.gameObject, "m_image", image);
+            image.gameObject.SetActive(true);
+            web.SetImageURL("https://news.invalid/drillship.png"); // no network: the request fails
+            RunFrames(2);
+            Assert.DoesNotContain(Log, line => line.Contains("Exception"));
+            Assert.Null(image.overrideSprite);
+            Assert.False(WebImage.Cache.ContainsKey("https://news.invalid/drillship.png"));
+        }
+
         public override void Dispose()
         {
             if (File.Exists(LanguageFile)) File.Delete(LanguageFile);

@@ -56,6 +56,13 @@ public class WebImage : MonoBehaviour
         {
             ClearSprite();
 
+            if (request.result != UnityWebRequest.Result.Success)
+            {
+                m_request.Dispose();
+                m_request = null;
+                return;
+            }
+
             Texture2D texture = ((DownloadHandlerTexture)request.downloadHandler).texture;
             texture.ignoreMipmapLimit = true;
             Vector2 size = new Vector2(texture.width, texture.height);
