@@ -63,5 +63,15 @@ namespace Dorvoria.Tests.Drillship
             Assert.Equal((HelperDroneState.Deploying, true), (drone.CurrentState, drone.HasDestination));
             Assert.Equal(location.Radius + drone.GetComponent<MiningDrone>().Reach, Vector3.Distance(drone.Destination.Position, deposit.transform.position), 3);
         }
+
+        [Fact]
+        public void SelectingTheNextDroneWithoutCallableDronesSelectsNone()
+        {
+            var ui = Add<HelperDroneBaseUi>(New("Drone select"), "m_title", Add<TMPro.TextMeshProUGUI>(New("Title")));
+            ui.gameObject.SetActive(true);
+            ui.SelectNext(true);
+            ui.SelectPrevious(true);
+            Assert.Null(ui.SelectedModule);
+        }
     }
 }

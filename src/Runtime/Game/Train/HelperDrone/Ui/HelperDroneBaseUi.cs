@@ -142,7 +142,7 @@ public class HelperDroneBaseUi : MonoBehaviour
 
         if (wrap)
         {
-            int start = MathUtil.Mod(currentIndex, count) + step;
+            int start = count > 0 ? MathUtil.Mod(currentIndex, count) + step : 0;
             for (int i = 0, len = count; i < len; i++)
             {
                 int index = MathUtil.Mod(start + i * step, count);
