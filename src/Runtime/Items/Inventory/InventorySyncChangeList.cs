@@ -45,13 +45,11 @@ namespace Dorvoria
 				if(changedSlot >= 128)
 				{
 					Debug.LogError("InventorySyncChangeList supports only inventories with 128 slots or less");
-					continue;
 				}
-				if(MathUtil.GetBit(ref writtenBits, changedSlot))
+				else if(!MathUtil.GetBit(ref writtenBits, changedSlot))
 				{
-					continue;
+					MathUtil.SetBit(ref writtenBits, changedSlot);
 				}
-				MathUtil.SetBit(ref writtenBits, changedSlot);
 				writer.WritePackedUInt32((uint)changedSlot);
 				InventoryState.InventoryElement element = m_state[changedSlot];
 				NetworkInventorySerialization.SerializeSlot(writer, element.Item, element.Amount, m_state.Stats, element.StatOffset, element.StatCount);
