@@ -84,7 +84,7 @@ namespace Dorvoria
 				}
 				else
 				{
-					if(InventoryExtensions.TryGetIndex(new InventoryReader(storage, i), item.Item, item.Stats, out var index))
+					if(InventoryExtensions.TryGetIndex(new InventoryReader(storage, i - removedItems), item.Item, item.Stats, out var index))
 					{
 						storage[index].Amount += item.Amount;
 						removedItems++;
