@@ -83,11 +83,16 @@ public class ItemDisplayPanelInventory : InventorySlotsBase, IInventoryVirtual
 
     public override bool AddBatch(GameObject context, InventoryUniqueList items, int amountMultiplier = 1)
     {
+        int needed = 0;
         foreach (var item in items)
         {
             if (GetSpace(item.Item, item.Stats, 1) <= 0)
                 return false;
+            if (item.Amount * amountMultiplier > 0)
+                needed++;
         }
+        if (needed > m_panel.EmptySlotCount)
+            return false;
         foreach (var item in items)
             Add(context, item.Item, item.Stats, item.Amount * amountMultiplier, -1);
         return true;
