@@ -169,7 +169,7 @@ public static class ModManager
 				m_activeMods.Add(mod);
 				configList.Add(new ModConfig.Element(element.ModId, mod.Version, element.Title, element.RequiredOnClients));
 				hasLocalMods |= element.ModId.IsLocal;
-				if (mod.Manifest.MultiplayerMode != ModMultiplayerMode.SinglePlayer || (element.ModId.IsLocal && element.RequiredOnClients))
+				if (mod.Manifest.MultiplayerMode == ModMultiplayerMode.SinglePlayer || (element.ModId.IsLocal && element.RequiredOnClients))
 				{
 					supportsMultiplayer = false;
 				}

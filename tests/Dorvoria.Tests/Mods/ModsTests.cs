@@ -23,7 +23,7 @@ namespace Dorvoria.Tests.Mods
 
             Assert.Equal(0, code);
             foreach (var line in new[] { "Mod loaded: 0, /good [Good]", "Mod loading failed: FileNotFound, 0, /gone [Gone]", "Mod loading failed: SteamNotAvailable, 123 [Workshop]",
-                "Mod loading failed: InvalidId, 0 [NoId]", "LocalMods: True, SupportsMultiplayer: False", "runtime init method, type not found: 0, /good [Good], NoSuchType" })
+                "Mod loading failed: InvalidId, 0 [NoId]", "LocalMods: True, SupportsMultiplayer: True", "runtime init method, type not found: 0, /good [Good], NoSuchType" })
                 Assert.Contains(line, output);
             Directory.Delete(dir, true);
         }
