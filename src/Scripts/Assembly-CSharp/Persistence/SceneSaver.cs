@@ -52,7 +52,8 @@ public struct SceneSaver : IPersistentSaver<DataSaveGame>
         LoadDynamicGameObjects(data.Objects);
         LoadSceneObjects(data.OreDeposits);
         LoadSceneObjects(data.SceneObjects);
-        Island.Current.gameObject.Load(data.Island);
+        if (Island.Current != null)
+            Island.Current.gameObject.Load(data.Island);
     }
 
     void IPersistentSaver<DataSaveGame>.LateLoad(DataSaveGame data)
