@@ -27,7 +27,7 @@ public class InventoryMultiplePanelsUi : MonoBehaviour, IInventoryView
 
     public bool TryGetSlot(int slotIndex, out InventoryItem slot)
     {
-        if (slotIndex <= SlotCount)
+        if (slotIndex < SlotCount)
         {
             var index = 0;
             foreach (var element in m_cargo.Inventories)
