@@ -122,7 +122,7 @@ public class InventoryOnlinePanelTab : InventoryTabUi, ILocalizable
             PlayerPrefs.SetInt("Cargo.Divided", 0);
             PlayerPrefs.Save();
         }
-        else if (PlayerPrefs.GetInt("Cargo.Divided") != 1)
+        else if (!ShowAggregated && PlayerPrefs.GetInt("Cargo.Divided") != 1)
         {
             PlayerPrefs.SetInt("Cargo.Divided", 1);
             PlayerPrefs.Save();
