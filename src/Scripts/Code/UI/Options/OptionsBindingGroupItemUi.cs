@@ -48,8 +48,8 @@ public class OptionsBindingGroupItemUi : ItemElement<InputGroupDefinition> {
                     item.Action = action;
                     item.CompositeName = group.Key;
                     int count = Math.Min(4, group.Count);
-                    for (int i = 0; i < count; ++i) {
-                        item[i] = (byte)group[i];
+                    for (int i = 0; i < 4; ++i) {
+                        item[i] = i < count ? (byte)group[i] : (byte)255;
                     }
                     
                     m_actions.Add(item);
