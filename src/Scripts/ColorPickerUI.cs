@@ -117,10 +117,10 @@ public class ColorPickerUI : MonoBehaviour
 		m_color = value;
 		Color.RGBToHSV(value, out var h, out var s, out var v);
 
-		m_hue.value = h;
-		m_saturation.value = s;
-		m_value.normalizedValue = NormalizeValue(v);
-		m_metalness.value = value.a;
+		m_hue.SetValueWithoutNotify(h);
+		m_saturation.SetValueWithoutNotify(s);
+		m_value.SetValueWithoutNotify(Mathf.Lerp(m_value.minValue, m_value.maxValue, NormalizeValue(v)));
+		m_metalness.SetValueWithoutNotify(value.a);
 
 		m_preview.color = GetPreviewColor(m_color);
 	}

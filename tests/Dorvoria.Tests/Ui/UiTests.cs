@@ -253,6 +253,24 @@ namespace Dorvoria.Tests.Ui
             Assert.False(WebImage.Cache.ContainsKey("https://news.invalid/drillship.png"));
         }
 
+        [Fact]
+        public void AColorPickerShownForAnotherColorLeavesThePreviousOneAsItWas()
+        {
+            var go = New("Color picker");
+            Slider Slider(string name) => Add<Slider>(New(name, go));
+            var picker = Add<ColorPickerUI>(go, "m_preview", Add<Image>(New("Preview", go)), "m_hue", Slider("Hue"), "m_saturation", Slider("Saturation"),
+                "m_value", Slider("Value"), "m_metalness", Slider("Metalness"), "m_metalnessText", New("Metalness text", go), "m_alphaText", New("Alpha text", go));
+            go.SetActive(true);
+            var (first, second) = (new System.Collections.Generic.List<Color>(), new System.Collections.Generic.List<Color>());
+            var moss = new Color(0.2f, 0.4f, 0.3f, 0.5f);
+            picker.Show(Color.red, false, Vector2.zero, first.Add);
+            picker.Show(moss, false, Vector2.zero, second.Add);
+            picker.Cancel();
+            Assert.Empty(first);
+            Assert.Empty(second); // cancelled at the colour it was shown with
+            Assert.Equal(moss, picker.Color);
+        }
+
         public override void Dispose()
         {
             if (File.Exists(LanguageFile)) File.Delete(LanguageFile);
