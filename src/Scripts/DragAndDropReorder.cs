@@ -127,8 +127,8 @@ public class DragAndDropReorder : MonoBehaviour,
         eventData.Use();
         
         
-        var container = GetDropContainer(eventData.selectedObject, m_dropGroup);
-        if (container.TryGetComponentSafe(out DragAndDropReorderContainer reorderContainer)) {
+        var reorderContainer = GetReorderContainer(eventData.selectedObject, m_dropGroup);
+        if (reorderContainer != null) {
             reorderContainer.InvokeDrop(this, ItemRoot.GetSiblingIndex() + offset);
         }
     }
@@ -206,6 +206,22 @@ public class DragAndDropReorder : MonoBehaviour,
         return null;
     }
     
+    private static DragAndDropReorderContainer GetReorderContainer(GameObject obj, string dropGroup) {
+        if (obj != null) {
+            using (m_tmpContainers.Temporary()) {
+                obj.GetComponentsInParent(false, m_tmpContainers);
+
+                foreach (var container in m_tmpContainers) {
+                    if (container.DropGroup == dropGroup) {
+                        return container;
+                    }
+                }
+            }
+        }
+
+        return null;
+    }
+
     private int GetPlacement(Transform container, Vector2 cursorPosition, Camera camera) {
         var lastVisibleChildIndex = -1;
         
@@ -225,7 +241,7 @@ public class DragAndDropReorder : MonoBehaviour,
             
             lastVisibleChildIndex = i;
 
-            if (RectTransformUtility.RectangleContainsScreenPoint(child, cursorPosition)) {
+            if (RectTransformUtility.RectangleContainsScreenPoint(child, cursorPosition, camera)) {
                 
                 // Yeah that's easy, we just found child that is under the pointer
                 return GetChildIndex(container, i, child, localPoint);
