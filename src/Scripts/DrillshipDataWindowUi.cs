@@ -42,6 +42,10 @@ public class DrillshipDataWindowUi : MonoBehaviour {
     
     private void UpdateEnergyData() {
 
+        if (m_ui.Runtime == null) {
+            return;
+        }
+
         var energy = m_ui.Runtime.Energy;
         if (m_lastEnergy == energy) {
             return;
@@ -90,7 +94,7 @@ public class DrillshipDataWindowUi : MonoBehaviour {
     }
 
     private void UpdateMaxEnergy() {
-        if (m_moduleVersion != m_ui.Runtime.ModulesVersion) {
+        if (m_ui.Runtime != null && m_moduleVersion != m_ui.Runtime.ModulesVersion) {
             var energyMax = 0.0f;
             m_moduleVersion = m_ui.Runtime.ModulesVersion;
             foreach (var pair in m_ui.Runtime.Modules) {
@@ -104,7 +108,7 @@ public class DrillshipDataWindowUi : MonoBehaviour {
     }
     
     private void UpdateCoreData() {
-        if (m_ui.Drillship.Core != null) {
+        if (m_ui.Drillship != null && m_ui.Drillship.Core != null) {
             m_coreSlotsDataField.SetTextFormat("{0}/{1}",
                 m_ui.Drillship.Core.UsedSlotCount,
                 m_ui.Drillship.Core.SlotCapacity);    

@@ -254,6 +254,22 @@ namespace Dorvoria.Tests.Ui
         }
 
         [Fact]
+        public void TheDrillshipDataWindowWaitsWithoutADrillship()
+        {
+            var window = New("Drillship data");
+            var noDrillship = New("No drillship", window);
+            var context = Add<DrillshipScreenUiContext>(window, "m_noDrillship", noDrillship);
+            TextMeshProUGUI Text(string name) => Add<TextMeshProUGUI>(New(name, window));
+            Add<DrillshipDataWindowUi>(window, "m_ui", context, "m_energyCurrentDataField", Text("Energy"), "m_energyIntakeDataField", Text("Intake"),
+                "m_energyOuttakeDataField", Text("Outtake"), "m_energyMaxOuttakeDataField", Text("Max outtake"), "m_coreSlotsDataField", Text("Core slots"),
+                "m_currentStateIcon", Add<Image>(New("State", window)));
+            window.SetActive(true);
+            RunFrames(150); // energy is read every 2 s
+            Assert.DoesNotContain(Log, line => line.Contains("Exception"));
+            Assert.True(noDrillship.activeSelf);
+        }
+
+        [Fact]
         public void AColorPickerShownForAnotherColorLeavesThePreviousOneAsItWas()
         {
             var go = New("Color picker");
