@@ -19,7 +19,7 @@ public static class Help
     public const char CmdOpenAlways    = '!';
     public const char CmdAddSilent     = '~';
 
-    private static readonly char[] m_cmdPrefixes = { CmdOpenNew, CmdOpenAlways };
+    private static readonly char[] m_cmdPrefixes = { CmdOpenNew, CmdOpenAlways, CmdAddSilent };
 
 
     public static void RunCommandServer(string command)
