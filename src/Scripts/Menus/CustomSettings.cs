@@ -207,7 +207,7 @@ public class CustomSettings : MonoBehaviour
 	/// </summary>
 	public void TryStartGame()
 	{
-		if (m_startupSettings.CheckDependencies())
+		if (m_startupSettings == null || m_startupSettings.CheckDependencies())
 		{
 			Apply();
 			ResetSettings();
