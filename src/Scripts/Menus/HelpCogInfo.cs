@@ -93,6 +93,7 @@ public class HelpCogInfo : MonoBehaviour
 	{
 		m_brain = m_cogPrefab.GetComponent<BrainComponent>();
 		m_cogHealth = m_cogPrefab.GetComponent<CogHealth>();
+		m_gun = m_cogPrefab.GetComponentInChildren<WeaponReloader>(true);
 	}
 
 	/// <summary>
