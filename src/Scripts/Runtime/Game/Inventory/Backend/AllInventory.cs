@@ -25,7 +25,7 @@ public class AllInventory : InventoryBase
     
     public override int GetAmount(ItemDefinition item, int maxRequiredAmount)
     {
-        return 1; // Assume the inventory contains the queried items
+        return maxRequiredAmount; // Assume the inventory contains the queried items
     }
 
     public override int GetSpace(ItemDefinition item, PropertySetReader stats, int maxRequiredSpace)
