@@ -136,7 +136,7 @@ public class TaskLootWreck : Task, IQuestSkipCondition
     {
         item = null;
         drillship = null;
-        var playerDrillship = DorvoriaQuestContext.PlayerBinding.Drillship.gameObject;
+        var playerDrillship = DorvoriaQuestContext.PlayerBinding.Drillship != null ? DorvoriaQuestContext.PlayerBinding.Drillship.gameObject : null;
         var closest = new ClosestHelper<TrainWagons>(QuestBehaviour.Player.transform.position);
         var distanceMetric = new LandingSiteDistance(QuestBehaviour.Player.transform.position, QuestPlayerBinding.Current.Train, travelPenalty);
         foreach (var wagons in TrainWagons.Instances)
