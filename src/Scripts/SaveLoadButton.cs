@@ -111,6 +111,7 @@ public class SaveLoadButton : LocalizedBehaviour, IPointerClickHandler
 	{
 		m_save = save;
 		m_localizedName = localizedName;
+		ReleaseThumbnail();
 		Refresh();
 	}
 
