@@ -23,6 +23,7 @@ public class ScrollbarHotkey : MonoBehaviour
             m_scrollDown.action.ReadValue<float>() -
             m_scrollUp.action.ReadValue<float>();
 
+        if (m_scroll.size >= 1f) return;
         m_scroll.value -= input / (1 - m_scroll.size) * m_speed * Time.deltaTime;
     }
 }

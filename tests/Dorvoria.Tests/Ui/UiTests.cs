@@ -240,6 +240,21 @@ namespace Dorvoria.Tests.Ui
             Object.DestroyImmediate(forward);
         }
 
+        // A chat list that fits its view: the scroll hotkeys leave its scrollbar where it is.
+        [Fact]
+        public void TheScrollHotkeysLeaveTheScrollbarOfAListThatFits()
+        {
+            var chat = New("Chat");
+            var scroll = Add<Scrollbar>(chat, "m_Size", 1f, "m_Value", 1f);
+            var (down, up) = (InputActionReference.Create(new InputAction("Down")), InputActionReference.Create(new InputAction("Up")));
+            Add<ScrollbarHotkey>(chat, "m_scroll", scroll, "m_scrollDown", down, "m_scrollUp", up);
+            chat.SetActive(true);
+            RunFrames(2);
+            Assert.Equal(1f, scroll.value);
+            Object.DestroyImmediate(down);
+            Object.DestroyImmediate(up);
+        }
+
         [Fact]
         public void ANewsImageThatCannotBeDownloadedShowsNothingAndIsNotCached()
         {
