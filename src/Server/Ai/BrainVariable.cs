@@ -93,7 +93,7 @@ public struct BrainVariableAccessor
 
 	public void SetStorage(AiNode node, AiStorage storage)
 	{
-		if (storage.Type == VariableType)
+		if (storage == null || storage.Type == VariableType)
 			node.GetClassField<AiStorage>(FieldOffset + Descriptor.StorageOffset) = storage;
 		else
 			throw new System.InvalidOperationException($"Invalid storage type {storage.Type} for variable {Field.Name} of type {VariableType}");
