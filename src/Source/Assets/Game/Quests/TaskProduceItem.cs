@@ -142,7 +142,7 @@ public class TaskProduceItem : TaskScript<InventoryItem>, IQuestSkipCondition
         }
 
         var progress = Progress.Discrete(progressAmount, item.Amount);
-        Actions.Add(m_produceAction, item.Item, station.Item, item.Item.Category, progress, station != null ? station.netIdentity : null);
+        Actions.Add(m_produceAction, item.Item, station != null ? station.Item : null, item.Item.Category, progress, station != null ? station.netIdentity : null);
 
         return false;
     }
