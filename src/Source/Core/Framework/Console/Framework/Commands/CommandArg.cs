@@ -20,6 +20,8 @@ public struct CommandArgs
 
 	public override string ToString()
 	{
+		if (Count == 0)
+			return string.Empty;
 		string text = this[0].ToString();
 		for (int i = 1; i < Count; i++)
 		{
