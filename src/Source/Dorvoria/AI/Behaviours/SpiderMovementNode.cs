@@ -208,6 +208,7 @@ public class SpiderMovementNode : AiNode
 
         if (!m_job.Equals(default(JobHandle)) && m_job.IsCompleted)
         {
+            m_job.Complete();
             m_job = default;
             if (TryJump())
             {
