@@ -33,6 +33,7 @@ public class DespawnTimer : MonoBehaviour, IPersistentBehaviour<DataDespawnTimer
 
     private void OnDisable()
     {
+        StopAllCoroutines();
         m_startTime = float.MaxValue;
     }
 
@@ -72,6 +73,12 @@ public class DespawnTimer : MonoBehaviour, IPersistentBehaviour<DataDespawnTimer
         else
         {
             base.enabled = true;
+            StopAllCoroutines();
+            ElapsedTime = data.ElapsedTime;
+            if (base.isActiveAndEnabled)
+            {
+                StartDespawnRoutine();
+            }
         }
     }
 }
