@@ -198,9 +198,10 @@ public static class DecalDownloader {
     }
 
     private static bool TryCombineInDir( string dir, string name, out string path ) {
-        path = Path.Combine( dir, name );
+        path = null;
 
         try {
+            path = Path.Combine( dir, name );
             string root = Path.GetFullPath( string.IsNullOrEmpty( dir ) ? "." : dir )
                 .TrimEnd( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar ) + Path.DirectorySeparatorChar;
             return Path.GetFullPath( path ).StartsWith( root, StringComparison.Ordinal );
