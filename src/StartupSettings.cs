@@ -209,7 +209,7 @@ public class StartupSettings : LocalizedBehaviour
 
     public bool CheckDependencies()
     {
-        if (GetSelectedDrillshipPath() == null) // No known drillship selected
+        if (GetSelectedDrillshipPath() == null || m_drillshipDownloader == null) // No known drillship selected or no downloader assigned
             return true;
 
         FileInfo selectedDrillship = new FileInfo(GetSelectedDrillshipPath());
