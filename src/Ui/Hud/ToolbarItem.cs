@@ -68,7 +68,7 @@ public class ToolbarItem : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
             m_text.color = isToolUseable ? Color.white : m_disabledColor;
             m_icon.color = isToolUseable ? Color.white : m_disabledColor;
             m_toggle.interactable = isToolUseable;
-            m_tooltip.SetText(tool.FormatTooltip(m_styles));
+            m_tooltip.SetText(tool != null ? tool.FormatTooltip(m_styles) : string.Empty);
 
             RefreshStats(Item);
         }

@@ -255,6 +255,32 @@ namespace Dorvoria.Tests.Ui
             Object.DestroyImmediate(up);
         }
 
+        // An empty slot of the toolbar shows no icon and no tooltip, frame after frame.
+        [Fact]
+        public void AnEmptyToolbarSlotShowsNoToolAndNoTooltip()
+        {
+            var player = New("Player");
+            var tools = Add<Tools>(player, "m_inventory", Add<Inventory>(player, "m_capacity", 2));
+            var key = InputActionReference.Create(new InputAction("Slot 1"));
+            var input = Add<ToolbarInput>(player, "m_tools", tools, "m_toolbar", Add<ToolbarConfig>(player), "m_slots", new[] { key });
+            var hud = New("Toolbar");
+            var toolbar = Add<ToolbarUi>(hud, "m_toolbarInput", input);
+            toolbar.enabled = false;
+            var slot = New("Slot", hud);
+            var tooltip = New("Tooltip", slot);
+            var label = Add<TextMeshProUGUI>(New("Label", tooltip));
+            var icon = Add<Image>(New("Icon", slot));
+            Add<ToolbarItem>(slot, "m_toolbar", toolbar, "m_toggle", Add<Toggle>(slot), "m_icon", icon, "m_iconCanvas", Add<Canvas>(icon.gameObject),
+                "m_text", Add<TextMeshProUGUI>(New("Key", slot)), "m_tooltip", Add<TooltipText>(slot, "m_tooltip", tooltip, "m_label", label), "m_bar", Add<Image>(New("Bar", slot)));
+            hud.SetActive(true);
+            RunFrames(2);
+            ExecuteEvents.Execute(slot, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            Assert.False(icon.enabled);
+            Assert.False(tooltip.activeSelf);
+            Assert.DoesNotContain(Log, line => line.Contains("NullReferenceException"));
+            Object.DestroyImmediate(key);
+        }
+
         [Fact]
         public void ANewsImageThatCannotBeDownloadedShowsNothingAndIsNotCached()
         {
