@@ -323,7 +323,7 @@ public class TrainUpgrades : InventoryBase, IPersistentBehaviour<DataTrainUpgrad
             return false;
         }
 
-        if (item is TrainEngineItemDefinition engine && engine.MinimumCoreSlotCount > Core.SlotCount)
+        if (item is TrainEngineItemDefinition engine && (Core == null || engine.MinimumCoreSlotCount > Core.SlotCount))
         {
             if (context != null)
             {
