@@ -33,6 +33,9 @@ public class TaskGoToLandingSite : TaskScriptList<LandingSite>
 
         LastLandingSite = GetTargetLandingSite(QuestPlayerBinding.Players.First.transform.position, sites);
 
+        if (LastLandingSite == null)
+            return false;
+
         var markerData = m_approachDescription.GetMarkerStatic(LastLandingSite.gameObject);
         
         if ((QuestBehaviour.Player.transform.position - markerData.Position).sqrMagnitude > m_distance * m_distance)
