@@ -41,7 +41,7 @@ public class WeaponAttackProgress : WeaponEventReceiver
 
     protected override void OnEvent(WeaponEventKind eventType, ref AmmoStats stats)
     {
-        if (eventType == WeaponEventKind.Attack && (Weapon.IsLocallyActive || m_trigger.Target == Player.Local))
+        if (eventType == WeaponEventKind.Attack && (Weapon.IsLocallyActive || (m_trigger != null && m_trigger.Target == Player.Local)))
         {
             m_progress.Show(m_progressTemplate, 0);
         }
