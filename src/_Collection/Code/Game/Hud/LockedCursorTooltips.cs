@@ -48,6 +48,10 @@ public class LockedCursorTooltips : MonoBehaviour
             {
                 SetHover(m_tmpHits[0].gameObject);
             }
+            else
+            {
+                SetHover(null);
+            }
         }
     }
 
