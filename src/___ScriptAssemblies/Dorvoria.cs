@@ -82,6 +82,8 @@ public class ActiveUserWindowActivation : UnityEngine.MonoBehaviour
                 if (m_currentWindow != null && m_currentWindow != UiScreenManager<GameWindowManager>.Instance.TopScreen && !TrySwitchWindow(m_user, ref m_currentWindow))
                 {
                         m_user.Use(null);
+                        m_currentWindow = null;
+                        m_keepOpen = false;
                 }
         }
 
