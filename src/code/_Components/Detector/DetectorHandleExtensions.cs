@@ -121,16 +121,25 @@ public static class DetectorHandleExtensions
         where TEvaluator : unmanaged, IDetectorEvaluator
         where TTarget : Component
     {
-        if (handle.TryGetVisibleTarget(out var pair, out var targetComponent, out hit))
+        if (handle.TryGetTargets(out var detectorPosition, out var targets, out var raycasts))
         {
-            if (targetComponent is TTarget targetT)
+            foreach (var item in targets)
             {
-                target = targetT;
-                return true;
+                if (item.Target is TTarget targetT)
+                {
+                    var raycast = item.CastIndex >= 0 ? raycasts[item.CastIndex] : default;
+                    if (item.IsTargetVisible(detectorPosition, targetT, raycast))
+                    {
+                        target = targetT;
+                        hit = raycast;
+                        return true;
+                    }
+                }
             }
         }
 
         target = null;
+        hit = default;
         return false;
     }
 
