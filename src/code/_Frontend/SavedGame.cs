@@ -240,9 +240,9 @@ public class SavedGame
 	private static void ApplyModsAndLoad(SavedGame game, DataSceneBase data)
 	{
 		DataGameSettings settings = data.Settings as DataGameSettings;
-		ModId[] workshopItems = settings?.Mods.OrEmpty();
+		ModId[] workshopItems = (settings?.Mods).OrEmpty();
 		bool hadNoMods = workshopItems.Length == 0 && ModManager.Configuration.Mods.Count == 0;
-		bool multiplayer = (settings.Multiplayer.MaxPlayers != 0);
+		bool multiplayer = (settings != null && settings.Multiplayer.MaxPlayers != 0);
 		bool enabledEquals = ModConfigCompareHelper.IsEquivalent(ModManager.Configuration, workshopItems);
 		if (hadNoMods || (!multiplayer && enabledEquals))
 		{
@@ -255,7 +255,7 @@ public class SavedGame
 		else
 		{
 			var loadUi = MainMenuManager.Instance.Open(GlobalConfig<ModLoadDialogUi>.Value.GetComponent<UiScreen>()).GetComponentInChildren<ModLoadDialogUi>();
-			loadUi.Show(settings.Mods.OrEmpty(), () => Load(game, data), () => ResolveMods(game, data, settings));
+			loadUi.Show(workshopItems, () => Load(game, data), () => ResolveMods(game, data, settings));
 		}
 	}
 
@@ -264,7 +264,7 @@ public class SavedGame
 		string onLoad = $"+load {game.Name} -mods_resolved"; // load then and pass -mods_resolved to the new process.
 		var resolveUi = MainMenuManager.Instance.Open(GlobalConfig<ModResolverUi>.Value.GetComponent<UiScreen>()).GetComponentInChildren<ModResolverUi>();
 		resolveUi.SetSavedGame(new SavedGame(game.Name), settings);
-		resolveUi.BeginResolve(settings.Mods.OrEmpty(), onLoad, () => Load(game, data));
+		resolveUi.BeginResolve((settings?.Mods).OrEmpty(), onLoad, () => Load(game, data));
 	}
 
 	private static void Load(SavedGame game, DataSceneBase data)
@@ -700,7 +700,8 @@ public class SavedGame
 
 		foreach (var obj in data.Objects)
 		{
-			var guid = GUID.Parse(obj.ObjectId);
+			if (!GUID.TryParse(obj.ObjectId, out GUID guid))
+				continue;
 			if (leviathansIds.Contains(guid))
 			{
 				obj.ObjectId = ashfallId.ToString();
