@@ -11,7 +11,15 @@ public abstract class ConProperty<T> : ConVar<T>
     public new T Value
     {
         get => m_getter();
-        set => m_setter(value);
+        set
+        {
+            if (m_setter == null)
+            {
+                Console_old.Log("Cannot set read only cvar " + Name);
+                return;
+            }
+            SetValue(value);
+        }
     }
 
     public ConProperty(string name, T defaultValue, ConFlags flags, string description, Func<T> getter, Action<T> setter, ConConverter<T> converter) : base(name, description, defaultValue, CreateFlags(flags, setter != null), converter)
