@@ -39,6 +39,10 @@ public class DamageZone : MonoBehaviour
     {
         if (!NetworkServer.active) return;
 
+        if (other.isTrigger) return;
+
+        if (!m_layerMask.Contains(other.gameObject.layer)) return;
+
         if (other.gameObject.TryGetComponentInParent(out DamageZoneProcessor damageZone))
         {
             damageZone.OnLeave(this);
@@ -77,11 +81,9 @@ public class DamageZoneProcessor : MonoBehaviour, IComparer<DamageZone>
 
     public void OnEnter(DamageZone damageZone)
     {
-        if (!m_activeZones.Contains(damageZone))
-        {
-            m_activeZones.Add(damageZone);
-            enabled = true;
-        }
+        // One entry per entering collider; duplicates of a zone are applied once per damage type
+        m_activeZones.Add(damageZone);
+        enabled = true;
     }
 
     public void OnLeave(DamageZone damageZone)
