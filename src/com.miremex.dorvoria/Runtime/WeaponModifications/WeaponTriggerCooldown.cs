@@ -129,6 +129,7 @@ public class WeaponTriggerCooldown : WeaponTrigger
     protected override void OnAttack(ref AmmoStats stats)
     {
         m_elapsedTime = 0;
+        m_updatedTransformCount = 0;
         m_cooldown = 1f / stats.RateOfFire;
         Weapon.SetAnimatorFloat(AnimatorHash.AttackDuration, m_cooldown);
         base.OnAttack(ref stats);
