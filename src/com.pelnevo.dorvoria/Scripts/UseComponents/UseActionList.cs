@@ -375,7 +375,7 @@ public class UseEventStore
 		if(list == null)
 			return;
 		
-		foreach (var action in list)
+		foreach (var action in list.ToArray())
 			action(element);
 	}
 
