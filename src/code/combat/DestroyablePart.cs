@@ -100,7 +100,7 @@ public class DestroyablePart : MonoBehaviour, IPersistentBehaviourPostLoad
                     new Vector3(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value));
 
                 trashRb.AddRelativeForce(velocity, ForceMode.VelocityChange);
-                trashRb.AddRelativeTorque(torque, ForceMode.VelocityChange);
+                trashRb.AddRelativeTorque(torque * Mathf.Deg2Rad, ForceMode.VelocityChange);
             }
 
             NetworkServer.Spawn(trash);
