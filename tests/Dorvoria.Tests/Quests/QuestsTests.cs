@@ -48,7 +48,7 @@ namespace Dorvoria.Tests.Quests
             PlayerQuests.StartQuest(quests[1]);
             Damage(target, 10);
             Damage(other, 10);
-            RunFrames(30);
+            RunFrames(31); // a finished quest is looked at again within 30 frames after the one it finished in
             Assert.True(quests[0].IsAvailable && quests[0].WasFinished);
             Assert.False(quests[1].IsAvailable);
             var giver = Screen<QuestGiverUi>();
