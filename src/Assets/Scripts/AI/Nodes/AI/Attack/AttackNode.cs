@@ -261,7 +261,7 @@ public class AttackNode : AiNode
         if (eventType == WeaponEventKind.Fire)
         {
             var range = m_targetDistance / WeaponRange;
-            var ammo = m_weapon.Reloader.LoadedAmmo;
+            var ammo = m_weapon.Reloader ? m_weapon.Reloader.LoadedAmmo : AmmoStats.Default;
             var additionalSpread = ammo.AiAccuracySpread.Evaluate(range);
             if (DevSettings.Instance.DebugWeapons)
             {
