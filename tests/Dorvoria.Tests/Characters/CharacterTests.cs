@@ -67,6 +67,42 @@ namespace Dorvoria.Tests.Characters
         }
 
         [Fact]
+        public void AnAreaOfEffectHurtsABodyOfSeveralCollidersOnce()
+        {
+            var body = Body("body", new Vector3(1, 0, 0), 100);
+            New("arm", body.gameObject).AddComponent<BoxCollider>();
+            var handler = Add<AreaOfEffectHandler>(New("shell"), "m_areaDamage", 10f, "m_damageType", DamageType.Explosive);
+            var hit = new HitData { Position = Vector3.zero, Normal = Vector3.up };
+            handler.Handle(ref hit);
+            Assert.Equal(90, body.CurrentHP, 3);
+        }
+
+        [Fact]
+        public void TheKillLogStillLogsKillsAfterItWasDisabledAndEnabledAgain()
+        {
+            var log = Add<EnemyKillLog>(New("kill log"), "m_logDurationSeconds", 0.1f);
+            log.gameObject.SetActive(true);
+            void Kill()
+            {
+                var cog = New("cog");
+                cog.AddComponent<Team>().SetTeam(TeamId.Cog);
+                Add<Health>(cog, "m_maxHp", 10, "m_events", cog.AddComponent<GameObjectEvents>(), "m_target", cog.AddComponent<Target>());
+                cog.SetActive(true);
+                cog.Raise(new DamageEvent(50, DamageType.Melee, Vector3.zero, Vector3.up, null));
+            }
+            Kill();
+            RunFrames(3);
+            Kill();
+            Kill();
+            RunFrames(4);
+            Kill(); // the first kill is outdated but still kept
+            log.enabled = false;
+            log.enabled = true;
+            Kill();
+            Assert.Equal(1, log.AsSpan(0, int.MaxValue).Length);
+        }
+
+        [Fact]
         public void ADamageTriggerKillsItsEnemiesButNotItsFriendsNorWhatItIgnores()
         {
             var trigger = Add<DamageTrigger>(New("lava"));
@@ -142,6 +178,20 @@ namespace Dorvoria.Tests.Characters
             Object.DestroyImmediate(graph);
         }
 
+        [Fact]
+        public void AnAgentSpawnedOnTheNavMeshStaysWhereItIs()
+        {
+            var go = New("cog");
+            go.transform.position = new Vector3(3, 1, 4);
+            var agent = Add<UnityEngine.AI.NavMeshAgent>(go);
+            var spawn = Add<SpawnBehaviour>(go, "m_health", Add<Health>(go, "m_maxHp", 10, "m_events", go.AddComponent<GameObjectEvents>()),
+                "m_agent", agent, "m_animators", new Animator[0], "m_active", new Behaviour[0]);
+            go.SetActive(true);
+            spawn.OnSpawned(null);
+            RunFrames(30);
+            Assert.Equal(new Vector3(3, 1, 4), go.transform.position);
+        }
+
         static AiNode Say(string message) => new AiNodeLog { Message = message };
         static AiNode Result(AiResultKind kind) => new AiNodeEmpty { Result = kind };
 
@@ -176,6 +226,16 @@ namespace Dorvoria.Tests.Characters
             var fork = Run(new AiNodeFork { OnThreadSuccess = AiResultKind.Success, ThreadRoots = new AiNode[] { new AiNodeWait { WaitTime = 0.2f } } });
             Assert.Single(fork.Children);
             for (int i = 0; i < 30 && fork.StackSize > 0; i++) { RunFrames(1); fork.TickNodes(); }
+            Assert.Equal(AiResultKind.Success, fork.Status);
+            Assert.Empty(fork.Children);
+        }
+
+        [Fact]
+        public void AForkWhoseLastThreadSucceedsFirstStopsTheOtherThreadsInTheSameTick()
+        {
+            var fork = Run(new AiNodeFork { OnThreadSuccess = AiResultKind.Success, ThreadRoots = new AiNode[] { new AiNodeWait { WaitTime = 5f }, new AiNodeWait { WaitTime = 0.2f } } });
+            Assert.Equal(2, fork.Children.Count);
+            for (int i = 0; i < 30; i++) { RunFrames(1); fork.TickNodes(); }
             Assert.Equal(AiResultKind.Success, fork.Status);
             Assert.Empty(fork.Children);
         }

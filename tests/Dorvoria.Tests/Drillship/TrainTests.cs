@@ -57,6 +57,18 @@ namespace Dorvoria.Tests.Drillship
             Assert.Equal((TrainState.Deploy, true), (Train.State, Train.HasFinished));
         }
 
+        [Fact]
+        public void ADrillshipWithoutALandingSiteInItsSceneStartsTravelling()
+        {
+            Site.transform.parent.gameObject.SetActive(false);
+            Set(Train, "m_location", null);
+            Activate();
+            RunFrames(5); // and goes on travelling
+            Assert.Equal((TrainState.Travel, true), (Train.State, Train.HasFinished));
+            Assert.Null(Train.Location);
+            Assert.DoesNotContain(Log, line => line.Contains("NullReferenceException"));
+        }
+
         private PackableModule Packable(int coreSlots)
         {
             var clip = new AnimationClip();
@@ -150,6 +162,27 @@ namespace Dorvoria.Tests.Drillship
             Assert.Equal(2, Wagons.GridCount);
             Assert.NotSame(Grid, Wagons.GetGrid(1));
             Assert.Equal((TrainState.Deploy, true), (Train.State, Train.HasFinished));
+        }
+
+        [Fact]
+        public void ALoadedWagonCountRemovesOrAddsSeveralSegmentsAtOnce()
+        {
+            Wagons.Definition.MiddleWagonPrefab = Segment(New("Middle prefab"));
+            Wagons.Definition.LastWagonPrefab = Segment(New("Last prefab"));
+            Wagons.Definition.MiddleWagonPrefab.gameObject.SetActive(true);
+            Wagons.Definition.LastWagonPrefab.gameObject.SetActive(true);
+            Activate();
+            for (int i = 0; i < 3; i++) Wagons.AddWagon();
+            var saved = new DataTrainWagons();
+            ((IPersistentBehaviourBase<DataTrainWagons>)Wagons).Save(saved);
+            var load = (IPersistentBehaviour<DataTrainWagons>)Wagons;
+
+            load.Load(new DataTrainWagons { Wagons = { saved.Wagons[0] } });
+            RunFrames(5);
+            Assert.Equal(new[] { Grid }, Wagons.Wagons.Select(w => w.Wagon.Grid));
+
+            load.Load(saved);
+            Assert.Equal(new[] { "Segment", "Middle prefab(Clone)", "Middle prefab(Clone)", "Last prefab(Clone)" }, Wagons.Wagons.Select(w => w.Wagon.name));
         }
 
         [Fact]

@@ -63,6 +63,14 @@ namespace Dorvoria.Tests.Rock1
         }
 
         [Fact]
+        public void AFloatInAPlainFormatItemIsWrittenInItsShortForm()
+        {
+            var text = Add<TextMeshProUGUI>(New("Text"));
+            text.SetTextFormat("{0} / {1:0.00} t", 0.1f, 2.5f);
+            Assert.Equal("0.1 / 2.50 t", text.text);
+        }
+
+        [Fact]
         public void QTransformsPlaceLocalTransformsInTheirParentsSpace()
         {
             var root = New("Root");
@@ -75,6 +83,21 @@ namespace Dorvoria.Tests.Rock1
             camera.AnimationEffects = new QTransform(new Vector3(0, 1, 1), Quaternion.Euler(0, 0, 30));
             Assert.True(Vector3.Distance(new Vector3(11, 1, 0), camera.transform.position) < 1e-4f);
             Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 30), camera.transform.rotation) < 0.01f);
+        }
+
+        [Fact]
+        public void AMaterialFadesInFullyAfterItsDelayAndDuration()
+        {
+            var fading = New("Fading");
+            var renderer = Add<MeshRenderer>(fading);
+            var material = new Material((Shader)null) { color = new Color(1, 1, 1, 0) };
+            renderer.sharedMaterial = material;
+            Add<MaterialFadeIn>(fading, "m_renderers", new Renderer[] { renderer });
+            fading.SetActive(true);
+            RunFrames(18); // 0.3 s: past the delay of 0.1 s and the duration of 0.1 s
+            Assert.Equal(1f, renderer.material.color.a);
+            Object.DestroyImmediate(renderer.material);
+            Object.DestroyImmediate(material);
         }
 
         [Fact]

@@ -240,6 +240,94 @@ namespace Dorvoria.Tests.Ui
             Object.DestroyImmediate(forward);
         }
 
+        // A chat list that fits its view: the scroll hotkeys leave its scrollbar where it is.
+        [Fact]
+        public void TheScrollHotkeysLeaveTheScrollbarOfAListThatFits()
+        {
+            var chat = New("Chat");
+            var scroll = Add<Scrollbar>(chat, "m_Size", 1f, "m_Value", 1f);
+            var (down, up) = (InputActionReference.Create(new InputAction("Down")), InputActionReference.Create(new InputAction("Up")));
+            Add<ScrollbarHotkey>(chat, "m_scroll", scroll, "m_scrollDown", down, "m_scrollUp", up);
+            chat.SetActive(true);
+            RunFrames(2);
+            Assert.Equal(1f, scroll.value);
+            Object.DestroyImmediate(down);
+            Object.DestroyImmediate(up);
+        }
+
+        // An empty slot of the toolbar shows no icon and no tooltip, frame after frame.
+        [Fact]
+        public void AnEmptyToolbarSlotShowsNoToolAndNoTooltip()
+        {
+            var player = New("Player");
+            var tools = Add<Tools>(player, "m_inventory", Add<Inventory>(player, "m_capacity", 2));
+            var key = InputActionReference.Create(new InputAction("Slot 1"));
+            var input = Add<ToolbarInput>(player, "m_tools", tools, "m_toolbar", Add<ToolbarConfig>(player), "m_slots", new[] { key });
+            var hud = New("Toolbar");
+            var toolbar = Add<ToolbarUi>(hud, "m_toolbarInput", input);
+            toolbar.enabled = false;
+            var slot = New("Slot", hud);
+            var tooltip = New("Tooltip", slot);
+            var label = Add<TextMeshProUGUI>(New("Label", tooltip));
+            var icon = Add<Image>(New("Icon", slot));
+            Add<ToolbarItem>(slot, "m_toolbar", toolbar, "m_toggle", Add<Toggle>(slot), "m_icon", icon, "m_iconCanvas", Add<Canvas>(icon.gameObject),
+                "m_text", Add<TextMeshProUGUI>(New("Key", slot)), "m_tooltip", Add<TooltipText>(slot, "m_tooltip", tooltip, "m_label", label), "m_bar", Add<Image>(New("Bar", slot)));
+            hud.SetActive(true);
+            RunFrames(2);
+            ExecuteEvents.Execute(slot, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            Assert.False(icon.enabled);
+            Assert.False(tooltip.activeSelf);
+            Assert.DoesNotContain(Log, line => line.Contains("NullReferenceException"));
+            Object.DestroyImmediate(key);
+        }
+
+        [Fact]
+        public void ANewsImageThatCannotBeDownloadedShowsNothingAndIsNotCached()
+        {
+            var image = Add<Image>(New("News image"));
+            var web = Add<WebImage>(image.gameObject, "m_image", image);
+            image.gameObject.SetActive(true);
+            web.SetImageURL("https://news.invalid/drillship.png"); // no network: the request fails
+            RunFrames(2);
+            Assert.DoesNotContain(Log, line => line.Contains("Exception"));
+            Assert.Null(image.overrideSprite);
+            Assert.False(WebImage.Cache.ContainsKey("https://news.invalid/drillship.png"));
+        }
+
+        [Fact]
+        public void TheDrillshipDataWindowWaitsWithoutADrillship()
+        {
+            var window = New("Drillship data");
+            var noDrillship = New("No drillship", window);
+            var context = Add<DrillshipScreenUiContext>(window, "m_noDrillship", noDrillship);
+            TextMeshProUGUI Text(string name) => Add<TextMeshProUGUI>(New(name, window));
+            Add<DrillshipDataWindowUi>(window, "m_ui", context, "m_energyCurrentDataField", Text("Energy"), "m_energyIntakeDataField", Text("Intake"),
+                "m_energyOuttakeDataField", Text("Outtake"), "m_energyMaxOuttakeDataField", Text("Max outtake"), "m_coreSlotsDataField", Text("Core slots"),
+                "m_currentStateIcon", Add<Image>(New("State", window)));
+            window.SetActive(true);
+            RunFrames(150); // energy is read every 2 s
+            Assert.DoesNotContain(Log, line => line.Contains("Exception"));
+            Assert.True(noDrillship.activeSelf);
+        }
+
+        [Fact]
+        public void AColorPickerShownForAnotherColorLeavesThePreviousOneAsItWas()
+        {
+            var go = New("Color picker");
+            Slider Slider(string name) => Add<Slider>(New(name, go));
+            var picker = Add<ColorPickerUI>(go, "m_preview", Add<Image>(New("Preview", go)), "m_hue", Slider("Hue"), "m_saturation", Slider("Saturation"),
+                "m_value", Slider("Value"), "m_metalness", Slider("Metalness"), "m_metalnessText", New("Metalness text", go), "m_alphaText", New("Alpha text", go));
+            go.SetActive(true);
+            var (first, second) = (new System.Collections.Generic.List<Color>(), new System.Collections.Generic.List<Color>());
+            var moss = new Color(0.2f, 0.4f, 0.3f, 0.5f);
+            picker.Show(Color.red, false, Vector2.zero, first.Add);
+            picker.Show(moss, false, Vector2.zero, second.Add);
+            picker.Cancel();
+            Assert.Empty(first);
+            Assert.Empty(second); // cancelled at the colour it was shown with
+            Assert.Equal(moss, picker.Color);
+        }
+
         public override void Dispose()
         {
             if (File.Exists(LanguageFile)) File.Delete(LanguageFile);
