@@ -51,28 +51,26 @@ public class DrillshipTrash : MonoBehaviour
 	[Button(ButtonFlags.Authority, null, null, 48)]
 	private void SpawnTrash()
 	{
-		DrillshipLogo componentInParent = GetComponentInParent<DrillshipLogo>();
-		Drillship componentInParent2 = GetComponentInParent<Drillship>();
-		int[] array = ((m_alternativeTrigger != null && m_alternativeTrigger.activeInHierarchy) ? m_drillTrashIndicesAlternative : m_drillTrashIndices);
-		if (array.Length != 0 && componentInParent2.TryGetComponentSafe<TrainUpgrades>(out var component))
+		DrillshipLogo logo = GetComponentInParent<DrillshipLogo>();
+		Drillship drillship = GetComponentInParent<Drillship>();
+		int[] drillTrashIndices = ((m_alternativeTrigger != null && m_alternativeTrigger.activeInHierarchy) ? m_drillTrashIndicesAlternative : m_drillTrashIndices);
+		if (drillTrashIndices.Length != 0 && drillship.TryGetComponentSafe<TrainUpgrades>(out var upgrades))
 		{
-			int[] array2 = array;
-			foreach (int i in array2)
+			foreach (int i in drillTrashIndices)
 			{
-				GameObject gameObject = component.Drill.DrillPrefabTrashes.At(i);
+				GameObject gameObject = upgrades.Drill.DrillPrefabTrashes.At(i);
 				if (gameObject != null)
 				{
-					SpawnTrashPart(componentInParent, componentInParent2, gameObject);
+					SpawnTrashPart(logo, drillship, gameObject);
 				}
 			}
 		}
-		GameObject[] array3 = ((m_alternativeTrigger != null && m_alternativeTrigger.activeInHierarchy) ? m_alternativeTrash : m_trash);
-		if (array3 != null)
+		GameObject[] trashParts = ((m_alternativeTrigger != null && m_alternativeTrigger.activeInHierarchy) ? m_alternativeTrash : m_trash);
+		if (trashParts != null)
 		{
-			GameObject[] array4 = array3;
-			foreach (GameObject trash in array4)
+			foreach (GameObject trash in trashParts)
 			{
-				SpawnTrashPart(componentInParent, componentInParent2, trash);
+				SpawnTrashPart(logo, drillship, trash);
 			}
 		}
 	}
@@ -80,13 +78,13 @@ public class DrillshipTrash : MonoBehaviour
 	private void SpawnTrashPart(DrillshipLogo logo, Drillship drillship, GameObject trash)
 	{
 		GameObject gameObject = Object.Instantiate(trash, base.transform.position, base.transform.rotation);
-		if (logo != null && gameObject.TryGetComponentSafe<DrillshipLogo>(out var component))
+		if (logo != null && gameObject.TryGetComponentSafe<DrillshipLogo>(out var partLogo))
 		{
-			component.SetLogo(logo.LogoResource, logo.UsesPlayerLogo);
+			partLogo.SetLogo(logo.LogoResource, logo.UsesPlayerLogo);
 		}
-		if (gameObject.TryGetComponentSafe<DrillshipTrashPart>(out var component2))
+		if (gameObject.TryGetComponentSafe<DrillshipTrashPart>(out var trashPart))
 		{
-			component2.OnSpawn(drillship);
+			trashPart.OnSpawn(drillship);
 		}
 	}
 }
