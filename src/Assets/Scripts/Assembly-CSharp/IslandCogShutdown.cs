@@ -43,7 +43,7 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 		m_drillshipRoutine = new RoutineRun(this, OnDrillshipShutdownProgress);
 	}
 
-	private static void OnLavaSourceDeactivated(LavaSource obj)
+	private static void OnLavaSourceDeactivated(LavaSource lavaSource)
 	{
 		if (NetworkServer.active && TrackingBehaviour<IslandCogShutdown>.Instance != null)
 		{
@@ -126,9 +126,9 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 
 	private void PrepareShutdown(GameObject agent)
 	{
-		if (m_shutdownQueue.Add(agent) && agent.TryGetComponent<Brain>(out var component))
+		if (m_shutdownQueue.Add(agent) && agent.TryGetComponent<Brain>(out var brain))
 		{
-			component.enabled = false;
+			brain.enabled = false;
 		}
 	}
 
@@ -147,8 +147,8 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 			return new WaitForSeconds(m_exitTimeRange.x);
 		}
 		m_shutdownQueue.RemoveWhere((GameObject s) => s == null);
-		int num = Math.Min(m_shutdownCountPerCycle, m_shutdownQueue.Count);
-		for (int i = 0; i < num; i++)
+		int count = Math.Min(m_shutdownCountPerCycle, m_shutdownQueue.Count);
+		for (int i = 0; i < count; i++)
 		{
 			Shutdown(m_shutdownQueue.RemoveFirst());
 		}
@@ -173,10 +173,10 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 
 	public void ShutdownDrillship(TrainWagons drillship)
 	{
-		if (drillship.Crew.IsAiOwned && drillship.TryGetComponent<CogDrillshipBrain>(out var component))
+		if (drillship.Crew.IsAiOwned && drillship.TryGetComponent<CogDrillshipBrain>(out var brain))
 		{
 			ShutdownTrainCrew(drillship.Crew);
-			m_drillshipShutDownQueue.Add(component);
+			m_drillshipShutDownQueue.Add(brain);
 			drillship.Crew.SetTeam(TeamId.None);
 			StartDrillshipShutDownRoutine();
 		}
@@ -205,25 +205,25 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 		{
 			return new WaitForSeconds(m_exitTimeRange.x);
 		}
-		float num = (m_drillshipRoutineEndTime - m_drillshipRoutineStartTime) / (float)m_drillshipShutDownQueue.Count;
-		int num2 = Mathf.CeilToInt((Time.time - m_drillshipRoutineStartTime) / num);
-		bool flag = true;
-		int num3 = Mathf.Min(num2, m_drillshipShutDownQueue.Count);
-		for (int i = 0; i < num3; i++)
+		float interval = (m_drillshipRoutineEndTime - m_drillshipRoutineStartTime) / m_drillshipShutDownQueue.Count;
+		int dueCount = Mathf.CeilToInt((Time.time - m_drillshipRoutineStartTime) / interval);
+		bool noneLeaving = true;
+		int shutdownCount = Mathf.Min(dueCount, m_drillshipShutDownQueue.Count);
+		for (int i = 0; i < shutdownCount; i++)
 		{
 			if (!(m_drillshipShutDownQueue[i] != null))
 			{
 				continue;
 			}
-			if (m_drillshipShutDownQueue[i].TryGetComponent<TrainCrew>(out var component) && component.IsPlayerOwned)
+			if (m_drillshipShutDownQueue[i].TryGetComponent<TrainCrew>(out var crew) && crew.IsPlayerOwned)
 			{
 				m_drillshipShutDownQueue[i] = null;
 				continue;
 			}
-			flag = false;
+			noneLeaving = false;
 			m_drillshipShutDownQueue[i].LeaveAndDespawn();
 		}
-		if (flag && num3 == m_drillshipShutDownQueue.Count)
+		if (noneLeaving && shutdownCount == m_drillshipShutDownQueue.Count)
 		{
 			m_drillshipShutDownQueue.Clear();
 			return RoutineRun.YieldBreak;
@@ -233,10 +233,10 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 
 	private void PrepareDrillshipShutdown(GameObject drillship)
 	{
-		if (drillship.TryGetComponent<CogDrillshipBrain>(out var component) && drillship.TryGetComponent<TrainWagons>(out var component2))
+		if (drillship.TryGetComponent<CogDrillshipBrain>(out var brain) && drillship.TryGetComponent<TrainWagons>(out var wagons))
 		{
-			m_drillshipShutDownQueue.Add(component);
-			component2.Crew.SetTeam(TeamId.None);
+			m_drillshipShutDownQueue.Add(brain);
+			wagons.Crew.SetTeam(TeamId.None);
 		}
 	}
 
