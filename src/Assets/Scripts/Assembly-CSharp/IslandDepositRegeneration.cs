@@ -62,8 +62,7 @@ public class IslandDepositRegeneration : IslandBehaviour
 		{
 			foreach (IslandDepositGroup instance in IslandDepositGroup.Instances)
 			{
-				RegenerationLocation[] deposits = instance.Deposits;
-				foreach (RegenerationLocation regenerationLocation in deposits)
+				foreach (RegenerationLocation regenerationLocation in instance.Deposits)
 				{
 					if (regenerationLocation != null)
 					{
@@ -80,11 +79,10 @@ public class IslandDepositRegeneration : IslandBehaviour
 		{
 			if (NetworkServer.active)
 			{
-				IslandDepositRegeneration[] array = UnityEngine.Object.FindObjectsByType<IslandDepositRegeneration>(FindObjectsSortMode.None);
+				IslandDepositRegeneration[] regenerations = UnityEngine.Object.FindObjectsByType<IslandDepositRegeneration>(FindObjectsSortMode.None);
 				foreach (IslandState nextStateCycle in Island.Current.NextStateCycle)
 				{
-					IslandDepositRegeneration[] array2 = array;
-					foreach (IslandDepositRegeneration islandDepositRegeneration in array2)
+					foreach (IslandDepositRegeneration islandDepositRegeneration in regenerations)
 					{
 						if (islandDepositRegeneration.State == nextStateCycle)
 						{
@@ -104,18 +102,17 @@ public class IslandDepositRegeneration : IslandBehaviour
 	{
 		foreach (IslandDepositGroup instance in IslandDepositGroup.Instances)
 		{
-			int num;
+			int count;
 			if (TryGetGroupSettings(instance.gameObject, currentState, out var group))
 			{
-				num = Mathf.RoundToInt(group.DepositCount + RandomUtil.GaussianValue * group.Deviation);
+				count = Mathf.RoundToInt(group.DepositCount + RandomUtil.GaussianValue * group.Deviation);
 			}
 			else
 			{
-				float num2 = (maxAmount - minAmount) * 0.5f;
-				num = Mathf.RoundToInt(Mathf.Clamp01(minAmount + num2 + RandomUtil.GaussianValue * num2) * (float)instance.Deposits.Length);
+				float halfRange = (maxAmount - minAmount) * 0.5f;
+				count = Mathf.RoundToInt(Mathf.Clamp01(minAmount + halfRange + RandomUtil.GaussianValue * halfRange) * instance.Deposits.Length);
 			}
-			var collection = instance.Deposits.Random(num);
-			foreach (RegenerationLocation item in collection)
+			foreach (RegenerationLocation item in instance.Deposits.Random(count))
 			{
 				item.Respawn(currentState);
 			}
