@@ -293,9 +293,9 @@ public class NavMeshMovement : MonoBehaviour, IPersistentBehaviourPostLoad, IPer
 	{
 		float x = Vector3.Dot(base.transform.right, velocity);
 		float y = Vector3.Dot(base.transform.forward, velocity);
-		var vector = new Vector2(x, y);
+		var localVelocity = new Vector2(x, y);
 		var t = Mathf.Min(1f, Time.fixedDeltaTime / 0.15f);
-		m_smoothVelocity = Vector2.Lerp(m_smoothVelocity, vector, t);
+		m_smoothVelocity = Vector2.Lerp(m_smoothVelocity, localVelocity, t);
 		m_velocity = m_smoothVelocity;
 		if (m_animator != null)
 		{
@@ -400,10 +400,10 @@ public class NavMeshMovement : MonoBehaviour, IPersistentBehaviourPostLoad, IPer
 	private void UpdateAnimation()
 	{
 		Vector3 position = m_agent.nextPosition;
-		var vector = position - m_lastPosition;
+		var offset = position - m_lastPosition;
 		if (Time.deltaTime > 1E-05f)
 		{
-			UpdateAnimation(vector / Time.deltaTime);
+			UpdateAnimation(offset / Time.deltaTime);
 		}
 		m_lastPosition = m_agent.nextPosition;
 	}
@@ -486,13 +486,13 @@ public class NavMeshMovement : MonoBehaviour, IPersistentBehaviourPostLoad, IPer
 			{
 				m_agent.acceleration = AccelerationSpeed;
 			}
-			float num = m_agent.speed * Time.deltaTime;
-			var vector = m_agent.nextPosition - base.transform.position;
-			if (vector.sqrMagnitude > num * num)
+			float step = m_agent.speed * Time.deltaTime;
+			var offset = m_agent.nextPosition - base.transform.position;
+			if (offset.sqrMagnitude > step * step)
 			{
-				Vector3 vector2 = base.transform.position + vector.normalized * m_agent.speed * Time.deltaTime;
-				base.transform.position = vector2;
-				m_agent.nextPosition = vector2;
+				Vector3 position = base.transform.position + offset.normalized * m_agent.speed * Time.deltaTime;
+				base.transform.position = position;
+				m_agent.nextPosition = position;
 			}
 			else
 			{

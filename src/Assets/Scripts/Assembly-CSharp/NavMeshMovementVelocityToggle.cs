@@ -22,10 +22,10 @@ public class NavMeshMovementVelocityToggle : MonoBehaviour
 	private void Update()
 	{
 		Quaternion rotation = m_movement.Agent.transform.rotation;
-		float num = Mathf.Abs(Quaternion.Angle(m_previousRotation, rotation));
+		float angle = Mathf.Abs(Quaternion.Angle(m_previousRotation, rotation));
 		m_previousRotation = rotation;
-		float num2 = num / Time.deltaTime;
-		float num3 = (m_movement.isActiveAndEnabled ? m_movement.Velocity.sqrMagnitude : 0f);
-		m_fast.SetActive(num2 > m_minAngularVelocity || num3 > m_minLinearVelocity * m_minLinearVelocity);
+		float angularVelocity = angle / Time.deltaTime;
+		float sqrVelocity = (m_movement.isActiveAndEnabled ? m_movement.Velocity.sqrMagnitude : 0f);
+		m_fast.SetActive(angularVelocity > m_minAngularVelocity || sqrVelocity > m_minLinearVelocity * m_minLinearVelocity);
 	}
 }
