@@ -144,20 +144,20 @@ public class ModuleController : NetworkActionBehaviour
 
 	private void SwitchNext(bool first, bool deploy)
 	{
-		int num = (first ? int.MaxValue : (-1));
+		int bestIndex = (first ? int.MaxValue : (-1));
 		PackableModule packableModule = null;
 		foreach (GridModule module in m_drillship.GetModules())
 		{
-			int num2 = System.Array.IndexOf(m_moduleCategory.Modules, module.Item);
-			if (num2 < 0)
+			int index = System.Array.IndexOf(m_moduleCategory.Modules, module.Item);
+			if (index < 0)
 			{
 				continue;
 			}
-			PackableModule orNull;
-			if (((!first) ? (num2 > num) : (num2 < num)) && module.TryGetComponentSafe(out orNull) && orNull.TargetState == PackableState.Closed == deploy)
+			PackableModule candidate;
+			if (((!first) ? (index > bestIndex) : (index < bestIndex)) && module.TryGetComponentSafe(out candidate) && candidate.TargetState == PackableState.Closed == deploy)
 			{
-				num = num2;
-				packableModule = orNull;
+				bestIndex = index;
+				packableModule = candidate;
 			}
 		}
 		if (packableModule != null)
@@ -170,37 +170,37 @@ public class ModuleController : NetworkActionBehaviour
 	{
 		foreach (GridModule module in m_drillship.GetModules())
 		{
-			if (m_moduleCategory.Modules.Contains(module.Item) && module.TryGetComponentSafe(out PackableModule orNull))
+			if (m_moduleCategory.Modules.Contains(module.Item) && module.TryGetComponentSafe(out PackableModule packableModule))
 			{
-				orNull.SetTargetState(deployed: false);
+				packableModule.SetTargetState(deployed: false);
 			}
 		}
 	}
 
 	public void DeployFirst()
 	{
-		int num = int.MaxValue;
+		int bestIndex = int.MaxValue;
 		Packable packable = null;
 		foreach (GridModule module in m_drillship.GetModules())
 		{
-			int num2 = System.Array.IndexOf(m_moduleCategory.Modules, module.Item);
-			PackableModule orNull;
-			if (num2 < 0 || !module.TryGetComponentSafe(out orNull))
+			int index = System.Array.IndexOf(m_moduleCategory.Modules, module.Item);
+			PackableModule packableModule;
+			if (index < 0 || !module.TryGetComponentSafe(out packableModule))
 			{
 				continue;
 			}
-			if (num2 < num)
+			if (index < bestIndex)
 			{
 				if (packable != null)
 				{
 					packable.SetTargetState(deployed: false);
 				}
-				num = num2;
-				packable = orNull;
+				bestIndex = index;
+				packable = packableModule;
 			}
 			else
 			{
-				orNull.SetTargetState(deployed: false);
+				packableModule.SetTargetState(deployed: false);
 			}
 		}
 		if (packable != null)
@@ -211,28 +211,28 @@ public class ModuleController : NetworkActionBehaviour
 
 	public void DeployLast()
 	{
-		int num = -1;
+		int bestIndex = -1;
 		Packable packable = null;
 		foreach (GridModule module in m_drillship.GetModules())
 		{
-			int num2 = System.Array.IndexOf(m_moduleCategory.Modules, module.Item);
-			PackableModule orNull;
-			if (num2 < 0 || !module.TryGetComponentSafe(out orNull))
+			int index = System.Array.IndexOf(m_moduleCategory.Modules, module.Item);
+			PackableModule packableModule;
+			if (index < 0 || !module.TryGetComponentSafe(out packableModule))
 			{
 				continue;
 			}
-			if (num2 > num)
+			if (index > bestIndex)
 			{
 				if (packable != null)
 				{
 					packable.SetTargetState(deployed: false);
 				}
-				num = num2;
-				packable = orNull;
+				bestIndex = index;
+				packable = packableModule;
 			}
 			else
 			{
-				orNull.SetTargetState(deployed: false);
+				packableModule.SetTargetState(deployed: false);
 			}
 		}
 		if (packable != null)
@@ -245,9 +245,9 @@ public class ModuleController : NetworkActionBehaviour
 	{
 		foreach (GridModule module in m_drillship.GetModules())
 		{
-			if (m_moduleCategory.Modules.Contains(module.Item) && module.TryGetComponentSafe(out PackableModule component))
+			if (m_moduleCategory.Modules.Contains(module.Item) && module.TryGetComponentSafe(out PackableModule packableModule))
 			{
-				component.SetTargetState(deployed: true);
+				packableModule.SetTargetState(deployed: true);
 			}
 		}
 	}
