@@ -27,19 +27,19 @@ public class BezierSplinePath : PathChildObjects
             m_control1 = EmptyArray<Vector3>.Value;
             m_control2 = EmptyArray<Vector3>.Value;
         }
-        int num = base.transform.childCount;
-        int num2 = (IsClosed ? (num * 3) : num);
-        ArrayHelper.EnsureCapacity(ref m_tmpPoints, num2);
-        for (int i = 0; i < num; i++)
+        int childCount = base.transform.childCount;
+        int pointCount = (IsClosed ? (childCount * 3) : childCount);
+        ArrayHelper.EnsureCapacity(ref m_tmpPoints, pointCount);
+        for (int i = 0; i < childCount; i++)
         {
             m_tmpPoints[i] = base.transform.GetChild(i).position;
         }
         if (IsClosed)
         {
-            System.Array.Copy(m_tmpPoints, 0, m_tmpPoints, num, num);
-            System.Array.Copy(m_tmpPoints, 0, m_tmpPoints, num * 2, num);
+            System.Array.Copy(m_tmpPoints, 0, m_tmpPoints, childCount, childCount);
+            System.Array.Copy(m_tmpPoints, 0, m_tmpPoints, childCount * 2, childCount);
         }
-        Spline.CalculateControlPoints(m_tmpPoints, num2, ref m_control1, ref m_control2);
+        Spline.CalculateControlPoints(m_tmpPoints, pointCount, ref m_control1, ref m_control2);
     }
 
     public override QTransform Interpolate(float t)
@@ -48,19 +48,19 @@ public class BezierSplinePath : PathChildObjects
         {
             RecalculateControlPoints();
         }
-        int num = (IsClosed ? base.transform.childCount : (base.transform.childCount - 1));
-        int num2 = System.Math.Min(Mathf.FloorToInt(t * (float)num), num - 1);
-        t = t * (float)num - (float)num2;
-        int num3 = (IsClosed ? (base.transform.childCount + num2) : num2);
-        Transform a = base.transform.GetChild(num2);
-        Transform b = base.transform.GetChild((num2 + 1) % base.transform.childCount);
-        Vector3 a2 = a.position;
-        Vector3 b2 = b.position;
+        int segmentCount = (IsClosed ? base.transform.childCount : (base.transform.childCount - 1));
+        int segment = System.Math.Min(Mathf.FloorToInt(t * segmentCount), segmentCount - 1);
+        t = t * segmentCount - segment;
+        int controlIndex = (IsClosed ? (base.transform.childCount + segment) : segment);
+        Transform a = base.transform.GetChild(segment);
+        Transform b = base.transform.GetChild((segment + 1) % base.transform.childCount);
+        Vector3 aPosition = a.position;
+        Vector3 bPosition = b.position;
         Vector3 up = Quaternion.Slerp(a.rotation, b.rotation, t).GetUp();
         Vector3 computedTangent;
         return new QTransform
         {
-            Position = Spline.Bezier(t, ref a2, ref m_control1[num3], ref m_control2[num3], ref b2, out computedTangent),
+            Position = Spline.Bezier(t, ref aPosition, ref m_control1[controlIndex], ref m_control2[controlIndex], ref bPosition, out computedTangent),
             Orientation = Quaternion.LookRotation(computedTangent, Vector3.Cross(Vector3.Cross(computedTangent, up), computedTangent))
         };
     }
