@@ -109,19 +109,19 @@ public static class DetectorJobs
 
 		public void Execute()
 		{
-			int num = 0;
-			int num2 = 0;
+			int targetOffset = 0;
+			int castOffset = 0;
 			Span<DetectorInfo> span = DetectorInfo.AsSpan();
 			for (int i = 0; i < DetectorCount; i++)
 			{
-				ref DetectorInfo reference = ref span[i];
-				reference.TargetOffset = num;
-				reference.CastOffset = num2;
-				reference.CastCount = Math.Min(RaycastCountPerDetector, reference.CastCount);
-				num += reference.TargetCount;
-				num2 += reference.CastCount;
+				ref DetectorInfo info = ref span[i];
+				info.TargetOffset = targetOffset;
+				info.CastOffset = castOffset;
+				info.CastCount = Math.Min(RaycastCountPerDetector, info.CastCount);
+				targetOffset += info.TargetCount;
+				castOffset += info.CastCount;
 			}
-			Results.Length = num;
+			Results.Length = targetOffset;
 		}
 	}
 
@@ -153,39 +153,39 @@ public static class DetectorJobs
 		public void Execute(int detectorIndex)
 		{
 			DetectorInfo detectorInfo = DetectorInfo[detectorIndex];
-			int num = TargetPairStream.BeginForEachIndex(detectorIndex);
-			for (int i = 0; i < num; i++)
+			int targetCount = TargetPairStream.BeginForEachIndex(detectorIndex);
+			for (int i = 0; i < targetCount; i++)
 			{
 				Results[detectorInfo.TargetOffset + i] = TargetPairStream.Read<TargetPair>();
 			}
 			TargetPairStream.EndForEachIndex();
 			Results.GetSubArray(detectorInfo.TargetOffset, detectorInfo.TargetCount).Sort();
-			int num2 = CastStream.BeginForEachIndex(detectorIndex);
-			if (num2 <= RaycastCountPerDetector)
+			int streamCastCount = CastStream.BeginForEachIndex(detectorIndex);
+			if (streamCastCount <= RaycastCountPerDetector)
 			{
-				for (int j = 0; j < num2; j++)
+				for (int j = 0; j < streamCastCount; j++)
 				{
 					Casts[detectorInfo.CastOffset + j] = Converter.Convert(CastStream.Read<DetectorCast>());
 				}
 			}
 			else
 			{
-				NativeArray<TCastCommand> nativeArray = new NativeArray<TCastCommand>(num2, Allocator.Temp);
-				for (int k = 0; k < num2; k++)
+				NativeArray<TCastCommand> streamCasts = new NativeArray<TCastCommand>(streamCastCount, Allocator.Temp);
+				for (int k = 0; k < streamCastCount; k++)
 				{
-					nativeArray[k] = Converter.Convert(CastStream.Read<DetectorCast>());
+					streamCasts[k] = Converter.Convert(CastStream.Read<DetectorCast>());
 				}
-				int num3 = 0;
+				int castCount = 0;
 				for (int l = 0; l < detectorInfo.TargetCount; l++)
 				{
 					TargetPair targetPair = Results[detectorInfo.TargetOffset + l];
 					if (targetPair.CastIndex >= 0)
 					{
-						if (num3 < RaycastCountPerDetector)
+						if (castCount < RaycastCountPerDetector)
 						{
-							Casts[detectorInfo.CastOffset + num3] = nativeArray[targetPair.CastIndex];
-							targetPair.CastIndex = num3;
-							num3++;
+							Casts[detectorInfo.CastOffset + castCount] = streamCasts[targetPair.CastIndex];
+							targetPair.CastIndex = castCount;
+							castCount++;
 						}
 						else
 						{
@@ -194,7 +194,7 @@ public static class DetectorJobs
 						Results[detectorInfo.TargetOffset + l] = targetPair;
 					}
 				}
-				nativeArray.Dispose();
+				streamCasts.Dispose();
 			}
 			CastStream.EndForEachIndex();
 		}
