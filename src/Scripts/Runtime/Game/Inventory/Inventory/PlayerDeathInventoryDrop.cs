@@ -59,24 +59,24 @@ public class PlayerDeathInventoryDrop : MonoBehaviour
 
         var landingSite = LandingSite.Find(position.GetXZ(), islandLevel, 100f);
 
-        Vector3 position2 = position + Vector3.up * checkPointHeight;
+        Vector3 checkPoint = position + Vector3.up * checkPointHeight;
 
-        if(landingSite != null && !IsInInterior(zone) && !IsInsidePlayerDrillship(player, position, position2, landingSite, requiredPenetration))
+        if(landingSite != null && !IsInInterior(zone) && !IsInsidePlayerDrillship(player, position, checkPoint, landingSite, requiredPenetration))
         {
-            Vector3 vector = landingSite.transform.position + landingSite.transform.right * 35f;
-            float num = Vector3.Distance(position, vector);
-            if (num > 22f && num < 47f)
+            Vector3 ringCenter = landingSite.transform.position + landingSite.transform.right * 35f;
+            float distance = Vector3.Distance(position, ringCenter);
+            if (distance > 22f && distance < 47f)
             {
-                Vector2 vector2 = vector.GetXZ() - position.GetXZ();
-                float magnitude = vector2.magnitude;
+                Vector2 toCenter = ringCenter.GetXZ() - position.GetXZ();
+                float magnitude = toCenter.magnitude;
                 if (magnitude > 22f)
                 {
                     float f = 34.5f;
-                    float num2 = ((magnitude > f) ? (magnitude - 47f) : (magnitude - 22f));
-                    Vector2 vector3 = vector2.normalized * num2;
-                    position.x += vector3.x;
+                    float shift = ((magnitude > f) ? (magnitude - 47f) : (magnitude - 22f));
+                    Vector2 offset = toCenter.normalized * shift;
+                    position.x += offset.x;
                     position.y += 5f;
-                    position.z += vector3.y;
+                    position.z += offset.y;
                 }
             }
         }
