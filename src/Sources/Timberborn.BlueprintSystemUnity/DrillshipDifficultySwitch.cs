@@ -26,32 +26,30 @@ public class DrillshipDifficultySwitch : MonoBehaviour
             return;
         }
         float drillshipDifficulty = GameSettings.Current.DrillshipDifficulty;
-        int num = 0;
-        float num2 = m_groups[0].Difficulty;
+        int selected = 0;
+        float selectedDifficulty = m_groups[0].Difficulty;
         for (int i = 1; i < m_groups.Length; i++)
         {
             float difficulty = m_groups[i].Difficulty;
-            if ((difficulty < num2) ? (num2 > drillshipDifficulty) : (difficulty <= drillshipDifficulty))
+            if ((difficulty < selectedDifficulty) ? (selectedDifficulty > drillshipDifficulty) : (difficulty <= drillshipDifficulty))
             {
-                num = i;
-                num2 = difficulty;
+                selected = i;
+                selectedDifficulty = difficulty;
             }
         }
         for (int j = 0; j < m_groups.Length; j++)
         {
-            if (j != num)
+            if (j != selected)
             {
-                GameObject[] objects = m_groups[j].Objects;
-                foreach (GameObject gameObject in objects)
+                foreach (GameObject gameObject in m_groups[j].Objects)
                 {
                     gameObject.SetActive(value: false);
                 }
             }
         }
-        GameObject[] objects2 = m_groups[num].Objects;
-        foreach (GameObject gameObject2 in objects2)
+        foreach (GameObject gameObject in m_groups[selected].Objects)
         {
-            gameObject2.SetActive(value: true);
+            gameObject.SetActive(value: true);
         }
     }
 }
