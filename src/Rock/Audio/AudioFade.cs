@@ -99,8 +99,8 @@ public class AudioFade : MonoBehaviour
 	{
 		get
 		{
-			float num = ((m_originalPitch != 0f) ? m_originalPitch : ((!(m_source != null)) ? 0f : m_source.pitch));
-			return $"{num - m_pitchVariation} - {num + m_pitchVariation}";
+			float pitch = ((m_originalPitch != 0f) ? m_originalPitch : ((!(m_source != null)) ? 0f : m_source.pitch));
+			return $"{pitch - m_pitchVariation} - {pitch + m_pitchVariation}";
 		}
 	}
 
@@ -248,9 +248,9 @@ public class AudioFade : MonoBehaviour
 		}
 		if (isActiveAndEnabled)
 		{
-			float num = Mathf.Min(m_originalVolume, m_source.volume + Time.deltaTime / m_fadeIn);
-			m_source.volume = num;
-			if (!(num < m_originalVolume))
+			float volume = Mathf.Min(m_originalVolume, m_source.volume + Time.deltaTime / m_fadeIn);
+			m_source.volume = volume;
+			if (!(volume < m_originalVolume))
 			{
 				return !m_source.loop;
 			}
@@ -258,9 +258,9 @@ public class AudioFade : MonoBehaviour
 		}
 		if (m_fadeOut >= 0f)
 		{
-			float num2 = Mathf.Max(0f, m_source.volume - Time.deltaTime / m_fadeOut);
-			m_source.volume = num2;
-			if (num2 > 0f)
+			float volume = Mathf.Max(0f, m_source.volume - Time.deltaTime / m_fadeOut);
+			m_source.volume = volume;
+			if (volume > 0f)
 			{
 				return true;
 			}

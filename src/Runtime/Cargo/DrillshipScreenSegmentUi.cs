@@ -68,24 +68,24 @@ public class DrillshipScreenSegmentUi : ItemElement<GridContainer>
 	{
 		using (m_tmpModules.Temporary())
 		{
-			int num = 0;
+			int groupSize = 0;
 			if ((bool)m_grid)
 			{
-				num = m_grid.Size.z / 4;
+				groupSize = m_grid.Size.z / 4;
 				foreach (GridModule module in m_grid.Modules)
 				{
 					if (!module.IsInteriorModule)
 					{
 						BoundsI bounds = module.Bounds;
-						int num2 = bounds.Min.z / 4;
-						int num3 = ((bounds.Min.y != 0) ? 0 : ((bounds.Min.x == 0) ? 1 : 2));
-						m_tmpModules[num3 * num + num2] = module;
+						int slot = bounds.Min.z / 4;
+						int groupIndex = ((bounds.Min.y != 0) ? 0 : ((bounds.Min.x == 0) ? 1 : 2));
+						m_tmpModules[groupIndex * groupSize + slot] = module;
 					}
 				}
 			}
-			AssignModules(ref m_topModules, m_tmpModules.Data, 0, num);
-			AssignModules(ref m_leftModules, m_tmpModules.Data, 1, num);
-			AssignModules(ref m_rightModules, m_tmpModules.Data, 2, num);
+			AssignModules(ref m_topModules, m_tmpModules.Data, 0, groupSize);
+			AssignModules(ref m_leftModules, m_tmpModules.Data, 1, groupSize);
+			AssignModules(ref m_rightModules, m_tmpModules.Data, 2, groupSize);
 		}
 	}
 

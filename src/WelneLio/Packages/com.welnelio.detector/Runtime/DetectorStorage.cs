@@ -78,12 +78,12 @@ public static class DetectorStorage<TEvaluator> where TEvaluator : unmanaged, ID
 
 	public static int CalculateTotalRaycastCount()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < m_storage.Data.Count; i++)
 		{
-			num += m_storage.Data.CurrentResults.DetectorInfo[i].CastCount;
+			count += m_storage.Data.CurrentResults.DetectorInfo[i].CastCount;
 		}
-		return num;
+		return count;
 	}
 
 	public static bool TryGetTargets(RemapTable.Handle detectorHandle, out NativeArray<DetectorJobs.TargetPair> pairs, out NativeArray<RaycastHit> raycasts)
