@@ -45,10 +45,9 @@ public class DrillshipModuleViewUi : PooledPrefab
 
 	private void EnableBlocks(bool enable)
 	{
-		ModuleBlockUi[] blocks = m_blocks;
-		foreach (ModuleBlockUi obj in blocks)
+		foreach (ModuleBlockUi block in m_blocks)
 		{
-			((Behaviour)obj).enabled = enable;
+			block.enabled = enable;
 		}
 	}
 
@@ -58,17 +57,16 @@ public class DrillshipModuleViewUi : PooledPrefab
 		ValidationErrors result = ValidationErrors.None;
 		if (ValidateAttribute.ApplyFix)
 		{
-			ModuleBlockUi[] blocks = m_blocks;
-			foreach (ModuleBlockUi obj in blocks)
+			foreach (ModuleBlockUi block in m_blocks)
 			{
-				EditorUtils.RecordUndo(obj, "Disable block");
-				((Behaviour)obj).enabled = false;
-				EditorUtils.SetDirty(obj);
+				EditorUtils.RecordUndo(block, "Disable block");
+				block.enabled = false;
+				EditorUtils.SetDirty(block);
 			}
 		}
 		else
 		{
-			if (!Application.isPlaying && m_blocks.Any((ModuleBlockUi s) => ((Behaviour)s).enabled))
+			if (!Application.isPlaying && m_blocks.Any((ModuleBlockUi s) => s.enabled))
 			{
 				result = ValidationErrors.Create("Block components must be disabled");
 			}
