@@ -50,8 +50,7 @@ public class QuestReachability : MonoBehaviour
 	private int CalculateVersion()
 	{
 		int num = 0;
-		QuestReachabilityGroup[] groups = m_groups;
-		foreach (QuestReachabilityGroup questReachabilityGroup in groups)
+		foreach (QuestReachabilityGroup questReachabilityGroup in m_groups)
 		{
 			num += questReachabilityGroup.Version;
 		}

@@ -6,8 +6,7 @@ public class DestroyContainer : MonoBehaviour
 
     private void Update()
     {
-        GameObject[] objects = Objects;
-        foreach (GameObject gameObject in objects)
+        foreach (GameObject gameObject in Objects)
         {
             if (gameObject != null && gameObject.activeInHierarchy)
             {

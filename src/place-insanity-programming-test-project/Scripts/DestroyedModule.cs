@@ -68,8 +68,7 @@ public class DestroyedModule : NetworkBehaviour, IPersistentBehaviour<DataDestro
 		{
 			m_original = default(ItemVariant);
 		}
-		DestroyedModuleBehaviour[] behaviours = m_behaviours;
-		foreach (DestroyedModuleBehaviour destroyedModuleBehaviour in behaviours)
+		foreach (DestroyedModuleBehaviour destroyedModuleBehaviour in m_behaviours)
 		{
 			destroyedModuleBehaviour.OnSpawn(originalModule.gameObject);
 		}

@@ -32,8 +32,7 @@ public class DrillshipTravelShiftUV : MonoBehaviour
 		if (m_train != null)
 		{
 			Vector2 value = m_train.TravelPosition * m_scale + m_offset;
-			int[] texturePropertyIds = m_texturePropertyIds;
-			foreach (int nameID in texturePropertyIds)
+			foreach (int nameID in m_texturePropertyIds)
 			{
 				m_target.material.SetTextureOffset(nameID, value);
 			}

@@ -20,8 +20,7 @@ public class InventoryUiAutoClose : MonoBehaviour
 
 	private bool IsAnyPanelAvailable()
 	{
-		InventoryTabUi[] tabs = m_tabs;
-		foreach (InventoryTabUi tabUi in tabs)
+		foreach (InventoryTabUi tabUi in m_tabs)
 		{
 			if (tabUi.IsAvailable)
 			{

@@ -150,8 +150,7 @@ public class Zone : TrackingBehaviour<Zone>
         penetration = float.MinValue;
         direction = default;
 
-        var precsieVolume = PreciseArea;
-        foreach (var other in precsieVolume)
+        foreach (var other in PreciseArea)
         {
             if (Physics.ComputePenetration(collider, position, rotation, other, other.transform.position, other.transform.rotation, out var dir, out var dist) == false || 
                 dist <= penetration)

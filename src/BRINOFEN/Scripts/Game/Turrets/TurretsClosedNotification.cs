@@ -35,8 +35,7 @@ public class TurretsClosedNotification : MonoBehaviour
             return;
         }
 
-        var instances = QuestManager.Instances;
-        foreach (var instance in instances)
+        foreach (var instance in QuestManager.Instances)
         {
             foreach (var quest in instance.Quests)
             {
