@@ -49,33 +49,33 @@ public class QuestReachability : MonoBehaviour
 
 	private int CalculateVersion()
 	{
-		int num = 0;
+		int version = 0;
 		foreach (QuestReachabilityGroup questReachabilityGroup in m_groups)
 		{
-			num += questReachabilityGroup.Version;
+			version += questReachabilityGroup.Version;
 		}
-		return num;
+		return version;
 	}
 
 	[Validate]
 	public ValidationErrors ValidateCompleteness()
 	{
-		string text = string.Empty;
-		HashSet<CellNode> hashSet = (from n in m_groups.Where((QuestReachabilityGroup g) => g != null).SelectMany((QuestReachabilityGroup s) => s.Areas).Where((QuestArea a) => a != null)
+		string missingNodes = string.Empty;
+		HashSet<CellNode> cellNodes = (from n in m_groups.Where((QuestReachabilityGroup g) => g != null).SelectMany((QuestReachabilityGroup s) => s.Areas).Where((QuestArea a) => a != null)
 				.SelectMany((QuestArea a) => a.CellNodeLookup)
 			where n != null
 			select n).ToHashSet();
 		foreach (CellNode instance in CellNode.Instances)
 		{
-			if (!hashSet.Contains(instance))
+			if (!cellNodes.Contains(instance))
 			{
-				text += "\n";
-				text = text + instance.transform.GetPath() + "/" + instance.GetType().Name;
+				missingNodes += "\n";
+				missingNodes = missingNodes + instance.transform.GetPath() + "/" + instance.GetType().Name;
 			}
 		}
-		if (text.Length > 0)
+		if (missingNodes.Length > 0)
 		{
-			return "Cell Nodes (derived from Reachable Areas) from all QuestReachabilityGroups must contain all cell nodes in the scene.\nMissing cell nodes:\n" + text;
+			return "Cell Nodes (derived from Reachable Areas) from all QuestReachabilityGroups must contain all cell nodes in the scene.\nMissing cell nodes:\n" + missingNodes;
 		}
 		return ValidationErrors.None;
 	}

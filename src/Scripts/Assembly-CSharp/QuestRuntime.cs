@@ -111,15 +111,15 @@ public class QuestRuntime
 		if (!Quest.IsEvent)
 		{
 			QuestStateFlags flags = m_flags;
-			bool flag = m_state != QuestState.Active && newState == QuestState.Active;
-			if (IsAvailable != flag)
+			bool becomesActive = m_state != QuestState.Active && newState == QuestState.Active;
+			if (IsAvailable != becomesActive)
 			{
-				IsAvailable = flag;
+				IsAvailable = becomesActive;
 				m_version++;
-				Manager.LogInfo(flag ? "Available changed to True" : "Available changed to False", Quest);
+				Manager.LogInfo(becomesActive ? "Available changed to True" : "Available changed to False", Quest);
 				RaiseEvent(m_state, flags);
 			}
-			if (flag)
+			if (becomesActive)
 			{
 				return;
 			}

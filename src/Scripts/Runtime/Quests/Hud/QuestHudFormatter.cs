@@ -26,17 +26,17 @@ public static partial class QuestHudFormatter
             {
                 return;
             }
-            Subformat<ArgumentInfo> item = new ArgumentInfo(in data.Arg0, data.TaskDescription.Formatters);
-            Subformat<ArgumentInfo> item2 = new ArgumentInfo(in data.Arg1, data.TaskDescription.Formatters);
-            Subformat<ArgumentInfo> item3 = new ArgumentInfo(in data.Arg2, data.TaskDescription.Formatters);
-            Subformat<ArgumentInfo> item4 = new ArgumentInfo(in data.Arg3, data.TaskDescription.Formatters);
-            Subformat<PlayerList> item5 = new PlayerList(in data.Players, playersFormat);
-            Subformat<ArgumentList> item6 = new ArgumentList(in data.Arg0, in data.Arg1, in data.Arg2, in data.Arg3, data.TaskDescription.Formatters);
+            Subformat<ArgumentInfo> arg0 = new ArgumentInfo(in data.Arg0, data.TaskDescription.Formatters);
+            Subformat<ArgumentInfo> arg1 = new ArgumentInfo(in data.Arg1, data.TaskDescription.Formatters);
+            Subformat<ArgumentInfo> arg2 = new ArgumentInfo(in data.Arg2, data.TaskDescription.Formatters);
+            Subformat<ArgumentInfo> arg3 = new ArgumentInfo(in data.Arg3, data.TaskDescription.Formatters);
+            Subformat<PlayerList> players = new PlayerList(in data.Players, playersFormat);
+            Subformat<ArgumentList> arguments = new ArgumentList(in data.Arg0, in data.Arg1, in data.Arg2, in data.Arg3, data.TaskDescription.Formatters);
             TextPreProcessing.Process(format, text);
             StringBuilderExtensions.CopyTo(text, ref m_tmpText);
             ReadOnlySpan<char> value = new ReadOnlySpan<char>(m_tmpText, 0, text.Length);
             text.Clear();
-            StringBuilderExtensions.ConcatFormat(text, value, item, item2, item3, item4, item5, item6, null);
+            StringBuilderExtensions.ConcatFormat(text, value, arg0, arg1, arg2, arg3, players, arguments, null);
         }
     }
 
