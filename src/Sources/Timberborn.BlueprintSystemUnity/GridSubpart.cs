@@ -54,11 +54,11 @@ public class GridSubpart : Subpart
         {
             return false;
         }
-        GridContainer componentInParent = slot.GetComponentInParent<GridContainer>();
-        if (componentInParent != null)
+        GridContainer container = slot.GetComponentInParent<GridContainer>();
+        if (container != null)
         {
-            BoundsI boundsI = CalculateGridBounds(componentInParent, slot.transform);
-            return componentInParent.IsAreaEmpty(boundsI.Min, boundsI.Size, false, false);
+            BoundsI bounds = CalculateGridBounds(container, slot.transform);
+            return container.IsAreaEmpty(bounds.Min, bounds.Size, false, false);
         }
         return true;
     }

@@ -166,14 +166,14 @@ public class Packable : NetworkBehaviour, IFunctionalCondition, IRunning, IPersi
 
 	public override void OnDeserialize(NetworkReader reader, bool initialState)
 	{
-		byte num = reader.ReadByte();
-		SmallBitFieldBuffer smallBitFieldBuffer = new SmallBitFieldBuffer(num);
-		m_deployState = smallBitFieldBuffer.Read();
-		PackableState targetState = (PackableState)smallBitFieldBuffer.Read(5);
-		bool flag = smallBitFieldBuffer.Read();
+		byte bits = reader.ReadByte();
+		SmallBitFieldBuffer buffer = new SmallBitFieldBuffer(bits);
+		m_deployState = buffer.Read();
+		PackableState targetState = (PackableState)buffer.Read(5);
+		bool earlyInTransition = buffer.Read();
 		if (m_animation.Graph.IsValid())
 		{
-			m_animation.SetState(targetState, initialState && !flag);
+			m_animation.SetState(targetState, initialState && !earlyInTransition);
 		}
 	}
 
