@@ -25,20 +25,20 @@ public class AudioOneShotPlayer : MonoBehaviour
 
 	public void PlayRandom(AudioList audioList)
 	{
-		int num = Random.Range(0, audioList.AudioClipList.Length);
-		PlayOneShot(audioList.AudioClipList[num].AudioClip, audioList.AudioClipList[num].Volume);
+		int index = Random.Range(0, audioList.AudioClipList.Length);
+		PlayOneShot(audioList.AudioClipList[index].AudioClip, audioList.AudioClipList[index].Volume);
 	}
 
 	public void PlayOneShot(AudioClip clip, float volume)
 	{
-		float num = Time.time + clip.length;
-		if (num > m_turnOffTime)
+		float endTime = Time.time + clip.length;
+		if (endTime > m_turnOffTime)
 		{
 			this.OnUpdate(clip.length, delegate(AudioOneShotPlayer s)
 			{
 				s.DisableAudioSource();
 			}, (AudioOneShotPlayer s) => ref s.m_version, m_audioSource.ignoreListenerPause);
-			m_turnOffTime = num;
+			m_turnOffTime = endTime;
 		}
 		m_audioSource.enabled = true;
 		m_audioSource.PlayOneShot(clip, volume);

@@ -140,15 +140,15 @@ public class NavMeshAgentDebug : MonoBehaviour
 				return string.Empty;
 			}
 			NavMeshHit navMeshHit;
-			int num = this.m_agent.GetLinkArea();
-			if (num == -1)
+			int area = this.m_agent.GetLinkArea();
+			if (area == -1)
 			{
 				this.m_agent.SamplePathPosition(-1, 0f, out navMeshHit);
-				num = MathUtil.GetLog2Floor(navMeshHit.mask);
+				area = MathUtil.GetLog2Floor(navMeshHit.mask);
 			}
-			if (num >= 0)
+			if (area >= 0)
 			{
-				return NavMesh.GetAreaNames().At(num, null);
+				return NavMesh.GetAreaNames().At(area, null);
 			}
 			return string.Empty;
 		}

@@ -16,12 +16,12 @@ public class Cargo : InventoryBase
 	{
 		get
 		{
-			int num = m_baseVersion;
+			int version = m_baseVersion;
 			foreach (InventoryBase inventory in m_inventories)
 			{
-				num += inventory.Version;
+				version += inventory.Version;
 			}
-			return num;
+			return version;
 		}
 	}
 
@@ -44,22 +44,22 @@ public class Cargo : InventoryBase
 
 	public override int GetAmount(ItemDefinition item, PropertySetReader stats, int maxRequiredAmount = int.MaxValue)
 	{
-		int num = 0;
-		for (int i = 0; i < m_inventories.Count && num < maxRequiredAmount; i++)
+		int amount = 0;
+		for (int i = 0; i < m_inventories.Count && amount < maxRequiredAmount; i++)
 		{
-			num += m_inventories[i].GetAmount(item, stats, maxRequiredAmount - num);
+			amount += m_inventories[i].GetAmount(item, stats, maxRequiredAmount - amount);
 		}
-		return Math.Min(num, maxRequiredAmount);
+		return Math.Min(amount, maxRequiredAmount);
 	}
 
 	public override int GetAmount(ItemDefinition item, int maxRequiredAmount)
 	{
-		int num = 0;
-		for (int i = 0; i < m_inventories.Count && num < maxRequiredAmount; i++)
+		int amount = 0;
+		for (int i = 0; i < m_inventories.Count && amount < maxRequiredAmount; i++)
 		{
-			num += m_inventories[i].GetAmount(item, maxRequiredAmount - num);
+			amount += m_inventories[i].GetAmount(item, maxRequiredAmount - amount);
 		}
-		return Math.Min(num, maxRequiredAmount);
+		return Math.Min(amount, maxRequiredAmount);
 	}
 
 	public override int Add(GameObject context, ItemDefinition item, PropertySetReader stats, int amount, int hintSlotIndex)
