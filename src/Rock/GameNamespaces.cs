@@ -6,5 +6,3 @@ namespace Rock.Unity.Hud { }
 namespace Dorvoria.Unity.Assets { }
 namespace Dorvoria.Unity.Quests.Runtime { }
 namespace Dorvoria.Unity.Settings { }
-namespace System.Input { }
-namespace System.Animation { }

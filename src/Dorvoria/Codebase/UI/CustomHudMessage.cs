@@ -1,4 +1,3 @@
-using System.Input;
 using UnityEngine;
 
 /// <summary>

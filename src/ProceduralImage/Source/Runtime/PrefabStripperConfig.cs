@@ -1,5 +1,4 @@
 using System;
-using System.Animation;
 using Rock.Paint;
 using Rock.Utility;
 using UnityEngine;

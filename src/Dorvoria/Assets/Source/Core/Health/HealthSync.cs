@@ -1,4 +1,3 @@
-using Unity.Networking.Smart;
 using UnityEngine;
 using UnityEngine.Networking;
 
