@@ -76,13 +76,13 @@ public class CameraPriority : TrackingBehaviour<CameraPriority>
 	private void Refresh()
 	{
 		CameraPriority cameraPriority = null;
-		float num = float.MinValue;
+		float topDepth = float.MinValue;
 		foreach (CameraPriority instance in Instances)
 		{
-			if (instance.m_camera.targetDisplay == m_camera.targetDisplay && instance.m_camera.depth >= num)
+			if (instance.m_camera.targetDisplay == m_camera.targetDisplay && instance.m_camera.depth >= topDepth)
 			{
 				cameraPriority = instance;
-				num = instance.m_camera.depth;
+				topDepth = instance.m_camera.depth;
 			}
 		}
 		if (cameraPriority != m_active)

@@ -40,8 +40,8 @@ public class AudioPlayRandom : MonoBehaviour
     {
         get
         {
-            float num = ((m_originalPitch != float.Epsilon) ? m_originalPitch : ((!(m_audioSource != null)) ? 0f : m_audioSource.pitch));
-            return $"{num - m_pitchVariation} - {num + m_pitchVariation}";
+            float pitch = ((m_originalPitch != float.Epsilon) ? m_originalPitch : ((!(m_audioSource != null)) ? 0f : m_audioSource.pitch));
+            return $"{pitch - m_pitchVariation} - {pitch + m_pitchVariation}";
         }
     }
 

@@ -98,8 +98,8 @@ public class AudioStartLoopEnd : MonoBehaviour
         bool result = false;
         if (base.isActiveAndEnabled)
         {
-            float num = (m_start.isPlaying ? (float)m_start.GetRemainingLength() : 0f);
-            if (num > m_crossFade)
+            float startRemaining = (m_start.isPlaying ? (float)m_start.GetRemainingLength() : 0f);
+            if (startRemaining > m_crossFade)
             {
                 result = true;
             }

@@ -73,10 +73,10 @@ public class IslandTimeline : MonoBehaviour
 		Island current = Island.Current;
 		if (current != null && current.State != null)
 		{
-			int num = Array.IndexOf(m_states, current.State);
-			if (num >= 0)
+			int stateIndex = Array.IndexOf(m_states, current.State);
+			if (stateIndex >= 0)
 			{
-				stateNormalizedTime = (float)num + current.NormalizedTime;
+				stateNormalizedTime = stateIndex + current.NormalizedTime;
 				return true;
 			}
 		}

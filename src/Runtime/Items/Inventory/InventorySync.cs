@@ -63,8 +63,8 @@ namespace Dorvoria
 			if(m_syncDistance > 0f)
 			{
 				float squaredDistance = Vector3.SqrMagnitude(playerPosition - transform.position);
-				float num = Mathf.InverseLerp(0f, m_syncDistance * m_syncDistance, squaredDistance);
-				return Mathf.Lerp(2f, 0f, num);
+				float normalizedDistance = Mathf.InverseLerp(0f, m_syncDistance * m_syncDistance, squaredDistance);
+				return Mathf.Lerp(2f, 0f, normalizedDistance);
 			}
 			return 0f;
 		}
