@@ -35,12 +35,12 @@ public class DrillshipScreenUi : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = (bool)m_ui.Drillship && m_ui.Drillship.WagonCount > 0;
-		if (flag && HasSegmentChanged(m_ui.Drillship, out var newSegmentIndex))
+		bool hasWagons = (bool)m_ui.Drillship && m_ui.Drillship.WagonCount > 0;
+		if (hasWagons && HasSegmentChanged(m_ui.Drillship, out var newSegmentIndex))
 		{
 			ShowSegment(newSegmentIndex);
 		}
-		else if (!flag && (bool)m_drillship)
+		else if (!hasWagons && (bool)m_drillship)
 		{
 			m_drillship = null;
 			m_activeSegment = -1;

@@ -20,8 +20,8 @@ public class QuestUnlockHelp : EventHandlerBehaviour<QuestChangedEvent>
 	{
 		if (NetworkServer.active)
 		{
-			bool flag = (m_unlockWhenAvailable ? args.Instance.IsAvailable : (args.Instance.State == m_unlockInState));
-			if (flag)
+			bool unlock = (m_unlockWhenAvailable ? args.Instance.IsAvailable : (args.Instance.State == m_unlockInState));
+			if (unlock)
 			{
 				Help.RunCommandServer(m_helpCommand);
 			}

@@ -67,18 +67,18 @@ public static partial class QuestHudFormatter
 
     private static void WriteArgumentList(in ArgumentList argumentList, FormatArgs format, StringBuilder result)
     {
-        bool flag = false;
+        bool anyWritten = false;
         for (int i = (int)format.Padding; i < 4; i++)
         {
             TaskActionArgument source = GetArgument(in argumentList, i);
             if (source != default(TaskActionArgument))
             {
-                if (flag)
+                if (anyWritten)
                 {
                     result.Append(", ");
                 }
                 WriteArgument(in source, format, argumentList.Formatters, result);
-                flag = true;
+                anyWritten = true;
             }
         }
     }

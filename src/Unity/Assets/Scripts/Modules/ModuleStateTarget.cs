@@ -39,8 +39,8 @@ public class ModuleStateTarget : MonoBehaviour
 
 	private void OnStateChanged(bool targetStateChanged)
 	{
-		bool flag = m_module.CurrentState == PackableState.Running || m_module.CurrentState == PackableState.StandBy;
-		m_target.SetLocalAimPoint(flag ? m_openAimPoint : m_closedAimPoint, flag ? m_openRadius : m_closedRadius);
+		bool open = m_module.CurrentState == PackableState.Running || m_module.CurrentState == PackableState.StandBy;
+		m_target.SetLocalAimPoint(open ? m_openAimPoint : m_closedAimPoint, open ? m_openRadius : m_closedRadius);
 	}
 
 	public void OnDrawGizmosSelected()
