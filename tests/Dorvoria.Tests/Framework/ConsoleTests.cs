@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using Xunit;
 
-namespace Dorvoria.Tests.Rock2
+namespace Dorvoria.Tests.Framework
 {
     // The console commands and variables the game registers, run from typed lines.
     [Collection("Engine")]

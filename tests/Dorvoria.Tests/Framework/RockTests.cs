@@ -8,11 +8,11 @@ using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
 
-namespace Dorvoria.Tests.Rock1
+namespace Dorvoria.Tests.Framework
 {
     // Collections, text, math and time of the Rock framework, through the game classes that use them.
     [Collection("Engine")]
-    public class Rock1Tests : SceneTest
+    public class RockTests : SceneTest
     {
         [Fact]
         public void TrackedInstancesFollowTheEnableOrderThroughALiveReader()

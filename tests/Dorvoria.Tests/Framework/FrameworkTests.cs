@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
 
-namespace Dorvoria.Tests.Rock2
+namespace Dorvoria.Tests.Framework
 {
     // Object events, pools and the scheduler, through the game's behaviours.
     [Collection("Engine")]
