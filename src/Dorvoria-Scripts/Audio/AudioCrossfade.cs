@@ -40,14 +40,14 @@ public struct AudioCrossfade
 		if (m_normalizedFadeSpeed > 0f)
 		{
 			float volume = Source.volume;
-			float num = MaxVolume * m_normalizedTargetLevel;
-			float num2 = MaxVolume * m_normalizedFadeSpeed * deltaTime;
-			if (Mathf.Abs(num - volume) > num2)
+			float targetVolume = MaxVolume * m_normalizedTargetLevel;
+			float step = MaxVolume * m_normalizedFadeSpeed * deltaTime;
+			if (Mathf.Abs(targetVolume - volume) > step)
 			{
-				SetVolume(volume + Mathf.Sign(num - volume) * num2);
+				SetVolume(volume + Mathf.Sign(targetVolume - volume) * step);
 				return true;
 			}
-			SetVolume(num);
+			SetVolume(targetVolume);
 		}
 		return false;
 	}

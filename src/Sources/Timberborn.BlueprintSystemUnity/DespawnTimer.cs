@@ -41,8 +41,8 @@ public class DespawnTimer : MonoBehaviour, IPersistentBehaviour<DataDespawnTimer
     {
         if (NetworkServer.active && m_duration >= 0f)
         {
-            float num = m_startTime + m_duration;
-            StartCoroutine(DespawnCoroutine(num - Time.time));
+            float despawnTime = m_startTime + m_duration;
+            StartCoroutine(DespawnCoroutine(despawnTime - Time.time));
         }
     }
 
