@@ -173,8 +173,7 @@ public class Structure : NetworkBehaviour, IPersistentBehaviour<DataStructure>
 
     private void SetStandaloneCrewSpawnPoints()
     {
-        var crews = m_standaloneCrewBrain.StandaloneCrews;
-        foreach (var crew in crews)
+        foreach (var crew in m_standaloneCrewBrain.StandaloneCrews)
         {
             crew.Locations = m_location.AgentSpawnLocations;
         }

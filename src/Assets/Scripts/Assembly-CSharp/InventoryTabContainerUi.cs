@@ -39,8 +39,7 @@ public class InventoryTabContainerUi : MonoBehaviour
 	public bool ActivateTab(InventoryTabKind tabKind)
 	{
 		InventoryTabUi preferredTabUi = null;
-		InventoryTabUi[] tabs = m_tabs;
-		foreach (InventoryTabUi tabUi in tabs)
+		foreach (InventoryTabUi tabUi in m_tabs)
 		{
 			if (tabUi.IsAvailable && IsPreferred(tabKind, preferredTabUi, tabUi))
 			{
@@ -66,8 +65,7 @@ public class InventoryTabContainerUi : MonoBehaviour
 	{
 		if (!tab.gameObject.activeSelf && ArrayHelper.Contains(m_tabs, tab) && tab.IsAvailable)
 		{
-			InventoryTabUi[] tabs = m_tabs;
-			foreach (InventoryTabUi otherTab in tabs)
+			foreach (InventoryTabUi otherTab in m_tabs)
 			{
 				otherTab.gameObject.SetActive(otherTab == tab);
 			}
@@ -81,8 +79,7 @@ public class InventoryTabContainerUi : MonoBehaviour
 
 	public bool TryGetActiveTab(out InventoryTabUi tab)
 	{
-		InventoryTabUi[] tabs = m_tabs;
-		foreach (InventoryTabUi otherTab in tabs)
+		foreach (InventoryTabUi otherTab in m_tabs)
 		{
 			if (IsActive(otherTab))
 			{
