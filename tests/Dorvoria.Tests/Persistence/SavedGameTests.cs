@@ -58,7 +58,7 @@ namespace Dorvoria.Tests.Persistence
             RunFrames(2);
             Assert.True(crate == null);
             OpenIsland();
-            Assert.Equal(0.25f, FindCrate().DecayProgress);
+            Assert.Equal(0.25f, FindCrate().DecayProgress, 3); // the crate has decayed on for a frame since it was loaded
             Assert.Equal(new Vector3(1, 2, 3), FindCrate().transform.position);
         }
 
