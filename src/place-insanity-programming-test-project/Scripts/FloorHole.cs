@@ -16,9 +16,9 @@ public class FloorHole : MonoBehaviour
 	{
 		get
 		{
-			Vector3 vector = new Vector3(m_min.x, -1f, m_min.y) * 0.5f;
-			Vector3 vector2 = new Vector3(m_max.x, 0f, m_max.y) * 0.5f;
-			return new Bounds((vector + vector2) * 0.5f, vector2 - vector);
+			Vector3 min = new Vector3(m_min.x, -1f, m_min.y) * 0.5f;
+			Vector3 max = new Vector3(m_max.x, 0f, m_max.y) * 0.5f;
+			return new Bounds((min + max) * 0.5f, max - min);
 		}
 	}
 

@@ -40,9 +40,9 @@ public class FloorSubpartSlot : SubpartSlot
 		{
 			Gizmos.color = Color.green;
 			Gizmos.matrix = m_grid.transform.localToWorldMatrix;
-			Vector3 vector = new Vector3(m_min.x, 5.8f, m_min.y) * 0.5f;
-			Vector3 vector2 = new Vector3(m_max.x, 6f, m_max.y) * 0.5f;
-			Gizmos.DrawWireCube((vector + vector2) * 0.5f, vector2 - vector);
+			Vector3 min = new Vector3(m_min.x, 5.8f, m_min.y) * 0.5f;
+			Vector3 max = new Vector3(m_max.x, 6f, m_max.y) * 0.5f;
+			Gizmos.DrawWireCube((min + max) * 0.5f, max - min);
 			UpdateHole(base.Subpart);
 			if (m_holeMin != m_holeMax)
 			{
@@ -51,11 +51,11 @@ public class FloorSubpartSlot : SubpartSlot
 				{
 					for (int j = m_min.y; j < m_max.y; j++)
 					{
-						Vector3I vector3I = new Vector3I(i, 6, j);
-						Color color = (IsSupporting(vector3I) ? Color.green : Color.red);
+						Vector3I cell = new Vector3I(i, 6, j);
+						Color color = (IsSupporting(cell) ? Color.green : Color.red);
 						color.a = 0.2f;
 						Gizmos.color = color;
-						Gizmos.DrawCube(((Vector3)vector3I + new Vector3(0.5f, 0f, 0.5f)) * 0.5f, new Vector3(1f, 0f, 1f) * 0.5f);
+						Gizmos.DrawCube(((Vector3)cell + new Vector3(0.5f, 0f, 0.5f)) * 0.5f, new Vector3(1f, 0f, 1f) * 0.5f);
 					}
 				}
 			}
@@ -106,10 +106,10 @@ public class FloorSubpartSlot : SubpartSlot
 		{
 			if (module.IsInteriorModule && module.Position.y == 6 && module.gameObject.layer != Layers.Ghost)
 			{
-				Vector3I vector3I = Vector3I.Min(module.Position, module.Position + module.OrientedSize);
-				Vector3I vector3I2 = Vector3I.Max(module.Position, module.Position + module.OrientedSize);
-				Vector2I min = new Vector2I(vector3I.x, vector3I.z);
-				Vector2I max = new Vector2I(vector3I2.x, vector3I2.z);
+				Vector3I moduleMin = Vector3I.Min(module.Position, module.Position + module.OrientedSize);
+				Vector3I moduleMax = Vector3I.Max(module.Position, module.Position + module.OrientedSize);
+				Vector2I min = new Vector2I(moduleMin.x, moduleMin.z);
+				Vector2I max = new Vector2I(moduleMax.x, moduleMax.z);
 				if (Vector2I.Intersects(m_min, m_max, min, max))
 				{
 					return true;
@@ -126,10 +126,10 @@ public class FloorSubpartSlot : SubpartSlot
 			m_holeMin = m_min;
 			m_holeMax = m_max;
 		}
-		else if ((bool)subpart.TryGetComponentSafe<FloorHole>(out var component))
+		else if (subpart.TryGetComponentSafe<FloorHole>(out var hole))
 		{
-			m_holeMin = new Vector2I(m_min.x, m_min.y) + component.Min;
-			m_holeMax = new Vector2I(m_min.x, m_min.y) + component.Max;
+			m_holeMin = new Vector2I(m_min.x, m_min.y) + hole.Min;
+			m_holeMax = new Vector2I(m_min.x, m_min.y) + hole.Max;
 		}
 		else
 		{

@@ -49,8 +49,8 @@ public struct GlobalGameState
 
 	private static bool UpdateComponentSafe<T>(GameObject gameObject, ref T component) where T : Component
 	{
-		GameObject gameObject2 = (component ? component.gameObject : null);
-		if (gameObject != gameObject2)
+		GameObject current = (component ? component.gameObject : null);
+		if (gameObject != current)
 		{
 			gameObject.TryGetComponentSafe<T>(out component);
 			return true;
