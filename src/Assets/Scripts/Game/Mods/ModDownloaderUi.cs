@@ -98,8 +98,8 @@ public class ModDownloaderUi : MonoBehaviour
         }
         else
         {
-            var name = m_errorNames.TryGetText(error, out var text2) ? text2 : error.ToString();
-            var msg = m_downloadErrors.TryGetText(error, out var text3) ? text3 : error.ToString();
+            var name = m_errorNames.TryGetText(error, out var errorName) ? errorName : error.ToString();
+            var msg = m_downloadErrors.TryGetText(error, out var errorMessage) ? errorMessage : error.ToString();
             text.AppendLine("MOD DOWNLOAD ERROR: " + name).AppendLine(msg).AppendLine();
         }
     }
@@ -199,7 +199,7 @@ public class ModDownloaderUi : MonoBehaviour
             if (!x.Id.IsLocal)
             {
                 var state = (EItemState)SteamUGC.GetItemState((PublishedFileId_t)x.Id);
-                text.Append(m_states.TryGetText(state, out var text2) ? text2 : state.ToString().Replace("k_EItemState", string.Empty));
+                text.Append(m_states.TryGetText(state, out var stateName) ? stateName : state.ToString().Replace("k_EItemState", string.Empty));
                 if (state.HasFlag(EItemState.k_EItemStateDownloading) && SteamUGC.GetItemDownloadInfo(new PublishedFileId_t(x.Id.Id), out var done, out var total))
                 {
                     var totalMB = total / 1024f / 1024f;
