@@ -25,7 +25,7 @@ public class RewardDeliveryDrillship : RewardDelivery
 	{
 		if (TryGetPlayerDrillship(out var wagons))
 		{
-			if (wagons.WagonCount > 0 && wagons.Wagons[0].Wagon.TryGetComponentSafe<Inventory>(out var component) && component.AddBatch(wagons.gameObject, items))
+			if (wagons.WagonCount > 0 && wagons.Wagons[0].Wagon.TryGetComponentSafe<Inventory>(out var inventory) && inventory.AddBatch(wagons.gameObject, items))
 			{
 				RewardDeliveryRpc.SendRpc(RewardDeliveryMethod.ToDrillshipWagon, items);
 				return;
@@ -46,7 +46,7 @@ public class RewardDeliveryDrillship : RewardDelivery
 
 	private static bool TryGetPlayerDrillship(out TrainWagons wagons)
 	{
-		if ((((Object)Player.Local != (Object)null) ? Player.Local : Player.Players.First.GetGameObject()).TryGetComponentSafe<TrainCrewMember>(out var component) && component.PrimaryDrillship.TryGetComponentSafe<TrainWagons>(out wagons))
+		if ((((Object)Player.Local != (Object)null) ? Player.Local : Player.Players.First.GetGameObject()).TryGetComponentSafe<TrainCrewMember>(out var crewMember) && crewMember.PrimaryDrillship.TryGetComponentSafe<TrainWagons>(out wagons))
 		{
 			return true;
 		}

@@ -35,12 +35,12 @@ public class RewardDeliveryPlayer : RewardDelivery
 
 	private static void Deliver(InventoryReader items, NetworkIdentity player, NetworkIdentity rpcTarget = null)
 	{
-		if (((Component)player).TryGetComponent<Inventory>(out var component) && component.AddBatch(((Component)player).gameObject, items))
+		if (player.TryGetComponent<Inventory>(out var inventory) && inventory.AddBatch(player.gameObject, items))
 		{
 			RewardDeliveryRpc.SendRpc(RewardDeliveryMethod.AddedToInventory, items, player, rpcTarget);
 			return;
 		}
-		DropCrate dropCrate = InventoryDrop.CreateForPlayer(((Component)player).transform);
+		DropCrate dropCrate = InventoryDrop.CreateForPlayer(player.transform);
 		InventoryDrop.AddItems(dropCrate, items);
 		NetworkServer.Spawn(dropCrate.netIdentity);
 		RewardDeliveryRpc.SendRpc(RewardDeliveryMethod.ToDrop, items, player, rpcTarget);
