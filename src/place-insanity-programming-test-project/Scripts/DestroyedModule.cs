@@ -47,10 +47,9 @@ public class DestroyedModule : NetworkBehaviour, IPersistentBehaviour<DataDestro
 
 	public bool IsUsingData<TData>()
 	{
-		DestroyedModuleBehaviour[] behaviours = m_behaviours;
-		for (int i = 0; i < behaviours.Length; i++)
+		foreach (DestroyedModuleBehaviour behaviour in m_behaviours)
 		{
-			if (behaviours[i] is IDestroyedModuleBehaviour<TData>)
+			if (behaviour is IDestroyedModuleBehaviour<TData>)
 			{
 				return true;
 			}

@@ -3,5 +3,5 @@ using UnityEngine.Networking;
 
 public abstract class DestroyedModuleBehaviour : NetworkBehaviour
 {
-	public abstract void OnSpawn(GameObject obj);
+	public abstract void OnSpawn(GameObject originalModule);
 }

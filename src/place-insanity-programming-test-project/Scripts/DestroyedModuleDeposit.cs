@@ -62,11 +62,11 @@ public class DestroyedModuleDeposit : DestroyedModuleBehaviour, IPersistentBehav
 		SetDirtyBit(uint.MaxValue);
 	}
 
-	public override void OnSpawn(GameObject obj)
+	public override void OnSpawn(GameObject originalModule)
 	{
-		if (NetworkServer.active && obj.TryGetComponent<GridModuleDeathDepositData>(out var component))
+		if (NetworkServer.active && originalModule.TryGetComponent<GridModuleDeathDepositData>(out var depositData))
 		{
-			SetDeposit(component.DepositItem, UnityEngine.Random.Range(component.MinYield, component.MaxYield + 1), component.DepositModel);
+			SetDeposit(depositData.DepositItem, UnityEngine.Random.Range(depositData.MinYield, depositData.MaxYield + 1), depositData.DepositModel);
 		}
 	}
 

@@ -6,13 +6,13 @@ public class DestroyedModuleLoot : DestroyedModuleBehaviour, IDestroyedModuleBeh
 	[NotNull]
 	private LootInventory m_lootInventory;
 
-	public override void OnSpawn(GameObject obj)
+	public override void OnSpawn(GameObject originalModule)
 	{
 		m_lootInventory.IsLocked = false;
 		m_lootInventory.Clear();
-		if (obj.TryGetComponent<GridModuleDeathLootData>(out var component))
+		if (originalModule.TryGetComponent<GridModuleDeathLootData>(out var lootData))
 		{
-			component.SetLoot(m_lootInventory);
+			lootData.SetLoot(m_lootInventory);
 		}
 		m_lootInventory.IsLocked = true;
 	}
