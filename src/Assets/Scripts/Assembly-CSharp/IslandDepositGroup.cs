@@ -12,9 +12,9 @@ public class IslandDepositGroup : TrackingBehaviour<IslandDepositGroup>
 		Transform parent = deposit.gameObject.transform.parent;
 		if (parent != null)
 		{
-			IslandDepositGroup orAddComponent = parent.gameObject.GetOrAddComponent<IslandDepositGroup>();
-			orAddComponent.Refresh();
-			return orAddComponent;
+			IslandDepositGroup group = parent.gameObject.GetOrAddComponent<IslandDepositGroup>();
+			group.Refresh();
+			return group;
 		}
 		Debug.LogErrorFormat(deposit.gameObject, "Deposit '{0}' cannot be on root object, it needs parent which represents deposit group", deposit.gameObject.name);
 		return null;
@@ -22,15 +22,15 @@ public class IslandDepositGroup : TrackingBehaviour<IslandDepositGroup>
 
 	public void Refresh()
 	{
-		List<RegenerationLocation> list = new List<RegenerationLocation>(8);
+		List<RegenerationLocation> deposits = new List<RegenerationLocation>(8);
 		foreach (Transform child in base.gameObject.GetChildren())
 		{
-			if (child.gameObject.TryGetComponentSafe<RegenerationLocation>(out var component))
+			if (child.gameObject.TryGetComponentSafe<RegenerationLocation>(out var deposit))
 			{
-				list.Add(component);
+				deposits.Add(deposit);
 			}
 		}
-		Deposits = list.ToArray();
+		Deposits = deposits.ToArray();
 	}
 
 	[Button]
