@@ -193,9 +193,9 @@ public class InventorySlotUi : ItemElement<InventorySlotUiData>, IDropHandler, I
 
 	void IDropHandler.OnDrop(PointerEventData eventData)
 	{
-		if (eventData.pointerDrag.TryGetComponent<InventorySlotUiInteraction>(out var component) && component.isActiveAndEnabled)
+		if (eventData.pointerDrag.TryGetComponent<InventorySlotUiInteraction>(out var dragged) && dragged.isActiveAndEnabled)
 		{
-			component.Slot.TransferTo(Inventory, SlotIndex, component.DragItem);
+			dragged.Slot.TransferTo(Inventory, SlotIndex, dragged.DragItem);
 		}
 	}
 }

@@ -153,7 +153,7 @@ public class InventorySlotUiInteraction : MonoBehaviour, IBeginDragHandler, IEve
 
 	public void PerformAction(int amount, bool removeFromToolbar)
 	{
-		if (m_slot.gameObject.TryGetComponentInParent<InventoryControlUi>(out var component) && component.TryGetOtherTab(out var other) && m_slot.TryGetSlot(out var slot))
+		if (m_slot.gameObject.TryGetComponentInParent<InventoryControlUi>(out var controlUi) && controlUi.TryGetOtherTab(out var other) && m_slot.TryGetSlot(out var slot))
 		{
 			if (amount < 0)
 			{
@@ -184,9 +184,9 @@ public class InventorySlotUiInteraction : MonoBehaviour, IBeginDragHandler, IEve
 			else if (toolbarIndex < 0)
 			{
 				ToolbarConfig config = m_toolInput.Config;
-				if (component != null && component.ActiveToolbarSlot >= 0)
+				if (controlUi != null && controlUi.ActiveToolbarSlot >= 0)
 				{
-					config.SetSlot(component.ActiveToolbarSlot, toolItemDefinition);
+					config.SetSlot(controlUi.ActiveToolbarSlot, toolItemDefinition);
 				}
 				else
 				{

@@ -5,9 +5,9 @@ public class InventoryTrashUi : MonoBehaviour, IDropHandler, IEventSystemHandler
 {
 	void IDropHandler.OnDrop(PointerEventData eventData)
 	{
-		if (eventData.pointerDrag.TryGetComponent<InventorySlotUiInteraction>(out var component) && component.Slot.TryGetSlot(out var slot))
+		if (eventData.pointerDrag.TryGetComponent<InventorySlotUiInteraction>(out var dragged) && dragged.Slot.TryGetSlot(out var slot))
 		{
-			InventoryControl.Trash(component.Slot.Inventory.Inventory, component.Slot.SlotIndex, slot);
+			InventoryControl.Trash(dragged.Slot.Inventory.Inventory, dragged.Slot.SlotIndex, slot);
 		}
 	}
 }

@@ -41,10 +41,10 @@ public class InventoryUiContext : UiContext
 
 	private void ActivateDefaultTabs()
 	{
-		if (Context.TryGetComponentSafe<UiContextInventoryData>(out var component))
+		if (Context.TryGetComponentSafe<UiContextInventoryData>(out var inventoryData))
 		{
-			m_leftPanel.ActivateTab(component.LeftTab);
-			m_rightPanel.ActivateTab(component.RightTab);
+			m_leftPanel.ActivateTab(inventoryData.LeftTab);
+			m_rightPanel.ActivateTab(inventoryData.RightTab);
 		}
 		else
 		{
