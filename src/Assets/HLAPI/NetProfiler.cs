@@ -41,11 +41,11 @@ public static class NetworkObjectsDebug {
 
     private static ObjClass[] m_classes = {
         new ObjClass("PlayerDrillships", 
-            s => s.TryGetComponentSafe<TrainWagons>(out var val) && val.Crew.IsPlayerOwned),
+            s => s.TryGetComponentSafe<TrainWagons>(out var wagons) && wagons.Crew.IsPlayerOwned),
         new ObjClass("CogDrillships",
-            s => s.TryGetComponentSafe<TrainWagons>(out var val) && val.Crew.IsAiOwned),
+            s => s.TryGetComponentSafe<TrainWagons>(out var wagons) && wagons.Crew.IsAiOwned),
         new ObjClass("OtherDrillships",
-            s => s.TryGetComponentSafe<TrainWagons>(out var val)),
+            s => s.TryGetComponentSafe<TrainWagons>(out _)),
         new ObjClass("Submarine",
             s => s.TryGetComponentSafe<Submarine>(out _)),
         new ObjClass("CaveCranes",

@@ -52,10 +52,10 @@ public static class NetworkParentSegmentBands {
 
         int rebuildCount = Math.Min(m_queue.Count, Mathf.CeilToInt(m_queue.Count / 60f));
         while (rebuildCount-- > 0) {
-            var val = m_queue.Dequeue();
+            var element = m_queue.Dequeue();
 
-            if (val.Identity != null && val.Identity.isServer && val.Connection.isReady) {
-                val.Identity.RebuildObserver(val.Connection);
+            if (element.Identity != null && element.Identity.isServer && element.Connection.isReady) {
+                element.Identity.RebuildObserver(element.Connection);
             }
         }
     }
