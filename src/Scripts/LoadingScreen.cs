@@ -181,14 +181,14 @@ public class LoadingScreen : LocalizedBehaviour
 
 	private float CalculateProgress()
 	{
-		var val = m_loadOperation.isDone ? 1.0f : Mathf.Min(m_loadOperation.progress, 0.999f);
+		var sceneProgress = m_loadOperation.isDone ? 1.0f : Mathf.Min(m_loadOperation.progress, 0.999f);
 
 		if (m_progressWithData)
 		{
-			return Mathf.Clamp01(GameDataLoader.Progress) * 0.5f + val * 0.5f;
+			return Mathf.Clamp01(GameDataLoader.Progress) * 0.5f + sceneProgress * 0.5f;
 		}
 
-		return val;
+		return sceneProgress;
 	}
 
 	protected override void Localize(LocalizationProcessor handler)

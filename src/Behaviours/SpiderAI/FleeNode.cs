@@ -55,16 +55,16 @@ public class FleeNode : AiNode
         }
 
         // Enough distance from object attacking
-        var vector = context.transform.position - Target.transform.position;
-        if (vector.sqrMagnitude >= Distance * Distance)
+        var awayFromTarget = context.transform.position - Target.transform.position;
+        if (awayFromTarget.sqrMagnitude >= Distance * Distance)
         {
             return AiResult.Success;
         }
 
         // Force flee direction to be non-vertical
-        vector.y = 0;
+        awayFromTarget.y = 0;
 
-        var rotated = Quaternion.AngleAxis(Random.Range(-AngleDeviation, AngleDeviation), Vector3.up) * vector.normalized;
+        var rotated = Quaternion.AngleAxis(Random.Range(-AngleDeviation, AngleDeviation), Vector3.up) * awayFromTarget.normalized;
         if (NavMesh.SamplePosition(context.transform.position + (rotated * SearchDistance), out var hit, SearchDistance, Agent.GetFilter()))
         {
             Destination.Value = hit.position;
