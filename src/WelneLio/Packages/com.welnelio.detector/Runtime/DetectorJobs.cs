@@ -60,19 +60,19 @@ public static class DetectorJobs
 		public void Execute(int detectorIndex)
 		{
 			DetectorTransform detectorTransform = DetectorTransforms[detectorIndex];
-			TEvaluator val = Evaluators[detectorIndex];
+			TEvaluator evaluator = Evaluators[detectorIndex];
 			DetectorInfo detectorInfo = default(DetectorInfo);
 			detectorInfo.Position = detectorTransform.Position;
-			NativeStream.Writer writer = Results;
-			writer.BeginForEachIndex(detectorIndex);
-			NativeStream.Writer writer2 = Casts;
-			writer2.BeginForEachIndex(detectorIndex);
+			NativeStream.Writer resultsWriter = Results;
+			resultsWriter.BeginForEachIndex(detectorIndex);
+			NativeStream.Writer castsWriter = Casts;
+			castsWriter.BeginForEachIndex(detectorIndex);
 			int i = 0;
 			for (int targetCount = TargetCount; i < targetCount; i++)
 			{
 				TargetTransform from = TargetTransforms[i];
 				TargetSettings to = TargetSettings[i];
-				if (val.TeamMask.Contains(to.TeamId) && val.Evaluate(detectorTransform, from, to, out var metric, out var cast))
+				if (evaluator.TeamMask.Contains(to.TeamId) && evaluator.Evaluate(detectorTransform, from, to, out var metric, out var cast))
 				{
 					TargetPair value = default(TargetPair);
 					value.CastIndex = -1;
@@ -81,16 +81,16 @@ public static class DetectorJobs
 					value.TargetPosition = from.Position;
 					if (cast.Distance > 0f)
 					{
-						writer2.Write(cast);
+						castsWriter.Write(cast);
 						value.CastIndex = detectorInfo.CastCount++;
 					}
-					writer.Write(value);
+					resultsWriter.Write(value);
 					detectorInfo.TargetCount++;
 				}
 			}
 			this.DetectorInfo[detectorIndex] = detectorInfo;
-			writer2.EndForEachIndex();
-			writer.EndForEachIndex();
+			castsWriter.EndForEachIndex();
+			resultsWriter.EndForEachIndex();
 		}
 	}
 
