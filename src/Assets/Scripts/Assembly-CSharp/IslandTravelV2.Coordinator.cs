@@ -26,13 +26,13 @@ public class CellNodeComparer : IComparer<CellNode>
 		{
 			return levelDifference;
 		}
-		float sqrMagnitude = (x.transform.position.GetXZ() - m_travelPosition).sqrMagnitude;
-		float sqrMagnitude2 = (y.transform.position.GetXZ() - m_travelPosition).sqrMagnitude;
-		if (sqrMagnitude < sqrMagnitude2)
+		float sqrDistanceX = (x.transform.position.GetXZ() - m_travelPosition).sqrMagnitude;
+		float sqrDistanceY = (y.transform.position.GetXZ() - m_travelPosition).sqrMagnitude;
+		if (sqrDistanceX < sqrDistanceY)
 		{
 			return -1;
 		}
-		if (sqrMagnitude > sqrMagnitude2)
+		if (sqrDistanceX > sqrDistanceY)
 		{
 			return 1;
 		}

@@ -426,9 +426,9 @@ public class NavMeshMovement : MonoBehaviour, IPersistentBehaviourPostLoad, IPer
 		{
 			return true;
 		}
-		float sqrMagnitude = (m_agent.destination - m_destination).sqrMagnitude;
-		float sqrMagnitude2 = (m_agent.destination - base.transform.position).sqrMagnitude;
-		return sqrMagnitude > sqrMagnitude2 * NavMeshPaths.DestinationDiffCoeff;
+		float destinationShift = (m_agent.destination - m_destination).sqrMagnitude;
+		float sqrDistanceLeft = (m_agent.destination - base.transform.position).sqrMagnitude;
+		return destinationShift > sqrDistanceLeft * NavMeshPaths.DestinationDiffCoeff;
 	}
 
 	private void UpdateAgentDestination()

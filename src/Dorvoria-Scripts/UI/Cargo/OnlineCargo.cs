@@ -136,8 +136,8 @@ public class OnlineCargo : InventoryAggregate, IComparer<Inventory>
 
 	int IComparer<Inventory>.Compare(Inventory x, Inventory y)
 	{
-		float value = Vector3.SqrMagnitude(m_currentSource.transform.position - x.transform.position);
-		float value2 = Vector3.SqrMagnitude(m_currentSource.transform.position - y.transform.position);
-		return value.CompareTo(value2);
+		float sqrDistanceX = Vector3.SqrMagnitude(m_currentSource.transform.position - x.transform.position);
+		float sqrDistanceY = Vector3.SqrMagnitude(m_currentSource.transform.position - y.transform.position);
+		return sqrDistanceX.CompareTo(sqrDistanceY);
 	}
 }
