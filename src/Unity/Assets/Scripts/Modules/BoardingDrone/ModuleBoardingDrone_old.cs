@@ -25,28 +25,28 @@ public class ModuleBoardingDrone_old : MonoBehaviour
 	{
 		if (m_activeDrone == null)
 		{
-			((TMP_Text)m_locationText).text = "Ready";
+			m_locationText.text = "Ready";
 		}
 	}
 
 	private void TeleportPlayers(BoxCollider source, BoxCollider target)
 	{
-		Transform root = ((Component)source).transform.root;
-		Vector3 obj = ((Component)source).transform.TransformPoint(source.center);
-		QTransform qTransform = new QTransform(((Component)source).transform);
-		QTransform qTransform2 = new QTransform(((Component)target).transform);
+		Transform root = source.transform.root;
+		Vector3 center = source.transform.TransformPoint(source.center);
+		QTransform sourceTransform = new QTransform(source.transform);
+		QTransform targetTransform = new QTransform(target.transform);
 		QTransform node;
 		QTransform localTransform = default(QTransform);
-		using ArrayResult<Collider> arrayResult = m_physics.OverlapBox(obj, source.size * 0.5f, ((Component)source).transform.rotation, -37, -1, 0);
-		int i = arrayResult.Data.IgnoreRoot(arrayResult.Count, root);
-		i = arrayResult.Data.SingleRoot(i);
-		for (int j = 0; j < i; j++)
+		using ArrayResult<Collider> colliders = m_physics.OverlapBox(center, source.size * 0.5f, source.transform.rotation, -37, -1, 0);
+		int count = colliders.Data.IgnoreRoot(colliders.Count, root);
+		count = colliders.Data.SingleRoot(count);
+		for (int j = 0; j < count; j++)
 		{
-			Transform root2 = ((Component)arrayResult.Data[j]).transform.root;
-			node = new QTransform(root2);
-			QTransform.CalculateLocalTransform(ref node, ref qTransform, ref localTransform);
-			QTransform.CalculateWorldTransform(ref localTransform, ref qTransform2, ref node);
-			node.AssignTo(root2);
+			Transform passengerRoot = colliders.Data[j].transform.root;
+			node = new QTransform(passengerRoot);
+			QTransform.CalculateLocalTransform(ref node, ref sourceTransform, ref localTransform);
+			QTransform.CalculateWorldTransform(ref localTransform, ref targetTransform, ref node);
+			node.AssignTo(passengerRoot);
 		}
 	}
 
@@ -60,8 +60,8 @@ public class ModuleBoardingDrone_old : MonoBehaviour
 			{
 				break;
 			}
-			Vector2 vector = Random.insideUnitCircle * 50f;
-			Vector3 origin = position + new Vector3(vector.x, 1000f, vector.y);
+			Vector2 offset = Random.insideUnitCircle * 50f;
+			Vector3 origin = position + new Vector3(offset.x, 1000f, offset.y);
 			if (m_physics.Raycast(origin, Vector3.down, out hitInfo, 2000f, -5))
 			{
 				result = true;
