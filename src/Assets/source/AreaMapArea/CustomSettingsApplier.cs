@@ -63,13 +63,13 @@ public class CustomSettingsApplier : MonoBehaviour
                 return;
             }
 
-            var obj = Player.Host.AsCrew().PrimaryDrillship.gameObject;
-            if (obj != null && obj.TryGetComponent<Train>(out var train))
+            var drillship = Player.Host.AsCrew().PrimaryDrillship.gameObject;
+            if (drillship != null && drillship.TryGetComponent<Train>(out var train))
             {
                 var landingSite = train.Location;
                 if (landingSite == null)
                 {
-                    landingSite = LandingSite.FindFree(obj, train.TravelPosition, train.TravelLevel);
+                    landingSite = LandingSite.FindFree(drillship, train.TravelPosition, train.TravelLevel);
                 }
 
                 if (landingSite != null)
@@ -88,7 +88,7 @@ public class CustomSettingsApplier : MonoBehaviour
                         }
                     }
 
-                    _ = obj.LoadStandalone(dataObj);
+                    _ = drillship.LoadStandalone(dataObj);
                     SetUpTeam(train, landingSite, isOnSurface);
                 }
             }
