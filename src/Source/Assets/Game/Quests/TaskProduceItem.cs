@@ -69,8 +69,8 @@ public class TaskProduceItem : TaskScript<InventoryItem>, IQuestSkipCondition
 
             if (m_obtainItem.Item != null)
             {
-                var count2 = m_obtainItem.Item ? ItemHelper.GetAvailableAmount(new InventoryItem(m_obtainItem.Item, item.Amount * m_obtainItem.Amount), DorvoriaQuestContext.PlayerBinding.GroupAndCargo) : 0;
-                Actions.Add(m_obtainItemsAction, m_obtainItem.Item, Progress.Discrete(count2, count2 + count));
+                var obtainedCount = m_obtainItem.Item ? ItemHelper.GetAvailableAmount(new InventoryItem(m_obtainItem.Item, item.Amount * m_obtainItem.Amount), DorvoriaQuestContext.PlayerBinding.GroupAndCargo) : 0;
+                Actions.Add(m_obtainItemsAction, m_obtainItem.Item, Progress.Discrete(obtainedCount, obtainedCount + count));
             }
             else
             {
@@ -132,9 +132,9 @@ public class TaskProduceItem : TaskScript<InventoryItem>, IQuestSkipCondition
             return false;
 
         var station = FindStation(producingRecipe ?? nextRecipe);
-        if (station.TryGetComponentSafe<Producer>(out var producer2))
+        if (station.TryGetComponentSafe<Producer>(out var stationProducer))
         {
-            if (producer2.IsRunning == false)
+            if (stationProducer.IsRunning == false)
             {
                 Actions.Add(m_turnStationOn, item.Item, station.Item, item.Item.Category, Progress.False, station.netIdentity);
                 return false;
