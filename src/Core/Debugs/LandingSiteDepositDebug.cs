@@ -25,11 +25,11 @@ public class LandingSiteDepositDebug
                 GUILayout.BeginHorizontal();
                 GUILayout.BeginVertical(GUI.skin.box);
 
-                var deposits2 = deposits.Deposits
+                var depositsByOre = deposits.Deposits
                     .Select(s => s.GetComponent<DepositLocationSurface>())
                     .GroupBy(s => s.Ore);
 
-                foreach (var entry in deposits2)
+                foreach (var entry in depositsByOre)
                 {
                     LandingSiteDeposits.CalculateYield(entry, out var mean, out var con, out var rand);
 

@@ -229,11 +229,11 @@ public class QuestManager : NetworkBehaviour, IPersistentBehaviour<DataPlayerQue
 
 	public bool TryGetInstance(Quest quest, out QuestRuntime runtime)
 	{
-		foreach (var quest2 in m_runtimes)
+		foreach (var questRuntime in m_runtimes)
 		{
-			if (quest2.Quest == quest)
+			if (questRuntime.Quest == quest)
 			{
-				runtime = quest2;
+				runtime = questRuntime;
 				return true;
 			}
 		}

@@ -283,9 +283,9 @@ public struct InventoryControl : INetworkCall, INetworkSerializable
                 MoveSlots(user, inventory, inventory, inventory.SlotCount, target, maxItemTier);
             }
         }
-        else if (target.TryCast<InventoryBase, InventoryAggregate>(out var group2) && group2.Inventories.Contains(source))
+        else if (target.TryCast<InventoryBase, InventoryAggregate>(out var targetGroup) && targetGroup.Inventories.Contains(source))
         {
-            group2.MoveItemsOut((Inventory)source);
+            targetGroup.MoveItemsOut((Inventory)source);
         }
         else if (source.TryCast(out InventorySlotsBase slots))
         {
