@@ -276,9 +276,9 @@ public partial class IslandCogShutdown : TrackingBehaviour<IslandCogShutdown>, I
 		m_drillshipShutDownQueue.Clear();
 		foreach (ObjectReference drillShip in data.DrillShipQueue)
 		{
-			if (drillShip.TryLoadReference(out GameObject target2))
+			if (drillShip.TryLoadReference(out GameObject drillshipObject))
 			{
-				PrepareDrillshipShutdown(target2);
+				PrepareDrillshipShutdown(drillshipObject);
 			}
 		}
 	}

@@ -288,11 +288,11 @@ public class PaintPalette : NetworkBehaviour, IPersistentBehaviour<DataPaintPale
 
 		foreach( var pattern in m_patterns )
 		{
-			var data2 = new DataPaintPattern();
-			data2.Tag = pattern.Tag;
-			data2.Coating = pattern.Coating;
-			data2.Decals = pattern.Decals;
-			data.Patterns.Add( data2 );
+			var patternData = new DataPaintPattern();
+			patternData.Tag = pattern.Tag;
+			patternData.Coating = pattern.Coating;
+			patternData.Decals = pattern.Decals;
+			data.Patterns.Add( patternData );
 		}
 	}
 
@@ -301,11 +301,11 @@ public class PaintPalette : NetworkBehaviour, IPersistentBehaviour<DataPaintPale
 		m_patterns = new Pattern[data.Patterns.Count];
 		for( int i = 0; i < m_patterns.Length; ++i )
 		{
-			var data2 = data.Patterns[i];
+			var patternData = data.Patterns[i];
 			var p = new Pattern();
-			p.Tag = data2.Tag;
-			p.Coating = data2.Coating;
-			p.Decals = data2.Decals;
+			p.Tag = patternData.Tag;
+			p.Coating = patternData.Coating;
+			p.Decals = patternData.Decals;
 			p.Validate();
 
 			m_patterns[i] = p;

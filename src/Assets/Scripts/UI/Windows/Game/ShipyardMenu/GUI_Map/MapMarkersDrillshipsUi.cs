@@ -49,13 +49,13 @@ public class MapMarkersDrillshipsUi : MonoBehaviour
 		m_markerContainer.gameObject.Ensure(m_markerTemplate.gameObject, m_drillships.Count);
 
 		int childI = 0;
-		foreach (var drillship2 in m_drillships)
+		foreach (var markedDrillship in m_drillships)
 		{
 			var child = (RectTransform) m_markerContainer.GetChild(childI++);
 
 			if (child.gameObject.TryGetComponentInChildren(out Image image))
 			{
-				image.overrideSprite = drillship2.TryGetComponentSafe<DrillshipLogo>() is DrillshipLogo logo ? logo.Sprite : null;
+				image.overrideSprite = markedDrillship.TryGetComponentSafe<DrillshipLogo>() is DrillshipLogo logo ? logo.Sprite : null;
 			}
 				
 			if (child.gameObject.TryGetComponentInChildren(out TooltipText text))
@@ -63,7 +63,7 @@ public class MapMarkersDrillshipsUi : MonoBehaviour
 				text.Text = string.Empty;
 			}
 
-			child.anchoredPosition = m_map.WorldToMapSpace(drillship2.transform.position);
+			child.anchoredPosition = m_map.WorldToMapSpace(markedDrillship.transform.position);
 		}
 	}
 }
