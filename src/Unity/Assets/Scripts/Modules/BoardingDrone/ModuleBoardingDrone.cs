@@ -69,14 +69,14 @@ public class ModuleBoardingDrone : MonoBehaviour
 		{
 			return false;
 		}
-		return (((Component)site).transform.position - user.transform.position).sqrMagnitude < m_callDistance * m_callDistance;
+		return (site.transform.position - user.transform.position).sqrMagnitude < m_callDistance * m_callDistance;
 	}
 
 	public void SendDrone(BoardingDroneLocation site)
 	{
 		if (m_drone == null)
 		{
-			m_drone = Object.Instantiate(m_dronePrefab, ((Component)site).transform.position, ((Component)site).transform.rotation);
+			m_drone = Object.Instantiate(m_dronePrefab, site.transform.position, site.transform.rotation);
 			m_drone.Initialize(this);
 		}
 		m_drone.DeployTo(site);
@@ -84,9 +84,9 @@ public class ModuleBoardingDrone : MonoBehaviour
 
 	public void SendUser(GameObject user)
 	{
-		if (m_isActive && BoardingDroneLocation.TryGetRandom(m_train.TravelPosition, m_train.TravelLevel, m_range, 2f, 0.5f, 0.2f, out var result))
+		if (m_isActive && BoardingDroneLocation.TryGetRandom(m_train.TravelPosition, m_train.TravelLevel, m_range, 2f, 0.5f, 0.2f, out var location))
 		{
-			user.transform.SetPositionAndRotation(((Component)result).transform.position, ((Component)result).transform.rotation);
+			user.transform.SetPositionAndRotation(location.transform.position, location.transform.rotation);
 		}
 	}
 
@@ -94,7 +94,7 @@ public class ModuleBoardingDrone : MonoBehaviour
 	{
 		if (m_isActive)
 		{
-			user.transform.SetPositionAndRotation(((Component)m_teleportPad).transform.position, ((Component)m_teleportPad).transform.rotation);
+			user.transform.SetPositionAndRotation(m_teleportPad.transform.position, m_teleportPad.transform.rotation);
 		}
 	}
 }
