@@ -38,7 +38,7 @@ public class RewardDeliveryDrone : RewardDelivery
 		{
 			Inventory inventory = Object.Instantiate(m_dronePrefab, placement.Position, placement.Orientation);
 			inventory.ForceAdd(items);
-			NetworkServer.Spawn(((Component)inventory).gameObject);
+			NetworkServer.Spawn(inventory.gameObject);
 			RewardDeliveryRpc.SendRpc(RewardDeliveryMethod.ByDrone, items, player);
 		}
 		else
@@ -50,13 +50,13 @@ public class RewardDeliveryDrone : RewardDelivery
 	private bool TryGetPosition(out NetworkIdentity player, out VerticalPlacement placement)
 	{
 		player = ((Player.Local != null) ? Player.LocalIdentity : Player.Players.First.netIdentity);
-		if ((Object)player != (Object)null && NavMesh.SamplePosition(((Component)player).transform.TransformPoint(m_distanceFromPlayer), out var hit, m_droneSearchDistance, new NavMeshQueryFilter
+		if ((Object)player != (Object)null && NavMesh.SamplePosition(player.transform.TransformPoint(m_distanceFromPlayer), out var hit, m_droneSearchDistance, new NavMeshQueryFilter
 		{
 			agentTypeID = m_droneAgentId,
 			areaMask = m_droneAreaMask
 		}))
 		{
-			placement = new VerticalPlacement(hit.position, ((Component)player).transform.position - hit.position);
+			placement = new VerticalPlacement(hit.position, player.transform.position - hit.position);
 			return true;
 		}
 		placement = default(VerticalPlacement);
