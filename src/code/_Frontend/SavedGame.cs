@@ -138,7 +138,7 @@ public class SavedGame
 		var data = SceneSaver.Save();
 		if (Player.Local.AsCrew().PrimaryDrillship.TryGetComponentSafe<Train>(out var train))
 		{
-			if (((Component)train.Location).TryGetComponentSafe<LoadingScreenBackground>(out var background))
+			if (train.Location.TryGetComponentSafe<LoadingScreenBackground>(out var background))
 			{
 				data.Background = background.StreamingAsset.Guid.ToString();
 			}

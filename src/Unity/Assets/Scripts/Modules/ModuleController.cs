@@ -119,7 +119,7 @@ public class ModuleController : NetworkActionBehaviour
 	{
 		m_drillship = GetComponentInParent<Drillship>();
 		m_crew = m_drillship.TryGetComponentSafe<TrainCrew>();
-		m_group = TrainModuleGroupCache.Get(((Component)m_drillship).GetComponent<TrainRuntime>(), m_moduleCategory);
+		m_group = TrainModuleGroupCache.Get(m_drillship.GetComponent<TrainRuntime>(), m_moduleCategory);
 	}
 
 	public void DeployAddFirst()

@@ -22,8 +22,8 @@ public class ModuleStateTarget : MonoBehaviour
 
 	private void Reset()
 	{
-		((Component)base.transform).TryGetComponent<Target>(out m_target);
-		((Component)base.transform).TryGetComponent<PackableModule>(out m_module);
+		base.transform.TryGetComponent<Target>(out m_target);
+		base.transform.TryGetComponent<PackableModule>(out m_module);
 		m_closedAimPoint = m_target.LocalAimPoint;
 		m_closedRadius = m_target.Radius;
 		m_openAimPoint = m_closedAimPoint + AxisFlagsExtensions.ToVector(m_module.Module.ExteriorDirection) * 3f + Vector3.down * 0.5f;
