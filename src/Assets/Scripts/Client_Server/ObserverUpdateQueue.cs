@@ -42,11 +42,11 @@ public class ObserverUpdateQueue<T> : IDisposable where T : NetworkBehaviour
                 NetworkServer.BeforeUpdateObjects += UpdateObservers;
             }
 
-            ref bool flag = ref m_getter(instance);
-            if(!flag)
+            ref bool isQueued = ref m_getter(instance);
+            if(!isQueued)
             {
                 m_queue.Enqueue(instance);
-                flag = true;
+                isQueued = true;
             }
         }
     }
