@@ -157,10 +157,9 @@ public class InventoryShipUpgradePanelUi : InventoryTabUi, IInventoryView
 		}
 		bool isCrew = m_upgrades == null || m_upgrades.Crew.IsCrew(Player.Local);
 		m_coreLock.SetActive(IsCoreLocked(m_runtime, isCrew));
-		GameObject[] crewLocks = m_crewLocks;
-		for (int i = 0; i < crewLocks.Length; i++)
+		foreach (GameObject crewLock in m_crewLocks)
 		{
-			crewLocks[i].SetActive(!isCrew);
+			crewLock.SetActive(!isCrew);
 		}
 	}
 

@@ -47,10 +47,9 @@ public class QuestReachabilityGroup : MonoBehaviour
         {
             return false;
         }
-        UpgradeGroup[] upgrades = m_upgrades;
-        for (int i = 0; i < upgrades.Length; i++)
+        foreach (UpgradeGroup group in m_upgrades)
         {
-            if (!upgradeItems.Intersects(upgrades[i].Upgrades))
+            if (!upgradeItems.Intersects(group.Upgrades))
             {
                 return false;
             }

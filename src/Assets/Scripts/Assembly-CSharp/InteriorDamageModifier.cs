@@ -73,13 +73,11 @@ public class InteriorDamageModifier : HealthFilter
 
 	private bool TryGetElement(DamageType damageType, out Element element)
 	{
-		Element[] elements = m_elements;
-		for (int i = 0; i < elements.Length; i++)
+		foreach (Element candidate in m_elements)
 		{
-			Element element2 = elements[i];
-			if (element2.DamageType == damageType)
+			if (candidate.DamageType == damageType)
 			{
-				element = element2;
+				element = candidate;
 				return true;
 			}
 		}

@@ -537,12 +537,11 @@ public class NavMeshMovement : MonoBehaviour, IPersistentBehaviourPostLoad, IPer
 
 	private AgentMovementBehaviour GetPlugin(int area, bool isLink)
 	{
-		AgentMovementBehaviour[] plugins = m_plugins;
-		for (int i = 0; i < plugins.Length; i++)
+		foreach (AgentMovementBehaviour plugin in m_plugins)
 		{
-			if (plugins[i].IsActive(m_agent, area, isLink))
+			if (plugin.IsActive(m_agent, area, isLink))
 			{
-				return plugins[i];
+				return plugin;
 			}
 		}
 		return null;
