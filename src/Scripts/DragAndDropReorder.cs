@@ -191,19 +191,8 @@ public class DragAndDropReorder : MonoBehaviour,
     }
 
     private static Transform GetDropContainer(GameObject obj, string dropGroup) {
-        if (obj != null) {
-            using (m_tmpContainers.Temporary()) {
-                obj.GetComponentsInParent(false, m_tmpContainers);
-
-                foreach (var container in m_tmpContainers) {
-                    if (container.DropGroup == dropGroup) {
-                        return container.DropContainer;
-                    }
-                }
-            }
-        }
-
-        return null;
+        var container = GetReorderContainer(obj, dropGroup);
+        return container != null ? container.DropContainer : null;
     }
     
     private static DragAndDropReorderContainer GetReorderContainer(GameObject obj, string dropGroup) {
