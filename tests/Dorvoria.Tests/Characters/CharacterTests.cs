@@ -241,6 +241,17 @@ namespace Dorvoria.Tests.Characters
         }
 
         [Fact]
+        public void LookingAroundTurnsTheObjectOnlyAroundItsLocalY()
+        {
+            var head = New("head", New("spider")).transform;
+            head.parent.eulerAngles = new Vector3(0, 90, 0);
+            head.localEulerAngles = new Vector3(30, 0, 20);
+            var thread = Run(new LookAroundNode { RotatingObject = head, Rotation = AnimationCurve.Constant(0f, 0.1f, 45f) }, 30);
+            Assert.Equal(AiResultKind.Success, thread.Status);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(30, 45, 20), head.localRotation) < 0.5f);
+        }
+
+        [Fact]
         public void ANodeThatRestartsItsChildForeverIsStopped()
         {
             var thread = Run(new AiNodeFork { OnChildFailure = AiResultKind.RestartChild, Child = Result(AiResultKind.Failure) });
