@@ -144,6 +144,39 @@ namespace Dorvoria.Tests.Drillship
         }
 
         [Fact]
+        public void ATurretTurnsTowardsItsTargetAtItsYawSpeed()
+        {
+            var cog = New("cog");
+            cog.transform.position = new Vector3(10, 0, 0);
+            cog.AddComponent<Team>().SetTeam(TeamId.Cog);
+            Add<Health>(cog, "m_maxHp", 10, "m_events", cog.AddComponent<GameObjectEvents>(), "m_target", cog.AddComponent<Target>());
+            cog.SetActive(true);
+
+            var go = New("Turret");
+            go.AddComponent<NetworkIdentity>();
+            go.AddComponent<Team>().SetTeam(TeamId.Player);
+            var health = Add<Health>(go, "m_maxHp", 100, "m_events", go.AddComponent<GameObjectEvents>());
+            var self = Add<TargetWithHealth>(go, "m_health", health);
+            Set(health, "m_target", self);
+            var weapon = go.AddComponent<Weapon>();
+            var trigger = Add<WeaponTriggerCooldown>(go, "m_weapon", weapon);
+            trigger.enabled = false;
+            Set(weapon, "m_trigger", trigger);
+            var yaw = New("Yaw", go);
+            var pitch = New("Pitch", yaw);
+            var provider = go.AddComponent<TurretTargetProvider>();
+            provider.Target = cog.GetComponent<Target>();
+            var turret = Add<Turret>(go, "m_target", self, "m_weapon", weapon, "m_yawPivot", yaw.transform, "m_pitchPivot", pitch.transform,
+                "m_aimOrigin", New("Muzzle", pitch).transform, "m_localPivot", QTransform.Identity, "m_targetProvider", provider);
+            go.SetActive(true);
+            NetworkServer.Spawn(go);
+
+            RunFrames(15); // a quarter of a second at 60 degrees per second, the target a quarter turn away
+            Assert.InRange(turret.Yaw, 13f, 17f);
+            Assert.False(weapon.IsCharging);
+        }
+
+        [Fact]
         public void AreasAreTakenByActiveModulesAndObstaclesOnly()
         {
             var cabin = Spawn(ModulePrefab("Cabin"), 0, 0, 0);

@@ -671,7 +671,7 @@ public class Turret : ToolUser, IPersistentBehaviourLateLoad<DataTurret>
     bool RotateTowards(Vector3 target, float angleThreshold = 0.1f)
     {
         float2 targetYawPitch = TurretHelper.CalculateRotation(math.mul(new RigidTransform(transform.rotation, transform.position), (RigidTransform)LocalPivot), target, m_muzzleHeight);
-        return RotateTowardsAngle(targetYawPitch, angleThreshold);
+        return RotateTowardsAngle(targetYawPitch, angleThreshold: angleThreshold);
     }
 
     public bool RotateTowardsAngle(Vector2 targetYawPitch, float speed = 1f, float angleThreshold = 0.1f)
