@@ -268,6 +268,29 @@ namespace Dorvoria.Tests.Networking
             Assert.Equal(train.GetComponent<NetworkIdentity>().netId, reader.ReadNetworkId());
         }
 
+        [Fact]
+        public void ASubpartInASlotWithoutANetworkParentIsNotSpawnedOnARemoteObserver()
+        {
+            StartSingleplayer();
+            var ship = New("Ship");
+            var slot = New("Slot", ship);
+            Add<SubpartSlot>(slot);
+            var part = Add<NetworkIdentity>(New("Part", slot));
+            var item = Definition.Create<ItemDefinition>(new GUID(6, 6, 6, 6));
+            Add<SubpartSync>(part.gameObject, "m_subpart", Add<Subpart>(part.gameObject, "Item", item));
+            try
+            {
+                ship.SetActive(true);
+                NetworkServer.Spawn(part);
+                Assert.Null(part.spawner);
+                Assert.Contains(Log, line => line.Contains("does not have NetworkParent"));
+                var remote = new RemoteClient();
+                part.RebuildObserver(remote.Connection);
+                Assert.Empty(remote.Sent);
+            }
+            finally { Object.DestroyImmediate(item); }
+        }
+
         // Items go over the network by their index among the definitions of the game data (none here) as it was loaded.
         private static void Share(ItemDefinition[] items, bool shared = true)
         {
