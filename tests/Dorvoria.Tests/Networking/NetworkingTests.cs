@@ -111,6 +111,25 @@ namespace Dorvoria.Tests.Networking
         }
 
         [Fact]
+        public void ThePlayersLocalObjectsAreOnForTheLocalPlayerAndItsRemoteObjectsForTheOthers()
+        {
+            var prefab = New("PlayerPrefab");
+            Add<NetworkIdentity>(prefab);
+            Add<Player>(prefab);
+            Add<PlayerSwitch>(prefab, "Local", new Object[] { New("FirstPerson", prefab) }, "Remote", new Object[] { New("Nameplate", prefab) });
+            var local = StartSingleplayer(prefab);
+            var other = Object.Instantiate(prefab);
+            try
+            {
+                other.SetActive(true);
+                RunFrames(1);
+                Assert.Equal((true, false), (local.transform.Find("FirstPerson").gameObject.activeSelf, local.transform.Find("Nameplate").gameObject.activeSelf));
+                Assert.Equal((false, true), (other.transform.Find("FirstPerson").gameObject.activeSelf, other.transform.Find("Nameplate").gameObject.activeSelf));
+            }
+            finally { Object.DestroyImmediate(other); }
+        }
+
+        [Fact]
         public void AStaticRpcRunsOnTheHostsOwnClientAndOnTheRemoteClientsWithItsArguments()
         {
             var miner = StartSingleplayer().GetComponent<NetworkIdentity>();

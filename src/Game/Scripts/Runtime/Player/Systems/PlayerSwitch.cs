@@ -11,7 +11,7 @@ public class PlayerSwitch : MonoBehaviour
 
     private void Start()
     {
-        EnablePlayer(enable: true, isLocal: true);
+        EnablePlayer(enable: true, isLocal: Player.Local == gameObject);
     }
 
     private void OnDestroy()
