@@ -111,6 +111,25 @@ namespace Dorvoria.Tests.Networking
         }
 
         [Fact]
+        public void ThePlayersLocalObjectsAreOnForTheLocalPlayerAndItsRemoteObjectsForTheOthers()
+        {
+            var prefab = New("PlayerPrefab");
+            Add<NetworkIdentity>(prefab);
+            Add<Player>(prefab);
+            Add<PlayerSwitch>(prefab, "Local", new Object[] { New("FirstPerson", prefab) }, "Remote", new Object[] { New("Nameplate", prefab) });
+            var local = StartSingleplayer(prefab);
+            var other = Object.Instantiate(prefab);
+            try
+            {
+                other.SetActive(true);
+                RunFrames(1);
+                Assert.Equal((true, false), (local.transform.Find("FirstPerson").gameObject.activeSelf, local.transform.Find("Nameplate").gameObject.activeSelf));
+                Assert.Equal((false, true), (other.transform.Find("FirstPerson").gameObject.activeSelf, other.transform.Find("Nameplate").gameObject.activeSelf));
+            }
+            finally { Object.DestroyImmediate(other); }
+        }
+
+        [Fact]
         public void AStaticRpcRunsOnTheHostsOwnClientAndOnTheRemoteClientsWithItsArguments()
         {
             var miner = StartSingleplayer().GetComponent<NetworkIdentity>();
@@ -266,6 +285,29 @@ namespace Dorvoria.Tests.Networking
             Assert.Equal(55, reader.ReadInt16());
             Assert.Equal(wagon.netId, reader.ReadNetworkId());
             Assert.Equal(train.GetComponent<NetworkIdentity>().netId, reader.ReadNetworkId());
+        }
+
+        [Fact]
+        public void ASubpartInASlotWithoutANetworkParentIsNotSpawnedOnARemoteObserver()
+        {
+            StartSingleplayer();
+            var ship = New("Ship");
+            var slot = New("Slot", ship);
+            Add<SubpartSlot>(slot);
+            var part = Add<NetworkIdentity>(New("Part", slot));
+            var item = Definition.Create<ItemDefinition>(new GUID(6, 6, 6, 6));
+            Add<SubpartSync>(part.gameObject, "m_subpart", Add<Subpart>(part.gameObject, "Item", item));
+            try
+            {
+                ship.SetActive(true);
+                NetworkServer.Spawn(part);
+                Assert.Null(part.spawner);
+                Assert.Contains(Log, line => line.Contains("does not have NetworkParent"));
+                var remote = new RemoteClient();
+                part.RebuildObserver(remote.Connection);
+                Assert.Empty(remote.Sent);
+            }
+            finally { Object.DestroyImmediate(item); }
         }
 
         // Items go over the network by their index among the definitions of the game data (none here) as it was loaded.
