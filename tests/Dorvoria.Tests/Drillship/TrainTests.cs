@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -30,6 +31,21 @@ namespace Dorvoria.Tests.Drillship
             RunFrames(2);
             Assert.Equal(TrainState.Underground, Train.State);
             Assert.True(Wagons.IsSafe);
+        }
+
+        [Fact]
+        public void AStateEventUnderTheDrillshipRaisesItsAwakeEventOnceAtStart()
+        {
+            int awake = 0, notAwake = 0;
+            var activatedAwake = new UnityEvent();
+            activatedAwake.AddListener(() => awake++);
+            var deactivatedAwake = new UnityEvent();
+            deactivatedAwake.AddListener(() => notAwake++);
+            Add<TrainStateEvent>(New("Lights", Root), "m_finalStates", TrainState.Deploy, "m_activated", new UnityEvent(),
+                "m_deactivated", new UnityEvent(), "m_activatedAwake", activatedAwake, "m_deactivatedAwake", deactivatedAwake);
+            Activate();
+            RunFrames(1);
+            Assert.Equal((1, 0), (awake, notAwake));
         }
 
         [Fact]
