@@ -215,5 +215,34 @@ namespace Dorvoria.Tests.World
                 foreach (var asset in new Object[] { normal, warning, eruption }) Object.DestroyImmediate(asset);
             }
         }
+
+        [Fact]
+        public void ABlastWaveWithoutAVolumeDisablesItsTriggerWhenTheBlastEnds()
+        {
+            IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
+            var (normal, eruption) = (State("Normal", 1000), State("Eruption", 1000));
+            var go = New("Island");
+            var island = Add<Island>(go, "m_states", new[] { normal, eruption }, "m_eruptionState", eruption, "m_normal", normal);
+            var wave = New("BlastWave");
+            var trigger = Add<SphereCollider>(wave);
+            trigger.enabled = false;
+            Add<BlastWave>(wave, "IslandState", eruption, "StartRadius", 10f, "MaxRadius", 20f, "Speed", 10f, "ExtraDuration", 1f, "OptionalTrigger", trigger);
+            go.SetActive(true);
+            wave.SetActive(true);
+            try
+            {
+                island.SetStateEditor(1, 0.0005f); // 0.5 s into the eruption: the wave is half way
+                RunFrames(1);
+                Assert.True(trigger.enabled);
+                Assert.InRange(trigger.radius, 14f, 16f);
+                island.SetStateEditor(1, 0.5f); // long after the wave and its extra time
+                RunFrames(1);
+                Assert.False(trigger.enabled);
+            }
+            finally
+            {
+                foreach (var asset in new Object[] { normal, eruption }) Object.DestroyImmediate(asset);
+            }
+        }
     }
 }
