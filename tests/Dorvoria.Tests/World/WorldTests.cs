@@ -244,5 +244,25 @@ namespace Dorvoria.Tests.World
                 foreach (var asset in new Object[] { normal, eruption }) Object.DestroyImmediate(asset);
             }
         }
+
+        [Fact]
+        public void AnIslandGivenOtherStatesTakesTheirCycleLengthAndTheStateBeforeTheirEruption()
+        {
+            IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
+            var (normal, warning, eruption) = (State("Normal", 60), State("Warning", 20), State("Eruption", 10));
+            var go = New("Island");
+            var island = Add<Island>(go, "m_states", new[] { normal, warning, eruption }, "m_eruptionState", eruption, "m_normal", normal);
+            go.SetActive(true);
+            try
+            {
+                island.SetStates(new[] { normal, eruption }, 0, forceReactivate: false);
+                Assert.Equal(70f, island.CycleLength);
+                Assert.Same(normal, island.BeforeEruptionState);
+            }
+            finally
+            {
+                foreach (var asset in new Object[] { normal, warning, eruption }) Object.DestroyImmediate(asset);
+            }
+        }
     }
 }
