@@ -195,6 +195,57 @@ namespace Dorvoria.Tests.World
         }
 
         [Fact]
+        public void ALayerWithoutAnObjectIsReportedAndTheOtherLayersAreStillPlaced()
+        {
+            var terrain = Add<Terrain>(New("Terrain"));
+            terrain.terrainData = new TerrainData { size = new Vector3(100, 50, 100) };
+            var trees = ScriptableObject.CreateInstance<TreeSet>();
+            trees.Prefab = New("Pine");
+            var (empty, layer) = (ScriptableObject.CreateInstance<VegetationLayer>(), ScriptableObject.CreateInstance<VegetationLayer>());
+            (layer.Object, layer.Density, layer.MaskMean) = (trees, 0.1f, 1f);
+            var mask = new Texture2D(2, 1);
+            mask.SetPixels(new[] { Color.red, Color.black });
+            var builder = new TerrainBuilder();
+            builder.Restart(terrain);
+            try
+            {
+                builder.AddVegetation(new[] { empty, layer }, new[] { mask, mask }, new PixelCache(), 7);
+                builder.Apply(terrain);
+                Assert.Contains(Log, l => l.StartsWith("Unknown or missing TerrainSetObject"));
+                Assert.Equal(5, terrain.terrainData.treeInstances.Length);
+            }
+            finally
+            {
+                builder.Cleanup();
+                foreach (var asset in new Object[] { trees, empty, layer, mask, terrain.terrainData }) Object.DestroyImmediate(asset);
+            }
+        }
+
+        [Fact]
+        public void ABillboardDetailsColliderKeepsTheNextOneOffItsPlaceOnATerrainAwayFromTheOrigin()
+        {
+            var terrain = Add<Terrain>(New("Terrain"));
+            terrain.terrainData = new TerrainData { size = new Vector3(100, 50, 100) };
+            terrain.transform.position = new Vector3(500, 0, 300);
+            terrain.gameObject.SetActive(true);
+            var grass = new DetailPrototype { prototypeTexture = new Texture2D(1, 1) };
+            var builder = new TerrainBuilder { EnableCollisions = true };
+            builder.Restart(terrain);
+            try
+            {
+                int layer = builder.AddPrototype(grass);
+                builder.AddDetail(layer, new Vector2(0.5f, 0.5f), 1, PlacementFlags.CollideWithDetails, 1f);
+                builder.AddDetail(layer, new Vector2(0.5f, 0.5f), 1, PlacementFlags.CollideWithDetails, 1f);
+                Assert.Equal(1, terrain.transform.Find("TempDetailColliders").childCount);
+            }
+            finally
+            {
+                builder.Cleanup();
+                foreach (var asset in new Object[] { grass.prototypeTexture, terrain.terrainData }) Object.DestroyImmediate(asset);
+            }
+        }
+
+        [Fact]
         public void AnIslandMadePeacefulCyclesItsNormalStateAloneWithNoEruptionAhead()
         {
             IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
