@@ -95,6 +95,32 @@ namespace Dorvoria.Tests.Mods
         }
 
         [Fact]
+        public void RevertingACrewModifierBringsBackTheOriginalWeights()
+        {
+            var (cog, miner) = (Add<Agent>(New("Cog")), Add<Agent>(New("Miner")));
+            var attack = UnityEngine.ScriptableObject.CreateInstance<AttackCogGroup>();
+            var crew = UnityEngine.ScriptableObject.CreateInstance<CrewDefinition>();
+            crew.Groups = new[] { new CrewGroupDefinition { GroupType = attack, Prefabs = new[]
+            {
+                new CrewGroupDefinition.AgentEntry { AgentPrefab = cog, Weight = 0.5f }, new CrewGroupDefinition.AgentEntry { AgentPrefab = miner, Weight = 0.5f },
+            } } };
+            var modifier = UnityEngine.ScriptableObject.CreateInstance<CogDrillshipCrewModifier>();
+            modifier.CrewDefinitions = new[] { crew };
+            modifier.CrewWeights = new[] { new CogDrillshipCrewModifier.CrewWeight { CrewPrefab = cog.gameObject, AttackGroupWeight = 1.5f, DefenseGroupWeight = -1f, WorkGroupWeight = -1f } };
+            try
+            {
+                modifier.Init();
+                Assert.Equal(new[] { 0.75f, 0.25f }, crew.Groups[0].Prefabs.Select(p => p.Weight));
+                ContentPatch.RevertLast();
+                Assert.Equal(new[] { 0.5f, 0.5f }, crew.Groups[0].Prefabs.Select(p => p.Weight));
+            }
+            finally
+            {
+                foreach (var asset in new UnityEngine.Object[] { attack, crew, modifier }) UnityEngine.Object.DestroyImmediate(asset);
+            }
+        }
+
+        [Fact]
         public void DestroyedStructuresAreCountedOfflineUntilTheAchievementIsWon()
         {
             bool Won() => SteamStats.TryGetAchievement("DESTROY_STRUCTURES", out bool won) && won;
