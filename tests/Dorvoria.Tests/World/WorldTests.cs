@@ -195,6 +195,57 @@ namespace Dorvoria.Tests.World
         }
 
         [Fact]
+        public void ALayerWithoutAnObjectIsReportedAndTheOtherLayersAreStillPlaced()
+        {
+            var terrain = Add<Terrain>(New("Terrain"));
+            terrain.terrainData = new TerrainData { size = new Vector3(100, 50, 100) };
+            var trees = ScriptableObject.CreateInstance<TreeSet>();
+            trees.Prefab = New("Pine");
+            var (empty, layer) = (ScriptableObject.CreateInstance<VegetationLayer>(), ScriptableObject.CreateInstance<VegetationLayer>());
+            (layer.Object, layer.Density, layer.MaskMean) = (trees, 0.1f, 1f);
+            var mask = new Texture2D(2, 1);
+            mask.SetPixels(new[] { Color.red, Color.black });
+            var builder = new TerrainBuilder();
+            builder.Restart(terrain);
+            try
+            {
+                builder.AddVegetation(new[] { empty, layer }, new[] { mask, mask }, new PixelCache(), 7);
+                builder.Apply(terrain);
+                Assert.Contains(Log, l => l.StartsWith("Unknown or missing TerrainSetObject"));
+                Assert.Equal(5, terrain.terrainData.treeInstances.Length);
+            }
+            finally
+            {
+                builder.Cleanup();
+                foreach (var asset in new Object[] { trees, empty, layer, mask, terrain.terrainData }) Object.DestroyImmediate(asset);
+            }
+        }
+
+        [Fact]
+        public void ABillboardDetailsColliderKeepsTheNextOneOffItsPlaceOnATerrainAwayFromTheOrigin()
+        {
+            var terrain = Add<Terrain>(New("Terrain"));
+            terrain.terrainData = new TerrainData { size = new Vector3(100, 50, 100) };
+            terrain.transform.position = new Vector3(500, 0, 300);
+            terrain.gameObject.SetActive(true);
+            var grass = new DetailPrototype { prototypeTexture = new Texture2D(1, 1) };
+            var builder = new TerrainBuilder { EnableCollisions = true };
+            builder.Restart(terrain);
+            try
+            {
+                int layer = builder.AddPrototype(grass);
+                builder.AddDetail(layer, new Vector2(0.5f, 0.5f), 1, PlacementFlags.CollideWithDetails, 1f);
+                builder.AddDetail(layer, new Vector2(0.5f, 0.5f), 1, PlacementFlags.CollideWithDetails, 1f);
+                Assert.Equal(1, terrain.transform.Find("TempDetailColliders").childCount);
+            }
+            finally
+            {
+                builder.Cleanup();
+                foreach (var asset in new Object[] { grass.prototypeTexture, terrain.terrainData }) Object.DestroyImmediate(asset);
+            }
+        }
+
+        [Fact]
         public void AnIslandMadePeacefulCyclesItsNormalStateAloneWithNoEruptionAhead()
         {
             IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
@@ -209,6 +260,55 @@ namespace Dorvoria.Tests.World
                 Assert.Equal(new[] { normal }, island.States.ToArray());
                 Assert.Equal(normal.LengthSeconds, island.CycleLength);
                 Assert.NotSame(island.State, island.BeforeEruptionState);
+            }
+            finally
+            {
+                foreach (var asset in new Object[] { normal, warning, eruption }) Object.DestroyImmediate(asset);
+            }
+        }
+
+        [Fact]
+        public void ABlastWaveWithoutAVolumeDisablesItsTriggerWhenTheBlastEnds()
+        {
+            IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
+            var (normal, eruption) = (State("Normal", 1000), State("Eruption", 1000));
+            var go = New("Island");
+            var island = Add<Island>(go, "m_states", new[] { normal, eruption }, "m_eruptionState", eruption, "m_normal", normal);
+            var wave = New("BlastWave");
+            var trigger = Add<SphereCollider>(wave);
+            trigger.enabled = false;
+            Add<BlastWave>(wave, "IslandState", eruption, "StartRadius", 10f, "MaxRadius", 20f, "Speed", 10f, "ExtraDuration", 1f, "OptionalTrigger", trigger);
+            go.SetActive(true);
+            wave.SetActive(true);
+            try
+            {
+                island.SetStateEditor(1, 0.0005f); // 0.5 s into the eruption: the wave is half way
+                RunFrames(1);
+                Assert.True(trigger.enabled);
+                Assert.InRange(trigger.radius, 14f, 16f);
+                island.SetStateEditor(1, 0.5f); // long after the wave and its extra time
+                RunFrames(1);
+                Assert.False(trigger.enabled);
+            }
+            finally
+            {
+                foreach (var asset in new Object[] { normal, eruption }) Object.DestroyImmediate(asset);
+            }
+        }
+
+        [Fact]
+        public void AnIslandGivenOtherStatesTakesTheirCycleLengthAndTheStateBeforeTheirEruption()
+        {
+            IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
+            var (normal, warning, eruption) = (State("Normal", 60), State("Warning", 20), State("Eruption", 10));
+            var go = New("Island");
+            var island = Add<Island>(go, "m_states", new[] { normal, warning, eruption }, "m_eruptionState", eruption, "m_normal", normal);
+            go.SetActive(true);
+            try
+            {
+                island.SetStates(new[] { normal, eruption }, 0, forceReactivate: false);
+                Assert.Equal(70f, island.CycleLength);
+                Assert.Same(normal, island.BeforeEruptionState);
             }
             finally
             {
