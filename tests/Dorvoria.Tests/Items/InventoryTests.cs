@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rock.InventorySystem;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -233,6 +234,37 @@ namespace Dorvoria.Tests.Items
             Assert.Equal(2, panel.SlotCount);
             var items = new[] { 0, 1 }.Select(i => panel.TryGetSlot(i, out var item) ? item.Item : null);
             Assert.Equal(new[] { ore, plate }, items.OrderBy(item => item.name));
+        }
+
+        // A slot of an inventory panel (what a slot shows is not looked at here).
+        private sealed class PanelSlot : InventorySlotUi
+        {
+            public override void SetData(in InventorySlotUiData data) { }
+        }
+
+        [Fact]
+        public void ThePanelShowsTheTitleOfAnInventoryShownAfterOneWithoutATitle()
+        {
+            var root = New("Panel");
+            var slot = Add<PanelSlot>(New("Slot", root));
+            slot.gameObject.SetActive(false);
+            var title = Add<TextMeshProUGUI>(New("Title", root));
+            var panel = Add<InventorySlotPanelUi>(root, "m_grid", Add<GridLayoutGroup>(New("Grid", root)), "m_title", title,
+                "m_items", Set(new ItemCollection<InventorySlotUiData, InventorySlotUi>(), "m_template", slot));
+            root.SetActive(true);
+            InventorySlotsBase Titled(string text)
+            {
+                var inventory = NewInventory(2);
+                Add<InventoryUiData>(inventory.gameObject, "m_inventory", inventory, "m_inventoryTitle", (LocalizedString)text);
+                inventory.gameObject.SetActive(true);
+                return inventory;
+            }
+
+            panel.SetData(Titled(""));
+            Assert.False(title.gameObject.activeSelf);
+            panel.SetData(Titled("Cargo hold"));
+            Assert.True(title.gameObject.activeSelf);
+            Assert.Equal("Cargo hold", title.text);
         }
     }
 }
