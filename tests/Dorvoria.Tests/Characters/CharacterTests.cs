@@ -407,6 +407,26 @@ namespace Dorvoria.Tests.Characters
             Assert.Equal(new[] { HelperDroneState.Ready, HelperDroneState.Deploying, HelperDroneState.Traveling, HelperDroneState.GoingSurface, HelperDroneState.Working,
                 HelperDroneState.GoingUnderground, HelperDroneState.Traveling, HelperDroneState.Loading, HelperDroneState.Ready }, states);
         }
+
+        [Fact]
+        public void TheDestinationMarkerOfADroneShowsWhileItTravelsAndNotOnceItWorks()
+        {
+            var go = New("drone");
+            go.AddComponent<NetworkIdentity>();
+            var team = go.AddComponent<Team>();
+            team.SetTeam(TeamId.Player);
+            var drone = Add<HelperDrone>(go, "m_target", Add<Target>(go), "m_animator", go.AddComponent<Animator>(), "m_visible", New("body", go));
+            var marker = Add<DroneMarkerBehaviour>(New("marker", go), "m_drone", drone);
+            Add<DroneHologramSpawner>(go, "m_drone", drone, "m_team", team, "m_marker", marker);
+            Spawned(go);
+            drone.Deploy(new VerticalPlacement(new Vector3(30, 0, 0), 0f));
+
+            drone.ForceState(HelperDroneState.Traveling);
+            Assert.True(marker.enabled);
+            Assert.Equal(new Vector3(30, 0, 0), marker.Position);
+            drone.ForceState(HelperDroneState.Working);
+            Assert.False(marker.enabled);
+        }
     }
 
     // Detectors: the targets a cog's eyes find through the detection jobs, by team, view and sight.
