@@ -311,6 +311,23 @@ namespace Dorvoria.Tests.Ui
         }
 
         [Fact]
+        public void TheMapsDamageOverlayFadesWithoutADrillship()
+        {
+            var map = New("Map");
+            Add<UiContext>(map);
+            var overlay = Add<Image>(New("Overlay", map));
+            overlay.color = Color.white;
+            var destroyed = New("Module destroyed", map);
+            Add<MapDamageUi>(New("Damage", map), "m_deathUi", new[] { New("Drillship lost", map) }, "m_overlay", overlay, "m_moduleDestroyedRoot", destroyed,
+                "m_moduleDestroyedIcon", Add<Image>(New("Icon", destroyed)), "m_moduleDestroyedName", Add<TextMeshProUGUI>(New("Name", destroyed)));
+            map.SetActive(true);
+            RunFrames(1);
+            map.SetActive(false);
+            Assert.DoesNotContain(Log, line => line.Contains("Exception"));
+            Assert.True(overlay.color.a < 1f);
+        }
+
+        [Fact]
         public void AColorPickerShownForAnotherColorLeavesThePreviousOneAsItWas()
         {
             var go = New("Color picker");
