@@ -79,11 +79,12 @@ public class Curve
 
     private void Prepend(float length, float radius, Vector3 axis)
     {
-        var end = new Segment { Position = m_startPosition, Direction = m_startDirection, Axis = axis, Radius = radius };
-        var position = end.GetPoint(-length, out var direction);
-        m_segments.Insert(0, new Segment { Position = position, Direction = direction, Axis = axis, Length = length, Radius = radius });
+        // grown backwards from the start, as Add grows forwards from the end
+        var back = new Segment { Position = m_startPosition, Direction = -m_startDirection, Axis = axis, Radius = radius };
+        var position = back.GetPoint(length, out var direction);
+        m_segments.Insert(0, new Segment { Position = position, Direction = -direction, Axis = axis, Length = length, Radius = -radius });
         m_startPosition = position;
-        m_startDirection = direction;
+        m_startDirection = -direction;
         NegativeLength += length;
     }
 

@@ -49,7 +49,7 @@ public struct TrainPathParameters
 		curve.Clear(Vector3.zero, Vector3.forward);
 		curve.PrependArcRadius(GetSurfaceLength(trainLength, minimumSurfaceLength), this.Radius, Vector3.up);
 		curve.PrependArcRadius(Mathf.Deg2Rad * this.DigAngle * this.DigRadius, this.DigRadius, Vector3.Cross(curve.StartDirection, Vector3.up));
-		float underSurfaceLength = Math.Abs(Math.Max(0f, Mathf.Max(this.Depth, minimumDepth) - 2f * curve.StartPosition.y) / curve.StartDirection.y);
+		float underSurfaceLength = Math.Abs(Math.Max(0f, Mathf.Max(this.Depth, minimumDepth) + 2f * curve.StartPosition.y) / curve.StartDirection.y);
 		trainLength += 0.01f;
 		curve.PrependLine(underSurfaceLength);
 		curve.PrependArcRadius(Mathf.Deg2Rad * this.DigAngle * this.DigRadius, -this.DigRadius, Vector3.Cross(curve.StartDirection, Vector3.up));

@@ -18,6 +18,9 @@ namespace Dorvoria.Tests.Drillship
             Activate();
             Train.Teleport(Site, TrainState.Surface);
             Assert.True(Train.Position < 0);
+            // it surfaces from below the path's depth and digs down as deep again
+            Assert.True(Train.Path.Curve.StartPosition.y <= -Train.Path.EffectiveDepth);
+            Assert.Equal(Train.Path.Curve.StartPosition.y, Train.Path.GetPoint(Train.Path.EndPosition).y, 2);
             RunFrames(6);
             Assert.Equal((TrainState.Deploy, true, 0f), (Train.State, Train.HasFinished, Train.Position));
             Assert.Same(Train, Site.Train);
