@@ -47,6 +47,7 @@ public class CogDrillshipCrewModifier : BundleInitAsset {
                         group.Prefabs[j].Weight /= sum;
                     }
                 }
+                group.TotalWeight = group.CalculateTotalWeight();
             }
         }
     }

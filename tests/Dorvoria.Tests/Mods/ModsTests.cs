@@ -100,19 +100,21 @@ namespace Dorvoria.Tests.Mods
             var (cog, miner) = (Add<Agent>(New("Cog")), Add<Agent>(New("Miner")));
             var attack = UnityEngine.ScriptableObject.CreateInstance<AttackCogGroup>();
             var crew = UnityEngine.ScriptableObject.CreateInstance<CrewDefinition>();
-            crew.Groups = new[] { new CrewGroupDefinition { GroupType = attack, Prefabs = new[]
+            crew.Groups = new[] { new CrewGroupDefinition { GroupType = attack, TotalWeight = 2f, Prefabs = new[]
             {
-                new CrewGroupDefinition.AgentEntry { AgentPrefab = cog, Weight = 0.5f }, new CrewGroupDefinition.AgentEntry { AgentPrefab = miner, Weight = 0.5f },
+                new CrewGroupDefinition.AgentEntry { AgentPrefab = cog, Weight = 1f }, new CrewGroupDefinition.AgentEntry { AgentPrefab = miner, Weight = 1f },
             } } };
             var modifier = UnityEngine.ScriptableObject.CreateInstance<CogDrillshipCrewModifier>();
             modifier.CrewDefinitions = new[] { crew };
-            modifier.CrewWeights = new[] { new CogDrillshipCrewModifier.CrewWeight { CrewPrefab = cog.gameObject, AttackGroupWeight = 1.5f, DefenseGroupWeight = -1f, WorkGroupWeight = -1f } };
+            modifier.CrewWeights = new[] { new CogDrillshipCrewModifier.CrewWeight { CrewPrefab = cog.gameObject, AttackGroupWeight = 3f, DefenseGroupWeight = -1f, WorkGroupWeight = -1f } };
             try
             {
                 modifier.Init();
                 Assert.Equal(new[] { 0.75f, 0.25f }, crew.Groups[0].Prefabs.Select(p => p.Weight));
+                Assert.Equal(1f, crew.Groups[0].TotalWeight);
                 ContentPatch.RevertLast();
-                Assert.Equal(new[] { 0.5f, 0.5f }, crew.Groups[0].Prefabs.Select(p => p.Weight));
+                Assert.Equal(new[] { 1f, 1f }, crew.Groups[0].Prefabs.Select(p => p.Weight));
+                Assert.Equal(2f, crew.Groups[0].TotalWeight);
             }
             finally
             {
