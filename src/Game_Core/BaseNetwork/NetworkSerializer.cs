@@ -127,6 +127,12 @@ public static class NetworkSerializers
 
     public static GUID DeserializeGUID(NetworkReader reader) =>
         reader.ReadGuid();
+
+    public static void SerializeVerticalPlacement(NetworkWriter writer, VerticalPlacement placement) =>
+        placement.Serialize(writer);
+
+    public static VerticalPlacement DeserializeVerticalPlacement(NetworkReader reader) =>
+        VerticalPlacement.Deserialize(reader);
     
     public class NetworkChildSerializer<T> : NetworkSerializer<T>, INetworkSerializerFactory<NetworkChild>
         where T : NetworkChild
