@@ -4,7 +4,8 @@ using Xunit;
 
 namespace Dorvoria.Tests.Drillship
 {
-    // Drone modules of the drillship: a mining drone bay unloading its drone into the cargo and sending it to the site's ore.
+    // Drone modules of the drillship: a mining drone bay unloading its drone into the cargo and sending it to the site's ore;
+    // a crew member calling a bay's drone to a place.
     [Collection("Engine")]
     public class DroneModuleTests : DrillshipTest
     {
@@ -62,6 +63,39 @@ namespace Dorvoria.Tests.Drillship
             Assert.Equal((5, 0), (cargo.GetAmount(ore), hold.GetAmount(ore)));
             Assert.Equal((HelperDroneState.Deploying, true), (drone.CurrentState, drone.HasDestination));
             Assert.Equal(location.Radius + drone.GetComponent<MiningDrone>().Reach, Vector3.Distance(drone.Destination.Position, deposit.transform.position), 3);
+        }
+
+        [Fact]
+        public void ACrewMemberCallsTheHelperDroneToAPlaceAndItDeploysThere()
+        {
+            var (item, bay) = (Asset<ItemDefinition>("m_maxStack", 10), New("Delivery drone bay", Grid.gameObject));
+            Root.AddComponent<Team>().SetTeam(TeamId.Player);
+            bay.AddComponent<NetworkIdentity>();
+            var (clip, animator) = (new AnimationClip(), bay.AddComponent<Animator>());
+            var hatch = Add<ToggleAnimation>(bay, "m_animator", animator, "m_enableClip", clip, "m_disableClip", clip, "m_notifications", bay.AddComponent<PlayableNotifications>());
+            var packable = Add<PackableModule>(bay, "m_gridModule", Add<GridModule>(bay, "SizeX", 4, "SizeY", 4, "SizeZ", 4),
+                "m_animator", animator, "m_close", clip, "m_open", clip, "m_standby", clip, "m_run", clip);
+            var module = Add<HelperDroneModule>(bay, "m_module", packable, "m_animation", hatch, "m_target", Add<Target>(bay), "m_pivot", New("Pivot", bay).transform);
+            var stock = Add<Inventory>(bay, "m_capacity", 1);
+            var delivery = Add<DeliveryDroneModule>(bay, "m_module", module, "m_inventory", stock, "m_activeUsers", bay.AddComponent<ActiveUsers>());
+            var call = Add<DeliveryDroneCall>(bay, "m_module", module, "m_deliveryModule", delivery, "m_deliveryIsAlternative", false);
+            Activate();
+            NetworkServer.Spawn(bay);
+            stock.Add(item, PropertySetReader.EmptySet, 3);
+
+            var go = New("Delivery drone");
+            go.AddComponent<NetworkIdentity>();
+            go.AddComponent<Team>();
+            var drone = Add<HelperDrone>(go, "m_target", Add<Target>(go), "m_animator", go.AddComponent<Animator>(), "m_visible", New("Body", go));
+            Add<Inventory>(go, "m_capacity", 1);
+            go.SetActive(true);
+            NetworkServer.Spawn(go);
+            module.SetDrone(drone);
+
+            // The alternative call of a delivery bay whose default call is the delivery: the plain deploy, the items stay.
+            var target = new VerticalPlacement(new Vector3(15, 0, 5), 90f);
+            call.RequestDrone(target, true);
+            Assert.Equal((HelperDroneState.Deploying, true, target.Position, 3), (drone.CurrentState, drone.HasDestination, drone.Destination.Position, stock.GetAmount(item)));
         }
 
         [Fact]
