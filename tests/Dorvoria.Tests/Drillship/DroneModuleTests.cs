@@ -11,6 +11,27 @@ namespace Dorvoria.Tests.Drillship
     {
         public DroneModuleTests() => Build();
 
+        // A drone bay module on the drillship's grid, not active until Activate.
+        private HelperDroneModule Bay(string name)
+        {
+            var bay = New(name, Grid.gameObject);
+            bay.AddComponent<NetworkIdentity>();
+            var (clip, animator) = (new AnimationClip(), bay.AddComponent<Animator>());
+            var hatch = Add<ToggleAnimation>(bay, "m_animator", animator, "m_enableClip", clip, "m_disableClip", clip, "m_notifications", bay.AddComponent<PlayableNotifications>());
+            var packable = Add<PackableModule>(bay, "m_gridModule", Add<GridModule>(bay, "SizeX", 4, "SizeY", 4, "SizeZ", 4),
+                "m_animator", animator, "m_close", clip, "m_open", clip, "m_standby", clip, "m_run", clip);
+            return Add<HelperDroneModule>(bay, "m_module", packable, "m_animation", hatch, "m_target", Add<Target>(bay), "m_pivot", New("Pivot", bay).transform);
+        }
+
+        // A drone, not active: tests add its other parts first.
+        private HelperDrone Drone(string name)
+        {
+            var go = New(name);
+            go.AddComponent<NetworkIdentity>();
+            go.AddComponent<Team>();
+            return Add<HelperDrone>(go, "m_target", Add<Target>(go), "m_animator", go.AddComponent<Animator>(), "m_visible", New("Body", go));
+        }
+
         [Fact]
         public void AMiningDroneAtItsBayIsUnloadedIntoTheCargoThenSentToAnOreDepositOfTheSite()
         {
@@ -26,13 +47,8 @@ namespace Dorvoria.Tests.Drillship
             var location = Add<DepositLocationSurface>(deposit, "m_ore", ore, "m_deposit", Add<DepositPrefab>(New("Visuals", deposit)));
             Add<LandingSiteDeposits>(Site.gameObject, "m_deposits", new[] { location });
 
-            var bay = New("Mining drone bay", Grid.gameObject);
-            bay.AddComponent<NetworkIdentity>();
-            var (clip, animator) = (new AnimationClip(), bay.AddComponent<Animator>());
-            var hatch = Add<ToggleAnimation>(bay, "m_animator", animator, "m_enableClip", clip, "m_disableClip", clip, "m_notifications", bay.AddComponent<PlayableNotifications>());
-            var packable = Add<PackableModule>(bay, "m_gridModule", Add<GridModule>(bay, "SizeX", 4, "SizeY", 4, "SizeZ", 4),
-                "m_animator", animator, "m_close", clip, "m_open", clip, "m_standby", clip, "m_run", clip);
-            var module = Add<HelperDroneModule>(bay, "m_module", packable, "m_animation", hatch, "m_target", Add<Target>(bay), "m_pivot", New("Pivot", bay).transform);
+            var module = Bay("Mining drone bay");
+            var bay = module.gameObject;
             var mining = Add<MiningDroneModule>(bay, "m_module", module, "m_itemPanel", Add<ItemDisplayPanel>(bay, "m_items", new[] { ore }), "m_cannotUnloadError", notice);
             Activate();
             deposit.SetActive(true);
@@ -40,10 +56,8 @@ namespace Dorvoria.Tests.Drillship
             location.Yield = 50;
             cargo.Add(rock, PropertySetReader.EmptySet, 10);
 
-            var go = New("Mining drone");
-            go.AddComponent<NetworkIdentity>();
-            go.AddComponent<Team>();
-            var drone = Add<HelperDrone>(go, "m_target", Add<Target>(go), "m_animator", go.AddComponent<Animator>(), "m_visible", New("Body", go));
+            var drone = Drone("Mining drone");
+            var go = drone.gameObject;
             var hold = Add<Inventory>(go, "m_capacity", 2);
             Add<MiningDrone>(go, "m_drone", drone, "m_inventory", hold);
             go.SetActive(true);
@@ -68,14 +82,9 @@ namespace Dorvoria.Tests.Drillship
         [Fact]
         public void ACrewMemberCallsTheHelperDroneToAPlaceAndItDeploysThere()
         {
-            var (item, bay) = (Asset<ItemDefinition>("m_maxStack", 10), New("Delivery drone bay", Grid.gameObject));
+            var (item, module) = (Asset<ItemDefinition>("m_maxStack", 10), Bay("Delivery drone bay"));
+            var bay = module.gameObject;
             Root.AddComponent<Team>().SetTeam(TeamId.Player);
-            bay.AddComponent<NetworkIdentity>();
-            var (clip, animator) = (new AnimationClip(), bay.AddComponent<Animator>());
-            var hatch = Add<ToggleAnimation>(bay, "m_animator", animator, "m_enableClip", clip, "m_disableClip", clip, "m_notifications", bay.AddComponent<PlayableNotifications>());
-            var packable = Add<PackableModule>(bay, "m_gridModule", Add<GridModule>(bay, "SizeX", 4, "SizeY", 4, "SizeZ", 4),
-                "m_animator", animator, "m_close", clip, "m_open", clip, "m_standby", clip, "m_run", clip);
-            var module = Add<HelperDroneModule>(bay, "m_module", packable, "m_animation", hatch, "m_target", Add<Target>(bay), "m_pivot", New("Pivot", bay).transform);
             var stock = Add<Inventory>(bay, "m_capacity", 1);
             var delivery = Add<DeliveryDroneModule>(bay, "m_module", module, "m_inventory", stock, "m_activeUsers", bay.AddComponent<ActiveUsers>());
             var call = Add<DeliveryDroneCall>(bay, "m_module", module, "m_deliveryModule", delivery, "m_deliveryIsAlternative", false);
@@ -83,10 +92,8 @@ namespace Dorvoria.Tests.Drillship
             NetworkServer.Spawn(bay);
             stock.Add(item, PropertySetReader.EmptySet, 3);
 
-            var go = New("Delivery drone");
-            go.AddComponent<NetworkIdentity>();
-            go.AddComponent<Team>();
-            var drone = Add<HelperDrone>(go, "m_target", Add<Target>(go), "m_animator", go.AddComponent<Animator>(), "m_visible", New("Body", go));
+            var drone = Drone("Delivery drone");
+            var go = drone.gameObject;
             Add<Inventory>(go, "m_capacity", 1);
             go.SetActive(true);
             NetworkServer.Spawn(go);

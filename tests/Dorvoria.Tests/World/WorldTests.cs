@@ -245,10 +245,16 @@ namespace Dorvoria.Tests.World
             }
         }
 
+        private IslandState State(string name, float length)
+        {
+            var state = ScriptableObject.CreateInstance<IslandState>();
+            state.name = name;
+            return Set(state, "m_lengthSeconds", length);
+        }
+
         [Fact]
         public void AnIslandMadePeacefulCyclesItsNormalStateAloneWithNoEruptionAhead()
         {
-            IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
             var (normal, warning, eruption) = (State("Normal", 60), State("Warning", 20), State("Eruption", 10));
             var go = New("Island");
             var island = Add<Island>(go, "m_states", new[] { normal, warning, eruption }, "m_eruptionState", eruption, "m_normal", normal);
@@ -260,6 +266,9 @@ namespace Dorvoria.Tests.World
                 Assert.Equal(new[] { normal }, island.States.ToArray());
                 Assert.Equal(normal.LengthSeconds, island.CycleLength);
                 Assert.NotSame(island.State, island.BeforeEruptionState);
+                // given states with an eruption again, it takes their cycle length and the state before their eruption
+                island.SetStates(new[] { normal, eruption }, 0, forceReactivate: false);
+                Assert.Equal((70f, normal), (island.CycleLength, island.BeforeEruptionState));
             }
             finally
             {
@@ -270,7 +279,6 @@ namespace Dorvoria.Tests.World
         [Fact]
         public void ABlastWaveWithoutAVolumeDisablesItsTriggerWhenTheBlastEnds()
         {
-            IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
             var (normal, eruption) = (State("Normal", 1000), State("Eruption", 1000));
             var go = New("Island");
             var island = Add<Island>(go, "m_states", new[] { normal, eruption }, "m_eruptionState", eruption, "m_normal", normal);
@@ -293,26 +301,6 @@ namespace Dorvoria.Tests.World
             finally
             {
                 foreach (var asset in new Object[] { normal, eruption }) Object.DestroyImmediate(asset);
-            }
-        }
-
-        [Fact]
-        public void AnIslandGivenOtherStatesTakesTheirCycleLengthAndTheStateBeforeTheirEruption()
-        {
-            IslandState State(string name, float length) { var s = ScriptableObject.CreateInstance<IslandState>(); s.name = name; return Set(s, "m_lengthSeconds", length); }
-            var (normal, warning, eruption) = (State("Normal", 60), State("Warning", 20), State("Eruption", 10));
-            var go = New("Island");
-            var island = Add<Island>(go, "m_states", new[] { normal, warning, eruption }, "m_eruptionState", eruption, "m_normal", normal);
-            go.SetActive(true);
-            try
-            {
-                island.SetStates(new[] { normal, eruption }, 0, forceReactivate: false);
-                Assert.Equal(70f, island.CycleLength);
-                Assert.Same(normal, island.BeforeEruptionState);
-            }
-            finally
-            {
-                foreach (var asset in new Object[] { normal, warning, eruption }) Object.DestroyImmediate(asset);
             }
         }
     }
