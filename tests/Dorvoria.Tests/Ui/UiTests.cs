@@ -123,6 +123,33 @@ namespace Dorvoria.Tests.Ui
         }
 
         [Fact]
+        public void ASaveSlotGivenAnotherSaveShowsThatSavesScreenshot()
+        {
+            SavedGame Saved(string name, int width)
+            {
+                var save = new SavedGame(name);
+                Directory.CreateDirectory(SavedGame.Directory);
+                File.WriteAllText(save.Path, "{}");
+                File.WriteAllBytes(save.ScreenshotPath, new Texture2D(width, 10).EncodeToPNG());
+                return save;
+            }
+            var (first, second) = (Saved("tests-first", 16), Saved("tests-second", 32));
+            var root = New("Saves");
+            TextMeshProUGUI Text(string name) => Add<TextMeshProUGUI>(New(name, root));
+            var thumbnail = Add<RawImage>(New("Thumbnail", root));
+            var slot = Add<SaveLoadButton>(New("Slot", root), "m_save", first, "Button", Add<Button>(New("Button", root)), "Name", Text("Name"),
+                "Description", Text("Description"), "Version", Text("Version"), "Hover", Add<UiHover>(New("Hover", root)), "Thumbnail", thumbnail);
+            root.SetActive(true);
+            try
+            {
+                Assert.Equal(16, thumbnail.texture.width);
+                slot.SetData(second, "Second");
+                Assert.Equal(32, thumbnail.texture.width);
+            }
+            finally { first.Delete(); second.Delete(); }
+        }
+
+        [Fact]
         public void ATooltipShowsTheTextItWasGivenWhileThePointerIsOverItsElement()
         {
             var item = New("Category");
