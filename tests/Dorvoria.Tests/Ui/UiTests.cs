@@ -267,6 +267,33 @@ namespace Dorvoria.Tests.Ui
             Object.DestroyImmediate(forward);
         }
 
+        [Fact]
+        public void TheHelpInfoOfACogShowsTheRangeOfItsGun()
+        {
+            var range = Definition.Create<ItemStat>(new GUID(29, 0, 0, 1));
+            range.name = "Range";
+            RuntimeAssetDatabase.Add(range);
+            var ammo = ScriptableObject.CreateInstance<AmmoDefinition>();
+            ammo.AmmoStats = AmmoStats.Default;
+            var cog = New("Cog", New("Prefabs"));
+            var gun = New("Gun", cog);
+            Add<WeaponReloaderNoAmmo>(gun, "m_weapon", Add<Weapon>(gun), "m_definition", ammo);
+            var info = New("Cog info");
+            var text = Add<TextMeshProUGUI>(New("Range", info));
+            Add<HelpCogInfo>(info, "m_cogPrefab", cog, "m_maximumRange", text);
+            try
+            {
+                info.SetActive(true);
+                Assert.Equal("30", text.text);
+            }
+            finally
+            {
+                RuntimeAssetDatabase.EnableInBuild(range.AssetId, false);
+                Object.DestroyImmediate(range);
+                Object.DestroyImmediate(ammo);
+            }
+        }
+
         // A chat list that fits its view: the scroll hotkeys leave its scrollbar where it is.
         [Fact]
         public void TheScrollHotkeysLeaveTheScrollbarOfAListThatFits()
