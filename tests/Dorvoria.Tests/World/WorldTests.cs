@@ -137,6 +137,22 @@ namespace Dorvoria.Tests.World
         }
 
         [Fact]
+        public void AZoneCameraShowsTheZonesItIsInAndGetsItsOwnMasksBackWhenDisabled()
+        {
+            var interior = Layers.GetMask(Layers.InteriorZone);
+            Add<Zone>(New("Interior"), "m_layerMask", (LayerMask)interior).gameObject.SetActive(true);
+            var go = New("Camera");
+            var camera = Add<Camera>(go);
+            var data = Add<UniversalAdditionalCameraData>(go);
+            var zoneCamera = Add<ZoneCamera>(go, "m_zoneDetector", Add<ZoneDetector>(go));
+            var (culling, volumes) = (camera.cullingMask, data.volumeLayerMask.value);
+            go.SetActive(true);
+            Assert.Equal((culling & ~Layers.MaskZones) | interior, camera.cullingMask);
+            zoneCamera.enabled = false;
+            Assert.Equal((culling, volumes), (camera.cullingMask, data.volumeLayerMask.value));
+        }
+
+        [Fact]
         public void AQualityLevelBringsItsProfileReadOnceUnlessTheSettingsAreCustom()
         {
             var options = ScriptableObject.CreateInstance<Options>();

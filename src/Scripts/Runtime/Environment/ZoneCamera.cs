@@ -29,13 +29,13 @@ public class ZoneCamera : ZoneBehaviour
 
     protected override void OnDisable() 
     {
+        base.OnDisable(); 
+
         // Discard change at disable
         m_camera.cullingMask = (m_camera.cullingMask & ~Layers.MaskZones) | m_originalCullingMask;
 
         if (m_cameraData != null)
             m_cameraData.volumeLayerMask = (m_cameraData.volumeLayerMask & ~Layers.MaskZones) | m_originalVolumeLayer;
-
-        base.OnDisable(); 
     }
 
     public override void OnZoneEnter(Zone zone)
