@@ -111,17 +111,17 @@ public static class NetworkWorldUpdateDebug
         var queue = WorldUpdateProfiler.Items.GetEnumerator();
         foreach (var frame in WorldUpdateProfiler.Frames)
         {
+            if (frame.ConnectionId == m_connectionId)
+            {
+                m_frameCount++;
+                if (frame.TotalSize > 0)
+                {
+                    m_packetTotal++;
+                }
+                m_packetLost += frame.PacketsLost;
+            }
             for (int t = 0; t < frame.ItemCount; t++)
             {
-                if (frame.ConnectionId == m_connectionId)
-                {
-                    m_frameCount++;
-                    if (frame.TotalSize > 0)
-                    {
-                        m_packetTotal++;
-                    }
-                    m_packetLost += frame.PacketsLost;
-                }
                 if (queue.MoveNext())
                 {
                     if (frame.ConnectionId == m_connectionId)
