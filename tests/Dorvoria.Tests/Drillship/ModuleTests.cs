@@ -148,6 +148,7 @@ namespace Dorvoria.Tests.Drillship
         {
             var cog = New("cog");
             cog.transform.position = new Vector3(10, 0, 0);
+            cog.AddComponent<BoxCollider>();
             cog.AddComponent<Team>().SetTeam(TeamId.Cog);
             Add<Health>(cog, "m_maxHp", 10, "m_events", cog.AddComponent<GameObjectEvents>(), "m_target", cog.AddComponent<Target>());
             cog.SetActive(true);
@@ -161,7 +162,7 @@ namespace Dorvoria.Tests.Drillship
             var weapon = go.AddComponent<Weapon>();
             var trigger = Add<WeaponTriggerCooldown>(go, "m_weapon", weapon);
             trigger.enabled = false;
-            Set(weapon, "m_trigger", trigger);
+            Set(weapon, "m_trigger", trigger, "m_receiver", Add<WeaponReceiverRaycast>(go, "m_weapon", weapon)); // no reloader: no ammo used
             var yaw = New("Yaw", go);
             var pitch = New("Pitch", yaw);
             var provider = go.AddComponent<TurretTargetProvider>();
@@ -174,6 +175,10 @@ namespace Dorvoria.Tests.Drillship
             RunFrames(15); // a quarter of a second at 60 degrees per second, the target a quarter turn away
             Assert.InRange(turret.Yaw, 13f, 17f);
             Assert.False(weapon.IsCharging);
+
+            RunFrames(80); // aimed, the target in range
+            Assert.True(weapon.IsCharging);
+            Assert.True(weapon.IsFiring);
         }
 
         [Fact]

@@ -639,7 +639,7 @@ public class Turret : ToolUser, IPersistentBehaviourLateLoad<DataTurret>
     public bool HitTest(Vector3 target)
     {
         WeaponReceiver receiver = m_weapon.Receiver;
-        AmmoStats stats = m_weapon.Reloader.LoadedAmmo;
+        AmmoStats stats = m_weapon.Reloader != null ? m_weapon.Reloader.LoadedAmmo : AmmoStats.Default;
         HitData hit;
 
         if (receiver.HitTest(stats, out hit) && hit.Distance <= m_weapon.Range * m_shootRange)
