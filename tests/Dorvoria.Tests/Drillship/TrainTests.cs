@@ -192,6 +192,8 @@ namespace Dorvoria.Tests.Drillship
             Wagons.Definition.LastWagonPrefab.gameObject.SetActive(true);
             Activate();
             for (int i = 0; i < 3; i++) Wagons.AddWagon();
+            var cabin = ModulePrefab("Cabin");
+            GridModule.Spawn(cabin, Wagons[1].Wagon.Grid.transform, new GridPlacement(0, 0, 4, 0));
             var saved = new DataTrainWagons();
             ((IPersistentBehaviourBase<DataTrainWagons>)Wagons).Save(saved);
             var load = (IPersistentBehaviour<DataTrainWagons>)Wagons;
@@ -202,6 +204,12 @@ namespace Dorvoria.Tests.Drillship
 
             load.Load(saved);
             Assert.Equal(new[] { "Segment", "Middle prefab(Clone)", "Middle prefab(Clone)", "Last prefab(Clone)" }, Wagons.Wagons.Select(w => w.Wagon.name));
+
+            // the second saved segment goes to the last one, which stays
+            load.Load(new DataTrainWagons { Wagons = { saved.Wagons[0], saved.Wagons[1] } });
+            RunFrames(1);
+            Assert.Equal(new[] { "Segment", "Last prefab(Clone)" }, Wagons.Wagons.Select(w => w.Wagon.name));
+            Assert.Equal(new[] { cabin.Item }, Wagons[1].Wagon.Grid.Modules.ToArray().Select(m => m.Item));
         }
 
         [Fact]

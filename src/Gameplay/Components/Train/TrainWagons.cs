@@ -437,7 +437,7 @@ public class TrainWagons : Drillship, IPersistentBehaviour<DataTrainWagons>, IPe
 
         for (int gameObjectIndex = 0, dataIndex = 0; dataIndex < data.WagonCount; gameObjectIndex++)
         {
-            if (transform.GetChild(gameObjectIndex).TryGetComponentSafe(out Wagon wagon))
+            if (transform.GetChild(gameObjectIndex).TryGetComponentSafe(out Wagon wagon) && m_wagons.Exists(w => w.Wagon == wagon))
             {
                 wagon.gameObject.Load(data.Wagons[dataIndex]);
                 dataIndex++;
