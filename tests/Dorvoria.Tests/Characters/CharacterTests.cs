@@ -323,6 +323,11 @@ namespace Dorvoria.Tests.Characters
             station.Use(player.gameObject);
             Assert.Equal(0.75f, player.Level, 3);
             Assert.Equal(3, charger.ChargeCount);
+            var copied = new UseActionList<HealingDevice>();
+            ((UseActionList<HealingDeviceBase>)typeof(HealingDeviceBase).GetField("m_actions", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).CopyTo(copied);
+            Assert.True(copied[0].Use((HealingDevice)station, 0, player.gameObject));
+            Assert.Equal(1f, player.Level, 3);
+            Assert.Equal(2, charger.ChargeCount);
         }
 
         [Fact]

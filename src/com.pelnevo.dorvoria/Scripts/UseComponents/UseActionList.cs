@@ -536,8 +536,8 @@ public class UseActionList<T> : IEnumerable<UseAction> where T : NetworkActionBe
 	
 	public void CopyTo<U>(UseActionList<U> list) where U : class, T
 	{
-		foreach (var x in m_actions)
-			list.m_actions.Add(x);
+		foreach (UseAction<T> x in m_actions)
+			list.Add(x.Name, x.Conditions, x.ServerCommand, x.Response, x.Rpc, x.RpcChannel);
 	}
 
 	#region Iterators
