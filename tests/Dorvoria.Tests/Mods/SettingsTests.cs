@@ -77,5 +77,24 @@ namespace Dorvoria.Tests.Mods
             Assert.Equal(75f, Options.Instance.Fov);
             Assert.Contains(Log, l => l.Contains("Error loading options"));
         }
+
+        // The start button's dependency check for a drillship of the player's, on a screen without a workshop downloader.
+        [Fact]
+        public void APlayersDrillshipNeedsNoDependenciesWithoutADownloader()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(DrillshipUploader.DrillshipsPath, "tests-startup")).FullName;
+            File.WriteAllText(Path.Combine(folder, "Digger.save"), "{ \"Components\": [] }");
+            try
+            {
+                var go = New("Startup settings");
+                var drillships = Add<TMP_Dropdown>(New("Drillships", go));
+                drillships.AddOptions(new List<string> { "Digger" });
+                var settings = Add<StartupSettings>(go, "m_drillshipsDropdown", drillships);
+                go.SetActive(true);
+                Assert.NotNull(settings.GetSelectedDrillshipPath());
+                Assert.True(settings.CheckDependencies());
+            }
+            finally { Directory.Delete(folder, true); }
+        }
     }
 }
