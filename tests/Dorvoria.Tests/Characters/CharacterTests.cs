@@ -259,6 +259,19 @@ namespace Dorvoria.Tests.Characters
             Assert.Equal(0, thread.StackSize);
             Assert.Contains(Log, line => line.StartsWith("Possible infinite loop in AiThread 'test'"));
         }
+
+        [Fact]
+        public void AResetBrainVariableLetsGoOfItsStorage()
+        {
+            var node = new RandomNode { Minimum = 2, Maximum = 3 };
+            Assert.True(node.GetVariables().TryGet("Output", out var output));
+            output.StorageId = 0;
+            var storage = AiGraphStorageBuilder.Build(new AiNode[] { node }, new[] { new AiStorageDefinition { Name = "Roll" } }, new AiParameterBinding[0]);
+            Run(node);
+            Assert.InRange((float)storage[0].BoxedValue, 2f, 3f);
+            output.Reset();
+            Assert.Null(((IAiVariable)node.Output).Storage);
+        }
     }
 
     // The player's tools, and the use actions of usable objects (UseActionList) as the player's use handler calls them.
