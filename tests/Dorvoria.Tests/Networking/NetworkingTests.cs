@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Rock.Text;
 using Steamworks;
 using UnityEngine;
@@ -356,6 +361,25 @@ namespace Dorvoria.Tests.Networking
             DorvoriaNetworkManager.DisconnectClient(client, DisconnectReason.Kicked);
             Assert.True(host.ReceiveDisconnect(out int id, out int reason));
             Assert.Equal((1, SteamSocketsNetworkHost.ReasonShutdown + (int)DisconnectReason.Kicked), (id, reason));
+        }
+
+        [Fact]
+        public void LanDiscoveryStillFindsAServerAfterItWasDisabledWhileListening()
+        {
+            int port;
+            using (var probe = new UdpClient(0)) port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            var go = New("LanDiscovery");
+            var lan = Add<LanDiscoveryClient>(go, "m_udpPort", port);
+            go.SetActive(true);
+            RunFrames(31);
+            go.SetActive(false);
+            go.SetActive(true);
+            RunFrames(31);
+            var announce = new MemoryStream();
+            using (var writer = new BinaryWriter(announce)) { writer.Write(7ul); writer.Write("1.0"); writer.Write("Host"); }
+            using (var server = new UdpClient()) server.Send(announce.ToArray(), announce.ToArray().Length, "127.0.0.1", port);
+            for (var wait = Stopwatch.StartNew(); lan.Results.Count == 0 && wait.ElapsedMilliseconds < 3000; Thread.Sleep(10)) RunFrames(30);
+            Assert.Equal("Host", Assert.Single(lan.Results).ServerName);
         }
     }
 }
