@@ -33,11 +33,11 @@ namespace Dorvoria.Tests.Persistence
             RuntimeAssetDatabase.Add(m_crate);
         }
 
-        private void OpenIsland()
+        private void OpenIsland(bool island = true)
         {
             var start = New("Start");
             Add<StartMultiplayer>(start, "m_managerPrefab", m_manager);
-            Add<Island>(New("Island"));
+            if (island) Add<Island>(New("Island"));
             start.SetActive(true);
             RunFrames(1);
         }
@@ -60,6 +60,20 @@ namespace Dorvoria.Tests.Persistence
             OpenIsland();
             Assert.Equal(0.25f, FindCrate().DecayProgress, 3); // the crate has decayed on for a frame since it was loaded
             Assert.Equal(new Vector3(1, 2, 3), FindCrate().transform.position);
+        }
+
+        // Saving keeps no island when there is none; loading that save restores the players and objects and finishes.
+        [Fact]
+        public void AGameWithoutAnIslandIsSavedAndLoadedBack()
+        {
+            OpenIsland(island: false);
+            Object.Instantiate(m_crate).GetComponent<DecayBehaviour>().DecayProgress = 0.25f;
+            var save = SceneSaver.Save();
+            Assert.Null(save.Island);
+            FindCrate().DecayProgress = 0.75f;
+            SceneSaver.Load(save);
+            Assert.Equal(0.25f, FindCrate().DecayProgress);
+            Assert.True(Player.AllPlayers["local"].gameObject.activeSelf);
         }
 
         // The saved player is the host's player again: its connection gets the player loaded under "local", not a new one.
