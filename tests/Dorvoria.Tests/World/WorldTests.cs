@@ -50,6 +50,23 @@ namespace Dorvoria.Tests.World
             }
         }
 
+        // A despawn timer counts only while enabled; one disabled and loaded with a saved time goes on from that time.
+        [Fact]
+        public void ADespawnTimerDestroysItsObjectOnlyWhileEnabledAndGoesOnFromALoadedTime()
+        {
+            StartSingleplayer();
+            var go = New("Wreck");
+            var timer = Add<DespawnTimer>(go, "m_duration", 1f);
+            go.SetActive(true);
+            timer.enabled = false;
+            RunFrames(90);
+            Assert.True(go != null);
+            go.Load(new DataGameObject { IsEnabled = true, Components = { new DataDespawnTimer { ElapsedTime = 0.5f } } });
+            Assert.True(timer.enabled);
+            RunFrames(40); // 0.67 s of the 0.5 s left
+            Assert.True(go == null);
+        }
+
         [Fact]
         public void APalettesDecalsArePaintedOnTheLayersTheyAreOnOnly()
         {
