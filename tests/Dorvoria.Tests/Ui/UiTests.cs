@@ -78,6 +78,39 @@ namespace Dorvoria.Tests.Ui
             Assert.Equal(1f, Time.timeScale);
         }
 
+        // A desk's window stays open when its user stands up; closed by the player, it opens again at the next use.
+        [Fact]
+        public void AKeepOpenWindowClosedAfterItsUserLeftOpensAgainAtTheNextUse()
+        {
+            var host = New("Network").AddComponent<NetworkManager>();
+            host.autoCreatePlayer = false;
+            host.StartHost();
+            var manager = Add<GameWindowManager>(New("Windows"));
+            manager.gameObject.SetActive(true);
+            NamedAssetStorage.SetAsset("Desk", Add<GameWindow>(New("Desk", New("Prefabs"))).gameObject);
+            var desk = Add<ActiveUsers>(New("Desk"));
+            Add<ActiveUserGameWindow>(desk.gameObject, "m_window", "Desk", "m_keepOpen", true);
+            desk.gameObject.SetActive(true);
+            var player = New("Player");
+            var user = Add<User>(player);
+            Add<ActiveUserWindowActivation>(player, "m_user", user);
+            player.SetActive(true);
+            try
+            {
+                user.Use(desk);
+                var window = Assert.IsType<GameWindow>(manager.TopScreen);
+                user.Use(null);
+                Assert.Same(window, manager.TopScreen);
+                Assert.True(manager.CloseTop());
+                RunFrames(1);
+                user.Use(desk);
+                RunFrames(2);
+                Assert.Same(desk, (ActiveUsers)user.UseObject);
+                Assert.Same(window, manager.TopScreen);
+            }
+            finally { NamedAssetStorage.SetAsset("Desk", null); }
+        }
+
         [Fact]
         public void AnIncompatibleLastSaveOpensTheErrorScreenAsOneInstanceUnderTheMenu()
         {
