@@ -123,6 +123,25 @@ namespace Dorvoria.Tests.Characters
         }
 
         [Fact]
+        public void ABodyOfSeveralCollidersBurnsInADamageZoneUntilItsLastColliderLeaves()
+        {
+            var body = Body("body", Vector3.zero, 100);
+            var (torso, arm) = (body.GetComponent<Collider>(), New("arm", body.gameObject).AddComponent<BoxCollider>());
+            var zone = Add<DamageZone>(New("lava"), "m_damagePerSecond", 10f);
+            zone.gameObject.SetActive(true);
+            void Call(string message, Collider other) => typeof(DamageZone).GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(zone, new object[] { other });
+            Call("OnTriggerEnter", torso);
+            Call("OnTriggerEnter", arm);
+            Call("OnTriggerExit", arm);
+            RunFrames(2);
+            var hp = body.CurrentHP;
+            Assert.True(hp < 100);
+            Call("OnTriggerExit", torso);
+            RunFrames(2);
+            Assert.Equal(hp, body.CurrentHP);
+        }
+
+        [Fact]
         public void TheDeadTakeNoDamageUntilTheyRespawn()
         {
             var health = Body("player", Vector3.zero, 100);
