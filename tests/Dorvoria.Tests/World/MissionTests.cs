@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Dorvoria.Tests.World
 {
-    // Cog missions started by enabling their game object and kept over a load.
+    // Cog missions started by enabling their game object and kept over a load, and the structures they place.
     [Collection("Engine")]
     public class MissionTests : SceneTest
     {
@@ -26,6 +26,17 @@ namespace Dorvoria.Tests.World
             Assert.True(loaded.IsRunning);
             structure.GetComponent<GameObjectEvents>().Raise(new DeathEvent(null, DamageType.Melee));
             Assert.Null(loaded.Structure);
+        }
+
+        [Fact]
+        public void AStructureDeployedOutsideALocationStillStartsItsCrew()
+        {
+            var structure = New("Structure", New("Island"));
+            var crew = Add<StandaloneCrew>(New("Crew", structure));
+            var brain = Add<StandaloneCrewBrain>(crew.gameObject, "m_missionReference", crew.gameObject.AddComponent<MissionReference>(), "m_crew", new[] { crew });
+            brain.enabled = false;
+            Add<Structure>(structure, "m_standaloneCrewBrain", brain).Deploy();
+            Assert.True(brain.enabled);
         }
     }
 }
