@@ -204,36 +204,6 @@ namespace Dorvoria.Tests.World
             terrain.terrainData = new TerrainData { size = new Vector3(100, 50, 100) };
             var trees = ScriptableObject.CreateInstance<TreeSet>();
             trees.Prefab = New("Pine");
-            var layer = ScriptableObject.CreateInstance<VegetationLayer>();
-            (layer.Object, layer.Density, layer.MaskMean) = (trees, 0.1f, 1f);
-            var mask = new Texture2D(2, 1);
-            mask.SetPixels(new[] { Color.red, Color.black });
-            var builder = new TerrainBuilder();
-            builder.Restart(terrain);
-            try
-            {
-                builder.AddVegetation(new[] { layer }, new[] { mask }, new PixelCache(), 7);
-                builder.Apply(terrain);
-                var placed = terrain.terrainData.treeInstances;
-                // 5 trees per pixel of 50x100 m at full red (density 0.1 per 10x10 m), none on black.
-                Assert.Equal(5, placed.Length);
-                Assert.All(placed, tree => Assert.InRange(tree.position.x, 0f, 0.5f));
-                Assert.Same(trees.Prefab, terrain.terrainData.treePrototypes.Single().prefab);
-            }
-            finally
-            {
-                builder.Cleanup();
-                foreach (var asset in new Object[] { trees, layer, mask, terrain.terrainData }) Object.DestroyImmediate(asset);
-            }
-        }
-
-        [Fact]
-        public void ALayerWithoutAnObjectIsReportedAndTheOtherLayersAreStillPlaced()
-        {
-            var terrain = Add<Terrain>(New("Terrain"));
-            terrain.terrainData = new TerrainData { size = new Vector3(100, 50, 100) };
-            var trees = ScriptableObject.CreateInstance<TreeSet>();
-            trees.Prefab = New("Pine");
             var (empty, layer) = (ScriptableObject.CreateInstance<VegetationLayer>(), ScriptableObject.CreateInstance<VegetationLayer>());
             (layer.Object, layer.Density, layer.MaskMean) = (trees, 0.1f, 1f);
             var mask = new Texture2D(2, 1);
@@ -242,10 +212,15 @@ namespace Dorvoria.Tests.World
             builder.Restart(terrain);
             try
             {
+                // a layer without an object is reported, and the layers after it are still placed
                 builder.AddVegetation(new[] { empty, layer }, new[] { mask, mask }, new PixelCache(), 7);
                 builder.Apply(terrain);
                 Assert.Contains(Log, l => l.StartsWith("Unknown or missing TerrainSetObject"));
-                Assert.Equal(5, terrain.terrainData.treeInstances.Length);
+                var placed = terrain.terrainData.treeInstances;
+                // 5 trees per pixel of 50x100 m at full red (density 0.1 per 10x10 m), none on black.
+                Assert.Equal(5, placed.Length);
+                Assert.All(placed, tree => Assert.InRange(tree.position.x, 0f, 0.5f));
+                Assert.Same(trees.Prefab, terrain.terrainData.treePrototypes.Single().prefab);
             }
             finally
             {
