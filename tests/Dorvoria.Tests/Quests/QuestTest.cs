@@ -46,7 +46,8 @@ namespace Dorvoria.Tests.Quests
             Backpack = Add<Inventory>(player, "m_capacity", 8);
             var context = new QuestPlayerContextData[1];
             PlayerQuests = Add<PlayerQuestManager>(player, "m_contextData", context);
-            context[0] = Add<QuestPlayerBinding>(player, "m_player", Add<global::Player>(player), "m_crewMember", crew, "m_inventory", Backpack, "m_respawn", respawn);
+            context[0] = Add<QuestPlayerBinding>(player, "m_player", Add<global::Player>(player), "m_crewMember", crew, "m_inventory", Backpack, "m_respawn", respawn,
+                "m_interiorBehaviour", Add<BoardedDrillship>(player, "m_zoneDetector", Add<ZoneDetector>(player)));
             player.SetActive(true);
             NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], player, 0);
 

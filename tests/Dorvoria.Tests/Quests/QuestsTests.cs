@@ -85,6 +85,25 @@ namespace Dorvoria.Tests.Quests
         }
 
         [Fact]
+        public void AQuestToGoToAFreeLandingSiteWaitsWhileEveryListedSiteHasADrillship()
+        {
+            var (normal, eruption) = (Asset<IslandState>("m_lengthSeconds", 1000f), Asset<IslandState>("m_lengthSeconds", 10f));
+            Add<Island>(New("Island"), "m_states", new[] { normal, eruption }, "m_eruptionState", eruption, "m_normal", normal).gameObject.SetActive(true);
+            QuestSceneBinding.Instance.SubmarineInterior = Add<BoxCollider>(QuestSceneBinding.Instance.Submarine.gameObject);
+            PlayerQuests.transform.position = new Vector3(0, 0, 50); // out of the submarine
+            var site = Add<LandingSite>(New("Site"));
+            site.Train = Add<Train>(New("Drillship"), "m_location", site);
+            var go = QuestObject("GoToSite");
+            var task = Add<TaskGoToLandingSite>(go, "m_data", new List<LandingSite> { site }, "m_preconditions", Add<TaskPreconditions>(go), "m_approachDescription", Asset<TaskDescription>());
+            var quest = StartQuests(Quest<PlayerQuestConditions>(task)).Quests[0];
+            PlayerQuests.StartQuest(quest);
+            RunFrames(1);
+            Assert.DoesNotContain(Log, line => line.Contains("NullReferenceException"));
+            Assert.True(quest.IsActive && task.LastLandingSite == null);
+            Assert.Empty(PlayerQuests.States[0].GetActions(quest).Data);
+        }
+
+        [Fact]
         public void TheQuestLogSelectsTheFirstActiveQuestByPriorityShowsItOnTheHudAndAbandonsIt()
         {
             var quests = StartQuests(Demolition("Later", Target()), Demolition("Urgent", Target(), "m_priority", 1)).Quests;
