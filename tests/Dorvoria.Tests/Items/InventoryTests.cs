@@ -194,6 +194,29 @@ namespace Dorvoria.Tests.Items
         }
 
         [Fact]
+        public void MovingAShownItemOntoAnotherDisplayOfThePanelSwapsTheTwo()
+        {
+            Host();
+            GC.KeepAlive(RuntimeAssetCache<NetworkResources>.Instance);
+            var ore = Item("Ore", 10);
+            var coal = Item("Coal", 10);
+            AddToGameData(ore, coal);
+            var player = New("Player");
+            player.AddComponent<NetworkIdentity>();
+            player.SetActive(true);
+            NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], player, 0);
+            var shelf = New("Shelf");
+            shelf.AddComponent<NetworkIdentity>();
+            var panel = Add<ItemDisplayPanel>(shelf, "m_items", new[] { ore, coal });
+            var displays = Add<ItemDisplayPanelInventory>(shelf, "m_panel", panel);
+            shelf.SetActive(true);
+            NetworkServer.Spawn(shelf);
+
+            InventoryControl.Transfer(displays, 0, displays, 1, new InventoryItem(ore, 1));
+            Assert.Equal(new[] { coal, ore }, panel.Items.ToArray());
+        }
+
+        [Fact]
         public void ALoadedInventoryKeepsOnlyTheSlotsOfItsCapacity()
         {
             var ore = Item("Ore", 10);

@@ -250,6 +250,7 @@ public struct InventoryControl : INetworkCall, INetworkSerializable
             if ((slot.Item != item) || !slot.Stats.Matches(stats))
             {
                 slots.Remove(user, slot.Item, slot.Stats, slot.Amount, targetSlotHint);
+                slots.Remove(user, item, stats, amount, sourceSlotHint);
                 slots.Add(user, item, stats, amount, targetSlotHint);
                 slots.Add(user, slot.Item, slot.Stats, slot.Amount, sourceSlotHint);
                 return;
