@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Animations;
 using UnityEngine.Playables;
 using UnityEngine.Networking;
 using Xunit;
@@ -132,6 +134,35 @@ namespace Dorvoria.Tests.Characters
 
             Assert.Equal(PackableState.StandBy, graph.CurrentState);
             Assert.Equal(0.0, Engine.GetTime(run));
+        }
+    }
+
+    // A character's slots bind to the slot of a new skeleton; a ParentConstraint slot is placed at the offset in the source's own space.
+    [Collection("Engine")]
+    public class CharacterSlotTests : SceneTest
+    {
+        [Fact]
+        public void SlotsFollowANewSkeletonAndASlotWithoutAConstraintIsLeftAlone()
+        {
+            var character = New("Character");
+            var animator = Add<Animator>(character);
+            var events = Add<GameObjectEvents>(character);
+            var holster = New("Holster", character);
+            var constraint = Set(holster.AddComponent<ParentConstraint>(),
+                "m_Sources", new List<ConstraintSource> { new ConstraintSource() }, "m_TranslationOffsets", new List<Vector3> { new Vector3(0f, 0f, 1f) });
+            var rig = Add<ThirdPersonRig>(character, "m_slots", new[] {
+                Add<CharacterSlot>(character, "m_animator", animator, "m_events", events, "m_slotName", "Back"),
+                Add<CharacterSlot>(character, "m_animator", animator, "m_events", events, "m_slotName", "Back", "m_constraint", constraint) });
+            character.SetActive(true);
+            var skeleton = New("Skeleton", character);
+            var back = New("Back", skeleton);
+            back.transform.SetPositionAndRotation(new Vector3(2f, 0f, 0f), Quaternion.Euler(0f, 90f, 0f));
+            Add<CharacterSkeletonSlots>(skeleton).Slots = new[] { new CharacterSkeletonSlots.Element { Name = "Back", Slot = back.transform } };
+
+            events.Raise(new SkeletonChangedEvent { Skeleton = skeleton.transform });
+            rig.EvaluateCharacterSlotTransforms();
+
+            Assert.Equal(0f, Vector3.Distance(new Vector3(3f, 0f, 0f), holster.transform.position), 3);
         }
     }
 }
