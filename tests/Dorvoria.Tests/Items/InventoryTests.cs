@@ -173,7 +173,8 @@ namespace Dorvoria.Tests.Items
             GC.KeepAlive(RuntimeAssetCache<NetworkResources>.Instance);
             var ore = Item("Ore", 10);
             var drill = Item("Drill", 1);
-            AddToGameData(ore, drill);
+            var coal = Item("Coal", 10);
+            AddToGameData(ore, drill, coal);
             var player = New("Player");
             player.AddComponent<NetworkIdentity>();
             var backpack = Add<Inventory>(player, "m_capacity", 6);
@@ -191,27 +192,14 @@ namespace Dorvoria.Tests.Items
             InventoryControl.Transfer(backpack, 2, box, 0, new InventoryItem(ore, 5));
             Assert.Equal(5, box.GetAmount(ore));
             Assert.Equal(20, backpack.GetAmount(ore));
-        }
 
-        [Fact]
-        public void MovingAShownItemOntoAnotherDisplayOfThePanelSwapsTheTwo()
-        {
-            Host();
-            GC.KeepAlive(RuntimeAssetCache<NetworkResources>.Instance);
-            var ore = Item("Ore", 10);
-            var coal = Item("Coal", 10);
-            AddToGameData(ore, coal);
-            var player = New("Player");
-            player.AddComponent<NetworkIdentity>();
-            player.SetActive(true);
-            NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], player, 0);
+            // A shown item moved onto another display of the same panel swaps the two
             var shelf = New("Shelf");
             shelf.AddComponent<NetworkIdentity>();
             var panel = Add<ItemDisplayPanel>(shelf, "m_items", new[] { ore, coal });
             var displays = Add<ItemDisplayPanelInventory>(shelf, "m_panel", panel);
             shelf.SetActive(true);
             NetworkServer.Spawn(shelf);
-
             InventoryControl.Transfer(displays, 0, displays, 1, new InventoryItem(ore, 1));
             Assert.Equal(new[] { coal, ore }, panel.Items.ToArray());
         }
